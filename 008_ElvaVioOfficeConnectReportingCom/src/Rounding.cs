@@ -1,0 +1,18 @@
+namespace ElvaVio.OfficeConnect.Reporting.Common
+{
+    public enum Rounding
+    {
+        /// <summary>
+        /// Each value is a power of ten, so Thousands = 3 means 10^3 = 1000.
+        /// </summary>
+        Ones = 0,
+        Hundreds = 2,
+        Thousands = 3,
+        TenThousands = 4,
+        HundredThousands = 5,
+        Millions = 6,
+        TenMillions = 7,
+        HundredMillions = 8,
+        Billions = 9,
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElvaVio.OfficeConnect.Reporting.Services
+{
+    public enum CanCopyMoveResult
+    {
+        None,
+        Allowed,
+        NotAllowed,
+        MovingAllSheetsNotAllowed,
+        InstanceConvert
+    }
+}

@@ -1,0 +1,13 @@
+namespace ElvaVio.OfficeConnect.Windows
+{
+	/// <summary>
+	/// Normal is declared first, so it is the default value, even though it ranks between Low and
+	/// High.
+	/// </summary>
+	public enum ProductUpdatePriority
+	{
+		Normal,
+		Low,
+		High
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace Jalvono.MAX.Common.Data.Service.Contract
+{
+    /// <summary>
+    /// Base object that will contain a response header that provides information about
+    /// the response object (i.e. was there an error).
+    /// </summary>
+    [Serializable]
+    public class ResponseBase
+    {
+        /// <summary>
+        /// Holds an array of it's messages
+        /// </summary>
+        public ResponseHeader Header
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Always override the ToString method
+        /// </summary>
+        /// <returns></returns>
+        public override string ToString()
+        {
+            // Throws when Header was never set; nothing here creates one.
+            return Header.ToString();
+        }
+
+    }
+}

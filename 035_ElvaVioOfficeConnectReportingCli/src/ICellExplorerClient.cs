@@ -1,0 +1,9 @@
+using ElvaVio.Reporting.DataAdapter;
+
+namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
+{
+    public interface ICellExplorerClient
+    {
+        void ShowCellExplorer(CellExplorerResult result);
+    }
+}
