@@ -129,7 +129,7 @@ namespace ElvaVio.Common
         /// <param name="hash">The hash code of the first item.</param>
         /// <param name="hash2">The hash code of the second item.</param>
         /// <returns>The combined hash code.</returns>
-        public static int CombineHashCodes(int hash, int hash2)
+        public static int CombineHashCodes(this int hash, int hash2)
         {
             // (hash << 5) + hash is hash * 33, in unchecked wrap-around arithmetic. For example,
             // hash 2 and hash2 1 give 66 ^ 1 = 67.
@@ -159,7 +159,7 @@ namespace ElvaVio.Common
         /// <exception cref="ArgumentNullException">
         /// <paramref name="items"/> is <see langword="null"/>.
         /// </exception>
-        public static int CombineHashCodes<T>(IEnumerable<T> items)
+        public static int CombineHashCodes<T>(this IEnumerable<T> items)
         {
             if (items == null)
                 throw new ArgumentNullException("items");
@@ -236,7 +236,7 @@ namespace ElvaVio.Common
         /// <exception cref="ArgumentNullException">
         /// <paramref name="value" /> is <see langword="null" />.
         /// </exception>
-        public static T CheckNotNull<T>([ValidatedNotNull]T value, string parameterName)
+        public static T CheckNotNull<T>([ValidatedNotNull]this T value, string parameterName)
         {
             if (value == null)
                 throw new ArgumentNullException(parameterName);
@@ -254,7 +254,7 @@ namespace ElvaVio.Common
         /// <exception cref="ArgumentException">
         /// The specified value is <see langword="null" /> or empty.
         /// </exception>
-        public static IEnumerable<T> CheckNotNullOrEmpty<T>([ValidatedNotNull] IEnumerable<T> value, string parameterName)
+        public static IEnumerable<T> CheckNotNullOrEmpty<T>([ValidatedNotNull] this IEnumerable<T> value, string parameterName)
         {
             // IsNullOrEmpty may enumerate the sequence once, which a lazy or single-use sequence
             // would then repeat or lose.

@@ -688,6 +688,26 @@ namespace ElvaVio.Common
             return reader.GetCollection(itemName, () => new T());
         }
 
+        /// <summary>
+        /// Creates an object and reads it from the element the reader is on.
+        /// </summary>
+        /// <typeparam name="T">The type of object, implementing <see cref="IXmlSerializable"/>.</typeparam>
+        /// <param name="reader">The <see cref="XmlReader" /> which should be on the object's element.</param>
+        /// <param name="create">The method that creates the object.</param>
+        /// <returns>The object read.</returns>
+        public static T ToObject<T>(this XmlReader reader, Func<T> create)
+            where T : IXmlSerializable
+        {
+            if (reader == null)
+                throw new ArgumentNullException("reader");
+            if (create == null)
+                throw new ArgumentNullException("create");
+
+            var item = create();
+            item.ReadXml(reader);
+            return item;
+        }
+
         #endregion
 
         #region Xml Serialization

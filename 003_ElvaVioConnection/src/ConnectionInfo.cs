@@ -585,6 +585,13 @@ namespace ElvaVio.Connection
                     case nameof(this.DataSourceUri):
                         this.DataSourceUri = GetUri(p.Value);
                         break;
+                    case nameof(this.DataAdapterId):
+                        // Non-numeric text leaves DataAdapterId unchanged, as in ReadXml.
+                        if (int.TryParse(p.Value, out int dataAdapterId))
+                        {
+                            this.DataAdapterId = dataAdapterId;
+                        }
+                        break;
                     case AdapterTypeName:
                         // Example: Type="FINS" or "financials" (any case) gives DataAdapterId 3.
                         // Any other value, including null, gives 2.

@@ -46,6 +46,12 @@ namespace ElvaVio.Connection
         public bool IsDefault { get; }
 
         /// <summary>
+        /// Gets a boolean value indicating whether this property is read-only, such as a
+        /// default value taken from configuration.
+        /// </summary>
+        public bool IsReadOnly { get; }
+
+        /// <summary>
         /// Initializes a new instance of the <c>ConnectionProperty</c> class using the specified
         /// key and value.
         /// </summary>
@@ -84,6 +90,22 @@ namespace ElvaVio.Connection
             : this(key, value, isCommon)
         { 
             this.IsDefault = isDefault;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <c>ConnectionProperty</c> class using the specified 
+        /// key, value, <paramref name="isCommon"/>, <paramref name="isDefault"/> and
+        /// <paramref name="isReadOnly"/> indicators.
+        /// </summary>
+        /// <param name="key">The key to initialize the connection property.</param>
+        /// <param name="value">The value to initialize the connection property.</param>
+        /// <param name="isCommon">Determines whether the property is a common property.</param>
+        /// <param name="isDefault">Determines whether the property holds the default value.</param>
+        /// <param name="isReadOnly">Determines whether the property is read-only.</param>
+        public ConnectionProperty(string key, string value, bool isCommon = false, bool isDefault = false, bool isReadOnly = false)
+            : this(key, value, isCommon, isDefault)
+        {
+            this.IsReadOnly = isReadOnly;
         }
 
 

@@ -11,7 +11,7 @@ namespace ElvaVio.Connection
     /// <summary>
     /// Base class that defines metadata for Connector Package metadata classes.
     /// </summary>    
-    public class ValueConnectionPropertyMetadata : ConnectionPropertyMetadata, INotifyDataErrorInfo, INotifyPropertyChanged
+    public class ValueConnectionPropertyMetadata : ConnectionPropertyMetadata, IValueConnectionPropertyMetadata, INotifyDataErrorInfo, INotifyPropertyChanged
     {
         private string value;
 
@@ -93,6 +93,20 @@ namespace ElvaVio.Connection
         }
 
         /// <summary>
+        /// Gets the value as the text stored in the connection property.
+        /// </summary>
+        public virtual string StringValue => this.Value;
+
+        /// <summary>
+        /// Returns a value indicating whether the Value is null or empty.
+        /// </summary>
+        /// <returns>true if the value is null or empty, false otherwise.</returns>
+        public virtual bool IsValueNullOrEmpty()
+        {
+            return string.IsNullOrEmpty(this.Value);
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ValueConnectionPropertyMetadata"/> class.
         /// </summary>
         /// <param name="propertyKey">Key of property.</param>
@@ -151,7 +165,7 @@ namespace ElvaVio.Connection
 
             // Whitespace-only input was trimmed to empty, so it fails here too, and the pattern
             // check is then skipped.
-            if (this.IsRequired && string.IsNullOrEmpty(this.Value))
+            if (this.IsRequired && this.IsValueNullOrEmpty())
             {
                 this.AddError(Strings.ValueCantBeBlank);
             }

@@ -7,5 +7,9 @@ namespace ElvaVio.Reporting.Common
     {
         Element = 0,
         System = 1,
+
+        // The names the label XML reader and the label text builder use for the same two kinds.
+        ReportElement = Element,
+        SystemVariable = System,
     }
 }
