@@ -180,12 +180,12 @@ namespace ElvaVio.Reporting.DataAdapter
                         // check for valid default node to cache
                         if (elementType.PreventMultiplePerCoordinate)
                         {
-                            this.AddSinglePerCoordinateElement(elementType, element);
+                            AddSinglePerCoordinateElement(elementType, element);
                         }
 
                         if (elementType.IsRestricted)
                         {
-                            this.AddRestrictedElement(elementType, element);
+                            AddRestrictedElement(elementType, element);
                         }
                         else
                         {

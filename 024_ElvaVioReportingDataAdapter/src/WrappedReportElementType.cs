@@ -94,7 +94,7 @@ namespace ElvaVio.Reporting.DataAdapter
         /// <summary>
         /// Unresolved wrappers report None, the same value used for unknown types.
         /// </summary>
-        public override KnownElementType KnownElementType => this.wrappedType?.KnownElementType ?? DataAdapter.KnownElementType.None;
+        public override KnownElementType KnownElementType => this.wrappedType?.KnownElementType ?? KnownElementType.None;
 
         public override IEnumerable<ReportElementLabelDefinition> SupportedLabels => this.wrappedType?.SupportedLabels ?? base.SupportedLabels;
 

@@ -5,7 +5,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
     /// <summary>
     /// Provides a mock implementation of <see cref="DataAdapter.HierarchyResult"/> to be used for generating data for a mock <see cref="DataInstance"/>.
     /// </summary>
-    public class HierarchyResult : DataAdapter.HierarchyResult
+    public class HierarchyResult : ElvaVio.Reporting.DataAdapter.HierarchyResult
     {
         /// <summary>
         /// Maps each known hierarchy element to its currency; membership in this map is what makes

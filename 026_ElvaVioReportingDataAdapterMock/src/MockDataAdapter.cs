@@ -206,7 +206,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             var resultEvent = reportElementAggregator.GetElements(dataInstance);
             // Always reported with forceRefresh false and loadedFromServer true, whatever the
             // caller asked for.
-            OnReportElementResultCompleted(dataInstance, dataInstance.Id, forceRefresh: false, loadedFromServer: true, result: resultEvent, useElementsAvailableCache: true, error: null);
+            OnReportElementResultCompleted(dataInstance, dataInstance.Id, false, true, resultEvent, true, null);
 
             return resultEvent;
         }
@@ -267,7 +267,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             {
                 // One SourceCalendar per calendar id, so the sample data gives two: cal1 for days
                 // and cal2 for months.
-                sourceCalendars.Add(new SourceCalendar(calendars.Key, elements: calendars));
+                sourceCalendars.Add(new SourceCalendar(calendars.Key, null, null, calendars));
             }
 
             return new CalendarResult(sourceCalendars);
