@@ -187,13 +187,13 @@ namespace ElvaVio.OfficeConnect.Clients
 			// With a fixed login, the remembered user name is passed to the form; otherwise the
 			// form starts empty and is filled below.
 			string lastUserName = preventLoginChange
-				? ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.WelteBexUserName)
+				? ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.AdaptivePlanningUserName)
 				: String.Empty;
 
 			using (var dialog = new LoginForm(
 					ApplicationMessageBox.DefaultOwner,
 					lastUserName,
-					ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.WelteBexPassword),
+					ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.AdaptivePlanningPassword),
 					provider.CredentialFactory))
 			{
 				UserCredential credential;
@@ -206,7 +206,7 @@ namespace ElvaVio.OfficeConnect.Clients
 				}
 				else
 				{
-					string lastUsernameRemembered = ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.WelteBexUserName);
+					string lastUsernameRemembered = ApplicationRegistry.GetStringValue(ApplicationRegistry.Entry.AdaptivePlanningUserName);
 					dialog.RememberUserName = !String.IsNullOrEmpty(lastUsernameRemembered);
 					if (String.IsNullOrEmpty(dialog.UserName))
 					{
@@ -220,7 +220,7 @@ namespace ElvaVio.OfficeConnect.Clients
 				if (!preventLoginChange)
 				{
 					// Store the remembered user name.
-					ApplicationRegistry.SetStringValue(ApplicationRegistry.Entry.WelteBexUserName, dialog.RememberUserName ? dialog.UserName : String.Empty);
+					ApplicationRegistry.SetStringValue(ApplicationRegistry.Entry.AdaptivePlanningUserName, dialog.RememberUserName ? dialog.UserName : String.Empty);
 					// A cancelled dialog leaves a null credential, which clears the name kept for
 					// later calls.
 					this.userName = credential?.UserName;

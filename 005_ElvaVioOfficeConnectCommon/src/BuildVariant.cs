@@ -18,6 +18,11 @@ namespace ElvaVio.OfficeConnect.Common
         /// <summary>
         /// Used to denote a preview build.
         /// </summary>
-        Preview
+        Preview,
+
+        /// <summary>
+        /// Used to denote a mobile build.
+        /// </summary>
+        Mobile
     };
 }

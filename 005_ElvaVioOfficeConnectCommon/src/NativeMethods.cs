@@ -5,6 +5,9 @@ namespace ElvaVio.OfficeConnect.Common
 {
     internal static class NativeMethods
     {
+        public const uint S_OK = 0;
+        public const uint S_FALSE = 1;
+
         /// <summary>
         /// pcchOut is passed in as the capacity of pszOut in characters and comes back as the
         /// length written or needed, so it must be reset before each call.

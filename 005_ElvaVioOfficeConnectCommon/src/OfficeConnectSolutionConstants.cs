@@ -26,7 +26,11 @@ namespace ElvaVio.OfficeConnect.Common
         /// <summary>
         /// Every version after Office2013 maps to LaterVersion.
         /// </summary>
-        LaterVersion
+        LaterVersion,
+        Excel2019,
+        X86,
+        X86C2R,
+        Word
     }
 
     public enum ProductIdentity

@@ -31,8 +31,8 @@ namespace ElvaVio.OfficeConnect.Common
 		private static readonly OfficeApplicationProperties[] appProperties = new OfficeApplicationProperties[]
 		{
 			new OfficeApplicationProperties("Microsoft Excel", "Excel", "Excel.Sheet", "excel.exe", "AI.OfficeConnect.ExcelDesigner"),
-			new OfficeApplicationProperties("Microsoft Word", "Word", "Word.Document", "winword.exe", "Briterel.Crossfire.PowerPointDesigner"),
-			new OfficeApplicationProperties("Microsoft PowerPoint", "PowerPoint", "PowerPoint.Show", "powerpnt.exe", "Briterel.Crossfire.WordDesigner"),
+			new OfficeApplicationProperties("Microsoft Word", "Word", "Word.Document", "winword.exe", "Briterel.Crossfire.WordDesigner"),
+			new OfficeApplicationProperties("Microsoft PowerPoint", "PowerPoint", "PowerPoint.Show", "powerpnt.exe", "Briterel.Crossfire.PowerPointDesigner"),
 		};
 		/// <summary>
 		/// Built after appProperties because static fields initialize in textual order. Moving this

@@ -126,7 +126,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             {
                 // The finally block pairs this start event with a completed event on every path,
                 // including the early returns and exceptions.
-                TimingEventSource.Log.EventStarted(EventType.TreeCanApply);
+                TimingEventSource.Log.EventStarted(EventType.CanApply);
 
                 // Nothing to apply and no active workbook both mean not allowed, rather than
                 // throwing.
@@ -162,7 +162,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.TreeCanApply);
+                TimingEventSource.Log.EventCompleted(EventType.CanApply);
             }
         }
 

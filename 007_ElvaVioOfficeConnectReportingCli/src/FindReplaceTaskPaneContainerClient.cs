@@ -111,9 +111,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                     };
 
                 // Comparing to true treats a missing application view model the same as a missing
-                // Present feature.
+                // ComponentDates feature.
                 bool includeComponentDates =
-                    applicationViewModel?.SupportedFeatures.HasFlag(ProductFeatures.Present) == true;
+                    applicationViewModel?.SupportedFeatures.HasFlag(ProductFeatures.ComponentDates) == true;
 
                 viewModel = new FindReplaceViewModel(this, findReplaceService, workbookClient.DialogClient,
                     workbookClient,

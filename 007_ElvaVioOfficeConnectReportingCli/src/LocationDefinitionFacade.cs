@@ -215,14 +215,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                         reportContentHelper.ShowLabelDefinitions();
                         return;
                     }
-                case ContentType.Modifier:
+                case ContentType.LabelSuppression:
                     {
                         reportContentHelper.ShowLabelSuppressions();
                         return;
                     }
-                case ContentType.SubtotalElement:
-                case ContentType.FilterElement:
-                case ContentType.CalculationElement:
+                case ContentType.ZeroSuppression:
+                case ContentType.NullSuppression:
+                case ContentType.RoundingSuppression:
                     {
                         reportContentHelper.ShowSelectionProperties();
                         return;

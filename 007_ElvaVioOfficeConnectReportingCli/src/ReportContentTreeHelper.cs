@@ -397,7 +397,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             if (isInHierarchy)
             {
-                rootItem.ItemType = ItemType.Parent;
+                rootItem.ItemType = ItemType.HierarchyMember;
                 rootItem.ItemTypeDescription = Strings.HierarchyItemDescription;
             }
 
@@ -512,7 +512,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                     IsRelativeTime = selectionMatchesContentSection && elementInfo.IsRelativeTime,
                     IsAbsoluteTime = selectionMatchesContentSection && elementInfo.IsAbsoluteTime,
                     Description = elementInfo.Description,
-                    ItemType = elementInfo.IsGroupMember ? ItemType.Sibling : ItemType.Normal,
+                    ItemType = elementInfo.IsGroupMember ? ItemType.GroupMember : ItemType.None,
                     ItemTypeDescription = elementInfo.IsGroupMember ? Strings.GroupItemDescription : string.Empty
                 };
 
@@ -558,7 +558,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             {
                 yield return new ReportContentTreeItem(string.Format(CultureInfo.CurrentCulture, Strings.ReviewDisplayFormat, Strings.ReviewSuppressRounding, GetSuppressionDisplayText(suppressions.SuppressRounding)), suppressions, parent)
                 {
-                    ContentType = ContentType.Rounding,
+                    ContentType = ContentType.RoundingSuppression,
                     Section = section,
                     CanDelete = selectionMatchesContentSection,
                     CanView = selectionMatchesContentSection
@@ -572,7 +572,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
                 yield return new ReportContentTreeItem(string.Format(CultureInfo.CurrentCulture, Strings.ReviewDisplayFormat, suppressZeroLabel, GetSuppressionDisplayText(suppressions.SuppressZero)), suppressions, parent)
                 {
-                    ContentType = ContentType.SuppressZero,
+                    ContentType = ContentType.ZeroSuppression,
                     Section = section,
                     CanDelete = selectionMatchesContentSection,
                     CanView = selectionMatchesContentSection
@@ -585,7 +585,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
                 yield return new ReportContentTreeItem(string.Format(CultureInfo.CurrentCulture, Strings.ReviewDisplayFormat, suppressNullLabel, GetSuppressionDisplayText(suppressions.SuppressNull)), suppressions, parent)
                 {
-                    ContentType = ContentType.SuppressEmpty,
+                    ContentType = ContentType.NullSuppression,
                     Section = section,
                     CanDelete = selectionMatchesContentSection,
                     CanView = selectionMatchesContentSection
@@ -612,7 +612,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             yield return new ReportContentTreeItem(string.Format(CultureInfo.CurrentCulture, Strings.ReviewDisplayFormat, Strings.ReviewSuppressRounding, GetSuppressionDisplayText(suppressions.SuppressRounding)), suppressions, parent)
             {
-                ContentType = ContentType.Rounding,
+                ContentType = ContentType.RoundingSuppression,
                 Section = section
             };
 
@@ -630,7 +630,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                             suppressions,
                             parent)
                         {
-                            ContentType = ContentType.SuppressZero,
+                            ContentType = ContentType.ZeroSuppression,
                             Section = section
                         };
                 }
@@ -647,7 +647,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                             suppressions,
                             parent)
                         {
-                            ContentType = ContentType.SuppressEmpty,
+                            ContentType = ContentType.NullSuppression,
                             Section = section
                         };
                 }
@@ -667,7 +667,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                             suppressions,
                             parent)
                         {
-                            ContentType = ContentType.SuppressZero,
+                            ContentType = ContentType.ZeroSuppression,
                             Section = section
                         };
                 }
@@ -684,7 +684,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                             suppressions,
                             parent)
                         {
-                            ContentType = ContentType.SuppressEmpty,
+                            ContentType = ContentType.NullSuppression,
                             Section = section
                         };
                 }
@@ -705,7 +705,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 coordinateProperties.Suppressions,
                 parent)
             {
-                ContentType = ContentType.SuppressionRegionDefinition,
+                ContentType = ContentType.LabelSuppression,
                 CanDelete = SelectionMatchesContentSection(section),
                 CanView = canView,
                 Section = section

@@ -53,7 +53,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         {
             switch (OfficeHelper.GetApplicationVersion(OfficeAppType.Excel))
             {
-                case OfficeVersion.Undetected:
+                case OfficeVersion.NotInstalled:
                     throw new InvalidOperationException(@"There is no detected Office version.");
 
                 case OfficeVersion.Office2007:

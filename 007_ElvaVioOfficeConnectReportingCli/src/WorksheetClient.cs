@@ -67,13 +67,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                     switch (property.Name)
                     {
                         case SheetIdPropertyName:
-                            return SheetType.AdaptiveDataEntry;
+                            return SheetType.Reporting;
                         case PlanningSheetProperty:
-                            return SheetType.AdaptivePlanning;
+                            return SheetType.Planning;
                     }
                 }
 
-                return SheetType.Unknown;
+                return SheetType.None;
             }
         }
 

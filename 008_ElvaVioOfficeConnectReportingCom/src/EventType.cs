@@ -187,5 +187,89 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
         /// </summary>
         [Description("Clear data.")]
         ClearData = 83,
+        [Description("Add report group")]
+        AddGroup = 84,
+        [Description("Add report part to group")]
+        AddPartToGroup = 85,
+        [Description("Clear report")]
+        ClearReport = 86,
+        [Description("Clear report content")]
+        ClearReportContent = 87,
+        [Description("Remove report definition click")]
+        ClickRemove = 88,
+        [Description("Create report group location")]
+        CreateGroupLocation = 89,
+        [Description("Create location")]
+        CreateLocation = 90,
+        [Description("Upgrade definition book and sheet names")]
+        DefinitionBookAndSheetUpgrade = 91,
+        [Description("Upgrade report definition on load")]
+        DefinitionUpgrade = 92,
+        [Description("Open document data")]
+        DocumentDataOpen = 93,
+        [Description("Edit report group elements")]
+        EditReportGroupElements = 94,
+        [Description("Get criteria at location")]
+        GetCriteriaAtLocation = 95,
+        [Description("Get document")]
+        GetDocument = 96,
+        [Description("Get elements at location")]
+        GetElementsAtLocation = 97,
+        [Description("Get elements for render")]
+        GetElementsForRender = 98,
+        [Description("Get elements from the data source")]
+        GetElementsFromDb = 99,
+        [Description("Get report sheet definition")]
+        GetReportSheetDefinition = 100,
+        [Description("Get selected locations")]
+        GetSelectedLocations = 101,
+        [Description("Get sheet")]
+        GetSheet = 102,
+        [Description("Highlight report references")]
+        HighlightReportReferences = 103,
+        [Description("Insert data")]
+        InsertData = 104,
+        [Description("Invalidate highlight")]
+        InvalidateHighlight = 105,
+        [Description("Load document")]
+        LoadDocument = 106,
+        [Description("Map addresses")]
+        MapAddresses = 107,
+        [Description("Change workbook suppression state")]
+        OC3090ChangingWorkbookSuppressionState = 108,
+        [Description("Sheet changed")]
+        OnSheetChanged = 109,
+        [Description("Open report")]
+        OpenReport = 110,
+        [Description("Refresh content after an action")]
+        PostActionContentRefresh = 111,
+        [Description("Processing before an apply")]
+        PreApplyProcessing = 112,
+        [Description("Refresh ribbon on selection change")]
+        RefreshRibbonOnSelectionChanged = 113,
+        [Description("Report content tree")]
+        ReportContentTree = 114,
+        [Description("Save document")]
+        SaveDocument = 115,
+        [Description("Set report definition on save")]
+        SaveDocumentSetReportDefinition = 116,
+        [Description("Set report suppression")]
+        SetReportSuppression = 117,
+        [Description("Sheet activate")]
+        SheetActivate = 118,
+        [Description("Store document")]
+        StoreDocument = 119,
+        [Description("Store document data")]
+        StoreDocument_Store = 120,
+        [Description("Store sheet data")]
+        StoreDocument_StoreSheet = 121,
+        [Description("Update sheet report groups")]
+        UpdateSheetGroupsEnd = 122,
+        [Description("Update sheet report groups in a workbook")]
+        UpdateSheetGroupsStart = 123,
+        [Description("Upgrade report definition")]
+        UpgradeReportDefinition = 124,
+        [Description("Upload report cells")]
+        UploadReportCells = 125,
     }
 }

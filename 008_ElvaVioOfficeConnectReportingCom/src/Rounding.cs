@@ -3,6 +3,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
     public enum Rounding
     {
         /// <summary>
+        /// No rounding: values are shown as they are.
+        /// </summary>
+        None = -1,
+        /// <summary>
         /// Each value is a power of ten, so Thousands = 3 means 10^3 = 1000.
         /// </summary>
         Ones = 0,
@@ -14,5 +18,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
         TenMillions = 7,
         HundredMillions = 8,
         Billions = 9,
+
+        /// <summary>
+        /// Rounding to two significant digits; it is no power of ten.
+        /// </summary>
+        TwoSignificantDigits = 10,
     }
 }

@@ -440,7 +440,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Common {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copyright {0} {1} © {2}.
+        ///   Looks up a localized string similar to Copyright © {0} ElvaVio.
         /// </summary>
         public static string CopyrightText {
             get {

@@ -37,7 +37,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
-            ActionResult result = new ActionResult(ActionEndState.Undefined);
+            ActionResult result = new ActionResult(ActionEndState.None);
             string bookName = workbookClient.FullName;
             // Creates the reporting document and sheet on first use, so a label can be placed on a
             // workbook with no report yet.

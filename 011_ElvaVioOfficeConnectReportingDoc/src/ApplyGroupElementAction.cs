@@ -37,7 +37,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private List<ApplyResultInfo> result = new List<ApplyResultInfo>();
 
-        private ActionResult actionResult = new ActionResult(ActionEndState.Unspecified);
+        private ActionResult actionResult = new ActionResult(ActionEndState.None);
 
         private readonly int adapterId;
 
@@ -69,21 +69,21 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
-            TimingEventSource.Log.EventStarted(EventType.ApplyGroupElementAction, string.Empty);
+            TimingEventSource.Log.EventStarted(EventType.ApplyGroupElements, string.Empty);
             // Reset before work so a failure part way leaves the result reported as not succeeded.
-            this.actionResult = new ActionResult(ActionEndState.Unspecified);
+            this.actionResult = new ActionResult(ActionEndState.None);
 
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElementAction, EventType.GetOrCreateReportingDocument, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElements, EventType.GetOrCreateReportingDocument, string.Empty);
             var document = this.documentManager.GetOrCreateReportingDocument(this.workbookClient, this.input.ReportDate, this.adapterId);
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElementAction, EventType.GetOrCreateReportingDocument, string.Empty);
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElementAction, EventType.GetOrCreateReportingSheet, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElements, EventType.GetOrCreateReportingDocument, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElements, EventType.GetOrCreateReportingSheet, string.Empty);
             var sheet = document.GetOrCreateReportingSheet(this.worksheetClient, this.documentManager);
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElementAction, EventType.GetOrCreateReportingSheet, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElements, EventType.GetOrCreateReportingSheet, string.Empty);
 
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElementAction, EventType.CreateLocations, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElements, EventType.ApplyLocationProcessing, string.Empty);
             var locations = this.CreateRowLocations(sheet);
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElementAction, EventType.CreateLocations, string.Empty);
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElementAction, EventType.UpdateSheetDefinition, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElements, EventType.ApplyLocationProcessing, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElements, EventType.DocumentModelProcessing, string.Empty);
             var definition = sheet.GetDefinition<ReportSheetDefinition>();
             foreach (var location in locations)
             {
@@ -116,9 +116,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                     GroupName = groupName
                 });
             }
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElementAction, EventType.UpdateSheetDefinition, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElements, EventType.DocumentModelProcessing, string.Empty);
             
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElementAction, EventType.FireSheetChangeEvent, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyGroupElements, EventType.SheetChangeEventProcessing, string.Empty);
             // Raised once for the whole batch, after every part has been added, so listeners see
             // the complete set of new locations.
             this.documentManager.OnSheetChanged(
@@ -126,12 +126,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 new ReportDefinitionChangedEventArgs(
                     sheet,
                     document,
-                    ReportDefinitionChangeType.Add,
+                    ReportDefinitionChangeType.Added,
                     locations.Values.Select(x => x.Location)));
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElementAction, EventType.FireSheetChangeEvent, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroupElements, EventType.SheetChangeEventProcessing, string.Empty);
 
-            this.actionResult = new ActionResult(ActionEndState.Alter);
-            TimingEventSource.Log.EventCompleted(EventType.ApplyGroupElementAction, string.Empty);
+            this.actionResult = new ActionResult(ActionEndState.Success);
+            TimingEventSource.Log.EventCompleted(EventType.ApplyGroupElements, string.Empty);
             return this.actionResult;
         }
 

@@ -36,7 +36,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private List<ApplyResultInfo> result = new List<ApplyResultInfo>();
 
-        private ActionResult actionResult = new ActionResult(ActionEndState.Unspecified);
+        private ActionResult actionResult = new ActionResult(ActionEndState.None);
 
         private readonly int adapterId;
         /// <summary>
@@ -96,44 +96,44 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         /// </returns>
         protected override ActionResult ExecuteInternal()
         {
-            TimingEventSource.Log.EventStarted(EventType.ApplyAction, string.Empty);
-            this.actionResult = new ActionResult(ActionEndState.Unspecified);
+            TimingEventSource.Log.EventStarted(EventType.ApplyMultipleLocations, string.Empty);
+            this.actionResult = new ActionResult(ActionEndState.None);
 
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.GetOrCreateReportingDocument, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.GetOrCreateReportingDocument, string.Empty);
             this.document = this.documentManager.GetOrCreateReportingDocument(this.workbookClient, this.input.ReportDate, this.adapterId);
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.GetOrCreateReportingDocument, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.GetOrCreateReportingDocument, string.Empty);
 
             // A null document or sheet leaves the result Unspecified, so Result stays empty and no
             // event is raised.
             if (this.document != null)
             {
-                TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.GetOrCreateReportingSheet, string.Empty);
+                TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.GetOrCreateReportingSheet, string.Empty);
                 var sheet = this.document.GetOrCreateReportingSheet(this.worksheetClient, this.documentManager);
-                TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.GetOrCreateReportingSheet, string.Empty);
+                TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.GetOrCreateReportingSheet, string.Empty);
 
                 if (sheet != null)
                 {
                     var fullName = this.workbookClient.FullName;
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.ConditionallyInsertRow, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.InsertRowConditionally, string.Empty);
                     // Uses only the first input location; done before locations are created so
                     // they refer to rows after any insertion.
                     ApplyActionHelper.ConditionallyInsertRow(fullName, sheet, this.input.Locations[0], this.worksheetClient);
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.ConditionallyInsertRow, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.InsertRowConditionally, string.Empty);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.CreateLocations, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.ApplyLocationProcessing, string.Empty);
                     // A report group sub-action reuses locations the caller already created
                     // instead of creating new ones.
                     var locations = this.input.IsReportGroupApplySubAction 
                                         ? this.CreateLocationLookupFromExistingLocations()
                                         : this.CreateLocations(fullName, sheet);
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.CreateLocations, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.ApplyLocationProcessing, string.Empty);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.UpdateSheetDefinition, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.DocumentModelProcessing, string.Empty);
                     var definition = sheet.GetDefinition<ReportSheetDefinition>();
                     this.Apply(definition, locations);
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.UpdateSheetDefinition, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.DocumentModelProcessing, string.Empty);
                     
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplyAction, EventType.FireSheetChangeEvent, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplyMultipleLocations, EventType.SheetChangeEventProcessing, string.Empty);
                     // Callers that batch several applies can turn this off and raise a single
                     // change event themselves.
                     if (this.fireSheetChangeEvent)
@@ -143,16 +143,16 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                             new ReportDefinitionChangedEventArgs(
                                 sheet,
                                 this.document,
-                                ReportDefinitionChangeType.Add,
+                                ReportDefinitionChangeType.Added,
                                 locations.Values.Select(x => x.Location)));
                     }
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyAction, EventType.FireSheetChangeEvent, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplyMultipleLocations, EventType.SheetChangeEventProcessing, string.Empty);
 
-                    this.actionResult = new ActionResult(ActionEndState.Alter);
+                    this.actionResult = new ActionResult(ActionEndState.Success);
                 }
             }
 
-            TimingEventSource.Log.EventCompleted(EventType.ApplyAction, string.Empty);
+            TimingEventSource.Log.EventCompleted(EventType.ApplyMultipleLocations, string.Empty);
             return this.actionResult;
         }
 

@@ -57,7 +57,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         }
 
         private List<ApplyResultInfo> result = new List<ApplyResultInfo>();
-        private ActionResult actionResult = new ActionResult(ActionEndState.Undefined);
+        private ActionResult actionResult = new ActionResult(ActionEndState.None);
 
         #endregion
 
@@ -99,22 +99,22 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
-            TimingEventSource.Log.EventStarted(EventType.ApplySingleLocationAction, string.Empty);
+            TimingEventSource.Log.EventStarted(EventType.ApplySingleLocation, string.Empty);
             // Reset on every run, so a re-execution that finds no document or sheet doesn't report
             // the earlier completion.
-            actionResult = new ActionResult(ActionEndState.Undefined);
+            actionResult = new ActionResult(ActionEndState.None);
 
-            TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.GetDocument, string.Empty);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.GetDocument, string.Empty);
             var document = documentManager.GetOrCreateReportingDocument(this.workbookClient, this.reportDate, this.dataInstance.DataAdapterId);
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.GetDocument, string.Empty);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.GetDocument, string.Empty);
 
             // With no document or no sheet the action ends in the undefined state and changes
             // nothing.
             if (document != null)
             {
-                TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.GetSheet, string.Empty);
+                TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.GetSheet, string.Empty);
                 var sheet = document.GetOrCreateReportingSheet(this.worksheetClient, this.documentManager);
-                TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.GetSheet, string.Empty);
+                TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.GetSheet, string.Empty);
 
                 if (sheet != null)
                 {
@@ -123,18 +123,18 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                     //  were operating on the spreadsheet.
                     string workbookFullName = this.workbookClient.FullName;
 
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.ConditionallyInsertRow, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.InsertRowConditionally, string.Empty);
                     ApplyActionHelper.ConditionallyInsertRow(workbookFullName, sheet, this.locationInfo, this.worksheetClient);
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.ConditionallyInsertRow, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.InsertRowConditionally, string.Empty);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.CreateLocation, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.CreateLocation, string.Empty);
                     // The location is created only after the optional row insert, so it refers to
                     // the range structure as it is after the insert.
                     var location = LocationManager.Instance.CreateLocation(LocationHelper.GetLocationInfo(workbookFullName, sheet.Id, locationInfo));
                     var cellAddress = LocationHelper.GetCellAddress(location);
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.CreateLocation, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.CreateLocation, string.Empty);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.GetReportSheetDefinition, string.Empty);
+                    TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.GetReportSheetDefinition, string.Empty);
                     var reportSheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
                     // The part is found by the cell address of the new location rather than by the
                     // original location info.
@@ -181,22 +181,22 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                     // Each successful run adds exactly one result for this single location; the
                     // group name is always null here.
                     result.Add(new ApplyResultInfo { Criteria = reportCriteria, GroupName = null, Location = location });
-                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.GetReportSheetDefinition, string.Empty);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.GetReportSheetDefinition, string.Empty);
 
                     // Callers that batch several actions can set DontRaiseSheetChangedEvent and
                     // raise a single change notification themselves.
                     if (!DontRaiseSheetChangedEvent)
                     {
-                        TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocationAction, EventType.OnSheetChanged, string.Empty);
-                        this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.ReportPartChanged, new[] { location }));
-                        TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocationAction, EventType.OnSheetChanged, string.Empty);
+                        TimingEventSource.Log.SubEventStarted(EventType.ApplySingleLocation, EventType.OnSheetChanged, string.Empty);
+                        this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Updated, new[] { location }));
+                        TimingEventSource.Log.SubEventCompleted(EventType.ApplySingleLocation, EventType.OnSheetChanged, string.Empty);
                     }
 
-                    actionResult = new ActionResult(ActionEndState.Completed);
+                    actionResult = new ActionResult(ActionEndState.Success);
                 }
             }
 
-            TimingEventSource.Log.EventCompleted(EventType.ApplySingleLocationAction, string.Empty);
+            TimingEventSource.Log.EventCompleted(EventType.ApplySingleLocation, string.Empty);
             return actionResult;
         }
 

@@ -135,7 +135,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             if (copiedSheets.Count > 0)
             {
                 this.documentManager.OnDocumentChanged(this,
-                    new DocumentChangedEventArgs(targetDocument, copiedSheets, DocumentChangeType.Added));
+                    new DocumentChangedEventArgs(targetDocument, copiedSheets, DocumentChangeType.SheetsAdded));
             }
         }
 
@@ -173,13 +173,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             if (movedSheets.Count > 0)
             {
                 this.documentManager.OnDocumentChanged(this,
-                    new DocumentChangedEventArgs(sourceDocument, movedSheets, DocumentChangeType.Removed));
+                    new DocumentChangedEventArgs(sourceDocument, movedSheets, DocumentChangeType.SheetsRemoved));
             }
 
             if (newSheets.Count > 0)
             {
                 this.documentManager.OnDocumentChanged(this,
-                    new DocumentChangedEventArgs(targetDocument, newSheets, DocumentChangeType.Added));
+                    new DocumentChangedEventArgs(targetDocument, newSheets, DocumentChangeType.SheetsAdded));
             }
         }
 

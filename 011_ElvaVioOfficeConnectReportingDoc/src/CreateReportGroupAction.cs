@@ -21,7 +21,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private IEnumerable<ReportElementIdentity> enabledElements;
         private IEnumerable<ReportElementIdentity> disabledElements;
         private EntityIdentity parentEntity;
-        private ActionResult actionResult = new ActionResult(ActionEndState.Succeeded);
+        private ActionResult actionResult = new ActionResult(ActionEndState.Success);
         private IEnumerable<ReportPart> reportParts;
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 group.AddPart(identifier, item.Item2);
             }
             // Raised only after every part is added, so listeners see the whole group.
-            documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.GroupsAdded));
+            documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Added));
             return actionResult;
         }
     }

@@ -46,7 +46,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 worksheetClient.SetSheetId(sheet.Id);
                 sheet.AddDefinition(new ReportSheetDefinition());
 
-                documentManager.OnDocumentChanged(documentManager, new DocumentChangedEventArgs(document, sheet, DocumentChangeType.SheetAdded));
+                documentManager.OnDocumentChanged(documentManager, new DocumentChangedEventArgs(document, sheet, DocumentChangeType.SheetsAdded));
             }
             else
             {

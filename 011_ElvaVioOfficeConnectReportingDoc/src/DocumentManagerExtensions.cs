@@ -67,7 +67,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
                 // Listeners are told about the new definition because it changes an existing or
                 // freshly created document.
-                documentManager.OnDocumentChanged(documentManager, new DocumentChangedEventArgs(document, DocumentChangeType.Definitions));
+                documentManager.OnDocumentChanged(documentManager, new DocumentChangedEventArgs(document, DocumentChangeType.DefinitionAdded));
             }
 
             return document;

@@ -52,7 +52,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             
             // The change type is Added when the workbook had no report definition before, and
             // DefinitionChanged otherwise.
-            this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, existingDefinition == null ? DocumentChangeType.Added : DocumentChangeType.DefinitionChanged));
+            this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, existingDefinition == null ? DocumentChangeType.DefinitionAdded : DocumentChangeType.DefinitionChanged));
 
             return ActionResult.Success;
         }

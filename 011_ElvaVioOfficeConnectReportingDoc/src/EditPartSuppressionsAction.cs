@@ -47,7 +47,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         /// <param name="editSuppressionLocations">Whether to change the part suppression locations.</param>
         public EditPartSuppressionsAction(IWorkbookClient workbookClient, IWorksheetClient worksheetClient, DocumentManager documentManager, int adapterId, PartSuppressions partSuppressions, IEnumerable<ILocationInfo> locations, DateTime reportDate, ILocationManager locationManager, bool editSuppressionLocations)
         {
-            this.Status = ReversibleActionStatus.NotExecuted;
+            this.Status = ReversibleActionStatus.Unexecuted;
             this.workbookClient = workbookClient ?? throw new ArgumentNullException(nameof(workbookClient));
             this.worksheetClient = worksheetClient ?? throw new ArgumentNullException(nameof(worksheetClient));
             this.documentManager = documentManager ?? throw new ArgumentNullException(nameof(documentManager));
@@ -105,7 +105,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Status is set only after every part has been updated, so an exception above leaves
             // it NotExecuted.
             this.Status = ReversibleActionStatus.Executed;
-            return new ActionResult(ActionEndState.Completed);
+            return new ActionResult(ActionEndState.Success);
         }
 
         private Document GetOrCreateDocument(out bool documentAlreadyCreated)

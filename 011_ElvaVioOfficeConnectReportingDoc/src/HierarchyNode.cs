@@ -37,7 +37,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // TryGetChildExpansionInfo match only when their criteria produce the same
             // CorrelationId.
             var reportElementCriteria = new ReportElementCriteria(Criteria.GetElementIdentities(instance,
-                        ReportElementFilterOptions.AllNonDeactivatedPreserveShape));
+                        ReportElementFilterOptions.AllEnabled));
             CorrelationId = reportElementCriteria.CorrelationId;
         }
 

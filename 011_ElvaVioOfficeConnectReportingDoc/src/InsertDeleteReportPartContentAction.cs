@@ -74,7 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         // A cancel stops the loop at once without rollback and without raising
                         // change events.
                         return result;
-                    case ActionEndState.Failure:
+                    case ActionEndState.Failed:
                         // On failure the steps already done are replayed in the opposite
                         // direction. If that rollback finishes without a cancel, the loop carries
                         // on with the next action.
@@ -125,11 +125,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             {
                 foreach (var sheetIdAndParts in insertedLocationsBySheet)
                 {
-                    this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(this.document.GetSheet(sheetIdAndParts.Key), document, ReportDefinitionChangeType.Insert, sheetIdAndParts.Value));
+                    this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(this.document.GetSheet(sheetIdAndParts.Key), document, ReportDefinitionChangeType.Added, sheetIdAndParts.Value));
                 }
                 foreach (var sheetIdAndParts in removedLocationsBySheet)
                 {
-                    this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(this.document.GetSheet(sheetIdAndParts.Key), document, ReportDefinitionChangeType.Delete, sheetIdAndParts.Value));
+                    this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(this.document.GetSheet(sheetIdAndParts.Key), document, ReportDefinitionChangeType.Removed, sheetIdAndParts.Value));
                 }
             }
 

@@ -91,13 +91,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             switch (hierarchyOption.Type)
             {
-                case HierarchyType.Recursive:
+                case HierarchyType.ExpandAll:
                     // Recursive expansion has no depth limit; int.MaxValue acts as unbounded
                     // because recursion stops once no element has children.
                     return GetExpansionInfoInternal(expandedEntitites, part.Criteria, session, reportDate, int.MaxValue, hierarchyOption);
-                case HierarchyType.Depth:
+                case HierarchyType.ExpandToLevel:
                     return GetExpansionInfoInternal(expandedEntitites, part.Criteria, session, reportDate, hierarchyOption.Depth, hierarchyOption);
-                case HierarchyType.ImmediateChildren:
+                case HierarchyType.ExpandToLeafLevel:
                     return GetExpansionInfoInternal(expandedEntitites, part.Criteria, session, reportDate,1, hierarchyOption);
                 default:
                     return null;
@@ -142,7 +142,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
                 // ImmediateChildren uses leaf elements as children and never recurses, so every
                 // combination is added collapsed.
-                if(hierarchyOption !=null  && hierarchyOption.Type == HierarchyType.ImmediateChildren)
+                if(hierarchyOption !=null  && hierarchyOption.Type == HierarchyType.ExpandToLeafLevel)
                 {
                     expansionInfo.AddNonExpandedChild(newCriteria, session.DataInstance);
                     continue;
@@ -192,7 +192,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // The lookup key is the full set of element identities of the new criteria, so a
                 // child is matched to its earlier state only when its combination of elements is
                 // unchanged.
-                var id = new ReportElementCriteria(newCriteria.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.IncludeAll));
+                var id = new ReportElementCriteria(newCriteria.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.None));
                 
                 PartExpansionInfo updatedExpansionInfo;
 
@@ -238,11 +238,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         {
             switch (hierarchyOptions.Type)
             {
-                case HierarchyType.Depth:
+                case HierarchyType.ExpandToLevel:
                     return hierarchyOptions.Depth;
-                case HierarchyType.ImmediateChildren:
+                case HierarchyType.ExpandToLeafLevel:
                     return 1;
-                case HierarchyType.Recursive:
+                case HierarchyType.ExpandAll:
                     return int.MaxValue;
                 default:
                     return 0;
@@ -261,7 +261,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             //A parent entity is one that was expanded before.
             //We should expand for its child elements.
-            var getChildrenMethod = (hierarchyOptions is { Type: HierarchyType.ImmediateChildren }) 
+            var getChildrenMethod = (hierarchyOptions is { Type: HierarchyType.ExpandToLeafLevel }) 
                 ? (Func<ReportElementNode, IEnumerable<ReportElementIdentity>>)GetLeafElements
                 : GetChildElements;
 

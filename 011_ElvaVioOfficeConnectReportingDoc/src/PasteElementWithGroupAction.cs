@@ -50,7 +50,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 {
                     // Marks the action Completed only when both steps succeed. A failed paste
                     // after groups were removed leaves them removed.
-                    Status = ReversibleActionStatus.Completed;
+                    Status = ReversibleActionStatus.Executed;
                 }
             }
 

@@ -231,7 +231,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                             new ReportDefinitionChangedEventArgs(
                                 sheet,
                                 this.document,
-                                ReportDefinitionChangeType.Outputs,
+                                ReportDefinitionChangeType.Removed,
                                 locationsToRemoveFromLocationManager));
                     }
                 }

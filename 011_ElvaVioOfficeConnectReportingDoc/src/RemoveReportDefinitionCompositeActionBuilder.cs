@@ -63,7 +63,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			// them.
 			switch (contentType)
 			{
-				case ContentType.Cells:
+				case ContentType.Element:
 					removeReportDefinitionActions.Add(
 						new RemoveReportElementAction(
 							documentManager,
@@ -74,7 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 							reportElementIdentities,
 							documentContainerClient));
 					break;
-				case ContentType.Labels:
+				case ContentType.Label:
 					removeReportDefinitionActions.Add(
 						new RemoveReportLabelAction(
 							documentManager,
@@ -84,10 +84,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 					break;
 				// All four suppression-related content types share one action, which receives the
 				// content type to know which setting to clear.
-				case ContentType.ZeroesIncomplete:
-				case ContentType.ZeroesError:
-				case ContentType.NaCells:
-				case ContentType.MissingValuesHighlight:
+				case ContentType.LabelSuppression:
+				case ContentType.ZeroSuppression:
+				case ContentType.NullSuppression:
+				case ContentType.RoundingSuppression:
 					removeReportDefinitionActions.Add(
 						new RemoveSuppressionPropertiesAction(
 							documentManager,

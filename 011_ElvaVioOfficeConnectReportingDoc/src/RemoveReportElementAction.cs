@@ -34,7 +34,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // Successful removals come first, then the refused hierarchy locations, each
                 // tagged KPIInHierarchy.
                 return RemovedElementLocations.Select(location => new ReportPartReplaceResult(ReplaceResult.Success, location))
-                    .Concat(hierachyLocations.Select(l => new ReportPartReplaceResult(ReplaceResult.KPIInHierarchy, l)));
+                    .Concat(hierachyLocations.Select(l => new ReportPartReplaceResult(ReplaceResult.NoReplacementMadeBecauseOfHierarchy, l)));
             }
         }
 
@@ -76,7 +76,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         {
             // EventCompleted is only logged on the path that reaches the end; the early returns
             // and the throws leave the event started.
-            TimingEventSource.Log.EventStarted(EventType.RemoveReportElementInternalAction, string.Empty);
+            TimingEventSource.Log.EventStarted(EventType.RemoveReportElementAction, string.Empty);
 
             if (part == null)
             {
@@ -124,7 +124,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                     }
                 }
             }
-            TimingEventSource.Log.EventCompleted(EventType.RemoveReportElementInternalAction, string.Empty);
+            TimingEventSource.Log.EventCompleted(EventType.RemoveReportElementAction, string.Empty);
 
             return removedAny;
         }

@@ -52,7 +52,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // an empty or null list.
                 if (sheetsWithGroupsRemoved.Count > 0)
                 {
-                    documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, sheetsWithGroupsRemoved, DocumentChangeType.Cells));
+                    documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, sheetsWithGroupsRemoved, DocumentChangeType.ReportGroupChanged));
                 }
             }
 

@@ -19,9 +19,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         public RemoveSuppressionPropertiesAction(DocumentManager documentManager, Document document, ILocationManager locationManager, IEnumerable<ILocationInfo> locations, ContentType contentTypeToRemove)
             : base(documentManager, document, locationManager, locations)
         {
-            // None and Default are not suppression types. Only Status, Zero, NullOrBlanks and
+            // Element and Label are not suppression types. Only the four suppression types are
             // Abbreviation are handled further on; any other value throws when the action runs.
-            if (contentTypeToRemove == ContentType.None || contentTypeToRemove == ContentType.Default)
+            if (contentTypeToRemove == ContentType.Element || contentTypeToRemove == ContentType.Label)
             {
                 throw new ArgumentOutOfRangeException(nameof(contentTypeToRemove), "This action can only remove suppression ContentTypes.");
             }
@@ -32,7 +32,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         public RemoveSuppressionPropertiesAction(DocumentManager documentManager, Document document, ILocationManager locationManager, IEnumerable<Location> locations, ContentType contentTypeToRemove)
             : base(documentManager, document, locationManager, locations)
         {
-            if (contentTypeToRemove == ContentType.None || contentTypeToRemove == ContentType.Default)
+            if (contentTypeToRemove == ContentType.Element || contentTypeToRemove == ContentType.Label)
             {
                 throw new ArgumentOutOfRangeException(nameof(contentTypeToRemove), "This action can only remove suppression ContentTypes.");
             }
@@ -63,20 +63,20 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             switch (this.contentTypeToRemove)
             {
-                case ContentType.Status:
+                case ContentType.LabelSuppression:
                     // Status suppression is stored as locations, so clearing it empties the whole
                     // list, not a single entry.
                     part.Suppressions.ClearSuppressionLocations();
                     return true;
-                case ContentType.Zero:
+                case ContentType.ZeroSuppression:
                     // Null clears the setting rather than turning it off, so the part goes back to
                     // having no zero-suppression value.
                     part.Suppressions.SuppressZero = null;
                     return true;
-                case ContentType.NullOrBlanks:
+                case ContentType.NullSuppression:
                     part.Suppressions.SuppressNull = null;
                     return true;
-                case ContentType.Abbreviation:
+                case ContentType.RoundingSuppression:
                     part.Suppressions.SuppressRounding = null;
                     return true;
                 default:

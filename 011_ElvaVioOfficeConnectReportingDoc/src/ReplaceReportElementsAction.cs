@@ -103,7 +103,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 return ActionResult.Canceled;
             }
 
-            TimingEventSource.Log.EventStarted(EventType.ReplaceReportElements, string.Empty);
+            TimingEventSource.Log.EventStarted(EventType.ReplaceReportElementsAction, string.Empty);
                 // This list and reportPartReplaced are not reset per sheet, so a later sheet's
                 // notification also carries earlier sheets' locations and fires once any sheet has
                 // succeeded.
@@ -129,14 +129,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                     // never changed.
                     if (hasHierarchies)
                     {
-                        if (definition.IsPartInHierarchy(location.Key) && location.Value?.ContainsElements(dataInstance, existingIdentities, ReportElementFilterOptions.Default) == true)
+                        if (definition.IsPartInHierarchy(location.Key) && location.Value?.ContainsElements(dataInstance, existingIdentities, ReportElementFilterOptions.AllEnabled) == true)
                         {
-                            reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.KPIInHierarchy, location.Key));
+                            reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.NoReplacementMadeBecauseOfHierarchy, location.Key));
                             continue;
                         }
                     }
 
-                    if (location.Value?.ContainsElements(dataInstance, existingIdentities, ReportElementFilterOptions.Default) == true)
+                    if (location.Value?.ContainsElements(dataInstance, existingIdentities, ReportElementFilterOptions.AllEnabled) == true)
                     {
                         // Criteria are updated before Replace so the replacement works on current
                         // criteria.
@@ -162,10 +162,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // A sheet where no replacement succeeded raises no notification.
                 if (reportPartReplaced)
                 {
-                    documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheetParts.Key, document, ReportDefinitionChangeType.Replaced, locationsToReport));
+                    documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheetParts.Key, document, ReportDefinitionChangeType.Updated, locationsToReport));
                 }
             }
-            TimingEventSource.Log.EventCompleted(EventType.ReplaceReportElements, string.Empty);
+            TimingEventSource.Log.EventCompleted(EventType.ReplaceReportElementsAction, string.Empty);
 
             return ActionResult.Success;
         }

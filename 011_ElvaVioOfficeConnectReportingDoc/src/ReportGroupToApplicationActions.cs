@@ -96,7 +96,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			if (actionResult == ActionResult.Success)
 			{
 				AddPartsToGroup(newGroup);
-				documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.ContentAdded, newLocations));
+				documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Added, newLocations));
 			}
 			TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportGroup, EventType.InsertData, bookName);
 

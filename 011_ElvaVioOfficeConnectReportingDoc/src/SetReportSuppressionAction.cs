@@ -97,10 +97,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // sheet throws.
             reportDefinition.AreLocationsHidden = isSuppressActive;
 
-            suppressZeroRows = (reportDefinition.Suppressions & Suppressions.ZeroRow) != 0;
-            suppressBlankRows = (reportDefinition.Suppressions & Suppressions.BlankRow) != 0;
-            suppressZeroColumns = (reportDefinition.Suppressions & Suppressions.ZeroColumn) != 0;
-            suppressBlankColumns = (reportDefinition.Suppressions & Suppressions.BlankColumn) != 0;
+            suppressZeroRows = (reportDefinition.Suppressions & ReportSuppressions.ZeroRows) != 0;
+            suppressBlankRows = (reportDefinition.Suppressions & ReportSuppressions.BlankRows) != 0;
+            suppressZeroColumns = (reportDefinition.Suppressions & ReportSuppressions.ZeroColumns) != 0;
+            suppressBlankColumns = (reportDefinition.Suppressions & ReportSuppressions.BlankColumns) != 0;
 
             // Protected sheets are skipped silently, since their visibility cannot be changed.
             foreach (var worksheetClient in worksheetClients.Where(c => !c.IsProtected))

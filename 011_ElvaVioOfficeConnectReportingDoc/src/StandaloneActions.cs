@@ -62,7 +62,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // not execute successfully.
             foreach (var action in this.actions)
             {
-                if (action.Status == ReversibleActionStatus.ExecutedSuccessfully)
+                if (action.Status == ReversibleActionStatus.Executed)
                 {
                     var result = action.Revert();
                     // A failed revert stops here and leaves later reverted actions untouched.

@@ -164,7 +164,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // rejected rule or cancelled prompt returns from inside the try.
             try
             {
-                TimingEventSource.Log.EventStarted(EventType.ApplyReportCriteria, bookName);
+                TimingEventSource.Log.EventStarted(EventType.ApplyElements, bookName);
 
                 var dataSession = applicationSession.GetDataSession(
                     workbookClient.Identity);
@@ -173,7 +173,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var validReportDate = ApplyReportPartContentHelper.GetValidReportDate(documentManager, dataSession, applicationClient);
                 var shouldApplyRelative = ApplyReportPartContentHelper.AreDatesRelativeByDefault(document, validReportDate);
                 
-                TimingEventSource.Log.SubEventStarted(EventType.ApplyReportCriteria, EventType.CreateApplyActionInput, bookName);
+                TimingEventSource.Log.SubEventStarted(EventType.ApplyElements, EventType.ApplyInputTransformation, bookName);
 
                 var input = dataToApply.ToApplyActionInput(
                     locations,
@@ -183,10 +183,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     dataSession,
                     reportElementResultProvider);
 
-                TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportCriteria, EventType.CreateApplyActionInput, bookName);
+                TimingEventSource.Log.SubEventCompleted(EventType.ApplyElements, EventType.ApplyInputTransformation, bookName);
 
                 var worksheetClient = workbookClient.GetActiveWorksheetClient();
-                TimingEventSource.Log.SubEventStarted(EventType.ApplyReportCriteria, EventType.RetrieveBusinessRules, bookName);                
+                TimingEventSource.Log.SubEventStarted(EventType.ApplyElements, EventType.ApplyInputValidation, bookName);                
 
                 // Each rule set stops at the first failing rule and shows its message. A false
                 // result aborts the apply before the document is changed.
@@ -209,9 +209,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 {
                     return;
                 }
-                TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportCriteria, EventType.RetrieveBusinessRules, bookName);
+                TimingEventSource.Log.SubEventCompleted(EventType.ApplyElements, EventType.ApplyInputValidation, bookName);
 
-                TimingEventSource.Log.SubEventStarted(EventType.ApplyReportCriteria, EventType.ApplyPromptHandling, bookName);
+                TimingEventSource.Log.SubEventStarted(EventType.ApplyElements, EventType.ApplyUserInterfaceProcessing, bookName);
 
                 // Order matters here: this prompt may swap the single selected cell for its whole
                 // row or column, and the hierarchy check, group lookup and replace prompt that
@@ -251,13 +251,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     return;
                 }
 
-                TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportCriteria, EventType.ApplyPromptHandling, bookName);
+                TimingEventSource.Log.SubEventCompleted(EventType.ApplyElements, EventType.ApplyUserInterfaceProcessing, bookName);
 
                 this.UpdateDocumentModelAndGrid(workbookClient, worksheetClient, dataSession, input, groupInfo, replaceResponse);
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.ApplyReportCriteria, bookName);
+                TimingEventSource.Log.EventCompleted(EventType.ApplyElements, bookName);
             }
         }
 
@@ -299,7 +299,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             // Set only for group actions. Those skip the grid description update below.
             bool groupAction = false;
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyReportCriteria, EventType.ExecuteApplyAction, bookName);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyElements, EventType.ApplyDocumentModelAction, bookName);
             
             IAction action; 
             // Group elements take priority over every other branch. Otherwise more than one
@@ -341,8 +341,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 );
             }
             var actionResult = action.Execute();
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportCriteria, EventType.ExecuteApplyAction, bookName);
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyReportCriteria, EventType.DisplayContentToSurface, bookName);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyElements, EventType.ApplyDocumentModelAction, bookName);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyElements, EventType.ApplyGridSurface, bookName);
             // Descriptions are written to the grid only for a successful non-group action. The
             // cast to IApplyResult is reached only in that case, so every non-group action type
             // must implement it.
@@ -350,7 +350,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 DisplayContentToGridSurface(input, input.Instance.DataAdapterId, input.ReportDate, ((IApplyResult)action).Result, workbookClient, dataSession);
             }
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportCriteria, EventType.DisplayContentToSurface, bookName);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyElements, EventType.ApplyGridSurface, bookName);
         }
 
         private static bool DoesAnyAppliedElementHaveSameTypeAsPrimaryElements(ReportGroup group, IEnumerable<EntityIdentityInfo> entityIdentityInfoList)
@@ -430,7 +430,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
         private RuleResult ValidateInternal(ApplyActionInput input, Document document, IWorkbookClient workbookClient)
         {
-            TimingEventSource.Log.EventStarted(EventType.RetrieveBusinessRules, bookName);
+            TimingEventSource.Log.EventStarted(EventType.ApplyInputValidation, bookName);
             var worksheetClient = workbookClient.GetActiveWorksheetClient();
             var rules = RetrieveRules(document, input, workbookClient.CountOfSheetsSelected, worksheetClient.LastUsedRow,
                                       worksheetClient.LastUsedColumn, worksheetClient.MaximumNumberOfRows, worksheetClient.MaximumNumberOfColumns);
@@ -446,7 +446,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 }
             }
 
-            TimingEventSource.Log.EventCompleted(EventType.RetrieveBusinessRules, bookName);
+            TimingEventSource.Log.EventCompleted(EventType.ApplyInputValidation, bookName);
             return new RuleResult { IsValid = true, ErrorMessage = string.Empty };
         }
 

@@ -212,14 +212,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             }
 
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyReportGroup, EventType.ActionExecuting, DataToApply.DisplayName);
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyReportGroup, EventType.ApplyReportGroupAction, DataToApply.DisplayName);
             var actionResult = action.Execute();
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportGroup, EventType.ActionExecuting, DataToApply.DisplayName);
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportGroup, EventType.ApplyReportGroupAction, DataToApply.DisplayName);
 
             TimingEventSource.Log.SubEventStarted(EventType.ApplyReportGroup, EventType.PostActionContentRefresh, DataToApply.DisplayName);
             // Cells are refreshed only when the action completed. Any other end state leaves the
             // grid surface untouched, but the timing events still close.
-            if (actionResult.EndState == ActionEndState.Completed)
+            if (actionResult.EndState == ActionEndState.Success)
             {
                 // The cast assumes both action types expose their placed elements through
                 // IApplyResult.

@@ -53,7 +53,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// <inheritdoc/>
         public void Apply(IEnumerable<ILocationInfo> locations, ReportLabel dataToApply)
         {
-            TimingEventSource.Log.EventStarted(EventType.ApplyReportLabel, bookName);
+            TimingEventSource.Log.EventStarted(EventType.ApplyLabel, bookName);
 
             // Fetched before validation, so an apply that fails validation still reads the session
             // and report date.
@@ -105,7 +105,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 action.Execute();
             }
             
-            TimingEventSource.Log.EventCompleted(EventType.ApplyReportLabel, bookName);
+            TimingEventSource.Log.EventCompleted(EventType.ApplyLabel, bookName);
         }
 
         /// <inheritdoc/>
@@ -163,7 +163,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// </summary>
         private RuleResult ValidateInternal(IEnumerable<ILocationInfo> locations)
         {
-            TimingEventSource.Log.SubEventStarted(EventType.ApplyReportLabel, EventType.PreApplyProcessing,
+            TimingEventSource.Log.SubEventStarted(EventType.ApplyLabel, EventType.PreApplyProcessing,
                                                   this.bookName);
 
             foreach (IBusinessRule businessRule in
@@ -176,7 +176,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 }
             }
 
-            TimingEventSource.Log.SubEventCompleted(EventType.ApplyReportLabel, EventType.PreApplyProcessing,
+            TimingEventSource.Log.SubEventCompleted(EventType.ApplyLabel, EventType.PreApplyProcessing,
                                                     this.bookName);
             return new RuleResult() { IsValid = true, ErrorMessage = String.Empty };
         }

@@ -266,7 +266,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 // The user is prompted only when the part at the target cell already contains the
                 // requested elements, matched by name regardless of hierarchy; an overlap that
                 // does not meet this returns true without removing anything.
-                if (existingPart?.ContainsElements(dataInstance, identities, ReportElementFilterOptions.MatchNameIgnoreHierarchy) ?? false)
+                if (existingPart?.ContainsElements(dataInstance, identities, ReportElementFilterOptions.AllEnabled) ?? false)
                 {
                     if (dialogClient.GetOkCancelInput(outcome.ErrorMessage))
                     {

@@ -196,7 +196,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             // Invisible elements are included, so hidden elements still count toward the names and
             // toward the multiple-elements marker.
-            var elementIdentitiesByType = elementSet.ElementIdentities(ReportElementFilterOptions.IncludeInvisibleElements)
+            var elementIdentitiesByType = elementSet.ElementIdentities(ReportElementFilterOptions.Enabled | ReportElementFilterOptions.Disabled)
                                                     .GroupBy(ei => ei.ElementType);
             StringBuilder builder = new StringBuilder();
             bool hasMoreThanOneGroup = false;

@@ -54,7 +54,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// </summary>
         public void Copy(bool isCutOperation)
         {
-            var eventType = isCutOperation ? EventType.CutReportPart : EventType.CopyReportPart;
+            var eventType = isCutOperation ? EventType.CutDefinition : EventType.CopyDefinition;
             var subEventType = EventType.GetSelectedLocations;
 
             try

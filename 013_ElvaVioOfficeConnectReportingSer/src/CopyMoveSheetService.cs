@@ -138,7 +138,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
       // The id pairs the started event with the completed event for this one operation.
       var operationId = Guid.NewGuid().ToString();
-      TimingEventSource.Log.EventStarted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventStarted(EventType.CopySheet, operationId);
 
       var sourceBookInfo = sourceSheetInfo.First().BookLocationInfo;
       var sourceBookName = sourceBookInfo.BookName;
@@ -180,7 +180,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
       this.applicationClient.GetContainerClient(sourceBookName).Activate();
       newWorkbookClient.Activate();
 
-      TimingEventSource.Log.EventCompleted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventCompleted(EventType.CopySheet, operationId);
     }
 
     private void CopyMove(IEnumerable<SheetLocationInfo> sourceSheetInfo, BookLocationInfo targetBookInfo, bool isCopy)
@@ -196,7 +196,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
       }
 
       var operationId = Guid.NewGuid().ToString();
-      TimingEventSource.Log.EventStarted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventStarted(EventType.CopySheet, operationId);
 
       var sourceBookInfo = sourceSheetInfo.First().BookLocationInfo;
       var sourceBookName = sourceBookInfo.BookName;
@@ -259,7 +259,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         targetBookClient.Activate();
       }
 
-      TimingEventSource.Log.EventCompleted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventCompleted(EventType.CopySheet, operationId);
     }
 
     private void CopyMove(IEnumerable<SheetLocationInfo> sourceSheetInfo, SheetLocationInfo beforeSheetInfo, bool isCopy)
@@ -275,7 +275,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
       }
 
       var operationId = Guid.NewGuid().ToString();
-      TimingEventSource.Log.EventStarted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventStarted(EventType.CopySheet, operationId);
 
       var sourceBookInfo = sourceSheetInfo.First().BookLocationInfo;
       var sourceBookName = sourceBookInfo.BookName;
@@ -338,7 +338,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         targetBookClient.Activate();
       }
 
-      TimingEventSource.Log.EventCompleted(EventType.CopyMoveSheets, operationId);
+      TimingEventSource.Log.EventCompleted(EventType.CopySheet, operationId);
     }
 
     /// <summary>
@@ -363,7 +363,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         // The data instance is set before the Created event is raised, so handlers of that event
         // see the target instance rather than the default one.
         this.applicationSession.GetDataSession(workbookClient.Identity).DataInstance = targetInstance;
-        this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, DocumentChangeType.Created));
+        this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, DocumentChangeType.DefinitionAdded));
         existing = false;
       }
 

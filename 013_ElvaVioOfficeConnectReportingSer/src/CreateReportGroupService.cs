@@ -243,7 +243,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             foreach (var reportPart in reportParts)
             {
                 // Only child-level identities are taken for each part.
-                var identities = reportPart.Criteria.GetElementIdentities(this.dataInstance, ReportElementFilterOptions.Child);
+                var identities = reportPart.Criteria.GetElementIdentities(this.dataInstance, ReportElementFilterOptions.Enabled);
 
                 reportElementIdentities.AddRange(identities);
             }

@@ -191,7 +191,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var businessRule = new FindAndReplaceEntitiesDifferRule(existingIdentities, newIdentities);
             if (!EvaluateBusinessRules(new List<FindAndReplaceEntitiesDifferRule> { businessRule }, true))
             {
-                return ReplaceResult.NotCompleted;
+                return ReplaceResult.Canceled;
             }
 
             // A selection that resolves to no location, or to an empty cell address, reports
@@ -199,7 +199,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var location = workbookClient.LocationManager.GetLocation(locationProvider.GetSelectedLocations(1).FirstOrDefault());
             if (location == null || location.LocationInfo.GetCellAddress() == CellAddress.Empty)
             {
-                return ReplaceResult.NotFound;
+                return ReplaceResult.NoMatchFound;
             }
 
             var activeWorkbookClient = workbookClient.GetActiveWorksheetClient();
@@ -208,7 +208,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             if (!ApplyReportPartContentHelper.ConditionallyPromptAndRemoveHierarchy(workbookClient, activeWorkbookClient, workbookClient.DialogClient,
                                            new ReportHierarchyService(documentManager, workbookClient.LocationManager), LocationHelper.GetLocationInfo(workbookClient.FullName, LocationHelper.GetSheetInfo(location.LocationInfo), location.LocationInfo), document, existingIdentities, session.DataInstance))
             {
-                return ReplaceResult.NotCompleted;
+                return ReplaceResult.Canceled;
             }
 
             var (action, result) = GetReplaceAction(location, existingIdentities, newIdentities);
@@ -220,7 +220,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // Only the first part's result is reported for a single replace. An action that yields
             // no results counts as NotFound.
-            var replaceResult = action.ReplaceResults.FirstOrDefault()?.ReplaceResult ?? ReplaceResult.NotFound;
+            var replaceResult = action.ReplaceResults.FirstOrDefault()?.ReplaceResult ?? ReplaceResult.NoMatchFound;
 
             return replaceResult;
         }
@@ -248,7 +248,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             if (!EvaluateBusinessRules(new List<FindAndReplaceEntitiesDifferRule> { businessRule }, true))
             {
                 // A failed rule check returns a single NotCompleted result with no location.
-                return new[] { new ReportPartReplaceResult(ReplaceResult.NotCompleted, null) };
+                return new[] { new ReportPartReplaceResult(ReplaceResult.Canceled, null) };
             }
 
             var locations = FindAll(scope, existingIdentities);
@@ -290,12 +290,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var selectedLocation = locationProvider.GetSelectedLocations(1).FirstOrDefault();
             if (selectedLocation == null)
             {
-                return ReplaceResult.NotFound;
+                return ReplaceResult.NoMatchFound;
             }
 
             var result = Remove(existingIdentities, new[] { LocationManager.Instance.GetLocation(LocationHelper.GetLocationInfo(bookName, LocationHelper.GetSheetInfo(selectedLocation), selectedLocation)) });
             var replaceResult = result?.FirstOrDefault();
-            return replaceResult?.ReplaceResult ?? ReplaceResult.NotFound;
+            return replaceResult?.ReplaceResult ?? ReplaceResult.NoMatchFound;
         }
 
         public IEnumerable<ReportPartReplaceResult> RemoveAll(FindReplaceScope scope, IEnumerable<ReportElementIdentity> existingIdentities)
@@ -320,7 +320,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             this.scope = scope;
             findIdentities = identities;
             findNextResults = GetParts(scope)
-                 .Where(r => r != null && identities.IsSubsetOf(r.Criteria.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.CustomExternallyInjected)))
+                 .Where(r => r != null && identities.IsSubsetOf(r.Criteria.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.AllEnabled)))
                  .OrderBy(p => p.Location);
             partsOrLocationsHaveChanged = false;
             enumerator = findNextResults.GetEnumerator();
@@ -348,14 +348,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                             // or every part of the group.
                             var representationsToReplace = groupInfo.Group.Parts.Where(p => updatedLocationsToReplace.Contains(p.Location)).Select(p => p as ReportPart);
                             action = new ReplaceReportElementsAction(bookName, documentManager, document, groupInfo.Sheet, representationsToReplace, session.DataInstance, existingIdentities, newIdentities, criteriaUpdater);
-                            return (action, ReplaceResult.Replaced);
+                            return (action, ReplaceResult.Success);
                         }
                     }
                     if (canReplace.HasValue && !canReplace.Value)
                     {
-                        return (null, ReplaceResult.NotCompleted);
+                        return (null, ReplaceResult.Canceled);
                     }
-                    return (null, ReplaceResult.NotFound);
+                    return (null, ReplaceResult.NoMatchFound);
                 }
             }
 
@@ -371,7 +371,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     action = new ReplaceReportElementsAction(bookName, documentManager, document, sheet, part, session.DataInstance, existingIdentities, newIdentities, criteriaUpdater);
                 }
             }
-            return (action, action != null ? ReplaceResult.Replaced : ReplaceResult.NotFound);
+            return (action, action != null ? ReplaceResult.Success : ReplaceResult.NoMatchFound);
         }
 
         private IEnumerable<ReportPartReplaceResult> Remove(IEnumerable<ReportElementIdentity> existingIdentities, IEnumerable<Location> locations)
@@ -395,7 +395,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 {
                     // Declining the hierarchy prompt reports NotCompleted for the first location.
                     // Validation then runs on an empty set, so nothing is removed.
-                    result = result.Concat(new[] { new ReportPartReplaceResult(ReplaceResult.NotCompleted, locations.First()) });
+                    result = result.Concat(new[] { new ReportPartReplaceResult(ReplaceResult.Canceled, locations.First()) });
                     locationsToRemove = Enumerable.Empty<Location>();
                 }
             }
@@ -462,7 +462,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 }
                 else
                 {
-                    reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.InGroup, location));
+                    reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.NoReplacementMadeBecauseOfGroup, location));
                 }
             }
 
@@ -567,11 +567,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     }
                     else if (isPrimaryRemove && !addToLocations)
                     {
-                        reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.NotCompleted, location));
+                        reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.Canceled, location));
                     }
                     else
                     {
-                        reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.InGroup, location));
+                        reportPartReplaceResults.Add(new ReportPartReplaceResult(ReplaceResult.NoReplacementMadeBecauseOfGroup, location));
                     }
                 }
             }

@@ -363,17 +363,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // Resolve the value of the System Variable based on its label type.
             switch (systemLabelDefinition.Label)
             {
-                case SystemLabel.Today:
+                case SystemLabel.SystemDate:
                     // The Today and Now labels use the clock at the moment of resolving, not the
                     // refresh date passed in.
                     resolvedValue = DateTime.Now.ToString(dateFormat.ShortDatePattern, System.Globalization.CultureInfo.CurrentCulture);
                     break;
 
-                case SystemLabel.Now:
+                case SystemLabel.SystemTime:
                     resolvedValue = DateTime.Now.ToString(dateFormat.ShortTimePattern, System.Globalization.CultureInfo.CurrentCulture);
                     break;
 
-                case SystemLabel.FileCreateDate:
+                case SystemLabel.CreationDate:
                     if (this.workbookRuntimeInfo.Value.CreatedDate > DateTime.MinValue && this.workbookRuntimeInfo.Value.CreatedDate < DateTime.MaxValue)
                     {
                         resolvedValue = this.workbookRuntimeInfo.Value.CreatedDate.ToLocalTime().ToString(dateFormat.ShortDatePattern, System.Globalization.CultureInfo.CurrentCulture);
@@ -381,7 +381,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.FileCreateTime:
+                case SystemLabel.CreationTime:
                     if (this.workbookRuntimeInfo.Value.CreatedDate > DateTime.MinValue && this.workbookRuntimeInfo.Value.CreatedDate < DateTime.MaxValue)
                     {
                         resolvedValue = this.workbookRuntimeInfo.Value.CreatedDate.ToLocalTime().ToString(dateFormat.ShortTimePattern, System.Globalization.CultureInfo.CurrentCulture);
@@ -389,7 +389,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.FileLastModifiedDate:
+                case SystemLabel.LastModifiedDate:
                     if (fileModifiedDate > DateTime.MinValue && fileModifiedDate < DateTime.MaxValue)
                     {
                         resolvedValue = fileModifiedDate.ToLocalTime().ToString(dateFormat.ShortDatePattern, System.Globalization.CultureInfo.CurrentCulture);
@@ -397,7 +397,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.FileLastModifiedTime:
+                case SystemLabel.LastModifiedTime:
                     if (fileModifiedDate > DateTime.MinValue && fileModifiedDate < DateTime.MaxValue)
                     {
                         resolvedValue = fileModifiedDate.ToLocalTime().ToString(dateFormat.ShortTimePattern, System.Globalization.CultureInfo.CurrentCulture);
@@ -423,7 +423,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.FileName:
+                case SystemLabel.BookName:
                     // Reading any file-based label fetches the workbook info through the lazy, at
                     // most once for each service instance.
                     resolvedValue = System.IO.Path.GetFileNameWithoutExtension(this.workbookRuntimeInfo.Value.Name);
@@ -471,7 +471,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.ReportDate:
+                case SystemLabel.ReportingDate:
                     if (this.reportDate > DateTime.MinValue && this.reportDate < DateTime.MaxValue)
                     {
                         // Unlike the file dates, the report date is formatted as it is, without
@@ -481,7 +481,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.ReportMonth:
+                case SystemLabel.ReportingDateShort:
                     if (this.reportDate > DateTime.MinValue && this.reportDate < DateTime.MaxValue)
                     {
                         resolvedValue = this.reportDate.ToString("MMMM yyyy", System.Globalization.CultureInfo.CurrentCulture);
@@ -489,7 +489,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     break;
 
-                case SystemLabel.ReportMonthDay:
+                case SystemLabel.ReportingDateLong:
                     if (this.reportDate > DateTime.MinValue && this.reportDate < DateTime.MaxValue)
                     {
                         resolvedValue = this.reportDate.Date.ToString("MMMM dd, yyyy", System.Globalization.CultureInfo.CurrentCulture);

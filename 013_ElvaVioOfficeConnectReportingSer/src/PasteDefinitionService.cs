@@ -56,7 +56,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             try
             {
-                TimingEventSource.Log.EventStarted(EventType.Paste, string.Empty);
+                TimingEventSource.Log.EventStarted(EventType.PasteDefinition, string.Empty);
 
                 DataInstance dataInstance = null;
 
@@ -91,7 +91,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     document = documentManager.GetOrCreateReportingDocument(workbookClient, validReportDate, session.DataInstance.DataAdapterId);
                 }
 
-                TimingEventSource.Log.SubEventStarted(EventType.Paste, EventType.MapAddresses, string.Empty);
+                TimingEventSource.Log.SubEventStarted(EventType.PasteDefinition, EventType.MapAddresses, string.Empty);
 
                 // ToDictionary throws if two copied definitions share a cell address, so the
                 // copied set must hold one definition per cell.
@@ -99,7 +99,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var destinationAddresses = locations.Select(LocationHelper.GetCellAddress);
                 var result = GetMapping(sourceAddresses.Keys, destinationAddresses);
 
-                TimingEventSource.Log.SubEventCompleted(EventType.Paste, EventType.MapAddresses, string.Empty);
+                TimingEventSource.Log.SubEventCompleted(EventType.PasteDefinition, EventType.MapAddresses, string.Empty);
 
                 // An empty mapping means there is nothing to place, so the overwrite prompt is
                 // skipped as well.
@@ -121,7 +121,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 // This runs on every exit, including the early returns after a declined prompt or
                 // a failed rule, so each started Paste event gets a completion.
-                TimingEventSource.Log.EventCompleted(EventType.Paste, string.Empty);
+                TimingEventSource.Log.EventCompleted(EventType.PasteDefinition, string.Empty);
             }
         }
 

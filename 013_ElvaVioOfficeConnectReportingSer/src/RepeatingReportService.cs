@@ -292,7 +292,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var sheetNames = new List<string>();
             var copiedSheets = new List<Sheet>();
 
-            TimingEventSource.Log.EventStarted(EventType.RepeatingReportCopySheets, originalSheetName);
+            TimingEventSource.Log.EventStarted(EventType.CreateRepeatingReportSheet, originalSheetName);
             foreach (var repeatingElementIdentity in selectionResult.SelectedIdentities)
             {
                 // The first identity fixes the element type for the whole batch. A later identity
@@ -314,7 +314,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     repeatingReportElement.Value.Name,
                     selectionResult.RepeatingReportNameFormat);
 
-                TimingEventSource.Log.SubEventStarted(EventType.RepeatingReportCopySheets, EventType.DocumentChanged, newSheetName);
+                TimingEventSource.Log.SubEventStarted(EventType.CreateRepeatingReportSheet, EventType.DocumentChanged, newSheetName);
 
                 var newSheet = CopySheet(workbookClient, document, bookName, copyAfterTarget, baseSheetInfo, existingSheets, newSheetName);
                 ApplyRepeatingReportToCriteria(document, newSheet, repeatingElementIdentity);
@@ -328,14 +328,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 // order as the selected identities instead of in reverse order after the original.
                 copyAfterTarget = newSheet.Name;
 
-                TimingEventSource.Log.SubEventCompleted(EventType.RepeatingReportCopySheets, EventType.DocumentChanged, newSheetName);
+                TimingEventSource.Log.SubEventCompleted(EventType.CreateRepeatingReportSheet, EventType.DocumentChanged, newSheetName);
             }
 
             // A single change notification covers all copies, raised after the loop. It is not
             // raised per sheet.
-            this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, copiedSheets, DocumentChangeType.Add));
+            this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, copiedSheets, DocumentChangeType.SheetsAdded));
 
-            TimingEventSource.Log.EventCompleted(EventType.RepeatingReportCopySheets, originalSheetName);
+            TimingEventSource.Log.EventCompleted(EventType.CreateRepeatingReportSheet, originalSheetName);
 
             return sheetNames;
         }
@@ -452,7 +452,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                         // same label definition. All other definitions keep their order.
                         if (labelDefinition.LabelType == LabelType.System
                             && labelDefinition is SystemLabelDefinition systemLabelDefinition &&
-                            systemLabelDefinition.Label == SystemLabel.RepeatingReportBinding)
+                            systemLabelDefinition.Label == SystemLabel.RepeatingReportElement)
                         {
                             translatedLabelDefinitions.Add(repeatingReportLabelDefinition);
                             containsRepeatingReportLabel = true;

@@ -22,7 +22,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// <summary>
         /// Report Criteria may be enabled or disabled.  
         /// </summary>
-        const ReportElementFilterOptions EnabledOrDisabled = ReportElementFilterOptions.EnabledElements | ReportElementFilterOptions.DisabledElements;
+        const ReportElementFilterOptions EnabledOrDisabled = ReportElementFilterOptions.Enabled | ReportElementFilterOptions.Disabled;
 
         /// <summary>
         /// The current definition.

@@ -770,7 +770,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             var elementResult = session.GetElements();
             List<ReportElementIdentity> elements = new List<ReportElementIdentity>();
-            IEnumerable<ReportElementIdentity> temporaryElementIdentities = GetCriteria(sheetDefinition, location)?.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.OnlyCollapsed);
+            IEnumerable<ReportElementIdentity> temporaryElementIdentities = GetCriteria(sheetDefinition, location)?.GetElementIdentities(session.DataInstance, ReportElementFilterOptions.Enabled);
 
             if (temporaryElementIdentities != null)
             {
@@ -994,7 +994,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             if (locationsWereRemoved)
             {
-                this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Remove, removedLocations));
+                this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Removed, removedLocations));
             }
 
             return removedLocations;
@@ -1275,7 +1275,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 // does not throw.
                 if (activeReportPart != null && elementResult != null)
                 {
-                    var elementIdentities = activeReportPart.Criteria.GetElementIdentities(this.session.DataInstance, ReportElementFilterOptions.OnlyCollapsed);
+                    var elementIdentities = activeReportPart.Criteria.GetElementIdentities(this.session.DataInstance, ReportElementFilterOptions.Enabled);
                     foreach (var e in elementIdentities)
                     {
                         var error = string.Empty;

@@ -71,7 +71,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             try
             {
-                TimingEventSource.Log.SubEventStarted(EventType.Report, EventType.UploadReportCells, worksheetClient.SheetName);
+                TimingEventSource.Log.SubEventStarted(EventType.ReportPresentation, EventType.UploadReportCells, worksheetClient.SheetName);
 
                 // Set the contents into the Excel sheet
                 var rangeValues = GetCellValueItemAggregator(sheetRefreshResult, this.isPresentationBatchingEnabled, this.presentationBatchCellCount);
@@ -98,7 +98,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 // This runs even if writing throws, so every started timing event gets its
                 // completion; the sheet name is read again from the same client.
-                TimingEventSource.Log.SubEventCompleted(EventType.Report, EventType.UploadReportCells, worksheetClient.SheetName);
+                TimingEventSource.Log.SubEventCompleted(EventType.ReportPresentation, EventType.UploadReportCells, worksheetClient.SheetName);
             }
         }
 

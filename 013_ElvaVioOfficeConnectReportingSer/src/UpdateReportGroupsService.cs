@@ -286,7 +286,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 // EventStarted always pairs with EventCompleted in the outer finally, even when
                 // building the action or executing it throws.
-                TimingEventSource.Log.EventStarted(EventType.UpdateGroupsAction, documentFullName);
+                TimingEventSource.Log.EventStarted(EventType.UpdateReportGroupsInWorkbook, documentFullName);
 
                 var reportGroupInfos = ReportGroupInfo.GetReportGroupInfos(document, documentFullName, reportScope, workbookClient.LocationManager);
 
@@ -318,7 +318,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.UpdateGroupsAction, documentFullName);
+                TimingEventSource.Log.EventCompleted(EventType.UpdateReportGroupsInWorkbook, documentFullName);
             }
 
 
@@ -362,7 +362,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             try
             {
-                TimingEventSource.Log.EventStarted(EventType.UpdateGroupsAction, documentFullName);
+                TimingEventSource.Log.EventStarted(EventType.UpdateReportGroupsInWorkbook, documentFullName);
 
                 updateAction = new UpdateReportGroupsAction(
                     document,
@@ -388,7 +388,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.UpdateGroupsAction, documentFullName);
+                TimingEventSource.Log.EventCompleted(EventType.UpdateReportGroupsInWorkbook, documentFullName);
             }
 
             IEnumerable<CellAddress> locationsAdded = updateAction.LocationsAdded.Select(l => LocationHelper.GetCellAddress(l));

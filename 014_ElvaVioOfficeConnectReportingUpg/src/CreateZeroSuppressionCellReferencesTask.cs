@@ -63,7 +63,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 
                 // A warning is reported only when the action ends incomplete and gives a message;
                 // completed sheets and incomplete ones without a message produce no result.
-                if (result.EndState == ActionEndState.Incomplete && !String.IsNullOrEmpty(result.Message))
+                if (result.EndState == ActionEndState.Failed && !String.IsNullOrEmpty(result.Message))
                 {
                     UpgradeResult upgradeResult = new UpgradeResult(sheet.Id, 0, 0);
                     upgradeResult.Add(result.Message, ResultMessageType.Warning);

@@ -84,16 +84,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                 reportDefinition.LastRefreshTime = sourceDocument.MyFolioProperties.FolioDataRequestTimeStamp;
 
                 if (sourceDocument.MyFolioProperties.HideRowsNoData)
-                    reportDefinition.Suppressions |= ReportSuppressions.SuppressEmptyRows;
+                    reportDefinition.Suppressions |= ReportSuppressions.BlankRows;
 
                 if (sourceDocument.MyFolioProperties.HideColsNoData)
-                    reportDefinition.Suppressions |= ReportSuppressions.SuppressEmptyColumns;
+                    reportDefinition.Suppressions |= ReportSuppressions.BlankColumns;
 
                 if (sourceDocument.MyFolioProperties.HideZeroBalanceRows)
-                    reportDefinition.Suppressions |= ReportSuppressions.SuppressZeroRows;
+                    reportDefinition.Suppressions |= ReportSuppressions.ZeroRows;
 
                 if (sourceDocument.MyFolioProperties.HideZeroBalanceCols)
-                    reportDefinition.Suppressions |= ReportSuppressions.SuppressZeroColumns;
+                    reportDefinition.Suppressions |= ReportSuppressions.ZeroColumns;
 
                 reportDefinition.Options.AreDatesRelativeByDefault = sourceDocument.MyFolioProperties.AreDatesDefaultRelative;
                 reportDefinition.Options.AutoFitColumnsOnRefresh = sourceDocument.MyFolioProperties.AllowAutofitColumns;

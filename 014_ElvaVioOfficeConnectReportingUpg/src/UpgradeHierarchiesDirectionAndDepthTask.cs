@@ -79,16 +79,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                 {
                     ReportPart hierarchyPart = hierarchyParts[i];
                     // Only the location target decides the last option; both branches pass
-                    // HierarchyType.Row with a value of 1.
+                    // HierarchyType.ExpandToLevel with a value of 1.
                     var isRowHierarchy = hierarchyPart.Location.LocationInfo.TargetIdentity == LocationInfo.RowLocationInfoIdentity;
 
                     if (isRowHierarchy)
                     {
-                        sheetDefinition.UpdateHierarchyOptions(hierarchyPart.Location, new HierarchyOptions(HierarchyType.Row, 1, true));
+                        sheetDefinition.UpdateHierarchyOptions(hierarchyPart.Location, new HierarchyOptions(HierarchyType.ExpandToLevel, 1, true));
                     }
                     else
                     {
-                        sheetDefinition.UpdateHierarchyOptions(hierarchyPart.Location, new HierarchyOptions(HierarchyType.Row, 1, false));
+                        sheetDefinition.UpdateHierarchyOptions(hierarchyPart.Location, new HierarchyOptions(HierarchyType.ExpandToLevel, 1, false));
                     }
                 }
             }

@@ -141,33 +141,33 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             switch (oldSystemLabel)
             {
                 case LabelDefinitionPart.DisplayTypeCode.DATE:
-                    return SystemLabel.Date;
+                    return SystemLabel.SystemDate;
                 case LabelDefinitionPart.DisplayTypeCode.TIME:
-                    return SystemLabel.Time;
+                    return SystemLabel.SystemTime;
                 case LabelDefinitionPart.DisplayTypeCode.DATETIME:
-                    return SystemLabel.DateTime;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.MONTHYEARTIMEUPDATED:
-                    return SystemLabel.LastRefreshed;
+                    return SystemLabel.LastRefreshDate;
                 case LabelDefinitionPart.DisplayTypeCode.USERTOKEN:
-                    return SystemLabel.UserId;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.FIRSTNAME:
-                    return SystemLabel.FirstName;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.LASTNAME:
-                    return SystemLabel.LastName;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.NAME:
-                    return SystemLabel.Name;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.EMAIL:
-                    return SystemLabel.Email;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.COMPANY:
-                    return SystemLabel.CompanyId;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.COMPANY_NAME:
-                    return SystemLabel.CompanyName;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.BOOKNAME:
-                    return SystemLabel.DocumentName;
+                    return SystemLabel.BookName;
                 case LabelDefinitionPart.DisplayTypeCode.SHEETNAME:
-                    return SystemLabel.SheetName;
+                    return null; // no system label shows this
                 case LabelDefinitionPart.DisplayTypeCode.INSTANCE_NAME:
-                    return SystemLabel.InstanceName;
+                    return null; // no system label shows this
                 default:
                     return null;
             }

@@ -53,7 +53,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             // Returns for a null parameter after starting the timing event, so that event is then
             // never completed.
-            TimingEventSource.Log.EventStarted(EventType.ReplaceCommand);
+            TimingEventSource.Log.EventStarted(EventType.Replace);
             if (parameter == null)
             {
                 return;
@@ -69,7 +69,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
             var replaceResult = isRemove ? AttemptRemoval(existingIdentities) : AttemptReplacement(existingIdentities, newIdentities);
             HandleReplaceResult(replaceResult, scope, existingIdentities);
-            TimingEventSource.Log.EventCompleted(EventType.ReplaceCommand);
+            TimingEventSource.Log.EventCompleted(EventType.Replace);
         }
 
         private DocumentModel.ReplaceResult AttemptRemoval(IEnumerable<ReportElementIdentity> existingIdentities)
@@ -102,7 +102,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     break;
                 // Nothing replaced at the current place: move to the next match, or tell the user
                 // none is left.
-                case DocumentModel.ReplaceResult.NotFound:
+                case DocumentModel.ReplaceResult.NoMatchFound:
                     findNextLocation = findReplaceService.FindNext(scope, existingIdentities);
                     if (findNextLocation != null)
                     {
@@ -113,11 +113,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                         dialogClient.ShowMessage(Strings.FindReplaceElementNotFound);
                     }
                     break;
-                case DocumentModel.ReplaceResult.Duplicate:
+                case DocumentModel.ReplaceResult.MultipleElementsOfSameTypeNotAllowed:
                     dialogClient.ShowMessage(Strings.ReplaceFailedMultipleElementsOfSameTypeNotAllowed);
                     break;
                 // Nothing needs no message or selection change.
-                case DocumentModel.ReplaceResult.Nothing:
+                case DocumentModel.ReplaceResult.Canceled:
                     return;
                 // Any new ReplaceResult value must be handled here or this throws.
                 default:

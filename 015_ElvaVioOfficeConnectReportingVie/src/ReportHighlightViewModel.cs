@@ -122,7 +122,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     // the same state do not notify listeners.
                     if (oldShowIntersections != isHighlightingActive)
                     {
-                        applicationSession.DocumentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, activeSheet, DocumentChangeType.SheetChanged));
+                        applicationSession.DocumentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(document, activeSheet, DocumentChangeType.SheetDefinitionChanged));
                     }
                 }
             }
@@ -306,7 +306,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             // Only report definition changes with affected locations cause a redraw.
             if (!(e is ReportDefinitionChangedEventArgs args) || args.Locations.IsNullOrEmpty())
                 return;
-            if (args.ChangeType != ReportDefinitionChangeType.NewMemberSelected && args.ChangeType != ReportDefinitionChangeType.AxisChanged)
+            if (args.ChangeType != ReportDefinitionChangeType.Added && args.ChangeType != ReportDefinitionChangeType.Updated)
                 return;
             var formatted = existingSheetFormatting.FirstOrDefault(f => f.Value.SheetId == e.Sheet.Id);
             if (formatted.Key != null && formatted.Value != null)

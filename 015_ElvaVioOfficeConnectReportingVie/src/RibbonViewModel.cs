@@ -652,7 +652,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             }
 
             var dataSession = this.applicationViewModel.ApplicationSession.GetDataSession(workbookClient.Identity);
-            var elementTypes = sheet.Criteria?.GetElementIdentities(dataSession.DataInstance, ReportElementFilterOptions.Filtered)
+            var elementTypes = sheet.Criteria?.GetElementIdentities(dataSession.DataInstance, ReportElementFilterOptions.AllEnabled)
                 .Select(i => i.ElementType)
                 .Distinct();
 
@@ -736,7 +736,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// <returns>True if it is supported; otherwise, false.</returns>
         public bool IsLabelSuppressionSupported()
         {
-            return this.isLabelSuppressionSupported ?? (this.isLabelSuppressionSupported = this.applicationViewModel.SupportedFeatures.HasFlag(ProductFeatures.LabelSuppressions)).Value;
+            return this.isLabelSuppressionSupported ?? (this.isLabelSuppressionSupported = this.applicationViewModel.SupportedFeatures.HasFlag(ProductFeatures.LabelSuppression)).Value;
         }
 
         /// <summary>
@@ -979,7 +979,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// </summary>
         public void ExpandToLeafLevel()
         {
-            this.ExpandCollapse(true, HierarchyType.ExpandDescendants);
+            this.ExpandCollapse(true, HierarchyType.ExpandToLeafLevel);
         }
 
         /// <summary>
@@ -1108,11 +1108,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                             {
                                 case HierarchyType.None:
                                     // A plain expand opens one level below the selection.
-                                    options = new HierarchyOptions(HierarchyType.ExpandNext, 1, addColumnsToLeft);
+                                    options = new HierarchyOptions(HierarchyType.ExpandToLevel, 1, addColumnsToLeft);
                                     break;
 
                                 case HierarchyType.ExpandAll:
-                                case HierarchyType.ExpandDescendants:
+                                case HierarchyType.ExpandToLeafLevel:
                                     options = new HierarchyOptions(hierarchyType, addColumnsToLeft);
                                     break;
 

@@ -257,7 +257,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             this.ReportElementsViewModel = new ReportElementsViewModel(treeActionsManager, treeProvider, supportedFeatures);
             this.ReportFiltersViewModel = new ReportFiltersViewModel(sheetCriteriaService, elementSelectionClient);
             this.SelectionDefinitionViewModel = new SelectionDefinitionViewModel(locationDefinitionFacade);
-            this.taskPaneVisibilityHelper = new TaskPaneVisibilityHelper(SheetType.Reporting, TaskPaneType.Tasks, SheetType.Datasource);
+            this.taskPaneVisibilityHelper = new TaskPaneVisibilityHelper(SheetType.Reporting, TaskPaneType.Reporting, SheetType.Planning);
 
             // Handlers are attached before the first load so that events from the background fetch
             // are seen; ClearStatus leaves empty strings, not nulls.

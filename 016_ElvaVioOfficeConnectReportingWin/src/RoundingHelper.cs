@@ -14,15 +14,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows
             // one another.
             return new Dictionary<Rounding, string>
            {
-               { Rounding.Exact, Strings.Ones },
+               { Rounding.Ones, Strings.Ones },
                { Rounding.Hundreds, Strings.Hundreds},
-               { Rounding.Thousand, Strings.Thousands },
-               { Rounding.TenThousand, Strings.TenThousands },
-               { Rounding.HundredThousand, Strings.HundredThousands },
-               { Rounding.Million, Strings.Millions },
-               { Rounding.TenMillion, Strings.TenMillions },
-               {Rounding.HundredMillion, Strings.HundredMillions },
-               { Rounding.Billion, Strings.Billions },
+               { Rounding.Thousands, Strings.Thousands },
+               { Rounding.TenThousands, Strings.TenThousands },
+               { Rounding.HundredThousands, Strings.HundredThousands },
+               { Rounding.Millions, Strings.Millions },
+               { Rounding.TenMillions, Strings.TenMillions },
+               {Rounding.HundredMillions, Strings.HundredMillions },
+               { Rounding.Billions, Strings.Billions },
            };
         }
     }

@@ -14,6 +14,10 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
         Column = 3,
         Row = 4,
         Cell = 5,
-        CellReference = 6
+        CellReference = 6,
+        /// <summary>
+        /// A cell that holds a value; the same kind as <see cref="Cell"/>.
+        /// </summary>
+        Value = Cell
     }
 }

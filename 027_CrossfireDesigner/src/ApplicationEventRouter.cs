@@ -137,7 +137,7 @@ namespace CrossfireDesigner
 
                 string workbookName = wb.Name;
 
-                TimingEventSource.Log.EventStarted(EventType.OnWorkbookActivate, workbookName);
+                TimingEventSource.Log.EventStarted(EventType.ActivateWorkbook, workbookName);
 
                 // When not logged in, only the timing and log entries are written.
                 if (this.applicationViewModel.ApplicationSession.IsLoggedIn)
@@ -157,20 +157,20 @@ namespace CrossfireDesigner
                         }
                     }
 
-                    TimingEventSource.Log.SubEventStarted(EventType.OnWorkbookActivate, EventType.SetActiveWorkbook, workbookName);
+                    TimingEventSource.Log.SubEventStarted(EventType.ActivateWorkbook, EventType.SetActiveWorkbook, workbookName);
                     this.applicationViewModel.SetActiveWorkbook(workbookClient);
-                    TimingEventSource.Log.SubEventCompleted(EventType.OnWorkbookActivate, EventType.SetActiveWorkbook, workbookName);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ActivateWorkbook, EventType.SetActiveWorkbook, workbookName);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.OnWorkbookActivate, EventType.UpdateLocations, workbookName);
+                    TimingEventSource.Log.SubEventStarted(EventType.ActivateWorkbook, EventType.UpdateLocations, workbookName);
                     UpdateLocations(workbookClient);
-                    TimingEventSource.Log.SubEventCompleted(EventType.OnWorkbookActivate, EventType.UpdateLocations, workbookName);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ActivateWorkbook, EventType.UpdateLocations, workbookName);
 
-                    TimingEventSource.Log.SubEventStarted(EventType.OnWorkbookActivate, EventType.InvalidateHighlight, workbookName);
+                    TimingEventSource.Log.SubEventStarted(EventType.ActivateWorkbook, EventType.InvalidateHighlight, workbookName);
                     this.applicationViewModel.ReportHighlightViewModel.InvalidateWorkbook(workbookClient);
-                    TimingEventSource.Log.SubEventCompleted(EventType.OnWorkbookActivate, EventType.InvalidateHighlight, workbookName);
+                    TimingEventSource.Log.SubEventCompleted(EventType.ActivateWorkbook, EventType.InvalidateHighlight, workbookName);
                 }
 
-                TimingEventSource.Log.EventCompleted(EventType.OnWorkbookActivate, workbookName);
+                TimingEventSource.Log.EventCompleted(EventType.ActivateWorkbook, workbookName);
                 Logger.WriteVerbose("Workbook activate has ended for " + workbookFullName);
             });
         }
@@ -265,7 +265,7 @@ namespace CrossfireDesigner
                 Logger.WriteVerbose("Window activate has started for book " + workbookFullName);
 
                 // Under Office15 the message box owner window is never changed here.
-                if (OfficeHelper.ExecutableVersion == OfficeVersion.Office15)
+                if (OfficeHelper.ExecutableVersion == OfficeVersion.Office2013)
                 {
                     return;
                 }

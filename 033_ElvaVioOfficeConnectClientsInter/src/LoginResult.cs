@@ -49,7 +49,7 @@ namespace ElvaVio.OfficeConnect.Clients.Interfaces
     public enum ChangeLoginSettingsRequest
     {
         None,
-        ChangeConnection,
-        ChangeCommonProperties
+        Connection,
+        CommonProperties
     }
 }

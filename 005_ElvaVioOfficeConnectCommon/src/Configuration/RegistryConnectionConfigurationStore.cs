@@ -129,9 +129,9 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
                     {
                         using (var connectionKey = connectionsKey.OpenSubKey(name))
                         {
-                            // The match is ordinal and case-sensitive, so a subkey named
-                            // "commonproperties" is loaded as an ordinary connection.
-                            if (name.Equals(CommonPropertiesKeyName, StringComparison.Ordinal))
+                            // Registry key names ignore case (Mono's registry gives them back in
+                            // lower case), so the match ignores case too.
+                            if (name.Equals(CommonPropertiesKeyName, StringComparison.OrdinalIgnoreCase))
                             {
                                 foreach (var property in ReadConnectionInfo(connectionKey, true))
                                 {

@@ -12,6 +12,25 @@ namespace ElvaVio.OfficeConnect.DocumentModel.Managers
         SheetsAdded,
         SheetsRemoved,
         SheetsReordered,
-        SheetDefinitionChanged
+        SheetDefinitionChanged,
+        /// <summary>
+        /// The parts of a report changed (such as its hierarchies).
+        /// </summary>
+        ReportChanged,
+        ReportGroupChanged,
+        SuppressionChanged,
+        /// <summary>
+        /// A part was switched on or off.
+        /// </summary>
+        PartToggled,
+        ParameterChanged,
+        /// <summary>
+        /// A definition no longer matches the document and has to be read again.
+        /// </summary>
+        DefinitionInvalidated,
+        /// <summary>
+        /// Copying or moving sheets into the document has finished.
+        /// </summary>
+        SheetGenerationCompleted
     }
 }

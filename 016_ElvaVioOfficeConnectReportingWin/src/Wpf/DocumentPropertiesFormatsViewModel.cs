@@ -57,26 +57,26 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         public bool HideRowsWithAllZeros
         {
             // Each hide option maps to one independent flag of the definition's suppressions.
-            get => this.definition.Suppressions.HasFlag(ReportSuppressions.RowsWithAllZeros);
-            set => this.SetSuppression(ReportSuppressions.RowsWithAllZeros, value);
+            get => this.definition.Suppressions.HasFlag(ReportSuppressions.ZeroRows);
+            set => this.SetSuppression(ReportSuppressions.ZeroRows, value);
         }
 
         public bool HideRowsWithNoData
         {
-            get => this.definition.Suppressions.HasFlag(ReportSuppressions.RowsWithNoData);
-            set => this.SetSuppression(ReportSuppressions.RowsWithNoData, value);
+            get => this.definition.Suppressions.HasFlag(ReportSuppressions.BlankRows);
+            set => this.SetSuppression(ReportSuppressions.BlankRows, value);
         }
 
         public bool HideColumnsWithAllZeros
         {
-            get => this.definition.Suppressions.HasFlag(ReportSuppressions.ColumnsWithAllZeros);
-            set => this.SetSuppression(ReportSuppressions.ColumnsWithAllZeros, value);
+            get => this.definition.Suppressions.HasFlag(ReportSuppressions.ZeroColumns);
+            set => this.SetSuppression(ReportSuppressions.ZeroColumns, value);
         }
 
         public bool HideColumnsWithNoData
         {
-            get => this.definition.Suppressions.HasFlag(ReportSuppressions.ColumnsWithNoData);
-            set => this.SetSuppression(ReportSuppressions.ColumnsWithNoData, value);
+            get => this.definition.Suppressions.HasFlag(ReportSuppressions.BlankColumns);
+            set => this.SetSuppression(ReportSuppressions.BlankColumns, value);
         }
 
         public bool AutoFitColumnsOnRefresh

@@ -134,7 +134,7 @@ namespace ElvaVio.SolneVex.Reporting.Services
                         
                         if (!editReportGroupElementsAction.UpdatedSheets.IsNullOrEmpty())
                         {
-                            HandleUpdatedSheets(document, editReportGroupElementsAction.UpdatedSheets, ReportGroupChangeType.NumberOfReportParts);
+                            HandleUpdatedSheets(document, editReportGroupElementsAction.UpdatedSheets, ReportGroupChangeType.Edited);
                         }
                     }
                 }
