@@ -167,7 +167,36 @@ namespace ElvaVio.Planning.Client
         /// A custom account, typically one that has been imported from a third party.
         /// </summary>
         [XmlEnum("Z")]
-        Custom
+        Custom,
+
+        // The account classes of the newer export, written by their names (for example
+        // accountType="AssetType"); the data adapter groups accounts by these.
+        AccountsType,
+        AccountType,
+        AssetType,
+        CalculatedType,
+        CashFlowDirectType,
+        CashFlowIndirectType,
+        CumulativeTranslationAdjustmentType,
+        CustomFlagType,
+        EquityType,
+        ExpenseType,
+        IntegratedIncomeStatement,
+        LiabilityType,
+        MetricsType,
+        ModeledFlagType,
+        ModeledType,
+        NonmonetaryRevenueType,
+        NotInUseType,
+        OwnerEquityType,
+        ResultsOfOperationsType,
+        RevenueType,
+        ShareholdersEquityType,
+        StatisticalType,
+        StatisticType,
+        SystemFlagType,
+        UserDefinedType,
+        UserFlagType
     }
 
     /// <summary>

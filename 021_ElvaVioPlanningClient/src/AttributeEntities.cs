@@ -86,7 +86,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportAccounts call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class AccountResponse : MetadataResponse
+    public class AccountResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.
@@ -181,6 +181,12 @@ namespace ElvaVio.Planning.Client
         /// 	<c>true</c> if the request should retrieve uncategorized attributes; otherwise, <c>false</c>.
         /// </value>
         public bool Uncategorized { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether this request should retrieve all attributes, including the
+        /// ones whose values the user can't access.
+        /// </summary>
+        public bool IncludeAll { get; set; }
         
         /// <summary>
         /// Applies the specified filter to the dimension.
@@ -240,6 +246,7 @@ namespace ElvaVio.Planning.Client
                 }
 
                 this.Uncategorized = reader.GetAttributeValue<bool>("uncategorized", false);
+                this.IncludeAll = reader.GetAttributeValue<bool>(XmlNames.InaccessibleValues, false);
 
                 // Moves the reader past the include element.
                 reader.Read();
@@ -256,13 +263,14 @@ namespace ElvaVio.Planning.Client
             // The include element is written only when there is a filter or the Uncategorized flag
             // is set. A null XAttribute passed to XElement is dropped, so each attribute is
             // optional.
-            if (this.filterIds.Count > 0 || this.Uncategorized)
+            if (this.filterIds.Count > 0 || this.Uncategorized || this.IncludeAll)
             {
                 writer.Write(
                     new System.Xml.Linq.XElement(
                         "include",
                         this.filterIds.Count > 0 ? new System.Xml.Linq.XAttribute(AttributeIdsAttributeName, string.Join(",", this.filterIds)) : null,
-                        this.Uncategorized ? new System.Xml.Linq.XAttribute("uncategorized", System.Xml.XmlConvert.ToString(this.Uncategorized)) : null));
+                        this.Uncategorized ? new System.Xml.Linq.XAttribute("uncategorized", System.Xml.XmlConvert.ToString(this.Uncategorized)) : null,
+                        this.IncludeAll ? new System.Xml.Linq.XAttribute(XmlNames.InaccessibleValues, System.Xml.XmlConvert.ToString(this.IncludeAll)) : null));
             }
         }
     }

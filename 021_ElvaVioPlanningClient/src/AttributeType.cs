@@ -23,6 +23,33 @@ namespace ElvaVio.Planning.Client
     Level,
 
     [XmlEnum("account")]
-    Account
+    Account,
+
+    /// <summary>
+    /// The same as <see cref="Dimension"/>.
+    /// </summary>
+    [XmlIgnore]
+    DimensionAttributeType = Dimension,
+
+    /// <summary>
+    /// The same as <see cref="Level"/>.
+    /// </summary>
+    [XmlIgnore]
+    LevelAttributeType = Level,
+
+    /// <summary>
+    /// The same as <see cref="Account"/>.
+    /// </summary>
+    [XmlIgnore]
+    AccountAttributeType = Account,
+
+    [XmlEnum("flow")]
+    Flow,
+
+    [XmlEnum("balance")]
+    Balance,
+
+    [XmlEnum("nonadditive")]
+    Nonadditive
   }
 }

@@ -12,6 +12,11 @@ namespace ElvaVio.Planning.Client
         /// </summary>
         None,
         Timespan,
-        PeriodToDate
+        PeriodToDate,
+
+        /// <summary>
+        /// The same as <see cref="PeriodToDate"/>.
+        /// </summary>
+        ToDate = PeriodToDate
     }
 }

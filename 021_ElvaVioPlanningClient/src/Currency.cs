@@ -68,7 +68,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportAttributes call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class AttributeResponse : MetadataResponse
+    public class AttributeResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.
@@ -151,7 +151,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportActiveCurrencies call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class CurrencyResponse : MetadataResponse
+    public class CurrencyResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.

@@ -109,7 +109,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportDimensions call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class DimensionResponse : MetadataResponse
+    public class DimensionResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.

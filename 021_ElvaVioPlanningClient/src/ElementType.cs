@@ -55,6 +55,11 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Represents the <see cref="IVersion"/> type.
         /// </summary>
-        Version   
+        Version,
+
+        /// <summary>
+        /// A time member of a response coordinate (a period or a computed time element).
+        /// </summary>
+        CalendarPeriod
     }
 }

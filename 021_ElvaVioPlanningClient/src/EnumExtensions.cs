@@ -23,6 +23,8 @@ namespace ElvaVio.Planning.Client
                     return VersionOption.All;
                 case "single":
                     return VersionOption.Single;
+                case "integration":
+                    return VersionOption.Integration;
             }
             // Any unrecognized or null code maps to None rather than throwing.
             return VersionOption.None;
@@ -43,6 +45,8 @@ namespace ElvaVio.Planning.Client
                     return "all";
                 case VersionOption.Single:
                     return "single";
+                case VersionOption.Integration:
+                    return "integration";
             }
             // None has no API code and converts to an empty string, so
             // FromStringValue(ToStringValue(None)) round-trips to None.
@@ -332,6 +336,8 @@ namespace ElvaVio.Planning.Client
                     return ElementType.Time;
                 case "ver":
                     return ElementType.Version;
+                case "period":
+                    return ElementType.CalendarPeriod;
             }
             // Unknown or null codes map to None.
             return ElementType.None;
@@ -366,6 +372,8 @@ namespace ElvaVio.Planning.Client
                     return "time";
                 case ElementType.Version:
                     return "ver";
+                case ElementType.CalendarPeriod:
+                    return "period";
             }
             // None and undefined values give an empty string.
             return string.Empty;

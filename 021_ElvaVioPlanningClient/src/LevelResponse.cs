@@ -6,7 +6,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportLevels call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class LevelResponse : MetadataResponse
+    public class LevelResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.

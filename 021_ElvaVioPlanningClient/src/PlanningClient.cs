@@ -69,6 +69,17 @@ namespace ElvaVio.Planning.Client
             this.InstanceCode = instanceCode;
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PlanningClient" /> class with the default timeout and no instance code.
+        /// </summary>
+        /// <param name="uri">Target URI of the planning model</param>
+        /// <param name="credential">Authentication credentials</param>
+        /// <param name="submitCredentialInHeader">The flag indicating whether to submit the credentials in the headers portion of the HTTP call.</param>
+        public PlanningClient(Uri uri, ICredential credential, bool submitCredentialInHeader)
+            : this(uri, credential, submitCredentialInHeader, 0, null)
+        {
+        }
+
         public string InstanceCode { get; set; }
 
         /// <summary>

@@ -27,6 +27,16 @@ namespace ElvaVio.Planning.Client
         /// Provide results for only the aggregated element associated with the direct children of the previously selected element. For example, for Region = NA,
         /// you obtain results for the USA.
         /// </summary>
-        MyImmediateChildren
+        MyImmediateChildren,
+
+        /// <summary>
+        /// The element on its own: the same as <see cref="RollupOrLeaf"/>.
+        /// </summary>
+        Independent = RollupOrLeaf,
+
+        /// <summary>
+        /// The element rolled down to its direct children: the same as <see cref="MyImmediateChildren"/>.
+        /// </summary>
+        Rolldown = MyImmediateChildren
     }
 }

@@ -29,6 +29,18 @@ namespace ElvaVio.Planning.Client
     CustomDimension,
 
     [XmlEnum("CUSTOM_ATTRIBUTE")]
-    CustomAttribute
+    CustomAttribute,
+
+    /// <summary>
+    /// The same as <see cref="CustomDimension"/>.
+    /// </summary>
+    [XmlIgnore]
+    Dimension = CustomDimension,
+
+    /// <summary>
+    /// The same as <see cref="CustomAttribute"/>.
+    /// </summary>
+    [XmlIgnore]
+    Attribute = CustomAttribute
   }
 }

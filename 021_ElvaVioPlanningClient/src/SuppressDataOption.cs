@@ -29,6 +29,18 @@ namespace ElvaVio.Planning.Client
     /// Suppress zero and blank data.
     /// </summary>
     [XmlEnum("2")]
-    SuppressZeroBlank
+    SuppressZeroBlank,
+
+    /// <summary>
+    /// Return only non-empty data: the same as <see cref="SuppressBlank"/>.
+    /// </summary>
+    [XmlIgnore]
+    NonEmpty = SuppressBlank,
+
+    /// <summary>
+    /// Return only non-zero data: the same as <see cref="SuppressZeroBlank"/>.
+    /// </summary>
+    [XmlIgnore]
+    NonZero = SuppressZeroBlank
   }
 }

@@ -766,7 +766,7 @@ namespace ElvaVio.Planning.Client
     /// </summary>
     [XmlRoot("response")]
     [SuppressMessage("Microsoft.Design", "CA1053:StaticHolderTypesShouldNotHaveConstructors", Justification = "Instance properties being used and XmlSerializer required a ctor be existing.")]
-    public class TimeResponse : Response, IXmlSerializable
+    public class TimeResponse : MemberAccessResponse, IXmlSerializable
     {
         /// <summary>
         /// The output element name.

@@ -7,6 +7,16 @@ namespace ElvaVio.Planning.Client
   {
     None,
     All,
-    Single
+    Single,
+
+    /// <summary>
+    /// The version used for integration.
+    /// </summary>
+    Integration,
+
+    /// <summary>
+    /// The version the server picks: the same as <see cref="None"/>, so no option is written.
+    /// </summary>
+    Default = None
   }
 }

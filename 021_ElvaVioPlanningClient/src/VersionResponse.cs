@@ -6,7 +6,7 @@ namespace ElvaVio.Planning.Client
     /// Represents the raw response XML from the web services API exportVersions call.
     /// </summary>
     [XmlRoot(ElementName = "response")]
-    public class VersionResponse : MetadataResponse
+    public class VersionResponse : MemberAccessResponse
     {
         /// <summary>
         /// Gets or sets the output of the response.

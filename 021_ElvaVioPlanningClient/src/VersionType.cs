@@ -35,6 +35,18 @@ namespace ElvaVio.Planning.Client
     /// The type of element is version folder, which contains journal entries, planning or actual versions and other version folders.
     /// </summary>
     [XmlEnum("VERSION_FOLDER")]
-    Folder
+    Folder,
+
+    /// <summary>
+    /// A group of versions: the same as <see cref="Folder"/>.
+    /// </summary>
+    [XmlIgnore]
+    Group = Folder,
+
+    /// <summary>
+    /// An operative plan: the same as <see cref="Planning"/>.
+    /// </summary>
+    [XmlIgnore]
+    OperativePlan = Planning
   }
 }

@@ -10,7 +10,7 @@ namespace ElvaVio.Planning.Common
         /// </summary>
         /// <param name="info"></param>
         /// <returns></returns>
-        internal static ConnectionType GetConnectionType(ConnectionInfo info)
+        internal static ConnectionType GetConnectionType(this ConnectionInfo info)
         {
             if (info == null) { throw new ArgumentNullException(nameof(info)); }
 

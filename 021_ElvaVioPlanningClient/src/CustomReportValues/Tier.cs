@@ -336,8 +336,8 @@ namespace ElvaVio.Planning.Client.CustomReportValues
             }
 
             ElementType = ElementType.FromStringValue(reader.GetAttribute(TypeAttributeName));
-            // A missing entity-id attribute becomes "0".
-            EntityId = reader.GetAttribute(EntityIdAttributeName) ?? "0";
+            // A missing entity-id attribute means no entity, as WriteXml leaves it out then.
+            EntityId = reader.GetAttribute(EntityIdAttributeName) ?? Constants.InvalidId;
 
             if (!reader.IsEmptyElement)
             {
