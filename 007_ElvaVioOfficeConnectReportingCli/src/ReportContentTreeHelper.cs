@@ -113,7 +113,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             TimingEventSource.Log.SubEventStarted(Common.EventType.ReportContentTree, Common.EventType.GetElementsAtLocation, sheet.Id.ToString());
 
-            elementResult = dataSession.GetElements(GetElementsOption.ElementPropertiesOnly);
+            elementResult = dataSession.GetElements(GetElementsOption.LastRetrieved);
 
             TimingEventSource.Log.SubEventCompleted(Common.EventType.ReportContentTree, Common.EventType.GetElementsAtLocation, sheet.Id.ToString());
 

@@ -5,6 +5,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
     using System.Globalization;
     using System.Linq;
     using ElvaVio.Common;
+    using ElvaVio.OfficeConnect.Common;
     using ElvaVio.OfficeConnect.Reporting.Common;
     using ElvaVio.OfficeConnect.Reporting.DocumentModel;
     using ElvaVio.Reporting.DataAdapter;
@@ -280,7 +281,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 return this.GetDisplayText(datePartId);
             }
 
-            return Strings.UnknownElementName;
+            return CommonStrings.UnknownElementName;
         }
 
         /// <summary>
@@ -589,7 +590,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 foreach (ReportCalendarElement element in calendar.GetElements(baseElement, durationType))
                 {
                     int ordinal = calendar.GetElementOrdinal(durationType, dayDurationType, element.EndDate);
-                    this.AddNode(node, ordinal, element, baseElement.DurationType, string.Format(ci, durationType.NamePositionFormat, count++));
+                    this.AddNode(node, ordinal, element, baseElement.DurationType, string.Format(ci, durationType.NamePositionFormat, count++, baseElement.DurationType.Name));
                 }
             }
 
@@ -735,7 +736,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             if (durationType == null)
             {
-                return Strings.UnknownElementName;
+                return CommonStrings.UnknownElementName;
             }
 
             if (identity.Offset == 0)
@@ -772,7 +773,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             if (durationType == null)
             {
-                return Strings.UnknownElementName;
+                return CommonStrings.UnknownElementName;
             }
 
             if (identity.IsRelative)
@@ -797,11 +798,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 {
                     var calendar = this.GetCalendar(identity.CalendarId);
                     var el = calendar.GetElementByOrdinal(durationType, identity.Ordinal);
-                    return el?.Name ?? Strings.UnknownElementName;
+                    return el?.Name ?? CommonStrings.UnknownElementName;
                 }
                 else
                 {
-                    return string.Format(CultureInfo.CurrentCulture, durationType.NamePositionFormat, identity.Ordinal);
+                    return string.Format(CultureInfo.CurrentCulture, durationType.NamePositionFormat, identity.Ordinal, this.GetDurationType(identity.ParentDurationTypeId)?.Name);
                 }
             }
         }

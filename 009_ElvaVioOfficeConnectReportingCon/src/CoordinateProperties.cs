@@ -44,7 +44,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             {
                 // True only when some element set holds a DatePartCalendarElement; a null Criteria
                 // gives false.
-                return Criteria?.ElementSets.Any(e => e.ElementIdentities(ReportElementFilterOptions.CalendarFilter).OfType<DatePartCalendarElement>().Any()) == true;
+                return Criteria?.ElementSets.Any(e => e.ElementIdentities(ReportElementFilterOptions.AllEnabled | ReportElementFilterOptions.CalendarElements).OfType<DatePartCalendarElement>().Any()) == true;
             }
         }
 
@@ -214,14 +214,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // When calendar resolution is required, calendar elements are held back here and
             // emitted, resolved, below; otherwise all dimensional elements pass through as stored.
-            foreach (var element in Criteria.GetElementIdentities(instance, isCalendarResolutionRequired ? ReportElementFilterOptions.NonCalendarFilter : ReportElementFilterOptions.AllDimensionalFilter))
+            foreach (var element in Criteria.GetElementIdentities(instance, isCalendarResolutionRequired ? ReportElementFilterOptions.AllEnabled | ReportElementFilterOptions.StandardElements : ReportElementFilterOptions.AllEnabled))
             {
                 yield return element;
             }
 
             if (isCalendarResolutionRequired)
             {
-                var allCalendarElements = Criteria.GetElementIdentities(instance, ReportElementFilterOptions.CalendarFilter).Cast<CalendarElementIdentity>();
+                var allCalendarElements = Criteria.GetElementIdentities(instance, ReportElementFilterOptions.AllEnabled | ReportElementFilterOptions.CalendarElements).Cast<CalendarElementIdentity>();
                 // Stays null unless date parts are excluded, and is only read in that case.
                 IEnumerable<CalendarElementIdentity> filteredCalendarElements = null;
 

@@ -180,7 +180,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // Only relative calendar elements are collected; ToArray keeps the later removal from
             // changing this list.
-            var relativeCalendarElements = criteria.GetElementSet(this.DataInstance)?.ElementIdentities(ReportElementFilterOptions.RelativeFilter).Cast<CalendarElementIdentity>().ToArray();
+            var relativeCalendarElements = criteria.GetElementSet(this.DataInstance)?.ElementIdentities(ReportElementFilterOptions.AllEnabled | ReportElementFilterOptions.CalendarElements).Cast<CalendarElementIdentity>().ToArray();
             if (relativeCalendarElements == null || relativeCalendarElements.Length == 0)
             {
                 // An empty result means there was nothing to resolve; the criteria is not

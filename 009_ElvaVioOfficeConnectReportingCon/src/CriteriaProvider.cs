@@ -782,7 +782,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 		public ReportCriteria GetUserDefaultCriteriaWithRestrictedTypeElements(IReportElementResultProvider reportElementResultProvider)
 		{
 			// Rather than specifying types, we restrict all child elements so that any type based elements are used
-			var context = new ReportContext(dataInstance: reportContext.DataInstance, reportElementResultProvider, restrictChildElements: true);
+			var context = new ReportContext(dataInstance: reportContext.DataInstance, reportElementResultProvider, includeAllRestrictedAsDefault: true);
 			// This builds a fresh context each call, so the result is never cached.
 			return GetUserDefaultCriteria(criteriaHelper, context);
 		}
@@ -1003,7 +1003,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 			var cache = GetCache(sheet.Id);
 			// The sheet's location cache, when enabled, saves re-parsing the location. Otherwise
 			// the location manager parses it each time.
-			var location = cache != null ? locationManager.GetLocation(locationInfo: locationInfo, cache: cache) : locationManager.GetLocation(locationInfo);
+			var location = cache != null ? locationManager.GetLocation(locationInfo: locationInfo, locationCache: cache) : locationManager.GetLocation(locationInfo);
 
 			return GetDefinition(sheet: sheet, location: location, getGroupElement: getGroupElement, getHierarchyInfo: getHierarchyInfo);
 		}

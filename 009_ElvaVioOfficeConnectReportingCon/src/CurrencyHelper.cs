@@ -85,7 +85,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // SingleOrDefault throws if the set already holds two elements of the currency type,
             // counting injected ones.
-            ReportElementIdentity currentCurrency = set.ElementIdentities(ReportElementFilterOptions.IncludeInjected).SingleOrDefault(i => i.ElementType
+            ReportElementIdentity currentCurrency = set.ElementIdentities(ReportElementFilterOptions.AllEnabled).SingleOrDefault(i => i.ElementType
                         .Equals(this.hierarchyResult.DefaultCurrency?.Id.ElementType));
 
             // A currency computed in GetOperationInfo takes precedence; the set is only

@@ -6,6 +6,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
     using System.Threading;
     using System.Threading.Tasks;
 
+    using ElvaVio.Common;
     using ElvaVio.OfficeConnect.Common;
     using ElvaVio.OfficeConnect.Reporting.Common;
     using ElvaVio.Reporting.DataAdapter;

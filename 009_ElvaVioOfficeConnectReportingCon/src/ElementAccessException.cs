@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Surface = ElvaVio.OfficeConnect.DocumentModel.Surface;
 
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;

@@ -11,10 +11,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
     /// the corresponding <see cref="CriteriaProviderOptions"/> to report criteria.
     /// Use <see cref="CriteriaOperationInfo"/> to exchange data between methods <see cref="GetOperationInfo"/> and <see cref="UpdateCriteria"/>,
     /// see their documentation for details.<br />
-    /// This interface is internal and it is noted purposedly to preserve a way 
-    /// to make a type (or the whole assembly) internal in the future.
+    /// The interface is public: the actions (011) and services (013) pass updaters on.
     /// </remarks>
-    internal interface ICriteriaUpdater
+    public partial interface ICriteriaUpdater
     {
         /// <summary>
         /// Checks whether the operation corresponding to this updater should be executed based on the given criteria and options

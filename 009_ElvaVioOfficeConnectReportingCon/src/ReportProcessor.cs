@@ -2,7 +2,6 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Common;
-using ElvaVio.OfficeConnect.Reporting.Controller.Properties;
 using ElvaVio.Reporting.DataAdapter;
 using System;
 using System.Collections.Concurrent;

@@ -9,7 +9,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
     using Common;
 
     using OfficeConnect.DocumentModel.Managers;
-    using OfficeConnect.TestUtility;
     using OfficeConnect.Reporting.Common;
 
     using ElvaVio.Reporting.DataAdapter;
@@ -199,7 +198,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             this.adapterManager = new Lazy<DataAdapterManager>(
                 () =>
                 {
-                    var adapter = new DataAdapterManager(client, new MockDataStore(), new MockDataStore());
+                    var adapter = new DataAdapterManager(client, SharedSessionService.CreateCredentialStore(), SharedSessionService.CreateLastActiveStore());
                     adapter.ElementResultCompleted += this.OnElementResultCompleted;
                     adapter.GetElementsStarted += this.OnGetElementsStarted;
                     adapter.CalendarResultCompleted += this.OnCalendarResultCompleted;

@@ -121,7 +121,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // Time and pivot elements are filtered out of the defaults, because they are placed on
             // the axes.
-            foreach (var identity in defaultCriteria.GetElementIdentities(requestBuildData.Instance, ReportElementFilterOptions.Time | ReportElementFilterOptions.PivotElement))
+            foreach (var identity in defaultCriteria.GetElementIdentities(requestBuildData.Instance, ReportElementFilterOptions.AllEnabled | ReportElementFilterOptions.StandardElements))
             {
                 valueRequest.AddDefault(identity);
                 requestBuildData.AddDefault(identity);
@@ -346,7 +346,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             }
 
             foreach (var overrideSet in overrideRequests.Values)
-                requestBuildData.AddValueRequest(overrideSet.Request, treatAsSeparateOverrideSet: true);
+                requestBuildData.AddValueRequest(overrideSet.Request, addDefaults: true);
         }
 
         private void BuildCellRequestCriteria(SheetValueRequestData requestBuildData, CombinedProperties cellProperties,
@@ -455,7 +455,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                     }
                 }
 
-                requestBuildData.AddValueRequest(requestInfo.Request, treatAsSeparateOverrideSet: true);
+                requestBuildData.AddValueRequest(requestInfo.Request, addDefaults: true);
             }
         }
 

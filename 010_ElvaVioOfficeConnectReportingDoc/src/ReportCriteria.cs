@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using ElvaVio.Common;
-using ElvaVio.Common.Diagnostics;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.Reporting.Common;
 using ElvaVio.Reporting.DataAdapter;

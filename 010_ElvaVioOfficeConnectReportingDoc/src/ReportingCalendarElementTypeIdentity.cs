@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using ElvaVio.Common;
 using ElvaVio.Reporting.DataAdapter;
 
@@ -76,6 +77,16 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 			return otherCalendarIdentity != null &&
 				otherCalendarIdentity.identityType == identityType &&
 				(identityType == IdentityType.Relative || DurationTypeId == otherCalendarIdentity.DurationTypeId);
+		}
+
+		/// <summary>
+		/// Writes the kind and the duration type id.
+		/// </summary>
+		public override XElement ToXml()
+		{
+			return new XElement("reportingCalendarElementType",
+				new XAttribute("type", identityType.ToString()),
+				new XAttribute("durationTypeId", DurationTypeId ?? string.Empty));
 		}
 
 		private enum IdentityType

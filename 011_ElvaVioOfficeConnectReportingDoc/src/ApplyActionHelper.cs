@@ -31,7 +31,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             if (IsColumn(locationInfo) && DoesCriteriaExistsOnStaticTextRow(bookName, sheet))
             {
-                worksheetClient.InsertRows(rowIndex: 1, rowCount: 1);
+                worksheetClient.InsertRows(baseRow: 1, count: 1);
             }
         }
 
@@ -44,8 +44,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             ReportPart part = definition?.GetPart(LocationHelper.GetLocation(
                 bookName,
                 sheet.Id,
-                rowOffset: 2,
-                columnOffset: 0));
+                row: 2,
+                column: 0));
 
             return part?.HasCriteria ?? false;
         }

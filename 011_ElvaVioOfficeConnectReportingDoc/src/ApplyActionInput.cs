@@ -1,7 +1,6 @@
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Locations;
-using ElvaVio.OfficeConnect.Reporting.Common.SemanticSelect;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.Reporting.DataAdapter;

@@ -244,15 +244,16 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // GetNewLocation can return null here if the manager returned no location for the
                 // part's id.
                 part.UpdateLocation(GetNewLocation(part.Location));
+                var suppressionLocations = new List<Location>();
                 foreach (var supLocation in part.Suppressions.SuppressionLocations)
                 {
                     var newLocation = GetNewLocation(supLocation);
                     // Suppression cells with no new location keep their old location info.
-                    if (newLocation != null)
-                    {
-                        supLocation.Update(newLocation.LocationInfo);
-                    }
+                    suppressionLocations.Add(newLocation ?? supLocation);
                 }
+
+                part.Suppressions.ClearSuppressionLocations();
+                part.Suppressions.AddSuppressionLocations(suppressionLocations);
 
                 definition.AddPart(part);
             }

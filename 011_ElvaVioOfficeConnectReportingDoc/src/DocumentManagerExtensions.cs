@@ -3,7 +3,6 @@ using System;
 
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
-using ElvaVio.OfficeConnect.Reporting.Common.Settings;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 
 namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions

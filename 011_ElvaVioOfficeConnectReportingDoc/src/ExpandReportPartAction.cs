@@ -155,7 +155,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
 
             // Collapse existing hierarchy - for now at least.
-            if (CollapseReportPartAction.Execute(locationManager, bookName, sheetDefinition, worksheetClient, location, insertingRows: true))
+            if (CollapseReportPartAction.Execute(locationManager, bookName, sheetDefinition, worksheetClient, location, triggerLocationsChange: true))
             {
                 // Collapsing removes rows or columns, so the location is fetched again and given
                 // up if its row or column is gone.
@@ -401,8 +401,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             int count)
         {
             return expandAfter
-                ? worksheetClient.InsertRowsOrColumnsAfter(locationInfo, count, copyFormatting: true)
-                : worksheetClient.InsertRowsOrColumns(locationInfo, count, copyFormatting: true);
+                ? worksheetClient.InsertRowsOrColumnsAfter(locationInfo, count, fillFormulas: true)
+                : worksheetClient.InsertRowsOrColumns(locationInfo, count, fillFormulas: true);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using ElvaVio.OfficeConnect.Common.Extensions;
 using ElvaVio.OfficeConnect.DocumentModel;
 
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
@@ -20,7 +19,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             : base(documentManager, document, locationManager, locations)
         {
             // Element and Label are not suppression types. Only the four suppression types are
-            // Abbreviation are handled further on; any other value throws when the action runs.
+            // handled further on; any other value throws when the action runs.
             if (contentTypeToRemove == ContentType.Element || contentTypeToRemove == ContentType.Label)
             {
                 throw new ArgumentOutOfRangeException(nameof(contentTypeToRemove), "This action can only remove suppression ContentTypes.");

@@ -142,7 +142,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         // criteria.
                         if (criteriaUpdater != null)
                         {
-                            CriteriaOperationInfo info = criteriaUpdater.GetOperationInfo(CriteriaProviderOptions.CalledFromCriteriaSource, location.Value.Criteria);
+                            CriteriaOperationInfo info = criteriaUpdater.GetOperationInfo(CriteriaProviderOptions.None, location.Value.Criteria);
                             criteriaUpdater.UpdateCriteria(location.Value?.Criteria, info);
                         }
 

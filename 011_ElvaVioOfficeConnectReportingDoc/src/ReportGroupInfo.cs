@@ -52,10 +52,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         }
 
         /// <summary>
-        /// True only when there is a group and the user answered Yes. Unknown, or any other answer,
-        /// keeps the change local.
+        /// True only when there is a group and the user chose to keep it (Continue). Unknown, or any
+        /// other answer, keeps the change local.
         /// </summary>
-        public bool ApplyToGroup => HasReportGroup && BreakGroupPromptResponse == BreakGroupPromptResponse.Yes;
+        public bool ApplyToGroup => HasReportGroup && BreakGroupPromptResponse == BreakGroupPromptResponse.Continue;
 
         public static ReportGroupInfo GetReportGroupInfo(Document document, ILocationInfo locationInfo)
         {

@@ -126,7 +126,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 					{
 						Criteria = newApplyReportPart.Criteria,
 						Location = applyLocation,
-						GroupName = newGroup.DisplayName
+						GroupName = input.DisplayName
 					});
 				}
 				else

@@ -70,6 +70,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         public List<Location> LocationsRemoved { get; } = new List<Location>();
 
         /// <summary>
+        /// Gets the groups updated by the action, with the sheet definition of each.
+        /// </summary>
+        public Dictionary<ReportGroup, ReportSheetDefinition> UpdatedGroups { get; } = new Dictionary<ReportGroup, ReportSheetDefinition>();
+
+        /// <summary>
         /// Gets the list of sheet clients updated during the action.
         /// </summary>
         public List<Sheet> UpdatedSheets
@@ -213,7 +218,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             // The start address comes from the last location's cell, moved onto this group's
             // sheet, so new rows begin there.
-            var location = LocationHelper.GetLocationInfo(this.BookName, groupInfo.Sheet.Id, LocationHelper.GetCellAddress(lastLocation.LocationInfo));
+            ILocationInfo location = LocationHelper.GetLocationInfo(this.BookName, groupInfo.Sheet.Id, LocationHelper.GetCellAddress(lastLocation.LocationInfo));
 
             // Collect the LocationInfos and we'll be able to correlate it with the specific entity that it's
             // associated with.
@@ -251,9 +256,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Insert up to the number of real rows and columns we need to accommodate the combinations.
             // For example. If we're inserting rows, we need numSets number of rows.
             var inserted = worksheetClientInfo.WorksheetClient.InsertRowsOrColumns(
-                last: lastLocation.LocationInfo,
+                location: lastLocation.LocationInfo,
                 count: locationsInfosForLocationManager.Count,
-                insertRows: true);
+                fillFormulas: true);
 
             // If we didn't insert anything, we can't continue.
             if (!inserted)

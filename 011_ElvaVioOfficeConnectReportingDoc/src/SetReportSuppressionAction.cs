@@ -211,7 +211,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             var suppressedAddresses = new Dictionary<CellAddress, bool>();
 
             // Evaluate emptiness for all report cells
-            foreach (var c in reportCells.Where(c => c.IntersectionType == ReportCellType.DataValue))
+            foreach (var c in reportCells.Where(c => c.IntersectionType == ReportCellType.Criteria))
             {
                 var value = gridValueProvider.GetValue(c.CellAddress);
                 AddResult(suppressedAddresses, c, value);

@@ -4,7 +4,6 @@ using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
-using ElvaVio.OfficeConnect.Reporting.Common.SemanticSelect;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.Reporting.DataAdapter;
 

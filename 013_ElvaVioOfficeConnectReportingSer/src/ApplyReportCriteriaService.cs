@@ -358,7 +358,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // Only the first element of the first primary set is checked, so the group is assumed
             // to have at least one primary set with at least one element. First() throws on an
             // empty group.
-            ReportElementType groupElementType = group.PrimaryElementSets.First().ElementIdentities().First().ElementType;
+            ReportElementType groupElementType = group.PrimaryElementSets.First().First().ElementType;
             var elementSet = new HashSet<ReportElementType>(entityIdentityInfoList.Select(i => i.Identity.ElementType));
             return elementSet.Contains(groupElementType);
         }

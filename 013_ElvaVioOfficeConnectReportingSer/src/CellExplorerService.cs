@@ -101,7 +101,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // targets.
             var reportContext = new ReportContext(session.DataInstance, resultProvider, resultProvider.RestrictedTypes)
             {
-                CriteriaProviderOptions = CriteriaProviderOptions.HideHiddenElements
+                CriteriaProviderOptions = CriteriaProviderOptions.SuppressRestrictedTypeElements
             };
 
             var reportDocumentDefinition = selectionInfo.Document.GetDefinition<ReportDocumentDefinition>();
@@ -119,7 +119,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 return Enumerable.Empty<ReportElementIdentity>();
             }
 
-            var reportElementResult = session.GetElements(GetElementsOption.Everything);
+            var reportElementResult = session.GetElements(GetElementsOption.LastRetrieved);
             if (reportElementResult == null)
             {
                 return Enumerable.Empty<ReportElementIdentity>();

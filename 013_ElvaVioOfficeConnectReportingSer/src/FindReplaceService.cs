@@ -723,7 +723,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 return false;
             }
-            return selectedGroupReportParts.Any(p => p.ContainsElements(session.DataInstance, findEntities));
+            return selectedGroupReportParts.Any(p => p.ContainsElements(session.DataInstance, findEntities, ReportElementFilterOptions.AllEnabled));
         }
 
         private bool EvaluateBusinessRules(IEnumerable<IBusinessRule> rules, bool showMessage)

@@ -154,7 +154,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                         // since applying report definition updates bottom row and cols.
                         {
                             var presenter = locationMap.Key.GetExcelGridPresenter();
-                            presenter.Update(description, applyExpansion: false);
+                            presenter.Update(description, false);
                         });
                 }
             }

@@ -354,7 +354,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 new[] { baseSheetInfo },
                 bookName,
                 copyAfterTarget,
-                updateMapping: true);
+                copyAfter: true);
 
             var copyAction = new CopyMoveSheetAction(
                 applicationClient,
@@ -363,7 +363,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 copyResult.SheetResults.Select(r => new CopyMoveSheetInfo(document.GetSheet(r.OriginalSheet.SheetKey), r.NewSheet.SheetName)),
                 document,
                 document, 
-                isWorkbookTarget: true);
+                createCopy: true);
             
             // Executing the action adds the copied sheet to the document. The lookup below relies
             // on that having happened.

@@ -94,7 +94,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // Elements are requested with the EnableElements option. A null result means there is
             // nothing to build.
-            var elementResult = session.GetElements(GetElementsOption.EnableElements);
+            var elementResult = session.GetElements(GetElementsOption.LastRetrieved);
             if (elementResult == null)
             {
                 return tree;

@@ -932,8 +932,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var descendantLocation2 = descendants[descendants.Count - 1];
                 // The smaller of the first and last descendant is taken because descendants can
                 // lie before or after the root, depending on the hierarchy's direction.
-                topLeftRegionSelectionLocation = descendantLocation1 < descendantLocation2 ? descendantLocation1 : descendantLocation2;
-                if (parentLocation < topLeftRegionSelectionLocation)
+                topLeftRegionSelectionLocation = descendantLocation1.CompareTo(descendantLocation2) < 0 ? descendantLocation1 : descendantLocation2;
+                if (parentLocation.CompareTo(topLeftRegionSelectionLocation) < 0)
                 {
                     topLeftRegionSelectionLocation = parentLocation;
                 }
@@ -1072,12 +1072,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // non-null sheets are updated.
             if (sheets.IsNullOrEmpty())
             {
-                service.Update(bookName, updateCache: true);
+                service.Update(bookName, deletePartsWithoutLocation: true);
                 return;
             }
             foreach (var sheet in sheets.Where(s => s != null))
             {
-                service.Update(bookName, sheet, updateCache: true);
+                service.Update(bookName, sheet, deletePartsWithoutLocation: true);
             }
         }
 

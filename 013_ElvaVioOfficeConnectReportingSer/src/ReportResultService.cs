@@ -59,7 +59,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // A token that is already cancelled returns an empty result without fetching elements.
             if (!cancellationToken.IsCancellationRequested)
             {
-                var reportElements = await session.GetElementsAsync(Controller.GetElementsOption.ReportOnly, cancellationToken).ConfigureAwait(false);
+                var reportElements = await session.GetElementsAsync(Controller.GetElementsOption.LastRetrieved, cancellationToken).ConfigureAwait(false);
                 UpdateProgress(progressReporter, Strings.RefreshRetrievingDataText);
                 result = await GetReportResultInternal(reportScope, reportElements, cancellationToken, locationCaches).ConfigureAwait(false);
             }
@@ -76,7 +76,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var reportRefreshResult = new ReportRefreshResult();
             var context = new Controller.ReportContext(session.DataInstance, new Controller.ReportElementResultProvider(session))
             {
-                CriteriaProviderOptions = Controller.CriteriaProviderOptions.CacheCriteria
+                CriteriaProviderOptions = Controller.CriteriaProviderOptions.None
             };
             var criteriaProvider = new Controller.CriteriaProvider(bookName, document.GetDefinition<DocumentModel.ReportDocumentDefinition>(),
                 session.CalendarManager, context, session.DataInstance.DataAdapterId);

@@ -300,7 +300,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                 // The location caches are refreshed before Execute and cleared in the finally
                 // block whatever the outcome, so they never outlive one update.
-                LocationCacheCollection cacheCollection = updateLocationService.UpdateAndGetLocationCaches(documentFullName);
+                LocationCacheCollection cacheCollection = updateLocationService.UpdateAndGetLocationCaches(documentFullName, true);
                 try
                 {
                     // Added locations and updated sheets are processed only on success. The scope
@@ -308,7 +308,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     if (updateAction.Execute() == ActionResult.Success)
                     {
                         ReportGroupsService.HandleAddedLocations(this.dataSession, workbookClient, document, updateAction.Results);
-                        HandleUpdatedSheets(document, updateAction.UpdatedSheets);
+                        HandleUpdatedSheets(document, updateAction.UpdatedSheets, ReportGroupChangeType.Updated);
                     }
                 }
                 finally
@@ -372,13 +372,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     new ReportElementResultProvider(this.dataSession),
                     new[] { reportGroupInfo });
 
-                LocationCacheCollection cacheCollection = updateLocationService.UpdateAndGetLocationCaches(documentFullName);
+                LocationCacheCollection cacheCollection = updateLocationService.UpdateAndGetLocationCaches(documentFullName, true);
                 try
                 {
                     if (updateAction.Execute() == ActionResult.Success)
                     {
                         ReportGroupsService.HandleAddedLocations(this.dataSession, workbookClient, document, updateAction.Results);
-                        HandleUpdatedSheets(document, updateAction.UpdatedSheets);
+                        HandleUpdatedSheets(document, updateAction.UpdatedSheets, ReportGroupChangeType.Updated);
                     }
                 }
                 finally

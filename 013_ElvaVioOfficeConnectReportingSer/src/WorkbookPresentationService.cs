@@ -55,7 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // Filters are applied again after rows are shown, so rows the filter excludes are
             // hidden again.
-            IExcelFilterClient filterClient = worksheetClient.GetExcelFilterClient();
+            IFilterClient filterClient = worksheetClient.GetExcelFilterClient();
 
             filterClient?.ApplyFilter();
         }

@@ -55,7 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 				throw new ArgumentNullException(nameof(dataSession));
 			}
 
-			result = dataSession.GetElements(GetElementsOption.ForceReferenceSetReload);
+			result = dataSession.GetElements(GetElementsOption.MostCurrent);
 			InitializeLookupTables();
 		}
 

@@ -89,7 +89,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             Logger.WriteInformation(FormattableString.Invariant($"Updating calendar for {documentData.MyFolioProperties.Name} (version {this.AppliesToVersion})."));
 
             // Update the calendar to use elements
-            dataSession.GetElements(GetElementsOption.Cache);
+            dataSession.GetElements(GetElementsOption.LastRetrieved);
             // The calendar manager is held in a field because every helper below reads it; Update
             // must run before them.
             this.calendarManager = dataSession.CalendarManager;

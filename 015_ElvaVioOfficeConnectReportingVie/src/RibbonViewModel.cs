@@ -396,7 +396,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
                 // ConfigureAwait(false) means nothing after the await may touch the UI thread; the
                 // method ends here, so none does.
-                await this.updateElementsServiceManager.GetElements(workbookClient.Identity, dataSession, GetElementsOption.All).ConfigureAwait(false);
+                await this.updateElementsServiceManager.GetElements(workbookClient.Identity, dataSession, GetElementsOption.MostCurrent).ConfigureAwait(false);
             }
             catch (ElementAccessException)
             {

@@ -277,7 +277,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             var getTask = Task.Run(async () =>
             {
-                var reportElementsResult = this.dataSession.GetElements(GetElementsOption.UseCachedValuesIfPossible);
+                var reportElementsResult = this.dataSession.GetElements(GetElementsOption.LastRetrieved);
                 if (reportElementsResult != null)
                 {
                     // The flag is set before the notification so that listeners read
@@ -346,7 +346,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             // Set before the cached lookup below, so the lookup and the reload both run after the
             // switch.
             this.dataSession.DataInstance = instanceChangedEventArgs.NewInstance;
-            if (this.dataSession.GetElements(GetElementsOption.UseCachedValuesIfPossible) == null)
+            if (this.dataSession.GetElements(GetElementsOption.LastRetrieved) == null)
             {
                 if (!this.dataSession.CheckSession())
                 {

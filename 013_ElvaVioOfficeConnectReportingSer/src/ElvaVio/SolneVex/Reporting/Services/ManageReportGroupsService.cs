@@ -1,18 +1,18 @@
 using System.Collections.Generic;
-using ElvaVio.SolneVex.Reporting.Clients.Interfaces;
-using ElvaVio.SolneVex.Reporting.DocumentModel.Actions;
-using ElvaVio.SolneVex.DocumentModel;
+using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.DocumentModel;
 using System;
 using System.Linq;
-using ElvaVio.SolneVex.Reporting.Common;
-using ElvaVio.SolneVex.Reporting.Controller;
-using ElvaVio.SolneVex.Reporting.DocumentModel;
-using ElvaVio.SolneVex.Common;
-using ElvaVio.SolneVex.DocumentModel.Managers;
-using ElvaVio.SolneVex.Locations;
+using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.DocumentModel.Managers;
+using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.Common;
 
-namespace ElvaVio.SolneVex.Reporting.Services
+namespace ElvaVio.OfficeConnect.Reporting.Services
 {
 	/// <summary>
 	/// Lets the user remove report groups and switch group elements on or off, using the document

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElvaVio.SolneVex.Common;
-using ElvaVio.SolneVex.DocumentModel;
-using ElvaVio.SolneVex.DocumentModel.Managers;
-using ElvaVio.SolneVex.Locations;
-using ElvaVio.SolneVex.Reporting.Common;
-using ElvaVio.SolneVex.Reporting.DocumentModel;
-using ElvaVio.SolneVex.Reporting.DocumentModel.Actions;
-using ElvaVio.SolneVex.Spreadsheet;
+using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.DocumentModel;
+using ElvaVio.OfficeConnect.DocumentModel.Managers;
+using ElvaVio.OfficeConnect.Locations;
+using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.Common;
 
-namespace ElvaVio.SolneVex.Reporting.Services
+namespace ElvaVio.OfficeConnect.Reporting.Services
 {
 	/// <summary>
 	/// Brings the report parts of a document back in line with the workbook's stored cell
