@@ -31,7 +31,7 @@ namespace ElvaVio.Planning.DataAccess
 
         #region Queries
 
-        public static InstanceProperty GetInstanceProperties(SQLiteConnection connection)
+        public static InstanceProperty GetInstanceProperties(this SQLiteConnection connection)
         {
             if (connection is null)
             {
@@ -82,7 +82,7 @@ namespace ElvaVio.Planning.DataAccess
 
         #region Setters & Update
 
-        public static void SetInstanceProperties(SQLiteConnection connection, InstanceProperty instanceProperty)
+        public static void SetInstanceProperties(this SQLiteConnection connection, InstanceProperty instanceProperty)
         {
             if (connection is null)
             {
@@ -141,7 +141,7 @@ namespace ElvaVio.Planning.DataAccess
 
         #region Inserters
 
-        public static async Task<int> InsertElements(SQLiteConnection connection, IEnumerable<Element> elements)
+        public static async Task<int> InsertElements(this SQLiteConnection connection, IEnumerable<Element> elements)
         {
             if (connection is null)
             {
@@ -306,7 +306,7 @@ namespace ElvaVio.Planning.DataAccess
         /// Inserts one PeriodProperties row per item. StartDate and EndDate are bound as DateTime
         /// and TimeSlot as Int32.
         /// </summary>
-        public static async Task<int> InsertPeriodProperties(SQLiteConnection connection, IEnumerable<PeriodProperty> periodProperties)
+        public static async Task<int> InsertPeriodProperties(this SQLiteConnection connection, IEnumerable<PeriodProperty> periodProperties)
         {
             if (connection is null)
             {
@@ -360,7 +360,7 @@ namespace ElvaVio.Planning.DataAccess
         /// Inserts one Stratum row per item; a duplicate or constraint failure throws part way
         /// through the list.
         /// </summary>
-        public static async Task<int> InsertStrata(SQLiteConnection connection, IEnumerable<Stratum> strata)
+        public static async Task<int> InsertStrata(this SQLiteConnection connection, IEnumerable<Stratum> strata)
         {
             if (connection is null)
             {
@@ -402,7 +402,7 @@ namespace ElvaVio.Planning.DataAccess
             return result;
         }
 
-        public static async Task<int> InsertEntities(SQLiteConnection connection, IEnumerable<Entity> entities)
+        public static async Task<int> InsertEntities(this SQLiteConnection connection, IEnumerable<Entity> entities)
         {
             if (connection is null)
             {

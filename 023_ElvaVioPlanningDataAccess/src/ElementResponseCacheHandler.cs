@@ -42,6 +42,13 @@ namespace ElvaVio.Planning.DataAccess
         }
 
         /// <inheritdoc />
+        public T Retrieve<T>(Request<T> request, SQLiteConnection connection)
+            where T : Response
+        {
+            return (T)(object)Retrieve((TRequest)(object)request, connection);
+        }
+
+        /// <inheritdoc />
         public Task<T> RetrieveAsync<T>(Request<T> request, SQLiteConnection connection, CancellationToken cancellationToken)
             where T : Response
         {

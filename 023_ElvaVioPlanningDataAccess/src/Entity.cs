@@ -78,7 +78,7 @@ namespace ElvaVio.Planning.DataAccess
                 case BuiltInEntityId.Level:
                     return new Entity(id.ValueToString(), ModelElementType.Level, LevelEntityName);
                 case BuiltInEntityId.Time:
-                    return new Entity(id.ValueToString(), ModelElementType.TimeSlot, TimeEntityName);
+                    return new Entity(id.ValueToString(), ModelElementType.Time, TimeEntityName);
                 case BuiltInEntityId.Version:
                     return new Entity(id.ValueToString(), ModelElementType.Version, VersionEntityName);
                 default:

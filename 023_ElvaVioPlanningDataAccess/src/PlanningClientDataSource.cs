@@ -35,6 +35,15 @@ namespace ElvaVio.Planning.DataAccess
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="PlanningClientDataSource"/> class that sends the credential in
+        /// the request body.
+        /// </summary>
+        public PlanningClientDataSource(Uri uri, ICredential credential, int overrideTimeout, string instanceCode)
+            : this(uri, credential, false, overrideTimeout, instanceCode)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="PlanningClientDataSource"/> class.
         /// </summary>
         /// <param name="dataProvider">The data provider.</param>

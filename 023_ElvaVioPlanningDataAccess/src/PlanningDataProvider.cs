@@ -90,7 +90,7 @@ namespace ElvaVio.Planning.DataAccess
                                                foreach (var dataSource in this.dataSources)
                                                {
                                                    // Obtain a response from the current data source.
-                                                   Response innerResponse = await dataSource.SubmitAsync(request, cancellationToken).ConfigureAwait(false);
+                                                   Response innerResponse = await dataSource.GetResponseAsync<TResponse, Request<TResponse>>(request, cancellationToken).ConfigureAwait(false);
                                                    // A null response passes the request on to the next
                                                    // data source. If every source returns null, the
                                                    // method returns null.
@@ -109,7 +109,7 @@ namespace ElvaVio.Planning.DataAccess
                                                                Logger.WriteVerbose("Cached responses are currently limited to instances of the " + 
                                                                                    $"{nameof(MemberAccessResponse)} type.");
                                                            else                                                    
-                                                               await dataCache.StoreAsync(memberAccessResponse, cancellationToken).ContinueWith(prevTask =>
+                                                               await dataCache.CacheResponseAsync(memberAccessResponse, cancellationToken).ContinueWith(prevTask =>
                                                                {
                                                                    // Examine results
                                                                    var result = prevTask.Result;

@@ -106,7 +106,8 @@ namespace ElvaVio.Planning.DataAccess
                 // One file per response type: a later response of the same type overwrites the
                 // earlier file.
                 string filePath = Path.Combine(this.folderPath, response.GetType().Name + DataAccessConstants.XmlFileExtension);
-                GeneralUtility.SerializeData(filePath, response);
+                // As object, the response is written as its own type, the one XmlDataSource reads back.
+                GeneralUtility.SerializeData(filePath, (object)response);
                 return true;
             }, cancellationToken).ConfigureAwait(false);
         }

@@ -16,7 +16,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <param name="responseAccount">Account information.</param>
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Reliable Value properties can't be null or empty.")]
         public AccountElement(Account responseAccount)
-            : base(GeneralUtility.CheckNotNull(responseAccount, "responseAccount").Id, PlanningElementType.AccountElementType, responseAccount.Name, responseAccount.Description)
+            : base(GeneralUtility.CheckNotNull(responseAccount, "responseAccount").Id.ParseAsInt(), PlanningElementType.AccountElementType, responseAccount.Name, responseAccount.Description)
         {
             // This check runs only after the base initializer has already read Id, Name and
             // Description from responseAccount.

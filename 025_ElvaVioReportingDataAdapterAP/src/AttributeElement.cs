@@ -20,7 +20,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <param name="elementType">see <see cref="PlanningElementType"/> object.</param>
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "1", Justification = "Reliable Value properties can't be null or empty.")]
         public AttributeElement(AttributeValue responseAttributeValue, PlanningElementType elementType)
-            : base(elementType, GeneralUtility.CheckNotNull(responseAttributeValue, "responseAttributeValue").Id, responseAttributeValue.Name, responseAttributeValue.Name)
+            : base(elementType, GeneralUtility.CheckNotNull(responseAttributeValue, "responseAttributeValue").Id.ParseAsInt(), responseAttributeValue.Name, responseAttributeValue.Name)
         {
             // These checks run only after the base initializer has read Id and Name. The name is
             // passed to the base as both name and description.

@@ -81,7 +81,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             var securedAttributesIds = new HashSet<int>(
                 GetSecuredDimensions(dataInstance)
                 .Where(d => d.DimensionType == SecuredDimensionType.Attribute)
-                .Select(d => d.Id));
+                .Select(d => d.Id.ParseAsInt()));
 
             foreach (Attribute apiAttribute in response.Output.Attributes)
             {
@@ -101,13 +101,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                         break;
 
                     case AttributeType.DimensionAttributeType:
-                        if (!dimensionGroups.TryGetValue(apiAttribute.DimensionId, out parent))
+                        if (!dimensionGroups.TryGetValue(apiAttribute.DimensionId.ParseAsInt(), out parent))
                         {
                             Dimension dimension;
 
                             // A dimension attribute whose dimension is not in the lookup is
                             // dropped together with all its values.
-                            if (!(await dimensions.Value.ConfigureAwait(continueOnCapturedContext: false)).TryGetValue(apiAttribute.DimensionId, out dimension))
+                            if (!(await dimensions.Value.ConfigureAwait(continueOnCapturedContext: false)).TryGetValue(apiAttribute.DimensionId.ParseAsInt(), out dimension))
                             {
                                 continue;
                             }
@@ -127,7 +127,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                                         Strings.DimensionAttributeGroupName,
                                         dimension.Name)));
 
-                            dimensionGroups.Add(apiAttribute.DimensionId, parent);
+                            dimensionGroups.Add(apiAttribute.DimensionId.ParseAsInt(), parent);
                         }
 
                         entityType = EntityType.DimensionAttribute;
@@ -140,7 +140,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
                 if (parent != null)
                 {
-                    this.AddAttributeNodes(entityType, apiAttribute, parent, securedAttributesIds.Contains(apiAttribute.Id));
+                    this.AddAttributeNodes(entityType, apiAttribute, parent, securedAttributesIds.Contains(apiAttribute.Id.ParseAsInt()));
                 }
             }
 
@@ -156,7 +156,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
         private void AddAttributeNodes(EntityType entityType, Attribute apiAttribute, ReportElementNode assignedGroup, bool isSecured)
         {
-            var identity = new PlanningElementTypeIdentity(entityType, apiAttribute.Id);
+            var identity = new PlanningElementTypeIdentity(entityType, apiAttribute.Id.ParseAsInt());
             var attributeGroup = new ReportElementTypeGroup(identity, apiAttribute.Name);
             // One element type is shared by all values of this attribute, including nested ones.
             var elementType = new PlanningElementType(identity, PlanningElementType.GetUniqueTypeName(apiAttribute.Name, entityType), isSecured);
@@ -167,7 +167,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 // Only top-level values take IsDefault from the secured flag. Nested calls leave
                 // it at its default of false.
-                this.AddChildren(entityType, elementType, newChild, attributeValue, apiAttribute.Id, isSecured);
+                this.AddChildren(entityType, elementType, newChild, attributeValue, apiAttribute.Id.ParseAsInt(), isSecured);
             }
         }
 
@@ -183,7 +183,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 if (response != null)
                 {
                     // ToDictionary throws if the response holds two dimensions with the same id.
-                    return response.Output.Dimensions.ToDictionary(d => d.Id);
+                    return response.Output.Dimensions.ToDictionary(d => d.Id.ParseAsInt());
                 }
 
                 // With no response, the map is empty and every dimension attribute is skipped.
@@ -202,7 +202,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 // Uncategorized values get an id built from both the attribute id and the value
                 // id, not the value id alone.
-                int elementId = GetUncategorizedElementId(attributeId, responseAttributeValue.Id);
+                int elementId = GetUncategorizedElementId(attributeId, responseAttributeValue.Id.ParseAsInt());
                 newChild = new AttributeElement(elementId, responseAttributeValue.Name, elementType, responseAttributeValue.IsUncategorized);
             }
             else

@@ -152,13 +152,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             var elementIds = new List<int>(calendarElements.Select(e => e.Id).Distinct());
             if (elementIds.Count == 1)
             {
-                return new Element(elementIds[0]);
+                return new Element(elementIds[0].ToString(CultureInfo.InvariantCulture));
             }
 
             var rollup = new Rollup();
             foreach (int id in elementIds)
             {
-                rollup.AddElement(id);
+                rollup.AddElement(id.ToString(CultureInfo.InvariantCulture));
             }
             return rollup;
         }
@@ -183,7 +183,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                                            .OrderByDescending(e => e.EndDate)
                                            .First().Id as PlanningCalendarElementIdentity;
 
-            var contextType = calendar.GetDurationType(contextId.RelatedDurationTypeId) as PlanningCalendarDurationType;
+            var contextType = calendar.GetDurationType(contextId.RelatedDurationTypeId.ToString(CultureInfo.InvariantCulture)) as PlanningCalendarDurationType;
             if (contextType == null)
             {
                 throw new PlanningDataSourceException("Unexpected context type.");
@@ -226,9 +226,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // The context's stratum decides which to-date period accumulates up to AsOf.
             return new TimeElement
             {
-                AsOf = calendarElementId.Id,
+                AsOf = calendarElementId.Id.ToString(CultureInfo.InvariantCulture),
                 ComplexType = ComplexType.ToDate,
-                StratumId = contextDurationType.StratumId
+                StratumId = contextDurationType.StratumId.ToString(CultureInfo.InvariantCulture)
             };
         }
 
@@ -253,7 +253,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             }
 
             var result = new Element();
-            result.Id = (element.Id as PlanningCalendarElementIdentity).Id;
+            result.Id = (element.Id as PlanningCalendarElementIdentity).Id.ToString(CultureInfo.InvariantCulture);
             return result;
         }
 

@@ -50,7 +50,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private async Task<ReportElementNode> CreateTree(CancellationToken cancellationToken)
         {
             var timeRequest = new TimeRequest(new Version { Option = VersionOption.Integration });
-            TimeResponse output = (await PlanningDataProvider.SubmitAsync(timeRequest, cancellationToken).ConfigureAwait(false));
+            // Cached like the dimensions, so that elements shown from the cache hold the calendars they need.
+            TimeResponse output = (await PlanningDataProvider.SubmitAsync(timeRequest, cancellationToken, true).ConfigureAwait(false));
 
             // A missing response, a missing output, or no periods yields a null tree rather than
             // an empty root.
@@ -110,8 +111,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     // FirstCustomDurationTypeId. The context identity below uses that same id for
                     // both of its values.
                     var stratumDurationType = new PlanningCalendarDurationType(
-                        CalendarDurationType.FirstCustomDurationTypeId + stratum.Id,
-                        stratum.Id,
+                        CalendarDurationType.FirstCustomDurationTypeId + stratum.Id.ParseAsInt(),
+                        stratum.Id.ParseAsInt(),
                         stratum.Name,
                         stratum.Name,
                         String.Format(CultureInfo.CurrentCulture, Strings.DurationTypeNameFormat, stratum.Name),
@@ -134,11 +135,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                         stratumDurationType.SetIsMonth();
                     }
                     // A duplicate stratum id throws here.
-                    stratumDurationTypes.Add(stratum.Id, stratumDurationType);
+                    stratumDurationTypes.Add(stratum.Id.ParseAsInt(), stratumDurationType);
                     if (yearAppended)
                     {
                         string name = string.Format(CultureInfo.CurrentCulture, Strings.PeriodToDateContextNameFormat, stratum.Name);
-                        AppendChild(context, new PlanningElement(new PlanningContextElementIdentity(stratumDurationType.Id, stratumDurationType.Id, false), name, name));
+                        AppendChild(context, new PlanningElement(new PlanningContextElementIdentity(stratumDurationType.Id.ParseAsInt(), stratumDurationType.Id.ParseAsInt(), false), name, name));
                     }
                     else
                     {
@@ -151,7 +152,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     if (beginningBalanceAppended)
                     {
                         string name = string.Format(CultureInfo.CurrentCulture, Strings.BeginningBalanceContextNameFormat, stratum.Name);
-                        AppendChild(context, new PlanningElement(new PlanningContextElementIdentity(stratumDurationType.Id, stratumDurationType.Id, true), name, name));
+                        AppendChild(context, new PlanningElement(new PlanningContextElementIdentity(stratumDurationType.Id.ParseAsInt(), stratumDurationType.Id.ParseAsInt(), true), name, name));
                     }
                 }
                 AppendElements(root, output.Output.Periods, stratumDurationTypes, yearStratum == null);
@@ -193,10 +194,10 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     {
                         if (quarterDuration == null)
                         {
-                            quarterDuration = durationLookup[element.StratumId];
+                            quarterDuration = durationLookup[element.StratumId.ParseAsInt()];
                             quarterDurationCount++;
                         }
-                        else if (quarterDuration == durationLookup[element.StratumId])
+                        else if (quarterDuration == durationLookup[element.StratumId.ParseAsInt()])
                         {
                             yearDuration = quarterDuration;
                             yearDuration.SetIsYear();
@@ -204,7 +205,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     }
                 }
                 // A StratumId missing from durationLookup throws KeyNotFoundException.
-                var yearNode = AppendChild(node, CreateCalendarElement(element, durationLookup[element.StratumId]));
+                var yearNode = AppendChild(node, CreateCalendarElement(element, durationLookup[element.StratumId.ParseAsInt()]));
                 // Children keep searching only if no year-length candidate has been seen yet on
                 // this level.
                 AppendElements(yearNode, element.Periods, durationLookup, searchForYear && quarterDuration == null);
@@ -217,7 +218,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // EndDate at midnight therefore displays as the previous day in the description.
             var endDate = element.EndDate.AddMilliseconds(-1);
             var description = string.Format(CultureInfo.CurrentCulture, Strings.CalendarElementDescriptionFormat, element.StartDate.ToShortDateString(), endDate.ToShortDateString());
-            return new PlanningCalendarElement(new PlanningCalendarElementIdentity(element.Id, element.LegacyTimeId), element.Name, description, element.StartDate, endDate, type);
+            return new PlanningCalendarElement(new PlanningCalendarElementIdentity(element.Id.ParseAsInt(), element.LegacyTimeId.ParseAsInt()), element.Name, description, element.StartDate, endDate, type);
         }
 
         /// <summary>

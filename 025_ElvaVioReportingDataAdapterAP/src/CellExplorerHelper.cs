@@ -209,12 +209,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // Add common info
             CellExplorerUrlRequest request = new CellExplorerUrlRequest();
             request.Parameters = new CellExplorerUrlParameters();
-            request.Parameters.AccountId = ((PlanningElementIdentity)account.Id).Id;
+            request.Parameters.AccountId = ((PlanningElementIdentity)account.Id).Id.ToString(CultureInfo.InvariantCulture);
 
             PlanningElementIdentity planningIndentity = (PlanningElementIdentity)level.Id;
-            request.Parameters.LevelId = planningIndentity.Id;
+            request.Parameters.LevelId = planningIndentity.Id.ToString(CultureInfo.InvariantCulture);
 
-            request.Parameters.VersionId = ((PlanningElementIdentity)version.Id).Id;
+            request.Parameters.VersionId = ((PlanningElementIdentity)version.Id).Id.ToString(CultureInfo.InvariantCulture);
             // An uncategorized level identity marks the request as a level rollup.
             request.Parameters.IsLevelRollup = planningIndentity.IsUncategorized ? YesNo.Yes : YesNo.No;
 
@@ -238,7 +238,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private static void InitializeTime(ReportCalendarElement time, CellExplorerUrlParameters parameters)
         {
             PlanningCalendarElementIdentity identity = (PlanningCalendarElementIdentity)time.Id;
-            parameters.TimeId = identity.Id;
+            parameters.TimeId = identity.Id.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -276,16 +276,16 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 switch (typeIndentity.EntityType)
                 {
                     case EntityType.AccountAttribute:
-                        request.AccountAttributes.Add(new CellExplorerAttribute { AttributeId = attId, AttributeValueId = valueStr });
+                        request.AccountAttributes.Add(new CellExplorerAttribute { AttributeId = attId.ToString(CultureInfo.InvariantCulture), AttributeValueId = valueStr });
                         break;
                     case EntityType.Dimension:
-                        request.Dimensions.Add(new CellExplorerDimension { DimensionId = attId, DimensionValueId = valueStr });
+                        request.Dimensions.Add(new CellExplorerDimension { DimensionId = attId.ToString(CultureInfo.InvariantCulture), DimensionValueId = valueStr });
                         break;
                     case EntityType.DimensionAttribute:
-                        request.DimensionAttributes.Add(new CellExplorerAttribute { AttributeId = attId, AttributeValueId = valueStr });
+                        request.DimensionAttributes.Add(new CellExplorerAttribute { AttributeId = attId.ToString(CultureInfo.InvariantCulture), AttributeValueId = valueStr });
                         break;
                     case EntityType.LevelAttribute:
-                        request.LevelAttributes.Add(new CellExplorerAttribute { AttributeId = attId, AttributeValueId = valueStr });
+                        request.LevelAttributes.Add(new CellExplorerAttribute { AttributeId = attId.ToString(CultureInfo.InvariantCulture), AttributeValueId = valueStr });
                         break;
                 }
             }

@@ -10,7 +10,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     /// </summary>
     public class CurrencyElement : PlanningElement
     {
-        public CurrencyElement(Currency responseCurrency) : base(GeneralUtility.CheckNotNull(responseCurrency, nameof(responseCurrency)).Id, PlanningElementType.CurrencyElementType, GetCurrencyDisplayString(responseCurrency.Code, responseCurrency.Description), responseCurrency.Description)
+        public CurrencyElement(Currency responseCurrency) : base(GeneralUtility.CheckNotNull(responseCurrency, nameof(responseCurrency)).Id.ParseAsInt(), PlanningElementType.CurrencyElementType, GetCurrencyDisplayString(responseCurrency.Code, responseCurrency.Description), responseCurrency.Description)
         {
             if (responseCurrency == null)
             {

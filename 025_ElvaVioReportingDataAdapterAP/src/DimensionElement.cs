@@ -31,7 +31,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// Argument 'elementType' is null.
         /// </exception>
         /// <exception cref="ArgumentException">Value's name can't be null or empty.</exception>
-        public DimensionElement(DimensionValue responseDimensionValue, PlanningElementType elementType) : base(elementType, GeneralUtility.CheckNotNull(responseDimensionValue, nameof(responseDimensionValue)).Id, responseDimensionValue.Name, responseDimensionValue.Name)
+        public DimensionElement(DimensionValue responseDimensionValue, PlanningElementType elementType) : base(elementType, GeneralUtility.CheckNotNull(responseDimensionValue, nameof(responseDimensionValue)).Id.ParseAsInt(), responseDimensionValue.Name, responseDimensionValue.Name)
         {
             if (responseDimensionValue == null)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.DataAccess;
 
@@ -54,14 +55,14 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             ReportElementNode tree = new ReportElementNode(dimensionGroup);
             // Only secured entries of type Dimension count. Their ids mark which dimensions are
             // defaults.
-            HashSet<int> secured = new HashSet<int>(GetSecuredDimensions(dataInstance).Where((SecuredDimension d) => d.DimensionType == SecuredDimensionType.Dimension).Select((SecuredDimension d) => d.Id));
+            HashSet<int> secured = new HashSet<int>(GetSecuredDimensions(dataInstance).Where((SecuredDimension d) => d.DimensionType == SecuredDimensionType.Dimension).Select((SecuredDimension d) => d.Id.ParseAsInt()));
             foreach (Dimension dimension in response.Output.Dimensions)
             {
-                PlanningElementTypeIdentity entityIdentity = new PlanningElementTypeIdentity(EntityType.Dimension, dimension.Id);
+                PlanningElementTypeIdentity entityIdentity = new PlanningElementTypeIdentity(EntityType.Dimension, dimension.Id.ParseAsInt());
                 ReportElementTypeGroup typeGroup = new ReportElementTypeGroup(entityIdentity, dimension.Name);
                 // A dimension is default when it is secured. The flag goes to its type description
                 // and to its top-level members only.
-                bool isDefault = secured.Contains(dimension.Id);
+                bool isDefault = secured.Contains(dimension.Id.ParseAsInt());
                 PlanningElementType typeDescription = new PlanningElementType(entityIdentity, PlanningElementType.GetUniqueTypeName(dimension.Name, EntityType.Dimension), isDefault);
                 // The per-dimension group is only a container. Its members, not the group, can be
                 // added to a report.
@@ -69,7 +70,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 ReportElementNode typeNode = this.AppendChild(tree, typeGroup);
                 foreach (DimensionValue value in dimension.DimensionValues)
                 {
-                    this.AddChildren(typeDescription, typeNode, value, dimension.Id, isDefault);
+                    this.AddChildren(typeDescription, typeNode, value, dimension.Id.ParseAsInt(), isDefault);
                 }
             }
             return tree;
@@ -86,7 +87,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 // Uncategorized members take their id from GetUncategorizedElementId over the
                 // dimension and value ids, not from the value id alone.
-                int uncategorizedElementId = GetUncategorizedElementId(dimensionId, dimensionValue.Id);
+                int uncategorizedElementId = GetUncategorizedElementId(dimensionId, dimensionValue.Id.ParseAsInt());
                 element = new DimensionElement(uncategorizedElementId, dimensionValue.Name, dimensionValue.ShortName, dimensionType, dimensionValue.IsUncategorized);
             }
             else

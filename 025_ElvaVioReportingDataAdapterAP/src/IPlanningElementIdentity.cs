@@ -1,4 +1,4 @@
-using PlanningElementType = ElvaVio.Planning.DataAccess.PlanningElementType;
+using PlanningElementType = ElvaVio.Reporting.DataAdapter.AP.PlanningElementType;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {

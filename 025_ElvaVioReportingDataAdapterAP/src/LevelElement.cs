@@ -10,7 +10,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     /// </summary>
     public class LevelElement : PlanningElement
     {
-        public LevelElement(Level responseLevel) : base(new OrganizationHierarchyIdentity(GeneralUtility.CheckNotNull(responseLevel, nameof(responseLevel)).Id, PlanningElementType.LevelElementType), responseLevel.Name, responseLevel.Name)
+        public LevelElement(Level responseLevel) : base(new OrganizationHierarchyIdentity(GeneralUtility.CheckNotNull(responseLevel, nameof(responseLevel)).Id.ParseAsInt(), PlanningElementType.LevelElementType), responseLevel.Name, responseLevel.Name)
         {
             if (responseLevel == null)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
+using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.DataAccess;
 
@@ -62,7 +63,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private void ProcessLevel(ReportElementNode levelsRoot, ReportElementNode parentNode, Level level)
         {
             // Uncategorized levels use the absolute value of their id, e.g. -5 becomes 5.
-            LevelElement levelElement = level.IsUncategorized ? new LevelElement(Math.Abs(level.Id), level.Name, level.Currency, level.IsUncategorized) : new LevelElement(level);
+            LevelElement levelElement = level.IsUncategorized ? new LevelElement(Math.Abs(level.Id.ParseAsInt()), level.Name, level.Currency, level.IsUncategorized) : new LevelElement(level);
             // Only elements placed directly under the root are defaults. This includes children
             // moved up because their parent was not appended.
             levelElement.IsDefault = parentNode == levelsRoot;

@@ -14,6 +14,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     using ElvaVio.Planning.Common;
     using ElvaVio.Planning.DataAccess;
     using ElvaVio.Reporting.DataAdapter;
+    using Instance = ElvaVio.Planning.Client.Instance;
 
     /// <summary>
     /// Represents the Reporting Data Adapter for Planning.
@@ -60,6 +61,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private const string PlanningAdapterName = @"Planning Data Adapter";
         
         /// <summary>
+        /// The Id of the report adapter for which this module serves as the data adapter.
+        /// </summary>
+        public override int Id => PlanningAdapterId;
+
+        /// <summary>
         /// Constructs a new instance of the <see cref="PlanningAdapter" /> class.
         /// </summary>
         public PlanningAdapter()
@@ -97,12 +103,22 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <returns>True if the user is validated and can access Planning Analysis. False, otherwise.</returns>
         public override bool ValidateCredential()
         {
+            return ValidateCredentialInternal(Credential);
+        }
+
+        /// <summary>
+        /// Validates whether a user can access Planning Analysis with the given credentials.
+        /// </summary>
+        /// <param name="credential">The credential to validate.</param>
+        /// <returns>True if the user is validated and can access Planning Analysis. False, otherwise.</returns>
+        protected override bool ValidateCredentialInternal(ICredential credential)
+        {
             void HandleWebException()
             {
                 throw new ConnectionException(Strings.ConnectionFailed);
             }
 
-            if (Credential == null)
+            if (credential == null)
             {
                 return false;
             }
@@ -128,7 +144,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     true);
                 // No instance code is passed because the instance list is requested before any
                 // instance has been chosen.
-                var response = DataProviderFactory.Create(Credential, null)
+                var response = DataProviderFactory.Create(credential, null)
                     .Submit(request);
 
                 if (response.Success)
@@ -430,7 +446,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             var instanceCode = (planningInstance?.Id as PlanningInstanceIdentity)?.Code;
 
             return ReportElementResultHelper.GetOrganizationHierarchy(
-                DataProviderFactory.Create(Credential, isLiveData: true, instanceCode: instanceCode),
+                DataProviderFactory.Create(Credential, cacheResponse: true, instanceCode: instanceCode),
                 dataInstance,
                 planningInstance.DefaultCurrencyCode);
         }

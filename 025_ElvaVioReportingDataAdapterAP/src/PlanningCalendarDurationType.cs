@@ -1,3 +1,4 @@
+using System.Globalization;
 using ElvaVio.Common;
 using IO = ElvaVio.Planning.Client;
 
@@ -60,7 +61,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <param name="namePositionFormat">Rule for name which explains how duration of a given duration type is numbered within an hierarchy stratum</param>
 		/// <param name="rank">Sorting order for results</param>
 		public PlanningCalendarDurationType(int id, int stratumId, string name, string pluralName, string nameFormat, string pluralNameFormat, string currentDescription, string namePositionFormat, int rank)
-			: base(id, name, pluralName, nameFormat, pluralNameFormat, currentDescription, namePositionFormat, rank)
+			: base(id.ToString(CultureInfo.InvariantCulture), name, pluralName, nameFormat, pluralNameFormat, currentDescription, namePositionFormat, rank)
 		{
 			// The stratum id is kept apart from Id, which for the standard types is
 			// FirstCustomDurationTypeId plus the stratum, so these ids stay out of the base id

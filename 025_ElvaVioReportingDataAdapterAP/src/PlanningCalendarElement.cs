@@ -35,13 +35,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             switch (labelId)
             {
                 // Dates use ToShortDateString, which follows the current thread culture.
-                case (int)OutputFieldKey.Element:
+                case (int)LabelId.Name:
                     return Name;
 
-                case (int)OutputFieldKey.StartDate:
+                case (int)LabelId.StartDate:
                     return StartDate.ToShortDateString();
 
-                case (int)OutputFieldKey.EndDate:
+                case (int)LabelId.EndDate:
                     return EndDate.ToShortDateString();
 
                 // Other label ids are handled by the base class.

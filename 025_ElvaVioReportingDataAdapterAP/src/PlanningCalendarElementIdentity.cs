@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 using ElvaVio.Common;
 
@@ -23,7 +24,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <summary>
         /// Default calendar identity used by Planning.
         /// </summary>
-        public static SimpleCalendarIdentity DefaultCalendarIdentity { get; } = new SimpleCalendarIdentity(DefaultCalendarId);
+        public static SimpleCalendarIdentity DefaultCalendarIdentity { get; } = new SimpleCalendarIdentity(DefaultCalendarId.ToString(CultureInfo.InvariantCulture));
 
 
         public int Id { get; }

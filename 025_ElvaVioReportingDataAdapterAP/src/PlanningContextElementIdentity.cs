@@ -103,14 +103,14 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 		/// Each standard identity uses the duration type id both as its own id and as the related
 		/// duration type id.
 		/// </summary>
-		private static readonly PlanningContextElementIdentity standardYtd = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningYear.Id, PlanningCalendarDurationType.PlanningYear.Id, false);
+		private static readonly PlanningContextElementIdentity standardYtd = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningYear.Id.ParseAsInt(), PlanningCalendarDurationType.PlanningYear.Id.ParseAsInt(), false);
 
-		private static readonly PlanningContextElementIdentity standardYtdBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningYear.Id, PlanningCalendarDurationType.PlanningYear.Id, true);
+		private static readonly PlanningContextElementIdentity standardYtdBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningYear.Id.ParseAsInt(), PlanningCalendarDurationType.PlanningYear.Id.ParseAsInt(), true);
 
-		private static readonly PlanningContextElementIdentity standardQtd = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningQuarter.Id, PlanningCalendarDurationType.PlanningQuarter.Id, false);
+		private static readonly PlanningContextElementIdentity standardQtd = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningQuarter.Id.ParseAsInt(), PlanningCalendarDurationType.PlanningQuarter.Id.ParseAsInt(), false);
 
-		private static readonly PlanningContextElementIdentity standardQtdBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningQuarter.Id, PlanningCalendarDurationType.PlanningQuarter.Id, true);
+		private static readonly PlanningContextElementIdentity standardQtdBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningQuarter.Id.ParseAsInt(), PlanningCalendarDurationType.PlanningQuarter.Id.ParseAsInt(), true);
 
-		private static readonly PlanningContextElementIdentity standardBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningMonth.Id, PlanningCalendarDurationType.PlanningMonth.Id, true);
+		private static readonly PlanningContextElementIdentity standardBeginningBalance = new PlanningContextElementIdentity(PlanningCalendarDurationType.PlanningMonth.Id.ParseAsInt(), PlanningCalendarDurationType.PlanningMonth.Id.ParseAsInt(), true);
 	}
 }

@@ -109,7 +109,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
                 return Enumerable.Empty<SecuredDimension>();
             }
             var request = new SecuredDimensionsRequest();
-            var response = this.PlanningDataProvider.Submit(request, useCache: true);
+            var response = this.PlanningDataProvider.Submit(request, cacheResponse: true);
             // A null response yields an empty sequence. A response whose Output is null throws
             // NullReferenceException.
             var dimensions = response?.Output.SecuredDimensions;

@@ -78,7 +78,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 switch (entityType)
                 {
                     case EntityType.Time:
-                        return KnownElementType.Timestamp;
+                        return KnownElementType.Time;
                     case EntityType.Context:
                         return KnownElementType.Scenario;
                     default:
@@ -287,21 +287,21 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 case EntityType.Account:
                     return new[]
                     {
-                        new ReportElementLabelDefinition((int)LabelId.Name, (int)SortableProperties.Name, Id),
-                        new ReportElementLabelDefinition((int)LabelId.Code, (int)SortableProperties.Name, Id)
+                        new ReportElementLabelDefinition((int)LabelId.Name, PlanningAdapter.PlanningAdapterId, Id),
+                        new ReportElementLabelDefinition((int)LabelId.Code, PlanningAdapter.PlanningAdapterId, Id)
                     };
                 case EntityType.Currency:
                     return new[]
                     {
-                        new ReportElementLabelDefinition((int)LabelId.Name, (int)SortableProperties.Name, Id),
-                        new ReportElementLabelDefinition((int)LabelId.Code, (int)SortableProperties.Name, Id)
+                        new ReportElementLabelDefinition((int)LabelId.Name, PlanningAdapter.PlanningAdapterId, Id),
+                        new ReportElementLabelDefinition((int)LabelId.Code, PlanningAdapter.PlanningAdapterId, Id)
                     };
                 case EntityType.Dimension:
                 case EntityType.Level:
                     return new[]
                     {
-                        new ReportElementLabelDefinition((int)LabelId.Name, (int)SortableProperties.Name, Id),
-                        new ReportElementLabelDefinition((int)LabelId.ShortName, (int)SortableProperties.Name, Id)
+                        new ReportElementLabelDefinition((int)LabelId.Name, PlanningAdapter.PlanningAdapterId, Id),
+                        new ReportElementLabelDefinition((int)LabelId.ShortName, PlanningAdapter.PlanningAdapterId, Id)
                     };
                 case EntityType.AccountAttribute:
                 case EntityType.DimensionAttribute:
@@ -310,12 +310,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 case EntityType.Context:
                     return new[]
                     {
-                        new ReportElementLabelDefinition((int)LabelId.Name, (int)SortableProperties.Name, Id)
+                        new ReportElementLabelDefinition((int)LabelId.Name, PlanningAdapter.PlanningAdapterId, Id)
                     };
                 case EntityType.Time:
                     return new[]
                     {
-                        new ReportElementLabelDefinition((int)LabelId.Name, (int)SortableProperties.Name, Id)
+                        new ReportElementLabelDefinition((int)LabelId.Name, PlanningAdapter.PlanningAdapterId, Id)
                     };
                 default:
                     return base.SupportedLabels;

@@ -21,14 +21,14 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private const string ElementTypeAttributeName = "entityType";
 
         /// <summary>
-        /// Fixed types carry Constants.InvalidId, while dimension and attribute types carry a real
+        /// Fixed types carry Constants.InvalidId.ParseAsInt(), while dimension and attribute types carry a real
         /// id.
         /// </summary>
         public bool HasEntityId
         {
             get
             {
-                return entityId != Constants.InvalidId;
+                return entityId != Constants.InvalidId.ParseAsInt();
             }
         }
 
@@ -52,7 +52,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         public PlanningElementTypeIdentity(EntityType elementType)
         {
             this.elementType = elementType;
-            entityId = Constants.InvalidId;
+            entityId = Constants.InvalidId.ParseAsInt();
         }
 
         public PlanningElementTypeIdentity(EntityType elementType, int entityId)
@@ -124,7 +124,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
             return new PlanningElementTypeIdentity(
                 element.GetAttributeValue<EntityType>(ElementTypeAttributeName),
-                element.GetAttributeValue(ElementIdAttributeName, Constants.InvalidId));
+                element.GetAttributeValue(ElementIdAttributeName, Constants.InvalidId.ParseAsInt()));
         }
     }
 }

@@ -213,7 +213,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 				}
 
 				Cell cell = item.Value;
-				string key = item.Key;
+				ReportElementCriteria key = item.Key;
 
 				// The first cell for a key wins and later ones are ignored. Null cells are
 				// skipped.
@@ -459,7 +459,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
 			Tier tier;
 			if(typeId.HasEntityId) {
-				tier = segment.AddTier(typeId.EntityType.GetElementType(), typeId.EntityId);
+				tier = segment.AddTier(typeId.EntityType.GetElementType(), typeId.EntityId.ToString(CultureInfo.InvariantCulture));
 			}
 			else {
 				tier = segment.AddTier(typeId.EntityType.GetElementType());
@@ -471,12 +471,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 			if(elementIds.HasMoreThanOneItem()) {
 				Rollup rollup = tier.AddRollup();
 				foreach (IPlanningElementIdentity id in elementIds) {
-					rollup.AddElement(id.Id, id.IsUncategorized ? RollupMode.Uncategorized : RollupMode.Independent);
+					rollup.AddElement(id.Id.ToString(CultureInfo.InvariantCulture), id.IsUncategorized ? RollupMode.Uncategorized : RollupMode.Independent);
 				}
 			}
 			else {
 				IPlanningElementIdentity id = elementIds.First();
-				tier.AddElement(id.Id, id.IsUncategorized ? RollupMode.Uncategorized : RollupMode.Independent);
+				tier.AddElement(id.Id.ToString(CultureInfo.InvariantCulture), id.IsUncategorized ? RollupMode.Uncategorized : RollupMode.Independent);
 			}
 		}
 

@@ -1,3 +1,4 @@
+using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.CustomReportValues;
 using System;
@@ -12,7 +13,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 	internal class ResponseValueData
 	{
 		private readonly CalendarConverter calendarConverter;
-		private readonly IReadOnlyCollection<KeyValuePair<string, Cell>> criteriaLookup;
+		private readonly IReadOnlyCollection<KeyValuePair<ReportElementCriteria, Cell>> criteriaLookup;
 
 		/// <summary>
 		/// Report element criteria that the current data set is expected to nest within.
@@ -43,19 +44,19 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 		/// they might not be unique. The excluded identities will be handled when the
 		/// dictionary is queried.
 		/// </summary>
-		public IEnumerable<KeyValuePair<string, Cell>> CriteriaLookup
+		public IEnumerable<KeyValuePair<ReportElementCriteria, Cell>> CriteriaLookup
 		{
 			get { return this.criteriaLookup; }
 		}
 
-		private IReadOnlyCollection<KeyValuePair<string, Cell>> CreateResponseValueLookup(CustomReportValuesResponse response, IEnumerable<ReportElementType> defaultTypes)
+		private IReadOnlyCollection<KeyValuePair<ReportElementCriteria, Cell>> CreateResponseValueLookup(CustomReportValuesResponse response, IEnumerable<ReportElementType> defaultTypes)
 		{
 			IEnumerable<Coordinate> defaults = null;
 			if (defaultTypes != null)
 			{
 				// Only filter coordinates whose element type is among the requested default types
 				// are kept. If the report has no filters, defaults stays null.
-				defaults = response.Output.Report.Filters?.Coordinates?.Where(c => defaultTypes.Contains(PlanningElementType.GetElementType(c.ElementType.ToEntityType(), c.EntityId))).ToArray();
+				defaults = response.Output.Report.Filters?.Coordinates?.Where(c => defaultTypes.Contains(PlanningElementType.GetElementType(c.ElementType.ToEntityType(), c.EntityId.ParseAsInt()))).ToArray();
 			}
 			if (defaults != null)
 			{
@@ -71,7 +72,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
 			// Sized for one key per row and column pair. Calendar expansion can add more keys than
 			// this.
-			Dictionary<string, Cell> lookup = new Dictionary<string, Cell>(response.Output.Report.Rows.Count * response.Output.Report.Columns.Count);
+			Dictionary<ReportElementCriteria, Cell> lookup = new Dictionary<ReportElementCriteria, Cell>(response.Output.Report.Rows.Count * response.Output.Report.Columns.Count);
 			foreach (var each in
 				response.Output.Report.Rows.SelectMany(r => response.Output.Report.Columns, (r, col) => new { r, col })
 											.Select(a => new {a, c = a.r.Cells.SingleOrDefault(c => c.Column == a.col.Id)})
@@ -80,9 +81,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 			{
 				foreach (ReportElementCriteria each2 in this.CreateCriteria(each.Criteria))
 				{
-					// Assigning through the indexer lets a later cell with the same CorrelationId
+					// Assigning through the indexer lets a later cell with the same criteria
 					// replace the earlier one instead of throwing.
-					lookup[each2.CorrelationId] = each.c;
+					lookup[each2] = each.c;
 				}
 			}
 
@@ -105,12 +106,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 				else
 				{
 					PlanningElementTypeIdentity identity = coordinate.HasCustomEntity
-																? new PlanningElementTypeIdentity(coordinate.ElementType.ToEntityType(), coordinate.EntityId)
+																? new PlanningElementTypeIdentity(coordinate.ElementType.ToEntityType(), coordinate.EntityId.ParseAsInt())
 																: new PlanningElementTypeIdentity(coordinate.ElementType.ToEntityType());
 					PlanningElementType currentType = new PlanningElementType(identity, "##NotSet##");
 					// Each coordinate element adds one identity, flagged when its rollup mode is
 					// Rolldown.
-					criteria.AddRange(coordinate.CoordinateElements.Select(ce => PlanningElementIdentity.CreateIdentity(ce.Id, currentType, ce.RollupMode == RollupMode.Rolldown)));
+					criteria.AddRange(coordinate.CoordinateElements.Select(ce => PlanningElementIdentity.CreateIdentity(ce.Id.ParseAsInt(), currentType, ce.RollupMode == RollupMode.Rolldown)));
 				}
 			}
 

@@ -24,7 +24,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // then reused. ToDictionary throws if two attributes share an id.
             this.attributeTypes = new Lazy<Dictionary<int, AttributeType>>(() => {
                 var attributes = this.provider.Submit(new AttributeRequest { IncludeAll = true }, true).Output;
-                return attributes?.Attributes.ToDictionary((Attribute a) => a.Id, (Attribute a) => a.AttributeType);
+                return attributes?.Attributes.ToDictionary((Attribute a) => a.Id.ParseAsInt(), (Attribute a) => a.AttributeType);
             });
         }
 
@@ -34,7 +34,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // Anything but a successful response yields an empty sequence. The Select is deferred,
             // so the attribute request and its exceptions happen while the result is enumerated,
             // not during this call.
-            return response?.Success != true ? Enumerable.Empty<PlanningElementTypeIdentity>() : response.Output.SecuredDimensions.Select((SecuredDimension d) => new PlanningElementTypeIdentity(this.GetElementType(d), d.Id));
+            return response?.Success != true ? Enumerable.Empty<PlanningElementTypeIdentity>() : response.Output.SecuredDimensions.Select((SecuredDimension d) => new PlanningElementTypeIdentity(this.GetElementType(d), d.Id.ParseAsInt()));
         }
 
         private EntityType GetAttributeType(SecuredDimension securedDimension)
@@ -45,7 +45,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 throw new PlanningDataSourceException("Couldn't retrieve the list of dimensions required to determine the restricted attribute type.");
             }
             AttributeType attributeType;
-            if (!this.attributeTypes.Value.TryGetValue(securedDimension.Id, out attributeType))
+            if (!this.attributeTypes.Value.TryGetValue(securedDimension.Id.ParseAsInt(), out attributeType))
             {
                 throw new PlanningDataSourceException("Couldn't retrieve the attribute specified as restricted attribute type.");
             }

@@ -15,7 +15,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 		/// </summary>
 		/// <param name="responseVersion">An API version.</param>
 		public VersionElement(APVersion responseVersion) 
-			: base(GeneralUtility.CheckNotNull(responseVersion, "responseVersion").Id, PlanningElementType.VersionElementType, responseVersion.Name, responseVersion.Description)
+			: base(GeneralUtility.CheckNotNull(responseVersion, "responseVersion").Id.ParseAsInt(), PlanningElementType.VersionElementType, responseVersion.Name, responseVersion.Description)
 		{
 			if (responseVersion == null) { throw new ArgumentNullException("responseVersion"); }
 			// A version must have a non-empty name, or construction fails.

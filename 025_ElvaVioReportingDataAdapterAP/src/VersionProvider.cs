@@ -2,7 +2,6 @@ using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using APVersion = ElvaVio.Planning.Client.Version;
 using ElvaVio.Planning.DataAccess;
-using ElvaVio.Reporting.DataAdapter.AP.Resources;
 using System.Threading;
 using System.Threading.Tasks;
 

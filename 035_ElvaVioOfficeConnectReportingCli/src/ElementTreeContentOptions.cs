@@ -12,5 +12,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         ExcludeContexts = 1,
         IncludeDateParts = 2,
         IncludeRelativeTimeNode = 4,
+        ExcludeMetadataElements = 8,
+        Instances = 16,
+        Directory = 32,
+
+        IncludeCalendarDateParts = IncludeDateParts,
+        ComponentDates = IncludeDateParts,
+        IncludeRelativeDateRanges = IncludeRelativeTimeNode,
     }
 }

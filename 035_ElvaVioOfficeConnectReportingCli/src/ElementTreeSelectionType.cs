@@ -6,6 +6,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
     public enum ElementTreeSelectionType
     {
         Selected = 0,
-        Checked
+        Checked,
+        Hierarchy,
+        ParentAndChildren,
+
+        ToggledOn = Checked
     }
 }

@@ -6,6 +6,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
     public enum FindReplaceViewMode
     {
         Find = 0, 
-        Replace
+        Replace,
+        Identity,
+
+        FindAndReplace = Replace
     }
 }

@@ -111,7 +111,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// <summary>
         /// Shows or hides every given address at once.
         /// </summary>
-        void SetVisibility(IEnumerable<CellAddress> address, bool isVisible);
+        void SetVisibility(IEnumerable<CellAddress> address, bool visible);
 
         bool IsProtected { get; }
 

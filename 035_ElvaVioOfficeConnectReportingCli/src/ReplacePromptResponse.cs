@@ -3,11 +3,27 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
     /// <summary>
     /// Unknown is the default value, used when no answer was given.
     /// </summary>
+    /// <remarks>
+    /// Holds the members of ReplacePromptResponse.2.cs too (that file stays out of the build): the
+    /// prompts answer with Yes/No, the actions read Replace*/Append*, so each name of one answer
+    /// shares its value.
+    /// </remarks>
     public enum ReplacePromptResponse
     {
         Unknown = 0,
         Apply,
         Keep,
-        Cancel
+        Cancel,
+
+        None = Unknown,
+        Replace = Apply,
+        Append = Keep,
+
+        Yes = Replace,
+        ReplaceAll = Replace,
+        ReplaceEntities = Replace,
+        ReplaceSelection = Replace,
+        No = Append,
+        AppendAll = Append
     }
 }
