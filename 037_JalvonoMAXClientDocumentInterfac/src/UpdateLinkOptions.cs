@@ -1,5 +1,4 @@
 using Jalvono.MAX.Common.Data;
-using Jalvono.MAX.Common.Utilities.ObjectMapper;
 using Jalvono.MAX.Common.Utilities;
 using ElvaVio.OfficeConnect.Common;
 

@@ -33,6 +33,7 @@ namespace Jalvono.MAX.Common.Data
         /// <summary>
         /// None is last, so the default value zero means AllowAll.
         /// </summary>
-        None
+        None,
+        MissingReferences
     }
 }

@@ -257,7 +257,8 @@ namespace Jalvono.MAX.Common.Data
             None = 4, // This is a default that we set if current design folio does not provide a ValueType.
                       // In this case we do not want to overwrite nor do anything in the design folio.
                       //This will cause an error unless we set in both Jalvono.Max.Export.Utility.FolioXmlParser.SetContentValue and Jalvono.MAX.Common.Data.DataExportUtility.AddValueToContentStore
-            FootNote = 5
+            FootNote = 5,
+            Date = 6
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using ElvaVio.OfficeConnect.Common.Configuration;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.Common;
-using ElvaVio.Common.Definition;
 using Jalvono.MAX.Common.Data.DocumentContent;
 using Jalvono.MAX.Common.Data.Linking;
 namespace Jalvono.MAX.Common.Data

@@ -9,6 +9,7 @@ namespace Jalvono.MAX.Common.Data
         HighlightStageLocatingRegions,
         HighlightStageAnalyzingContent,
         HighlightStageApplyingHighlighting,
-        HighlightStageCompleted
+        HighlightStageCompleted,
+        NoHighlightingNeeded
     }
 }

@@ -4,9 +4,7 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using ElvaVio.Common;
-using ElvaVio.Common.Definition;
 using ElvaVio.OfficeConnect.Locations;
-using ElvaVio.OfficeConnect.Reporting.Common.Definition;
 namespace Jalvono.MAX.Common.Data
 {
     [Serializable]

@@ -34,6 +34,9 @@ namespace Jalvono.MAX.Common.Data
 			MetaData,
 			Label,
 			Value,
+			CalendarNugget,
+			EditedNameNugget,
+			REPORTDEFINITION,
 		}
 
 		#endregion

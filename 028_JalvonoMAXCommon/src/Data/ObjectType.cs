@@ -14,6 +14,10 @@ namespace Jalvono.MAX.Common.Data
         Category = 18,
         Folder = 21,
         WordFolio = 41,
-        WordLocalFolio = 42
+        WordLocalFolio = 42,
+        DocumentData = 43,
+        ExcelFile = 44,
+        OsFile = 45,
+        Remote = 46
     }
 }

@@ -1,7 +1,7 @@
 namespace Jalvono.MAX.Common.Data
 {
     /// <summary>
-    /// Explicit values from 0 to 8. None is 8, not the default.
+    /// Explicit values from 0 to 9. None is 8, not the default.
     /// </summary>
     public enum ShiftTableType
     {
@@ -13,6 +13,7 @@ namespace Jalvono.MAX.Common.Data
         TableColumnsDelete = 5,
         TableRowsOrColumnsOrCellsDelete = 6,
         TableDelete = 7,
-        None = 8
+        None = 8,
+        CursorCell = 9
     }
 }

@@ -96,25 +96,25 @@ namespace Jalvono.MAX.Common.Data
                 UseFolioDrillDownSettings = false;
                 SuppressedDrillDownQueryType = sa.SuppressedDrillDownQueryType;
             }
-            else if (sa.SuppressRounding != AttributeValueType.NotSpecified)
+            else if (sa.SuppressRounding != AttributeValueType.Undefined)
             {
                 SuppressRounding = sa.SuppressRounding;
             }
             // ManualOverride is sticky: once either side is true, the merged value stays true.
             ManualOverride |= sa.ManualOverride;
 
-            // NotSpecified on the incoming side keeps the current value, so an unset stage never
+            // Undefined on the incoming side keeps the current value, so an unset stage never
             // wipes out an earlier choice.
-            if (sa.UseMappedAccountInfo != AttributeValueType.NotSpecified)
+            if (sa.UseMappedAccountInfo != AttributeValueType.Undefined)
             {
                 UseMappedAccountInfo = sa.UseMappedAccountInfo;
             }
 
-            if (sa.SuppressIfNull != AttributeValueType.NotSpecified)
+            if (sa.SuppressIfNull != AttributeValueType.Undefined)
             {
                 SuppressIfNull = sa.SuppressIfNull;
             }
-            if (sa.SuppressIfZero != AttributeValueType.NotSpecified)
+            if (sa.SuppressIfZero != AttributeValueType.Undefined)
             {
                 SuppressIfZero = sa.SuppressIfZero;
             }
@@ -140,7 +140,7 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// Only an explicit Yes counts; NotSpecified and other values do not make a row hideable.
+        /// Only an explicit Yes counts; Undefined and other values do not make a row hideable.
         /// </summary>
         public static bool HasDisplaySuppressionAttributes(object data)
         {

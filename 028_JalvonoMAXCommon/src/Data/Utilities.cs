@@ -130,7 +130,7 @@ namespace Jalvono.MAX.Common.Data
             return newList;
         }
 
-        public static Array CloneArray(Array arr, Type type)
+        public static Array CloneArray(this Array arr, Type type)
         {
             if (arr == null)
             {

@@ -11,6 +11,7 @@ namespace Jalvono.MAX.Common.DataModel
         Executing,
         Fail,
         ReadOnly,
-        Unavailable
+        Unavailable,
+        Added
     }
 }

@@ -7,6 +7,7 @@ namespace Jalvono.MAX.Common.DataModel
     {
         TaggingParagraph,
         TaggingTable,
-        None
+        None,
+        FromTree
     }
 }

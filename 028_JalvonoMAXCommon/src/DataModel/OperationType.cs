@@ -59,5 +59,9 @@ namespace Jalvono.MAX.Common.DataModel
 
         [System.ComponentModel.Description("Item Removed")]
         ItemRemoved,
+        [System.ComponentModel.Description("Excel Linking")]
+        ExcelLinking,
+        [System.ComponentModel.Description("Paste")]
+        Paste,
     }
 }

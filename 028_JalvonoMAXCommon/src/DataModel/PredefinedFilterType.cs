@@ -14,5 +14,8 @@ namespace Jalvono.MAX.Common.DataModel
         LinkedNarrative = 5,
 
         LinkedTable = 6,
+        NoLink = 7,
+        WrongLink = 8,
+        WrongLinkType = 9,
     }
 }

@@ -105,7 +105,9 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
             None = 7,
             FootNoteLink = 11,
             TaggingMetaData = 12,
-            Review = 13
+            Review = 13,
+            CalendarNugget = 14,
+            Memo = 15
         }
 
         public bool IsLabel()

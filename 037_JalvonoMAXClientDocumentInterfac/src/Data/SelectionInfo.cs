@@ -112,7 +112,7 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
             // "5", with no colon. The split on ':' below then gives back the same text.
             var excelAddress = MarkupDisplay.GetExcelAddress(Row, Column).Replace("$", string.Empty);
 
-            if (selectedRegion.MyRegionType == RegionType.Excel)
+            if (selectedRegion.MyRegionType == RegionType.Range)
             {
                 switch (MyExcelSelection)
                 {
@@ -135,7 +135,7 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                 }
 
             }
-            else if (selectedRegion.MyRegionType == RegionType.Note)
+            else if (selectedRegion.MyRegionType == RegionType.Noteblock)
             {
                 return String.Format("Noteblock: {0}", selectedRegion.MyBlockKey.NoteblockId);
             }

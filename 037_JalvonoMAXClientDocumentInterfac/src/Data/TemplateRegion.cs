@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Jalvono.MAX.Common.Utilities.ObjectMapper;
 
 namespace Jalvono.MAX.Client.DocumentInterface.Data
 {

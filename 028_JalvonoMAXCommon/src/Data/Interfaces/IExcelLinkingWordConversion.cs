@@ -13,7 +13,7 @@ namespace Jalvono.MAX.Common.Data.Interfaces
         /// </summary>
         Table GetDocumentPart(Worksheet excelWorksheet, Range range, Document doc, DocumentBuilder builder);
         Dictionary<double, double> SpacesToDecrement { get; set; }
-        string ApplyAccountingFormat(Cell excelCell, double colWidth);
+        string ApplyAccountingFormat(Aspose.Cells.Cell excelCell, double colWidth);
         bool FoundPercentageFormat { get; set; }
         string AlignDecimalsRegex { get; }
     }

@@ -42,7 +42,7 @@ namespace Jalvono.MAX.Common.Data.LabelDefinitions
         {
             get
             {
-                return this.LabelDefinitionLines.SelectMany(l => l.ListLabelParts.Where(p => p.PartType != LabelDefinitionPartType.String));
+                return this.LabelDefinitionLines.SelectMany(l => l.ListLabelParts.Where(p => p.PartType != LabelDefinitionPart.PartTypeCode.Constant));
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-using Jalvono.MAX.Common.Resources.CustomFieldValues;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 

@@ -84,7 +84,7 @@ namespace Jalvono.MAX.Common.DataModel.Attributes
         /// <param name="reviewItem">Review Item that this filter will apply to.</param>
         /// <param name="dataType">Data (or Tagging type) that this Filter will apply to.</param>
         /// <param name="isNetRelatedType">Indicates if this is a net item or tagged item</param>
-        public ReviewItemTypeAttribute(ReviewItem reviewItem, DataType dataType, bool isNetRelatedType)
+        public ReviewItemTypeAttribute(ReviewItem reviewItem, DataType dataType, bool isNetRelatedType = false)
         {
             // Full form used when a filter field must state both the review item it applies to and
             // how its value is typed.

@@ -12,6 +12,7 @@ namespace Jalvono.MAX.Common.DataModel.ReviewersGuide
         /// needs at least one.
         /// </summary>
         And,
-        Or
+        Or,
+        None
     }
 }

@@ -1,10 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using ElvaVio.OfficeConnect.Common;
-using Jalvono.MAX.Common.XBRL;
 using System.Diagnostics.CodeAnalysis;
-using Jalvono.MAX.Common.Base;
-using Jalvono.MAX.Common.Tagging;
 
 namespace Jalvono.MAX.Common.DataModel.ReviewersGuide
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using ElvaVio.OfficeConnect.Common;
 using Jalvono.MAX.Common.Data;
-using Jalvono.MAX.Common.XBRL;
 
 namespace Jalvono.MAX.Common.DataModel.ReviewersGuide
 {

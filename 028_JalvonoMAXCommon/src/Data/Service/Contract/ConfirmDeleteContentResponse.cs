@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalvono.MAX.Common.Data.Embellishment;
 
 namespace Jalvono.MAX.Common.Data.Service.Contract
 {

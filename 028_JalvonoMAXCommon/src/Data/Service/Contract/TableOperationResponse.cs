@@ -1,5 +1,4 @@
 using Jalvono.MAX.Common.Data;
-using Jalvono.MAX.Common.Data.Embellishment;
 
 namespace Jalvono.MAX.Common.Data.Service.Contract
 {

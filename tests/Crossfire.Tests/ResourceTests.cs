@@ -1,0 +1,25 @@
+using Jalvono.MAX.Common.Data;
+using Xunit;
+
+namespace Crossfire.Tests
+{
+    public class ResourceTests
+    {
+        [Fact]
+        public void ErrorInfo_ShowsTheResourceTextAndLabelledDetails()
+        {
+            var error = new ErrorInfo { ExceptionMsg = "Range 'Revenue' not found" };
+
+            Assert.Equal("An unspecified error occurred.", error.ToBriefString());
+            Assert.Contains("Exception: Range 'Revenue' not found", error.ToString());
+        }
+
+        [Fact]
+        public void NewFolio_NamesItsFirstDesignSheetFromTheResource()
+        {
+            var folio = new NuggetFolio();
+
+            Assert.Equal("Design Sheet 1", Assert.Single(folio.DesignSheets).Name);
+        }
+    }
+}
