@@ -25,7 +25,23 @@ namespace ElvaVio.OfficeConnect.ViewModels
         public TreeItem SelectedItem
         {
             get => selectedInstance;
+            set
+            {
+                if (selectedInstance != value)
+                {
+                    var oldInstance = SelectedInstance;
+                    selectedInstance = value;
+                    OnPropertyChanged();
+                    OnPropertyChanged(nameof(SelectedInstance));
+                    OnInstanceChanged(oldInstance, SelectedInstance);
+                }
+            }
         }
+
+        /// <summary>
+        /// The instance held by the selected tree item, or null when nothing is selected.
+        /// </summary>
+        public T SelectedInstance => selectedInstance?.Value as T;
 
         public bool IsEnabled
         {

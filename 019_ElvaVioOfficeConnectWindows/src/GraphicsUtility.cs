@@ -42,7 +42,7 @@ namespace ElvaVio.OfficeConnect.Windows
 		/// owned by the caller, and the source is not disposed. The factor comes from the bitmap's
 		/// own resolution. Graphics.FromImage throws for indexed pixel formats.
 		/// </summary>
-		public static Bitmap ScaleBitmap(Bitmap image)
+		public static Bitmap ScaleBitmap(this Bitmap image)
 		{
 			if (image == null)
 			{

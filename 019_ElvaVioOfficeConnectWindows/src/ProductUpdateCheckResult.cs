@@ -10,6 +10,10 @@ namespace ElvaVio.OfficeConnect.Windows
 		UpdateCheckSkipped,
 		UpdateAvailable,
 		Error,
-		CriticalError
+		CriticalError,
+		// The names the update clients read: the check was not due yet, or it failed in a way that
+		// stops the use of the updater.
+		ScheduledNewUpdateCheckUnnecessary = UpdateCheckSkipped,
+		ErrorWebException = CriticalError
 	}
 }

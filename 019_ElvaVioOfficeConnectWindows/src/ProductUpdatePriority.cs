@@ -8,6 +8,10 @@ namespace ElvaVio.OfficeConnect.Windows
 	{
 		Normal,
 		Low,
-		High
+		High,
+		/// <summary>
+		/// The priority of an ordinary update; the definition leaves it out of its XML.
+		/// </summary>
+		Recommended = Normal
 	}
 }

@@ -10,6 +10,10 @@ namespace ElvaVio.OfficeConnect.Windows
 		Postponed,
 		Failed,
 		Canceled,
-		Error
+		Error,
+		// The names the update clients read: the updater was started and downloads the update, or
+		// the update was not installed (only a mandatory update's skip is reported this way).
+		DownloadingUpdate = Updating,
+		DownloadSkippedOrCancelled = Canceled
 	}
 }

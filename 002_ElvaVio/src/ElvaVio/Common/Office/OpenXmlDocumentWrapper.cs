@@ -6,27 +6,6 @@ using DocumentFormat.OpenXml.Packaging;
 namespace ElvaVio.Common.Office
 {
     /// <summary>
-    /// Definition of Office Open XML document types.
-    /// </summary>
-    public enum OpenXmlDocumentType
-    {
-        /// <summary>
-        /// Excel document.
-        /// </summary>
-        Excel = 0,
-
-        /// <summary>
-        /// Word document.
-        /// </summary>
-        Word = 1,
-
-        /// <summary>
-        /// PowerPoint document.
-        /// </summary>
-        PowerPoint = 2
-    }
-
-    /// <summary>
     /// Wrapper class for Office Open XML documents.
     /// </summary>
     public class OpenXmlDocumentWrapper : IDisposable

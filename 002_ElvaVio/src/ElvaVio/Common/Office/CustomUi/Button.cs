@@ -55,7 +55,11 @@ namespace ElvaVio.Common.Office.CustomUi
         {
         }
 
-        public Button(string id, string label, string screenTip, string superTip, Bitmap image) : base(id, label, screenTip, superTip, image)
+        public Button(string buttonId, string label, string screentip, string superTip, Bitmap image) : base(buttonId, label, screentip, superTip, image)
+        {
+        }
+
+        public Button(string buttonId, string label, Bitmap image, string superTip = null) : base(buttonId, label, null, superTip, image)
         {
         }
 
@@ -64,9 +68,9 @@ namespace ElvaVio.Common.Office.CustomUi
             InsertBeforeMso = insertBeforeIdMso;
         }
         
-        public Button(string id, string label, string screenTip, string superTip, string imageMso) : base(id, label, screenTip, superTip)
+        public Button(string buttonId, string label, string screentip = null, string superTip = null, string image = null) : base(buttonId, label, screentip, superTip)
         {
-            ImageMso = imageMso;
+            ImageMso = image;
         }
 
         public override void WriteXml(XmlWriter writer)

@@ -22,10 +22,10 @@ namespace ElvaVio.Common.Office.CustomUi
             InsertBeforeMso = insertBeforeMso;
         }
 
-        public Menu(string id, string label, string screenTip, string superTip, string imageMso) : base(
+        public Menu(string id, string label, string screenTip = null, string superTip = null, string image = null) : base(
             id, label, screenTip, superTip)
         {
-            this.ImageMso = imageMso;
+            this.ImageMso = image;
         }
 
         public Menu(string id, string label, string screenTip, string superTip, string imageMso, string size) : base(

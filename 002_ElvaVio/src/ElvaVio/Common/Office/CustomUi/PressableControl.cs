@@ -17,11 +17,11 @@ namespace ElvaVio.Common.Office.CustomUi
         /// </summary>
         public override string ControlTypeName => string.Empty;
 
-        public PressableControl(string id, string label, string screenTip, string superTip) : base(id, label, screenTip, superTip)
+        public PressableControl(string buttonId, string label, string screentip = null, string superTip = null) : base(buttonId, label, screentip, superTip)
         {
         }
 
-        public PressableControl(string id, string label, string screenTip, string superTip, Bitmap image) : base(id, label, screenTip, superTip, image)
+        public PressableControl(string buttonId, string label, string screentip, string superTip, Bitmap image) : base(buttonId, label, screentip, superTip, image)
         {
         }
 

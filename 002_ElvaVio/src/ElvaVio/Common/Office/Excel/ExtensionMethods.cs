@@ -324,7 +324,7 @@ namespace ElvaVio.Common.Office.Excel
 
             // Cells[Count] is the last cell in the range's order, meaning the bottom-right cell of
             // a single rectangular area. With several areas, it may not be the rightmost column.
-            return range.Cells[range.Count].column;
+            return range.Cells[range.Count].Column;
         }
 
         /// <summary>
@@ -727,6 +727,18 @@ namespace ElvaVio.Common.Office.Excel
             // counts as not editing.
             var editCutCopyControl = application.CommandBars["Worksheet Menu Bar"].FindControl(Type: 1, Id: 18, Recursive: true);
             return editCutCopyControl != null && !editCutCopyControl.Enabled;
+        }
+
+        /// <summary>
+        /// Gets the handle of the workbook's window (Excel gives each workbook its own window).
+        /// </summary>
+        /// <param name="workbook">The <see cref="Workbook"/> being queried.</param>
+        /// <returns>The window handle; otherwise, <c>null</c> if the workbook has no window.</returns>
+        public static int? GetWindowHandle(this Workbook workbook)
+        {
+            if (workbook == null) throw new ArgumentNullException(nameof(workbook));
+
+            return workbook.Windows.Count > 0 ? workbook.Windows[1].Hwnd : (int?)null;
         }
 
         /// <summary>

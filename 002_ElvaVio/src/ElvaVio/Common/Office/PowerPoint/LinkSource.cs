@@ -1,4 +1,5 @@
 using System;
+using ElvaVio.Common.Office.Excel;
 
 namespace ElvaVio.Common.Office.PowerPoint
 {
