@@ -142,10 +142,12 @@ namespace ElvaVio.Connection.Tests
             {
                 var metadata = new UrlConnectionPropertyMetadata("Url", "URL", "The URL.")
                 {
-                    PerformStandardUrlTest = true,
                     AcceptableVerificationStatusCodes = new[] { HttpStatusCode.Unauthorized }
                 };
+
+                // Set the value before the URL test is on, so that the setter's own check sends no request beside this one.
                 metadata.Value = server.Url;
+                metadata.PerformStandardUrlTest = true;
 
                 await metadata.CheckForErrors();
 
