@@ -68,6 +68,16 @@ namespace ElvaVio.OfficeConnect.Common
         private bool isSelected;
         private bool isVisible = true;
 
+        public TreeItem(string name)
+            : this(name, null, 0, null)
+        {
+        }
+
+        public TreeItem(string name, TreeItem parent)
+            : this(name, null, 0, parent)
+        {
+        }
+
         public TreeItem(string name, object value)
             : this(name, value, 0, null)
         {
@@ -104,7 +114,12 @@ namespace ElvaVio.OfficeConnect.Common
 
         public object Value { get; }
 
-        public int Index { get; }
+        public int Index { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the item may be highlighted in the sheet; grouping nodes are not.
+        /// </summary>
+        public bool IsHighlightable { get; set; } = true;
 
         public TreeItem Parent { get; }
 
