@@ -11,12 +11,10 @@ namespace Jalvono.MAX.Crossfire.Managers
 
     using ElvaVio.Common;
     using ElvaVio.OfficeConnect.Common;
-    using ElvaVio.OfficeConnect.Controls;
     using ElvaVio.OfficeConnect.Locations;
     using ElvaVio.OfficeConnect.Reporting.Clients;
     using ElvaVio.OfficeConnect.Reporting.Controller;
     using ElvaVio.OfficeConnect.Reporting.DocumentModel;
-    using ElvaVio.OfficeConnect.Reporting.OfficeModel;
     using ElvaVio.OfficeConnect.Spreadsheet;
     using ElvaVio.OfficeConnect.Windows;
 
@@ -25,10 +23,7 @@ namespace Jalvono.MAX.Crossfire.Managers
     using Jalvono.MAX.Client.DocumentInterface.Data;
     using Jalvono.MAX.Common.Data;
     using Jalvono.MAX.Common.Data.Activity;
-    using Jalvono.MAX.Common.Data.Document;
     using Jalvono.MAX.Common.Data.DocumentContent;
-    using Jalvono.MAX.Common.Data.Enum;
-    using Jalvono.MAX.Common.Data.ExcelValue;
     using Jalvono.MAX.Common.Data.Folio;
     using Jalvono.MAX.Common.Data.Linking;
     using Jalvono.MAX.Common.Data.Persistence;
@@ -46,7 +41,6 @@ namespace Jalvono.MAX.Crossfire.Managers
 
     using CellAddress = ElvaVio.OfficeConnect.Common.CellAddress;
     using ValueType = Jalvono.MAX.Common.Data.ExcelValue.ValueType;
-    using DocumentProperties = Jalvono.MAX.Crossfire.Data.Document.DocumentProperties;
     using WordDocumentProperties = Jalvono.MAX.Crossfire.Data.Document.WordDocumentProperties;
 
     public sealed class DocumentDataManager : BaseProvider, IDocumentDataManager, IReviewDataProvider, IBaseProvider
@@ -145,7 +139,7 @@ namespace Jalvono.MAX.Crossfire.Managers
         /// </summary>
         public static DocumentData BuildDefaultDocument(IDocumentProperties docProp)
         {
-            if (docProp.GetDocumentObjectType() == ObjectType.CrossfireDocument)
+            if (docProp.GetDocumentObjectType() == ObjectType.WordFolio)
             {
                 var crossFireDocument = WordDocumentData.Create();
                 InitializeNonExcelDocument(crossFireDocument);
@@ -161,7 +155,7 @@ namespace Jalvono.MAX.Crossfire.Managers
                 throw new ArgumentNullException(nameof(wordDocument));
 
             // The type is set before the sheet check, so reused documents are typed too.
-            wordDocument.MyNuggetInfo.MyObjectType = ObjectType.CrossfireDocument;
+            wordDocument.MyNuggetInfo.MyObjectType = ObjectType.WordFolio;
 
             if (wordDocument.LinkDocument == null)
             {
@@ -402,16 +396,16 @@ namespace Jalvono.MAX.Crossfire.Managers
             if (contentDocument == null)
                 return null;
 
+            var section = contentDocument.GetContentSection(id);
             var sections = contentDocument.RemoveContentSection(id, userName);
 
             var wordDocument = GetWordDocumentData(documentId);
             if (wordDocument != null)
             {
                 SetFolioChanged(documentId, true);
-                // The section is looked up after the removal, so it is removed from the Word list
-                // only if it can still be found.
-                var section = contentDocument.GetContentSection(id);
-                if (section != null)
+                // The Word list follows only a removal the content document made; a refused one
+                // (the section is locked by another user) leaves it.
+                if (sections != null && section != null)
                 {
                     if (wordDocument.MyFolioProperties.ContentSections.Contains(section))
                         wordDocument.MyFolioProperties.ContentSections.Remove(section);
@@ -654,6 +648,20 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             this.documents.Remove(documentContainerId);
             this.contentDocuments.Remove(documentContainerId);
+        }
+
+        /// <summary>
+        /// Whether edits that reach beyond one content section (such as inserting a picture or a
+        /// link outside a section) are allowed: a document without content sections is open to
+        /// them, one with sections only while the current user holds the document's lock.
+        /// </summary>
+        public bool AllowDocumentLevelOperations(DocumentContainerIdentity documentContainerId)
+        {
+            var contentDocument = GetContentDocument(documentContainerId);
+            if (contentDocument.ContentSections == null || contentDocument.ContentSections.Count == 0)
+                return true;
+
+            return contentDocument.IsLockedBy(LocalCacheManager.CurrentUserName);
         }
 
         public bool HasDocument(DocumentContainerIdentity documentContainerId)
@@ -948,7 +956,7 @@ namespace Jalvono.MAX.Crossfire.Managers
                     SetQueryDataTypeFromNuggetFolioCache(designObject, cellData.MyNuggetFolioCache);
 
                     //Check validity of the modeladd, Note we have to do a bunch of checks in the nfc and data type checks because of the way the data is store
-                    if (designObject.MyDataType == DesignDisplayBase.DataType.None && cellData.MyNuggetFolioCache != null && cellData.MyNuggetFolioCache.MyDataType == NuggetFolioCache.DataType.NumberNugget)
+                    if (designObject.MyDataType == DesignDisplayBase.DataType.None && cellData.MyNuggetFolioCache != null && cellData.MyNuggetFolioCache.MyDataType == NuggetFolioCache.DataType.Value)
                     {
                         addLabel = false;
                     }
@@ -962,12 +970,12 @@ namespace Jalvono.MAX.Crossfire.Managers
                 //Then check merge values only for bordering..
                 var intersect = 0;
 
-                if (columnData != null && columnData.DataType == NuggetFolioCache.DataType.LabelNugget)
+                if (columnData != null && columnData.DataType == NuggetFolioCache.DataType.Label)
                 {
                     designObject.MyDataType = DesignDisplayBase.DataType.Label;
                     ++intersect;
                 }
-                if (rowData != null && rowData.DataType == NuggetFolioCache.DataType.LabelNugget)
+                if (rowData != null && rowData.DataType == NuggetFolioCache.DataType.Label)
                 {
                     designObject.MyDataType = DesignDisplayBase.DataType.Label;
                     ++intersect;
@@ -1021,9 +1029,9 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             if (nfc.MyLabelSuppression != null)
             {
-                designObject.MyDataType = DesignDisplayBase.DataType.Suppression;
+                designObject.MyDataType = DesignDisplayBase.DataType.LabelSuppression;
             }
-            else if (nfc.MyDataType == NuggetFolioCache.DataType.NumberNugget)
+            else if (nfc.MyDataType == NuggetFolioCache.DataType.Value)
             {
                 bool isValid = false;
 
@@ -1032,11 +1040,11 @@ namespace Jalvono.MAX.Crossfire.Managers
 
                 if (isValid)
                 {
-                    designObject.MyDataType = DesignDisplayBase.DataType.Number;
+                    designObject.MyDataType = DesignDisplayBase.DataType.Value;
                 }
 
             }
-            else if (nfc.MyDataType == NuggetFolioCache.DataType.LabelNugget)
+            else if (nfc.MyDataType == NuggetFolioCache.DataType.Label)
             {
                 designObject.MyDataType = DesignDisplayBase.DataType.Label;
             }
@@ -1152,7 +1160,7 @@ namespace Jalvono.MAX.Crossfire.Managers
 
                 /*********** Let the document query and return the link info ***********/
                 taggingListFilter.IncludeSectionInfo = filterPackage != null && filterPackage.Filters != null &&
-                    filterPackage.Filters.Where(x => x.FieldName.Equals(ReviewFilterField.ContentSection)).Any();
+                    filterPackage.Filters.Where(x => x.FieldName.Equals(ReviewFilterField.Section)).Any();
 
                 if (taggingListFilter.IncludeSectionInfo)
                     taggingListFilter.ContentSetions = GetContentSections(documentContainerId);
@@ -1306,11 +1314,11 @@ namespace Jalvono.MAX.Crossfire.Managers
             }
             else if (ti.DimensionMemberIds.Count() > 0 && string.IsNullOrEmpty(ti.ElementId))
             {
-                ep = ExplorerType.Member;
+                ep = ExplorerType.DimensionMember;
             }
             else if (ti.DimensionMemberIds.Count() > 0 && !string.IsNullOrEmpty(ti.ElementId))
             {
-                ep = ExplorerType.Amount;
+                ep = ExplorerType.ElementDimension;
             }
             else if (!string.IsNullOrEmpty(ti.ElementId))
             {
@@ -1326,10 +1334,10 @@ namespace Jalvono.MAX.Crossfire.Managers
             }
             else
             {
-                ep = ExplorerType.None;
+                ep = ExplorerType.NotSet;
             }
 
-            return ep != ExplorerType.None;
+            return ep != ExplorerType.NotSet;
         }
 
 
@@ -1368,7 +1376,7 @@ namespace Jalvono.MAX.Crossfire.Managers
                     foreach (var fp in gfp.FilterParam)
                     {
                         ReviewItemTypeAttribute gpItem = fp.GetReviewItemAttribute();
-                        if (gpItem.ReviewItemField == ReviewItemTypeAttribute.ReviewItem.OriginalValue)
+                        if (gpItem.ReviewItemField == ReviewItemTypeAttribute.ReviewItem.Tagging)
                         {
                             filteredExplorerItems = FilterTags(exp, fp.ConditionalOperator, filterPackage);
                             JoinFilteredToList(ref groupFilterExplorerItems, 
@@ -1376,7 +1384,7 @@ namespace Jalvono.MAX.Crossfire.Managers
                                                fp.ConditionalOperator, 
                                                gfpCount);
                         }
-                        if (gpItem.ReviewItemField == ReviewItemTypeAttribute.ReviewItem.Label)
+                        if (gpItem.ReviewItemField == ReviewItemTypeAttribute.ReviewItem.Both)
                         {
                             filteredExplorerItems = FilterTags(exp, fp.ConditionalOperator, filterPackage);
                             JoinFilteredToList(ref groupFilterExplorerItems, 
@@ -1474,7 +1482,7 @@ namespace Jalvono.MAX.Crossfire.Managers
                     leafLabel = ti.LeafLabel;
                 }
 
-                var eType = ExplorerType.None;
+                var eType = ExplorerType.NotSet;
                 if (TryDetermineExplorerTypeForTags(ti, out eType))
                 {
                     filteredItems.Add(new ExplorerItem()

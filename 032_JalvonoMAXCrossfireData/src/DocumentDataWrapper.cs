@@ -8,7 +8,6 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 
 using ElvaVio.OfficeConnect.Common.Configuration;
-using ElvaVio.OfficeConnect.Reporting.DocumentModel.Upgrade;
 
 namespace Jalvono.MAX.Crossfire.Data
 {

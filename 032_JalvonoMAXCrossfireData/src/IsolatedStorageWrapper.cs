@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
-using Jalvono.MAX.Common.Data.Settings;
 using Jalvono.MAX.Common.Data;
 using ElvaVio.Common;
 

@@ -52,8 +52,8 @@ namespace Jalvono.MAX.Crossfire.Data
         public enum Status
         {
             Pending,
-            Success,
-            Failure,
+            WordUpdatedSuccessfully,
+            ExcelDocumentDataUpdateFailed,
         }
 
         /// <summary>

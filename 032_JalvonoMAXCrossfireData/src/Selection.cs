@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.Data.DocumentContent;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using Jalvono.MAX.Common.Data.FormatProperties;
 
 namespace Jalvono.MAX.Crossfire.Data
 {

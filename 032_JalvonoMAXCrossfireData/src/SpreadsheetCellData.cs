@@ -149,10 +149,10 @@ namespace Jalvono.MAX.Crossfire.Data
                 // and RowsOverrideCols true counts as no change.
                 if (this.MyNuggetFolioCache == null || this.MyNuggetFolioCache.MySuppressionAttributes == null)
                 {
-                    if (mergingNFC.MySuppressionAttributes.UseMappedAccountInfo == AttributeValueType.None
-                        && mergingNFC.MySuppressionAttributes.SuppressIfZero == AttributeValueType.None
-                        && mergingNFC.MySuppressionAttributes.SuppressIfNull == AttributeValueType.None
-                        && mergingNFC.MySuppressionAttributes.SuppressRounding == AttributeValueType.None
+                    if (mergingNFC.MySuppressionAttributes.UseMappedAccountInfo == AttributeValueType.Undefined
+                        && mergingNFC.MySuppressionAttributes.SuppressIfZero == AttributeValueType.Undefined
+                        && mergingNFC.MySuppressionAttributes.SuppressIfNull == AttributeValueType.Undefined
+                        && mergingNFC.MySuppressionAttributes.SuppressRounding == AttributeValueType.Undefined
                         && mergingNFC.MySuppressionAttributes.ManualOverride == false
                         && mergingNFC.MySuppressionAttributes.RowsOverrideCols == true)
                     {

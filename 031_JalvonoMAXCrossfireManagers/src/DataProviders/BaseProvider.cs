@@ -1,13 +1,10 @@
 using System;
-using JalvonoUtilities;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
 using Jalvono.MAX.Client.SessionManager;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Data.Interfaces;
 using Jalvono.MAX.Crossfire.Presenters.Base.Interfaces;
-using Jalvono.MAX.Common.DataModel.Globals;
 using Jalvono.MAX.Common.Resources;
-using Security;
 using Jalvono.MAX.Client.DocumentInterface.Data;
 
 namespace Jalvono.MAX.Crossfire.Managers.DataProviders

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Jalvono.MAX.Common.Data.DocumentContent;
-using JalvonoUtilities;
 using Jalvono.MAX.Client.SessionManager;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Crossfire.Data;

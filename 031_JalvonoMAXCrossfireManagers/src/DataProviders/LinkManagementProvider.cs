@@ -2,9 +2,7 @@ using Aspose.Cells;
 using Aspose.Words;
 using Aspose.Words.Tables;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
-using Jalvono.MAX.Client.DocumentInterface.Converters;
 using Jalvono.MAX.Client.DocumentInterface.Data;
-using Jalvono.MAX.Client.DocumentInterface.Managers;
 using Jalvono.MAX.Client.SessionManager;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.Data.DocumentContent;
@@ -13,14 +11,11 @@ using Jalvono.MAX.Common.Data.Linking;
 using Jalvono.MAX.Common.Data.Security;
 using Jalvono.MAX.Common.DataModel;
 using Jalvono.MAX.Common.Resources;
-using Jalvono.MAX.Crossfire.Common.Converters;
-using Jalvono.MAX.Crossfire.Converters;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Data.Document;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients;
-using ElvaVio.OfficeConnect.Reporting.DocumentController;
 using ElvaVio.OfficeConnect.Windows;
 using System;
 using System.Collections.Generic;
@@ -121,7 +116,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
 
                 foreach (LinkedFolioDisplayInfo di in lfdis)
                 {
-                    if (di.Location == CrossfireLinkingLocation.Body.ToString())
+                    if (di.Location == CrossfireLinkingLocation.Paragraph.ToString())
                     {
                         bool found = DocumentData.MyDesignTemplate.IsValidWordLocation(di.BlockId);
                         if (found)
@@ -983,7 +978,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                     Reason = "Excel Linking refresh",
                     Locked = true,
                     Index = section.Index,
-                    State = ActivityState.InProcess,
+                    State = ActivityState.Executing,
                     OperationType = OperationType.ExcelLinking,
                     Status = section.CurrentActivityInfo.ProgressionStatus,
                     ActivityHeaders = headers
@@ -1487,7 +1482,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                             lfd.FormattingOption = wld.UseDestinationFormating ? CrossfireLinkingFormatting.Destination.ToString() : CrossfireLinkingFormatting.Source.ToString();
                         }
                         lfd.MySectionName = GetSectionName(new Guid(wld.MyBlockId));
-                        lfd.Location= seld.IsTableLink? CrossfireLinkingLocation.Table.ToString() : CrossfireLinkingLocation.Body.ToString();
+                        lfd.Location= seld.IsTableLink? CrossfireLinkingLocation.Table.ToString() : CrossfireLinkingLocation.Paragraph.ToString();
                         
                         lfdi.Add(lfd);
                     }
@@ -1524,7 +1519,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                             lfd.FormattingOption = wld.UseDestinationFormating ? CrossfireLinkingFormatting.Destination.ToString() : CrossfireLinkingFormatting.Source.ToString();
                         }
                         lfd.MySectionName = GetSectionName(new Guid(wld.MyBlockId));
-                        lfd.Location = seld.IsTableLink ? CrossfireLinkingLocation.Table.ToString() : CrossfireLinkingLocation.Body.ToString();
+                        lfd.Location = seld.IsTableLink ? CrossfireLinkingLocation.Table.ToString() : CrossfireLinkingLocation.Paragraph.ToString();
 
                         lfdi.Add(lfd);
                     }

@@ -95,7 +95,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 			{
 				MySuppressionAttributes = new Common.Data.SuppressionAttributes(Common.Data.DrillDownSuppressionTypes.MissingReferences)
 				{
-					UseMappedAccountInfo = Common.Data.AttributeValueType.Suppress
+					UseMappedAccountInfo = Common.Data.AttributeValueType.Yes
 				}
 			};
 			this.FolioData = new SpreadsheetCellData(folioData);
@@ -205,7 +205,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
             designSheets.Add(designSheet);
             // The sheet is added even when no design template exists, in which case this returns
             // false.
-            return this.MyDesignTemplate?.SetReportingSheetKey(designSheet.Name,designSheet.SheetKey) ?? false;
+            return this.DesignTemplate?.SetReportingSheetKey(designSheet.Name,designSheet.SheetKey) ?? false;
 		}
 
 		public void RemoveDesignSheet(string sheetName)

@@ -5,6 +5,7 @@ using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using Strings = ElvaVio.OfficeConnect.Reporting.Common.Strings;
 
 namespace Jalvono.MAX.Crossfire.Data.Document
 {
@@ -45,12 +46,12 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 
         public ObjectType GetDocumentObjectType()
         {
-            return ObjectType.ExcelReport;
+            return ObjectType.DynamicFolio;
         }
 
         public ObjectType GetLocalDocumentObjectType()
         {
-            return ObjectType.ExcelLocalDocument;
+            return ObjectType.LocalFolio;
         }
 
         public string GetLocalFileExtension()

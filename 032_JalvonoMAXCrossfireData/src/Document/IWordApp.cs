@@ -1,9 +1,7 @@
 using Jalvono.MAX.Client.DocumentInterface;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
-using Jalvono.MAX.Client.DocumentInterface.Interfaces;
 using Jalvono.MAX.Common.DataModel;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using Crossfire.Models.Interfaces;
 using System.Collections.Generic;
 using Jalvono.MAX.Common.Utilities;
 using Jalvono.MAX.Crossfire.Data.Interfaces;

@@ -146,16 +146,16 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 
 		public IList<ReviewFilterLinkedFolioInfo> GetReviewFilterLinkingInfo(FilterParameterPackage filterPackage)
 		{
-			// Returns null for a null package or for a filter type other than Review, Accounts or
-			// Delegated.
+			// Returns null for a null package or for a filter type other than LinkedAll, LinkedNarrative or
+			// LinkedTable.
 			IList<ReviewFilterLinkedFolioInfo> returnList = null;
 
 			if (filterPackage != null)
 			{
-				// Review and Accounts filter types are returning too many results, unless links are both the workbook and detail block
-				if (filterPackage.PredefinedFilterType == PredefinedFilterType.Review ||
-					filterPackage.PredefinedFilterType == PredefinedFilterType.Accounts ||
-					filterPackage.PredefinedFilterType == PredefinedFilterType.Delegated)
+				// LinkedAll and LinkedNarrative filter types are returning too many results, unless links are both the workbook and detail block
+				if (filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedAll ||
+					filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedNarrative ||
+					filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedTable)
 				{
 					// Casts every source link to the spreadsheet type; a link of another type
 					// throws.
@@ -197,14 +197,14 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 									RangeName = s.MyRangeName
 								}).ToList();
 
-					// Accounts keeps only range links and Delegated keeps only table links; Review
+					// LinkedNarrative keeps only range links and LinkedTable keeps only table links; LinkedAll
 					// keeps both.
-					if (filterPackage.PredefinedFilterType == PredefinedFilterType.Accounts ||
-						filterPackage.PredefinedFilterType == PredefinedFilterType.Delegated)
+					if (filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedNarrative ||
+						filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedTable)
 					{
 						returnList = returnList.Where(w =>
-							(!w.IsTableLink && filterPackage.PredefinedFilterType == PredefinedFilterType.Accounts) ||
-							(w.IsTableLink && filterPackage.PredefinedFilterType == PredefinedFilterType.Delegated))
+							(!w.IsTableLink && filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedNarrative) ||
+							(w.IsTableLink && filterPackage.PredefinedFilterType == PredefinedFilterType.LinkedTable))
 							.ToList();
 					}
 

@@ -46,12 +46,12 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 
         public ObjectType GetDocumentObjectType()
         {
-            return ObjectType.WordReport;
+            return ObjectType.WordFolio;
         }
 
         public ObjectType GetLocalDocumentObjectType()
         {
-            return ObjectType.WordLocalDocument;
+            return ObjectType.WordLocalFolio;
         }
 
         public string GetLocalFileExtension()

@@ -1,8 +1,6 @@
 using Jalvono.MAX.Crossfire.Data.Document;
-using Crossfire.Models;
 using Jalvono.MAX.Common.Data.DocumentContent;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using DocState.DataModel;
 using System.Collections.Generic;
 
 using ElvaVio.OfficeConnect.Reporting.Clients;
