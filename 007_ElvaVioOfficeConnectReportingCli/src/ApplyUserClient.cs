@@ -38,7 +38,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 {
                     case ApplyMasterData.ApplyMasterDataChoice.Cancel:
                         // None tells the caller that the user cancelled the apply.
-                        return LocationType.None;
+                        return LocationType.Unknown;
 
                     case ApplyMasterData.ApplyMasterDataChoice.Cell:
                         return LocationType.Cell;

@@ -4,6 +4,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.InteropServices;
+    using ElvaVio.Common;
     using ElvaVio.Common.Office.Excel;
     using ElvaVio.OfficeConnect.Common;
     using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;

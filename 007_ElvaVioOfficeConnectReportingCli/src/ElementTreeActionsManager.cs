@@ -126,7 +126,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             {
                 // The finally block pairs this start event with a completed event on every path,
                 // including the early returns and exceptions.
-                TimingEventSource.Log.EventStarted(EventType.CanApply);
+                TimingEventSource.Log.EventStarted(EventType.CanApply, string.Empty);
 
                 // Nothing to apply and no active workbook both mean not allowed, rather than
                 // throwing.
@@ -162,7 +162,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.CanApply);
+                TimingEventSource.Log.EventCompleted(EventType.CanApply, string.Empty);
             }
         }
 
@@ -181,7 +181,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).Identity,
                 FindReplaceViewMode.Identity,
                 itemsToFind.Cast<EntityIdentityTreeItem>().Select(
-                    i => ((TreeItem<EntityIdentity>)i).Value as ReportElementIdentity));
+                    i => i.Value as ReportElementIdentity));
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(items));
             }
 
-            return this.CanApplyGroupInternal(items, ReportGroupApplyType.SiblingsAsGroup);
+            return this.CanApplyGroupInternal(items, ReportGroupApplyType.Siblings);
         }
 
         public void ApplySiblingsAsGroup(IEnumerable<ITreeItem> items)
@@ -255,7 +255,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(items));
             }
 
-            this.ApplyGroupInternal(items, ReportGroupApplyType.SiblingsAsGroup);
+            this.ApplyGroupInternal(items, ReportGroupApplyType.Siblings);
         }
 
         public void ApplyImmediateDescendantsAsGroup(IEnumerable<ITreeItem> items)
@@ -265,7 +265,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(items));
             }
 
-            this.ApplyGroupInternal(items, ReportGroupApplyType.ImmediateDescendantsAsGroup);
+            this.ApplyGroupInternal(items, ReportGroupApplyType.ImmediateChildren);
         }
 
         public bool CanApplyImmediateDescendantsAsGroup(IEnumerable<ITreeItem> items)
@@ -275,7 +275,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(items));
             }
 
-            return this.CanApplyGroupInternal(items, ReportGroupApplyType.ImmediateDescendantsAsGroup);
+            return this.CanApplyGroupInternal(items, ReportGroupApplyType.ImmediateChildren);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         /// rows are selected. Returns an empty sequence when the selection is not a range, for
         /// example a chart or shape.
         /// </summary>
-        public static IEnumerable<LocationInfo> GetSelectedLocations(Excel.Worksheet worksheet, int maximumCount)
+        public static IEnumerable<LocationInfo> GetSelectedLocations(this Excel.Worksheet worksheet, int maximumCount)
         {
             if (worksheet == null)
             {

@@ -45,7 +45,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             // Timing starts before the pane is created so first-launch cost is measured; an
             // exception skips EventCompleted.
-            TimingEventSource.Log.EventStarted(EventType.OpenFindReplace);
+            TimingEventSource.Log.EventStarted(EventType.OpenFindReplace, string.Empty);
             if (findReplaceTaskPaneContainerClient.Exists(workbookIdentity))
             {
                 findReplaceTaskPaneContainerClient.Show(workbookIdentity);
@@ -69,7 +69,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 viewModel.SelectedFindItems = elements;
             }
 
-            TimingEventSource.Log.EventCompleted(EventType.OpenFindReplace);
+            TimingEventSource.Log.EventCompleted(EventType.OpenFindReplace, string.Empty);
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 {
                     // Deleting the key cells with a left shift closes the gap in rows 3-4.
                     var columnRange = hiddenSheet.GetRange(SheetKeyRow, column, SheetRegionStartColumnRow, column);
-                    columnRegion = columnRegion == null ? columnRange : columnRegion.Union(hiddenSheet, columnRange);
+                    columnRegion = columnRegion == null ? columnRange : hiddenSheet.Union(columnRegion, columnRange);
                 }
 
                 var regionStartColumn = hiddenSheetInfo.GetSheetRegionStartColumn(sheetKeyToDelete);
@@ -247,7 +247,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 {
                     // Data cells are only cleared, not shifted.
                     var dataRange = hiddenSheet.GetRange(SheetDataStartRow, regionStartColumn, hiddenSheet.Rows.Count, regionStartColumn + SheetDataColumnCount - 1);
-                    dataRegion = dataRegion == null ? dataRange : dataRegion.Union(hiddenSheet, dataRange);
+                    dataRegion = dataRegion == null ? dataRange : hiddenSheet.Union(dataRegion, dataRange);
                 }
             }
 

@@ -296,16 +296,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             switch (serviceResult)
             {
-                case CanSwitchTimeElementRelativityResult.NotPossible:
+                case CanSwitchTimeElementRelativityResult.NotFound:
                     switchTimeElements = true;
                     break;
-                case CanSwitchTimeElementRelativityResult.PrimaryElementOfAGroup:
+                case CanSwitchTimeElementRelativityResult.CannotReplaceGroupPrimaryMember:
                     // Time elements that are the primary element of a group are never switched.
                     // The user only gets a message.
                     reportGroupUserClient.ShowMessage(Strings.SwitchCalendarOnPrimaryElementOfGroupErrorMessage);
                     switchTimeElements = false;
                     break;
-                case CanSwitchTimeElementRelativityResult.SecondaryElementOfAGroup:
+                case CanSwitchTimeElementRelativityResult.MustPromptForBreakOrKeep:
                     promptResult = reportGroupUserClient.GetBreakGroupPromptResponse(Strings.SwitchCalendarWithinGroupPrompt);
                     if (promptResult == BreakGroupPromptResponse.Cancel)
                     {
@@ -315,7 +315,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                     // or None lets the switch go ahead with that response.
                     switchTimeElements = promptResult != BreakGroupPromptResponse.None;
                     break;
-                case CanSwitchTimeElementRelativityResult.Ok:
+                case CanSwitchTimeElementRelativityResult.Allowed:
                     switchTimeElements = true;
                     break;
             }

@@ -94,8 +94,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             var (workbookClient, dataSession, document) = ValidateContainerClient(containerClient);
             var identity = containerClient.Identity;
             var reportGroupElementSelectionClient = new ReportGroupElementSelectionClient(
-                dialogTitle: Strings.EditGroup,
-                windowInfoProvider: new WorkbookClientWindowInfoProvider(workbookClient),
+                viewTitle: Strings.EditGroup,
+                parentWindowInfoProvider: new WorkbookClientWindowInfoProvider(workbookClient),
                 dialogClient: ApplicationClient.DialogClient);
 
             // One UpdateLocationsService instance is shared by the update-groups service and the
@@ -117,7 +117,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             // The result provider is shared by the edit command and the item creator, so both read
             // results from the same data session.
-            var reportElementResultProvider = new ReportElementResultProvider(dataSession: dataSession);
+            var reportElementResultProvider = new ReportElementResultProvider(session: dataSession);
 
             var reportElementInput = new EnableDisableGroupElementsInput(
                 applicationClient: ApplicationClient,
@@ -152,14 +152,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // element host is created and filled before the outer user control exists, so the WPF
             // content is ready when it is added to the Windows Forms tree.
             var elementHost = GeneralUtility.SafeDisposableExecute(
-                operation: host =>
+                execute: host =>
                 {
                     // ManageGroupsControl is a WPF control, so it is hosted inside an ElementHost
                     // to be placed in the Windows Forms task pane.
                     host.Child = new ManageGroupsControl(viewModel);
                     host.Dock = System.Windows.Forms.DockStyle.Fill;
                 },
-                factory: () => new ElementHost());
+                createObject: () => new ElementHost());
 
             // The indexer replaces any earlier view model stored under the same identity instead
             // of throwing on a duplicate key.
@@ -170,12 +170,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             this.manageGroupsViewModel = viewModel;
 
             return GeneralUtility.SafeDisposableExecute(
-                operation: userControl =>
+                execute: userControl =>
                 {
                     userControl.Dock = System.Windows.Forms.DockStyle.Fill;
                     userControl.Controls.Add(value: elementHost);
                 },
-                factory: () => new System.Windows.Forms.UserControl());
+                createObject: () => new System.Windows.Forms.UserControl());
         }
 #pragma warning restore CA1502
 
@@ -267,7 +267,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
             // The data session is looked up before the identity null check below, so a null
             // identity is passed to GetDataSession as the key before that check runs.
-            var dataSession = applicationSession.GetDataSession(key: containerClient.Identity);
+            var dataSession = applicationSession.GetDataSession(containerClient.Identity);
             if (dataSession == null)
             {
                 throw new InvalidOperationException("Manage Groups dialog expects a data session.");
@@ -277,7 +277,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new InvalidOperationException(FormattableString.Invariant($"Identity of the {nameof(containerClient)} must not be null"));
             }
             // The document is resolved by the container's document id, not by its identity.
-            var document = applicationSession.DocumentManager.GetDocument(id: containerClient.GetDocumentId());
+            var document = applicationSession.DocumentManager.GetDocument(documentId: containerClient.GetDocumentId());
             if (document == null)
             {
                 throw new InvalidOperationException("Manage Groups dialog expects a document.");

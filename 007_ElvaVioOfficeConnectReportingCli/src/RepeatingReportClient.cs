@@ -64,7 +64,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 				if (form.ShowDialog(ApplicationMessageBox.DefaultOwner) == System.Windows.Forms.DialogResult.OK)
 				{
 					RepeatingReportNameFormat nameFormat =
-					new RepeatingReportNameFormat(addElementAfterReportName: !viewModel.SelectedReportNameOption.SheetNameFirst,
+					new RepeatingReportNameFormat(elementNameFirst: !viewModel.SelectedReportNameOption.SheetNameFirst,
 												delimiter: viewModel.SelectedReportNameOption.Delimiter.Value);
 
 					return new RepeatingReportSelectionResult(nameFormat, viewModel.SelectedIdentities, viewModel.RefreshRepeatedReports);

@@ -51,7 +51,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                                                                                           { ReportSection.Column, false },
                                                                                           { ReportSection.Sheet, false },
                                                                                           { ReportSection.Book, false },
-                                                                                          { ReportSection.UserDefaults, false },
+                                                                                          { ReportSection.UserDefault, false },
                                                                                       };
 
         /// <summary>
@@ -300,9 +300,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
                 // User defaults expand only when a cell was clicked. This overwrites any state the
                 // user set for that node, on every rebuild.
-                rootItemsExpandedState[ReportSection.UserDefaults] = SelectionMatchesContentSection(ReportSection.Cell);
+                rootItemsExpandedState[ReportSection.UserDefault] = SelectionMatchesContentSection(ReportSection.Cell);
 
-                return CreateGeneralItem(userDefaultsCriteria, ReportSection.UserDefaults, Strings.ReviewUserDefaultNodeName);
+                return CreateGeneralItem(userDefaultsCriteria, ReportSection.UserDefault, Strings.ReviewUserDefaultNodeName);
             }
         }
 

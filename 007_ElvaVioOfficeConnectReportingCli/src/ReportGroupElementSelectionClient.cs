@@ -45,7 +45,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             var atLeastOneChosenValidator = new AtLeastOneTreeItemChosenValidator(treeResult, this.dialogClient, Windows.Strings.ExcludingAllElementsBreaksGroupMessage, false, false);
 
-            var viewModel = new ElementSelectionViewModel(this.viewTitle, groupName, treeResult, true, atLeastOneChosenValidator);
+            var viewModel = new ElementSelectionViewModel(this.viewTitle, groupName, treeResult, true, new[] { atLeastOneChosenValidator });
 
             var addedElements = new List<ReportElementIdentity>();
             var removedElements = new List<ReportElementIdentity>();

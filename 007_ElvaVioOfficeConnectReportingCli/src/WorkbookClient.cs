@@ -94,6 +94,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
         }
 
+        /// <summary>
+        /// The element selection of one part (row or column) of this workbook, parented to its
+        /// window.
+        /// </summary>
+        public IElementSelectionClient GetPartElementSelectionClient(Reporting.Controller.DataSession dataSession, string viewTitle, DateTime reportDate,
+            IEnumerable<ILocationInfo> locationsInfo, IEnumerable<ElvaVio.Reporting.DataAdapter.EntityIdentity> orderedSelectedEntities)
+        {
+            return new PartElementSelectionClient(dataSession, viewTitle, new WorkbookClientWindowInfoProvider(this), this.DialogClient,
+                reportDate, locationsInfo, orderedSelectedEntities);
+        }
+
         public string FullName
         {
             get

@@ -39,6 +39,30 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
         private event EventHandler<SelectionChangedEventArgs> SelectionChangedInternal;
 
+        /// <summary>
+        /// Excel's SelectionChange event of the sheet is subscribed while this event has handlers.
+        /// </summary>
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged
+        {
+            add
+            {
+                if (this.SelectionChangedInternal == null)
+                {
+                    this.worksheet.SelectionChange += this.WorksheetSelectionChange;
+                }
+
+                this.SelectionChangedInternal += value;
+            }
+            remove
+            {
+                this.SelectionChangedInternal -= value;
+                if (this.SelectionChangedInternal == null)
+                {
+                    this.worksheet.SelectionChange -= this.WorksheetSelectionChange;
+                }
+            }
+        }
+
         public WorksheetClient(Worksheet worksheet)
         {
             this.worksheet = worksheet ?? throw new ArgumentNullException(nameof(worksheet));

@@ -29,7 +29,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             // Only the cell address is taken from the old location; the sheet and book are rebuilt
             // from the given key and name, so the new reference points at that sheet even if the
             // old info named it differently.
-            ILocationInfo location = LocationHelper.GetTargetLocationInfo(
+            CellLocationInfo location = LocationHelper.GetTargetLocationInfo(
                 bookName,
                 new SheetInfo(sheetKey),
                 LocationHelper.GetCellAddress(locationInfo));

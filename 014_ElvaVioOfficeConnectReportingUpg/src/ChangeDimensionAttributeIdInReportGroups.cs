@@ -71,7 +71,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 				g => ((g.Identity as PlanningElementTypeIdentity) != null
 					&& (g.Identity as PlanningElementTypeIdentity) != null
 					&& (((PlanningElementTypeIdentity)g.Identity).EntityType == EntityType.Dimension
-						|| ((PlanningElementTypeIdentity)g.Identity).EntityType == EntityType.Attribute
 						|| ((PlanningElementTypeIdentity)g.Identity).EntityType == EntityType.LevelAttribute
 						|| ((PlanningElementTypeIdentity)g.Identity).EntityType == EntityType.DimensionAttribute))
 			))

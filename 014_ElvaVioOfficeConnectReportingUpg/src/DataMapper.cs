@@ -177,7 +177,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 						if (elementType == null)
 						{
 							// If this is a dimension we need an ElementType.
-							var typeIdentity = new PlanningElementTypeIdentity(EntityType.Dimension, "0");
+							var typeIdentity = new PlanningElementTypeIdentity(EntityType.Dimension, 0);
 							elementType = new PlanningElementType(typeIdentity, Strings.UndefinedName);
 						}
 
@@ -188,7 +188,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 				if (elementType != null)
 				{
 					// The uncategorized flag is taken from keyCode ending with " (Uncategorized)".
-					elementIdentity = new PlanningElementIdentity(id.ToString(CultureInfo.InvariantCulture), elementType, keyCode.EndsWith(UncatSuffix, StringComparison.CurrentCulture));
+					elementIdentity = new PlanningElementIdentity(id, elementType, keyCode.EndsWith(UncatSuffix, StringComparison.CurrentCulture));
 				}
 			}
 
@@ -283,7 +283,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 				this.levels.Add("Level" + elementIdentity.Id.ToString(CultureInfo.CurrentCulture), elementIdentity);
 				// The indexer lets a later real level replace an existing entry, including a
 				// synthetic one, without throwing.
-				this.nodeIds[elementIdentity.Id.ParseAsInt()] = elementIdentity;
+				this.nodeIds[elementIdentity.Id] = elementIdentity;
 			}
 		}
 
@@ -296,7 +296,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 		private void InitializeDimensionInformation(PlanningElementTypeIdentity identityType,
 				PlanningElementIdentity elementIdentity, IReportElement<EntityIdentity> element)
 		{
-			int entityId = identityType.EntityId.ParseAsInt();
+			int entityId = identityType.EntityId;
 			// The element type is registered once per dimension entity id. Type names must be
 			// unique ignoring case, or Add throws.
 			if (!this.dimensionIdToElementType.ContainsKey(entityId))

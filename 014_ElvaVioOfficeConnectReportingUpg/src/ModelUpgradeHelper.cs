@@ -116,7 +116,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                     // legacy storage, then from the session's data instance.
                     targetAdapterId = LegacyDocumentDataStorage.GetInstanceIdentity(sourceDocument)?.AdapterId ?? dataSession.DataInstance.DataAdapterId;
                 }
-                useLevelCurrency = sourceDocument.MyFolioProperties.DefaultCurrencyType == DefaultCurrencyType.Local;
+                useLevelCurrency = sourceDocument.MyFolioProperties.DefaultCurrencyType == DefaultCurrencyType.UseLevelCurrency;
             }
             else
             {
@@ -245,9 +245,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 
             switch (attributeValueType)
             {
-                case AttributeValueType.On:
+                case AttributeValueType.Yes:
                     return true;
-                case AttributeValueType.Off:
+                case AttributeValueType.No:
                     return false;
             }
 

@@ -126,13 +126,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade {
 
         private static int GetTimeBucketsInOneYear(AMC.TimeBucketCode timeBucketCode) {
             switch (timeBucketCode) {
-                case AMC.TimeBucketCode.Month:
+                case AMC.TimeBucketCode.Monthly:
                     return 12;
-                case AMC.TimeBucketCode.Quarter:
+                case AMC.TimeBucketCode.Quarterly:
                     return 4;
-                case AMC.TimeBucketCode.Year:
+                case AMC.TimeBucketCode.Yearly:
                     return 1;
-                case AMC.TimeBucketCode.Biannual:
+                case AMC.TimeBucketCode.SemiAnnual:
                     return 2;
                 default:
                     // Only buckets that fit a whole number of times into a year can be split by

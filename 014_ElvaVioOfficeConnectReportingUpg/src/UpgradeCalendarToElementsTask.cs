@@ -337,11 +337,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
         {
             switch (timeBucketCode)
             {
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Month:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Monthly:
                     return PlanningCalendarDurationType.PlanningMonth;
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarter:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarterly:
                     return PlanningCalendarDurationType.PlanningQuarter;
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Year:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Yearly:
                     return PlanningCalendarDurationType.PlanningYear;
                 default:
                     return null;
@@ -368,12 +368,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             int calendarMonth = 1;
             switch (calendarData.TimeBucketCode)
             {
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Month:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Monthly:
                     // Example: first month 8 and fiscal period 3 give calendar month 11, which is
                     // November.
                     calendarMonth = this.firstMonth.Value + calendarData.FromDate.FiscalPeriod;
                     break;
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarter:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarterly:
                     // Example: first month 8 and fiscal quarter 2 give month 14, which the wrap
                     // below turns into 2.
                     calendarMonth = this.firstMonth.Value + (calendarData.FromDate.FiscalPeriod * 3);
@@ -406,13 +406,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             DateTime date;
             switch (calendarData.TimeBucketCode)
             {
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Month:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Monthly:
                     date = reportDate.AddMonths((int)calendarData.FromDate.FiscalPeriod);
                     break;
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarter:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Quarterly:
                     date = reportDate.AddMonths((int)calendarData.FromDate.FiscalPeriod * 3);
                     break;
-                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Year:
+                case Jalvono.MAX.Common.Data.Category.TimeBucketCode.Yearly:
                     date = reportDate.AddYears((int)calendarData.FromDate.FiscalPeriod);
                     break;
                 default:

@@ -56,8 +56,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             Logger.WriteInformation(FormattableString.Invariant($"Updating default currency for {reportingModel.MyFolioProperties.Name} (version {this.AppliesToVersion})."));
 
             // Overwrites whatever value was stored, so every version 4 document ends up with
-            // Reporting as its default currency.
-            reportingModel.MyFolioProperties.DefaultCurrencyType = DefaultCurrencyType.Reporting;
+            // the corporate (reporting) currency as its default.
+            reportingModel.MyFolioProperties.DefaultCurrencyType = DefaultCurrencyType.UseCorporateCurrency;
 
             return Enumerable.Empty<UpgradeResult>();
         }

@@ -89,7 +89,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                         // When the mapper finds no identity, one is built from the raw node id.
                         // Ids of 25001 or more are marked as parent-templated.
                         var isParentTemplated = sheetInfo.NodeId >= 25001;
-                        identity = new ReportingDataAdapterAP.PlanningElementIdentity(sheetInfo.NodeId.ToString(CultureInfo.InvariantCulture), ReportingDataAdapterAP.PlanningElementType.LevelElementType, isParentTemplated);
+                        identity = new ReportingDataAdapterAP.PlanningElementIdentity(sheetInfo.NodeId, ReportingDataAdapterAP.PlanningElementType.LevelElementType, isParentTemplated);
                     }
 
                     sheetInfo.Criteria = CreateCriteriaForParameter(dataInstance, identity);

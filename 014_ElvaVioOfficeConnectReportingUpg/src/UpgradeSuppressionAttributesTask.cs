@@ -63,7 +63,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade {
             // Running this twice would wipe the copied setting, so it must run only once per
             // document.
             nuggetFolioCache.MySuppressionAttributes.SuppressIfZero = nuggetFolioCache.MySuppressionAttributes.SuppressIfNull;
-            nuggetFolioCache.MySuppressionAttributes.SuppressIfNull = AM.AttributeValueType.None;
+            nuggetFolioCache.MySuppressionAttributes.SuppressIfNull = AM.AttributeValueType.Undefined;
         }
 
 

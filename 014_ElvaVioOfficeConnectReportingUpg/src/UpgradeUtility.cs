@@ -2,7 +2,6 @@ using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Crossfire.Data;
-using Jalvono.MAX.Crossfire.Data.ApiObjects.Query;
 
 namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 {

@@ -619,7 +619,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
                 if (!string.IsNullOrEmpty(message))
                 {
-                    return new[] { new ReportMessage(message, ResultMessageType.NameCollision, Guid.Empty) };
+                    return new[] { new ReportMessage(new ResultMessage(message, ResultMessageType.NameCollision), Guid.Empty) };
                 }
             }
 

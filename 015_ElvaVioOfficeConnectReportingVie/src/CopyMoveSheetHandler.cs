@@ -101,17 +101,17 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         }
 
         /// <summary>
-        /// Moving every visible sheet is refused with a message; NotSupported asks the user and
+        /// Moving every visible sheet is refused with a message; InstanceConvert asks the user and
         /// goes ahead only on yes. Other results pass.
         /// </summary>
         private static bool CanCopyMove(IDialogClient dialogClient, CanCopyMoveResult result)
         {
-            if (result == CanCopyMoveResult.MoveAllVisibleSheetsNotSupported)
+            if (result == CanCopyMoveResult.MovingAllSheetsNotAllowed)
             {
                 dialogClient.ShowMessage(Properties.Resources.MovingAllVisibleSheetsError);
                 return false;
             }
-            else if (result == CanCopyMoveResult.NotSupported)
+            else if (result == CanCopyMoveResult.InstanceConvert)
             {
                 if (!dialogClient.GetYesNoInput(Properties.Resources.CopySheetDifferentInstanceMessage))
                 {

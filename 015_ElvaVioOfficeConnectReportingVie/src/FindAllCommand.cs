@@ -47,11 +47,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 			var scope = FindReplaceCommandUtilitites.GetFindReplaceScope(findInWorkbook);
 			var elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(items);
 
-			TimingEventSource.Log.EventStarted(EventType.FindAll);
+			TimingEventSource.Log.EventStarted(EventType.FindAll, string.Empty);
 			var locations = findReplaceService.FindAll(scope, elementIdentities);
 			// The action runs before the empty check, so it also receives an empty result.
 			Action(locations);
-			TimingEventSource.Log.EventCompleted(EventType.FindAll);
+			TimingEventSource.Log.EventCompleted(EventType.FindAll, string.Empty);
 
 			// Runs only after timing is recorded, so the dialog is not part of the timed span.
 			if (!locations.Any())

@@ -50,10 +50,10 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 			var scope = FindReplaceCommandUtilitites.GetFindReplaceScope(findInWorkbook);
 			var elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(items);
 
-			TimingEventSource.Log.EventStarted(EventType.Find);
+			TimingEventSource.Log.EventStarted(EventType.Find, string.Empty);
 			var location = findReplaceService.FindNext(scope, elementIdentities);
 			// Completed before selecting or showing a dialog, so only the search is timed.
-			TimingEventSource.Log.EventCompleted(EventType.Find);
+			TimingEventSource.Log.EventCompleted(EventType.Find, string.Empty);
 
 			if (location != null)
 			{

@@ -25,7 +25,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 		public static FindReplaceScope GetFindReplaceScope(bool FindInBook)
 		{
 			// True searches the whole workbook, false only the current selection.
-			return FindInBook ? FindReplaceScope.Book : FindReplaceScope.Selection;
+			return FindInBook ? FindReplaceScope.Book : FindReplaceScope.SelectedSheets;
 		}
 
 		public static IEnumerable<ElvaVio.Reporting.DataAdapter.ReportElementIdentity> GetElementIdentities(IEnumerable<ITreeItem> items)
@@ -59,10 +59,10 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 			return (scope, CastTreeItemsParameter(paramArray[1]));
 		}
 
-		public static (bool findInWorkbook, IEnumerable<ITreeItem> findFromItems, IEnumerable<ITreeItem> replaceInItems, bool findInAllCells) CastReplaceParameter(object parameter)
+		public static (bool searchAll, IEnumerable<ITreeItem> existingElements, IEnumerable<ITreeItem> newElements, bool isRemove) CastReplaceParameter(object parameter)
 		{
 			var paramArray = (object[])parameter;
-			// Expects [find-in-workbook flag, find items, replace items, find-in-all-cells flag].
+			// Expects [find-in-workbook flag, find items, replace items, remove flag].
 			if (paramArray?.Length != 4)
 			{
 				throw new ArgumentException("Four parameters are needed to execute this command.");

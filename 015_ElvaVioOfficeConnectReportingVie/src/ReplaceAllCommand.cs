@@ -88,7 +88,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             // The timing event is completed in finally, so it is closed even when the service
             // throws.
-            TimingEventSource.Log.EventStarted(EventType.ReplaceAll);
+            TimingEventSource.Log.EventStarted(EventType.ReplaceAll, string.Empty);
             try
             {
                 // An empty list of new identities is also treated as removal.
@@ -103,7 +103,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             }
             finally
             {
-                TimingEventSource.Log.EventCompleted(EventType.ReplaceAll);
+                TimingEventSource.Log.EventCompleted(EventType.ReplaceAll, string.Empty);
             }
         }
 

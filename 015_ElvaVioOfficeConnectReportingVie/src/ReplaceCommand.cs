@@ -53,7 +53,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             // Returns for a null parameter after starting the timing event, so that event is then
             // never completed.
-            TimingEventSource.Log.EventStarted(EventType.Replace);
+            TimingEventSource.Log.EventStarted(EventType.Replace, string.Empty);
             if (parameter == null)
             {
                 return;
@@ -69,7 +69,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
             var replaceResult = isRemove ? AttemptRemoval(existingIdentities) : AttemptReplacement(existingIdentities, newIdentities);
             HandleReplaceResult(replaceResult, scope, existingIdentities);
-            TimingEventSource.Log.EventCompleted(EventType.Replace);
+            TimingEventSource.Log.EventCompleted(EventType.Replace, string.Empty);
         }
 
         private DocumentModel.ReplaceResult AttemptRemoval(IEnumerable<ReportElementIdentity> existingIdentities)

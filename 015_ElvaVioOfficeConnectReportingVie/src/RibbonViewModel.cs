@@ -1416,7 +1416,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             // shuffle, if requested
             var childTreeItems = shuffle
                 ? parentTreeItem.Children.OrderBy(_ => Guid.NewGuid())
-                : parentTreeItem.Children;
+                : parentTreeItem.Children.AsEnumerable();
 
             // This is how we should access the entity identity; TreeItem allows us to safely access the backing data
             foreach (var tn in childTreeItems)

@@ -15,6 +15,7 @@ using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels.Properties;
 using ElvaVio.OfficeConnect.ViewModels;
 using ElvaVio.Reporting.DataAdapter;
+using ElementResultCompletedEventArgs = ElvaVio.OfficeConnect.Reporting.Controller.ElementResultCompletedEventArgs;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 {

@@ -39,7 +39,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         /// first time the user switches tabs. The flag is set only once a view model is present, so
         /// a missing one means a later switch retries.
         /// </summary>
-        private void TabSelectionChanged(System.Object sender, SelectionChangedEventArgs e)
+        private void TabSelectionChanged(System.Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (!this.filterTabSelected)
             {

@@ -9,6 +9,7 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows.Wpf;
 
 #endregion

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Data;
+using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows.Wpf;
 

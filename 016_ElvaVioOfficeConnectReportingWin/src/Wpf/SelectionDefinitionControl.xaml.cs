@@ -1,3 +1,4 @@
+using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows.Wpf;
 using System.Linq;

@@ -16,7 +16,7 @@ namespace Jalvono.MAX.Common.Data.Service.Contract
         {
             get;
             set;
-        }
+        } = new ResponseHeader();
 
         /// <summary>
         /// Always override the ToString method
@@ -24,7 +24,6 @@ namespace Jalvono.MAX.Common.Data.Service.Contract
         /// <returns></returns>
         public override string ToString()
         {
-            // Throws when Header was never set; nothing here creates one.
             return Header.ToString();
         }
 

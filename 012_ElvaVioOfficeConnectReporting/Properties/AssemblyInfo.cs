@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests gather task results into UpgradeResults as the upgrader does.
+[assembly: InternalsVisibleTo("Upgrade.Tests")]
