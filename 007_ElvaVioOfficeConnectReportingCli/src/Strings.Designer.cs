@@ -355,7 +355,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0}: {1}.
+        ///   Looks up a localized string similar to {{{0}: {1}}}.
         /// </summary>
         internal static string ReportElementLabelTextFormat {
             get {

@@ -764,7 +764,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Common {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Applied Element:.
+        ///   Looks up a localized string similar to {{{0}}}.
         /// </summary>
         public static string LabelTagFormat {
             get {
@@ -1035,7 +1035,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Common {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0}.
+        ///   Looks up a localized string similar to {{{0}: {1}}}.
         /// </summary>
         public static string ReportElementLabelTextFormat {
             get {

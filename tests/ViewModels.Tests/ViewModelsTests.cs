@@ -232,7 +232,7 @@ namespace ViewModels.Tests
 
         // 008's LabelTagFormat ("Applied Element:") has no {0}, so every system label gets the same
         // name and LabelDefinitionProvider's unique-name loop never ends: run once 008 is mended.
-        [Fact(Skip = "Waits on 008 Strings.LabelTagFormat / ReportElementLabelTextFormat")]
+        [Fact]
         public void ALabelExpressionNamingAnUnknownLabelIsRefused()
         {
             var instance = logOn.Service.GetInstances().Single();
