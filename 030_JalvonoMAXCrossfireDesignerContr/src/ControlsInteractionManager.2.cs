@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Jalvono.MAX.Client.DocumentInterface;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
 using Jalvono.MAX.Client.DocumentInterface.Data;
 using Jalvono.MAX.Common.Data;
@@ -21,7 +22,6 @@ using ElvaVio.OfficeConnect.Reporting.Clients;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Reporting.Windows.Legacy;
-using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.OfficeConnect.Windows;
 using Briterel.Crossfire.DesignerControls.Events;
@@ -77,11 +77,6 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
         /// when the type's statics are first initialized.
         /// </summary>
         public static TManager TheMgr { get; } = new TManager(); // singleton
-
-        /// <summary>
-        /// Gets the FindReplaceControl.
-        /// </summary>
-        public FindReplaceControl FindReplaceControl { get; private set; }
 
         #endregion
 

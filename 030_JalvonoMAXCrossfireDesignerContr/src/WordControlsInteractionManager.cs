@@ -18,7 +18,6 @@ using Jalvono.MAX.Common.Utilities;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Data.ClientContracts.ExcelLinking;
 using Jalvono.MAX.Crossfire.Data.Document;
-using Jalvono.MAX.Crossfire.Data.Interfaces.Managers;
 using Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking;
 using Jalvono.MAX.Crossfire.DesignerControls.FolioExport.Exporters;
 using Jalvono.MAX.Crossfire.DesignerControls.ProgressControls;
@@ -93,7 +92,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             WordDocumentData wordDocumentData = DocumentDataManager.TheMgr.GetWordDocumentData(documentContainerId) ?? WordDocumentData.Create();
             IWordDesignTemplate idt = DocumentData.MyDesignTemplate as IWordDesignTemplate;
             LinkManagementProvider lmp = new LinkManagementProvider(documentContainerId) { CurrentNoteBlock = noteTagger };
-            idt.ShowLinkManager(CrossfireLinkingPath.CrossfirePath.ToString(),
+            idt.ShowLinkManager(CrossfireLinkingPath.Menu.ToString(),
                 lmp.RemoveDeletedLinks(lmp.TransformLinkInfoToLinkDisplay(wordDocumentData.MyFolioProperties.MyLinks.MyLinks)), noteTagger);
         }
 
@@ -109,20 +108,20 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             includeRowRanges = true;
 
             // Options outside the six cases leave both column and cell ranges off, the same as
-            // ScreenStatus.
+            // UpdateCurrentSectionAll.
             switch (value)
             {
-                case UpdateLinkOptions.ScreenStatus:
-                case UpdateLinkOptions.ScreenStatusAllPages:
+                case UpdateLinkOptions.UpdateCurrentSectionAll:
+                case UpdateLinkOptions.UpdateCheckedOutAll:
                     includeColumnRanges = includeCellRanges = false;
                     break;
-                case UpdateLinkOptions.ScreenStatusInclCells:
-                case UpdateLinkOptions.ScreenStatusInclCellsAllPages:
+                case UpdateLinkOptions.UpdateCurrentSectionTables:
+                case UpdateLinkOptions.UpdateCheckedOutTables:
                     includeColumnRanges = false;
                     includeCellRanges = true;
                     break;
-                case UpdateLinkOptions.ScreenStatusInclColumns:
-                case UpdateLinkOptions.ScreenStatusInclColumnsAllPages:
+                case UpdateLinkOptions.UpdateCurrentSectionNaratives:
+                case UpdateLinkOptions.UpdateCheckedOutNaratives:
                     includeColumnRanges = true;
                     includeCellRanges = false;
                     break;
@@ -232,7 +231,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
                     // After a cancel the link manager stays closed, and no partial results are
                     // shown.
                     if (!statusForm.CancellationTokenSource.IsCancellationRequested)
-                        designTemplate.ShowLinkManager(CrossfireLinkingPath.CrossfirePath.ToString(),
+                        designTemplate.ShowLinkManager(CrossfireLinkingPath.Menu.ToString(),
                             lmp.RemoveDeletedLinks(lmp.TransformLinkUpdateToLinkDisplay(linkUpdateInfo)), noteTagger, lmp.GetStatusMessage(), lmp.GetStatusMessageColor());
                 }
             }
@@ -513,7 +512,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
 
             // Opened on the spreadsheet path with just the selected link, unlike ShowLinkManager,
             // which lists every link on the default path.
-            idt.ShowLinkManager(CrossfireLinkingPath.ExcelPath.ToString(),
+            idt.ShowLinkManager(CrossfireLinkingPath.RightMouseClick.ToString(),
                 lmp.TransformLinkInfoToLinkDisplay(new List<LinkedFolioInfo>(linksToShow)), noteTagger);
         }
 
@@ -806,7 +805,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             // A content-section condition is only added when a section name is given.
             if (!string.IsNullOrEmpty(request.ContentSectionName))
             {
-				package.Filters.Add(new FilterParameter<ReviewFilterField>(new Guid(), ConditionalOperatorType.None, (ReviewFilterField)ParameterField.ContentSectionName, FilterOperatorType.Equal, request.ContentSectionName));
+				package.Filters.Add(new FilterParameter<ReviewFilterField>(new Guid(), ConditionalOperatorType.None, ReviewFilterField.Section, FilterOperatorType.Equals, request.ContentSectionName));
             }
 
             package.SectionId = request.SectionId;

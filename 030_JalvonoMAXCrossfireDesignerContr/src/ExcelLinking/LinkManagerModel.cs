@@ -46,9 +46,9 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 
         public void HighlightDestination(System.Guid blockId, string location)
         {
-            // The location string is matched against the InDoc enum name, so any other value,
+            // The location string is matched against the Table enum name, so any other value,
             // including null, takes the paragraph branch.
-            if (location == CrossfireLinkingLocation.InDoc.ToString())
+            if (location == CrossfireLinkingLocation.Table.ToString())
             {
                 ControlsInteractionManager<WordControlsInteractionManager, DynamicTabbedActionPane>.TheMgr.HighlightDestination(blockId);
             }
@@ -62,7 +62,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
         {
             // The destination is highlighted first because the source is opened for the current
             // selection, which this step sets.
-            if (location == CrossfireLinkingLocation.InDoc.ToString())
+            if (location == CrossfireLinkingLocation.Table.ToString())
             {
                 ControlsInteractionManager<WordControlsInteractionManager, DynamicTabbedActionPane>.TheMgr.HighlightDestination(blockId);
             }

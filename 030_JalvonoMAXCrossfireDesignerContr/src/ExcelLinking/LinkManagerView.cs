@@ -528,9 +528,9 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 								// Single-location links can never change formatting. Otherwise the
 								// Crossfire path depends on the document being checked out, and
 								// any other path depends on the section.
-								if (Path == CrossfireLinkingPath.Crossfire.ToString())
+								if (Path == CrossfireLinkingPath.Menu.ToString())
 								{
-									if (cachedLFDIs[e.RowIndex].Location == CrossfireLinkingLocation.Single.ToString() || !DocumentCheckedOut)
+									if (cachedLFDIs[e.RowIndex].Location == CrossfireLinkingLocation.Paragraph.ToString() || !DocumentCheckedOut)
 									{
 										(e.CellElement as GridDataCellElement).Enabled = false;
 									}
@@ -541,7 +541,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 								}
 								else
 								{
-									if (cachedLFDIs[e.RowIndex].Location == CrossfireLinkingLocation.Single.ToString() || !SectionCheckedOut)
+									if (cachedLFDIs[e.RowIndex].Location == CrossfireLinkingLocation.Paragraph.ToString() || !SectionCheckedOut)
 									{
 										(e.CellElement as GridDataCellElement).Enabled = false;
 									}
@@ -721,7 +721,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 			if (rowSelectedCount >= 1)
 			{
 				//...only enable if the path is Crossfire and document is checked out
-				if (Path == CrossfireLinkingPath.Crossfire.ToString() && DocumentCheckedOut)
+				if (Path == CrossfireLinkingPath.Menu.ToString() && DocumentCheckedOut)
 				{
 					btnBreakLink.Enabled = btnUpdate.Enabled = btnChangeSource.Enabled = true;
 				}

@@ -17,7 +17,7 @@ using ElvaVio.OfficeConnect.Windows;
 namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 {
 	/// <summary>
-	/// Tree of linked workbook sources. Header nodes are the roots, and every node's Tag holds the
+	/// Tree of linked workbook sources. Root nodes are the workbooks, and every node's Tag holds the
 	/// CrossfireLinkTreeItem it was built from.
 	/// </summary>
 	public class UCCrossfireLinks : UserControl, IUCCrossfireLinksView
@@ -249,13 +249,13 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 					}
 
 					//Normal case
-					MyPresenter.ApplyRangeName(root.MyHeader, actualNode.MyRangeInfo, false, CrossfireLinkingDragDropPath.RightClick, root.MyPassword, false); //Have the method handle finding the range names
+					MyPresenter.ApplyRangeName(root.MyHeader, actualNode.MyRangeInfo, false, CrossfireLinkingDragDropPath.None, root.MyPassword, false); //Have the method handle finding the range names
 				}
 			}
 		}
 
 		/// <summary>
-		/// Walks up the tree until a Header item is found. It returns null when a node or its Tag
+		/// Walks up the tree until a Root item is found. It returns null when a node or its Tag
 		/// is null.
 		/// </summary>
 		private CrossfireLinkTreeItem RecursivelyFindRoot(TreeNodeAdv adv)
@@ -266,7 +266,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 			}
 
 			CrossfireLinkTreeItem actualNode = adv.Tag as CrossfireLinkTreeItem;
-			if (actualNode.MyType == CrossfireLinkTreeItem.NodeType.Header)
+			if (actualNode.MyType == CrossfireLinkTreeItem.NodeType.Root)
 			{
 				return actualNode;
 			}

@@ -135,7 +135,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ReviewersGuide
             }
         }
 
-        private void GoToMyBlockRegion(IMyBlockRegionKey regionKey)
+        private void GoToMyBlockRegion(IRegionKey regionKey)
         {
             // Start and end are the same cell, so a single cell is selected.
             var activateInfo = new RangeSelectionInfo(
@@ -146,7 +146,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ReviewersGuide
             DocumentData.MyDesignTemplate.Activate(regionKey.SheetName, activateInfo);
         }
 
-        private void GoToNoteblockRegion(IMyBlockRegionKey regionKey)
+        private void GoToNoteblockRegion(IRegionKey regionKey)
         {
             DocumentData.MyDesignTemplate.Activate(regionKey.SheetName, regionKey.MyBlockKey as DetailBlockKey);
         }

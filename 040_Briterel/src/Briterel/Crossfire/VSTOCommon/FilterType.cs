@@ -4,27 +4,26 @@ using Jalvono.MAX.Crossfire.Data.Document;
 namespace Briterel.Crossfire.VSTOCommon
 {
     /// <summary>
-    /// Maps between the ribbon's highlight flags and the predefined review filters; only Costs,
+    /// Maps between the ribbon's highlight flags and the predefined review filters; only all links,
     /// Tables and Paragraphs have a counterpart in both directions.
     /// </summary>
     internal static class FilterType
     {
         /// <summary>
-        /// A combined or Clear value has no single filter and yields null, so callers must check
-        /// before using Value.
+        /// None has no filter and yields null, so callers must check before using Value.
         /// </summary>
         internal static PredefinedFilterType? ConvertFilterType(HighlightTypes highlightTypes)
         {
             switch (highlightTypes)
             {
-                case HighlightTypes.Costs: return PredefinedFilterType.Costs;
-                case HighlightTypes.Tables: return PredefinedFilterType.Tables;
-                case HighlightTypes.Paragraphs: return PredefinedFilterType.Paragraphs;
+                case HighlightTypes.Paragraph | HighlightTypes.Table: return PredefinedFilterType.LinkedAll;
+                case HighlightTypes.Table: return PredefinedFilterType.LinkedTable;
+                case HighlightTypes.Paragraph: return PredefinedFilterType.LinkedNarrative;
                 default: return null;
             }
         }
         /// <summary>
-        /// Null or any unmatched filter maps to Clear, so the result can always be treated as "no
+        /// Null or any unmatched filter maps to None, so the result can always be treated as "no
         /// highlighting".
         /// </summary>
         internal static HighlightTypes ConvertFilterType(PredefinedFilterType? filterType)
@@ -33,12 +32,12 @@ namespace Briterel.Crossfire.VSTOCommon
             {
                 switch (filterType.Value)
                 {
-                    case PredefinedFilterType.Costs: return HighlightTypes.Costs;
-                    case PredefinedFilterType.Tables: return HighlightTypes.Tables;
-                    case PredefinedFilterType.Paragraphs: return HighlightTypes.Paragraphs;
+                    case PredefinedFilterType.LinkedAll: return HighlightTypes.Paragraph | HighlightTypes.Table;
+                    case PredefinedFilterType.LinkedTable: return HighlightTypes.Table;
+                    case PredefinedFilterType.LinkedNarrative: return HighlightTypes.Paragraph;
                 }
             }
-            return HighlightTypes.Clear;
+            return HighlightTypes.None;
         }
     }
 }

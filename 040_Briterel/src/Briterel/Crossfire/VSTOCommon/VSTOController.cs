@@ -41,6 +41,7 @@ using Briterel.Client.Win32Wrappers;
 using Briterel.Crossfire.Presenters.DesignerManager.Interfaces;
 using Briterel.Crossfire.Presenters.Events;
 using Briterel.Crossfire.VSTOCommon.Interfaces;
+using Strings = Jalvono.MAX.Common.Resources.Strings;
 
 namespace Briterel.Crossfire.VSTOCommon
 {
@@ -238,8 +239,6 @@ namespace Briterel.Crossfire.VSTOCommon
 
             // This controller is registered as the design template before the controls manager is
             // initialised, which lets the manager find it.
-            DesignTemplateInteractionManager.TheMgr.SetDefaultDesignTemplateTempCodeOnly(this);
-
             DocumentData.MyDesignTemplate = this;
 
             this.MyApplicationControlsInterface = WordControlsInteractionManager.TheMgr;
@@ -1004,7 +1003,7 @@ namespace Briterel.Crossfire.VSTOCommon
 
         public HighlightStage HighlightReviewRegions(IEnumerable<IRegionKey> regions)
         {
-            var stage = HighlightStage.None;
+            var stage = HighlightStage.HighlightStageNotStarted;
             // Highlighting is applied only when there are regions and highlighting is on for the
             // active document. Otherwise the stage stays None.
             if (regions != null && HighlightingEnabled)
@@ -1013,7 +1012,7 @@ namespace Briterel.Crossfire.VSTOCommon
                 stage = DesignApplication.ApplyReviewHighlighting(regions.Select(x => new TemplateRegion(x.SheetName, new SelectionInfo(new DetailBlockKey(x.MyBlockKey)))).ToList());
             }
             else
-                stage = HighlightStage.None;
+                stage = HighlightStage.HighlightStageNotStarted;
 
             // The selection is always collapsed afterwards, even when nothing was highlighted.
             this.designApplication.CollapseSelection();
@@ -1641,7 +1640,7 @@ namespace Briterel.Crossfire.VSTOCommon
                         // A partial highlight stage leaves the filter cleared, and
                         // PredefinedFilterType is set to null on the caller's package.
                         // RunPredefinedReviewFilter sees this change in the package it returns.
-                        if (stage != HighlightStage.Completed) // stage will not be complete if the filter result is too big.
+                        if (stage != HighlightStage.HighlightStageCompleted) // stage will not be complete if the filter result is too big.
                         {
                             ClearReviewFilter();
 
@@ -1790,7 +1789,7 @@ namespace Briterel.Crossfire.VSTOCommon
                         Reason = "Paste",
                         Locked = section.IsLocked(),
                         Index = section.Index,
-                        State = ActivityState.Normal,
+                        State = ActivityState.None,
                         OperationType = OperationType.Paste,
                         Status = section.CurrentActivityInfo.ProgressionStatus,
                         ActivityHeaders = ah
@@ -1996,7 +1995,7 @@ namespace Briterel.Crossfire.VSTOCommon
                 }
 
                 // From here on shiftTableType holds the normalised type, for example
-                // DeleteTableColumns in place of DeleteTableCells.
+                // TableColumnsDelete in place of TableRowsOrColumnsOrCellsDelete.
                 shiftTableType = response.ShiftTableType;
 
                 // A fresh response starts as failure, so an exception or an early exit below
@@ -2004,10 +2003,10 @@ namespace Briterel.Crossfire.VSTOCommon
                 response = new TableOperationResponse();
                 response.Header.Status = false;
 
-                if (shiftTableType == ShiftTableType.DeleteTableRows ||
-                    shiftTableType == ShiftTableType.DeleteTableColumns ||
-                    shiftTableType == ShiftTableType.DeleteTableCells ||
-                    shiftTableType == ShiftTableType.DeleteTable)
+                if (shiftTableType == ShiftTableType.TableRowsDelete ||
+                    shiftTableType == ShiftTableType.TableColumnsDelete ||
+                    shiftTableType == ShiftTableType.TableRowsOrColumnsOrCellsDelete ||
+                    shiftTableType == ShiftTableType.TableDelete)
                 {
                     if (confirmDeletion)
                     {
@@ -2035,33 +2034,33 @@ namespace Briterel.Crossfire.VSTOCommon
 
                 if (detailTable != null)
                 {
-                    if (shiftTableType == ShiftTableType.RowsAdded)
+                    if (shiftTableType == ShiftTableType.TableRowsInsertAboveWord)
                     {
                         // Inserting above anchors on the first selected row with the flag false,
                         // so the count of new rows equals the number of rows in the selection.
                         detailTable.OnInsertRows(new InsertRangeArgs(detailTable.BlockId, tsc.Start.Row, tsc.RowCount, false, si));
                     }
-                    else if (shiftTableType == ShiftTableType.RowsBelow)
+                    else if (shiftTableType == ShiftTableType.TableRowsInsertBelowWord)
                     {
                         // Inserting below anchors on the last selected row and passes true for the
                         // flag. For a selection starting at row 3 that spans 2 rows, the anchor is
                         // 3 + 2 - 1 = 4 and 2 rows are inserted after it.
                         detailTable.OnInsertRows(new InsertRangeArgs(detailTable.BlockId, tsc.Start.Row + tsc.RowCount - 1, tsc.RowCount, true, si));
                     }
-                    else if (shiftTableType == ShiftTableType.ColumnsToLeft)
+                    else if (shiftTableType == ShiftTableType.TableColumnsInsertLeft)
                     {
                         // Inserting to the left anchors on the first selected column. Column
                         // inserts key the table by its Id, while row inserts use its BlockId.
                         detailTable.OnInsertColumns(new InsertRangeArgs(detailTable.Id.ToString(), tsc.Start.Column, tsc.ColumnCount, false, si));
                     }
-                    else if (shiftTableType == ShiftTableType.ColumnsToRight)
+                    else if (shiftTableType == ShiftTableType.TableColumnsInsertRight)
                     {
                         // Inserting to the right anchors on the last selected column with the flag
                         // set. For a selection starting at column 2 that spans 3 columns, the
                         // anchor is 2 + 3 - 1 = 4 and 3 columns are inserted after it.
                         detailTable.OnInsertColumns(new InsertRangeArgs(detailTable.Id.ToString(), tsc.Start.Column + tsc.ColumnCount - 1, tsc.ColumnCount, true, si));
                     }
-                    else if (shiftTableType == ShiftTableType.DeleteTableRows || shiftTableType == ShiftTableType.DeleteTableColumns)
+                    else if (shiftTableType == ShiftTableType.TableRowsDelete || shiftTableType == ShiftTableType.TableColumnsDelete)
                     {
                         // Uses the first region of the current selection, so this assumes the
                         // selection holds at least one region.
@@ -2076,7 +2075,7 @@ namespace Briterel.Crossfire.VSTOCommon
 
                         List<OrphanedItem> unIdentifiableItems;
 
-                        if (shiftTableType == ShiftTableType.DeleteTableRows)
+                        if (shiftTableType == ShiftTableType.TableRowsDelete)
                         {
                             var deletedRangeArgs = new DeleteRangeArgs(detailTable.Id.ToString(), tsc.Start.Row, tsc.RowCount, user, noteBlockId, currentSelectedRangeSectionName, currentSelectedRangeSectionId, currentSelectedRangeStartPosition, si);
 
@@ -2149,7 +2148,7 @@ namespace Briterel.Crossfire.VSTOCommon
             response.Header.Status = true;
             response.ShiftTableType = shiftTableType;
 
-            if (shiftTableType == ShiftTableType.DeleteTableCells)
+            if (shiftTableType == ShiftTableType.TableRowsOrColumnsOrCellsDelete)
             {
                 // A cell deletion that covers every row and every column would remove the whole
                 // table, so it is refused with an error status.
@@ -2165,13 +2164,13 @@ namespace Briterel.Crossfire.VSTOCommon
                 if ((tsc.EntireTableRowCount == tsc.RowCount) && (tsc.ColumnCount > 0) && (tsc.EntireTableCellCount != tsc.CellCount))
                 {
                     response.Header.Status = true;
-                    response.ShiftTableType = ShiftTableType.DeleteTableColumns;
+                    response.ShiftTableType = ShiftTableType.TableColumnsDelete;
                     return response;
                 }
                 else if ((tsc.EntireTableColumnCount == tsc.ColumnCount) && (tsc.RowCount > 0) && (tsc.EntireTableCellCount != tsc.CellCount))
                 {
                     response.Header.Status = true;
-                    response.ShiftTableType = ShiftTableType.DeleteTableRows;
+                    response.ShiftTableType = ShiftTableType.TableRowsDelete;
                     return response;
                 }
                 else
@@ -2205,15 +2204,15 @@ namespace Briterel.Crossfire.VSTOCommon
 
             switch (newVisibility)
             {
-                case TaskPaneVisibility.Toggle:
+                case TaskPaneVisibility.ToggleVisibility:
                     // Toggle inverts the pane's current state. In Word, SetVisibility also hides
                     // every other pane.
                     SetVisibility(taskPane, !taskPane.Visible);
                     break;
-                case TaskPaneVisibility.Show:
+                case TaskPaneVisibility.Visible:
                     SetVisibility(taskPane, true);
                     break;
-                case TaskPaneVisibility.Hide:
+                case TaskPaneVisibility.Hidden:
                     SetVisibility(taskPane, false);
                     break;
             }

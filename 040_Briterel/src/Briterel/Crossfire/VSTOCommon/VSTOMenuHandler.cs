@@ -351,7 +351,7 @@ namespace Briterel.Crossfire.VSTOCommon
         public static void ToggleTaskPaneVisibility()
         {
             VSTOController.TheMgr.SetTaskPaneVisibility(
-                VSTOController.TheMgr.DesignApplication.GetDocumentContainerIdentity(), TaskPaneVisibility.Toggle);
+                VSTOController.TheMgr.DesignApplication.GetDocumentContainerIdentity(), TaskPaneVisibility.ToggleVisibility);
         }
 
         public void ToggleHighlighting()
@@ -453,25 +453,25 @@ namespace Briterel.Crossfire.VSTOCommon
                     {
                         switch (filterType)
                         {
-                            case PredefinedFilterType.Costs:
-                                // Costs replaces the selection, while Tables and Paragraphs toggle
+                            case PredefinedFilterType.LinkedAll:
+                                // All replaces the selection, while Tables and Paragraphs toggle
                                 // their flag with XOR so those buttons act as on/off switches.
-                                highlightTypes = HighlightTypes.Costs;
+                                highlightTypes = HighlightTypes.Paragraph | HighlightTypes.Table;
                                 break;
-                            case PredefinedFilterType.Tables:
-                                highlightTypes ^= HighlightTypes.Tables;
+                            case PredefinedFilterType.LinkedTable:
+                                highlightTypes ^= HighlightTypes.Table;
                                 break;
-                            case PredefinedFilterType.Paragraphs:
-                                highlightTypes ^= HighlightTypes.Paragraphs;
+                            case PredefinedFilterType.LinkedNarrative:
+                                highlightTypes ^= HighlightTypes.Paragraph;
                                 break;
                         }
                     }
 
-                    // If Tables and Paragraphs are both set this is null and Value below throws;
-                    // only single types convert.
+                    // Tables and Paragraphs both set convert to the all-links filter; None gives null
+                    // and is not run.
                     PredefinedFilterType? applyHighlightType = FilterType.ConvertFilterType(highlightTypes);
 
-                    if (highlightTypes != HighlightTypes.Clear)
+                    if (highlightTypes != HighlightTypes.None)
                     {
                         lastPredefinedFilterPackage =
                             VSTOController.TheMgr.RunPredefinedReviewFilter(applyHighlightType.Value);
@@ -482,7 +482,7 @@ namespace Briterel.Crossfire.VSTOCommon
                             {
                                 designDocument.CurrentHighlightTypes = highlightTypes; //mark with appropriate types
                             }
-                            else if (designDocument.CurrentHighlightTypes != HighlightTypes.Clear)
+                            else if (designDocument.CurrentHighlightTypes != HighlightTypes.None)
                             {
                                 VSTOController.TheMgr.RunPredefinedReviewFilter(
                                     FilterType.ConvertFilterType(designDocument.CurrentHighlightTypes).Value);
@@ -497,7 +497,7 @@ namespace Briterel.Crossfire.VSTOCommon
                         // cleared, so they can be restored later.
                         if (!isReapplyHighlight)
                         {
-                            designDocument.CurrentHighlightTypes = HighlightTypes.Clear;
+                            designDocument.CurrentHighlightTypes = HighlightTypes.None;
                         }
                     }
                 }
