@@ -261,6 +261,13 @@ namespace ElvaVio.OfficeConnect.Common
 			// This reads the version of the host process, not an add-in assembly, so outside an
 			// Office host it maps whatever program is running.
 			System.Diagnostics.FileVersionInfo fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+			// Under Mono the main module is the runtime, which has no file version; the program it
+			// runs is the first command-line argument.
+			if (fileVersion.FileVersion == null)
+			{
+				fileVersion = System.Diagnostics.FileVersionInfo.GetVersionInfo(Environment.GetCommandLineArgs()[0]);
+			}
+
 			return GetOfficeVersion(new Version(fileVersion.FileVersion));
 		}
 
@@ -285,7 +292,16 @@ namespace ElvaVio.OfficeConnect.Common
 				uint pcchOut = 0;
 				// The first call passes no buffer to get the required length, which it reports
 				// with S_FALSE. The second call fills a buffer of that size.
-				uint result = NativeMethods.AssocQueryString(0u, AssociationString.Executable, progId, null, null, ref pcchOut);
+				uint result;
+				try
+				{
+					result = NativeMethods.AssocQueryString(0u, AssociationString.Executable, progId, null, null, ref pcchOut);
+				}
+				catch (DllNotFoundException)
+				{
+					// Without the Windows shell no file association can be looked up.
+					return null;
+				}
 				if (result == NativeMethods.S_FALSE && pcchOut > 0)
 				{
 					StringBuilder pszOut = new StringBuilder((int)pcchOut);
