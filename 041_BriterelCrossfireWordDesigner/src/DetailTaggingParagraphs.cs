@@ -159,7 +159,7 @@ namespace Briterel.Crossfire.WordDesigner
             {
                 numericItem.SelectValue();
 
-                if (ControlsInteractionManager<WordControlsInteractionManager, DynamicTabbedActionPane>.TheMgr.ApplyCrossfireLinkToSelectedRange(DocumentContainerId, dragDropData, CrossfireLinkingDragDropPath.SelectedNameThenDrop, true))
+                if (ControlsInteractionManager<WordControlsInteractionManager, DynamicTabbedActionPane>.TheMgr.ApplyCrossfireLinkToSelectedRange(DocumentContainerId, dragDropData, CrossfireLinkingDragDropPath.TaggingParagraph, true))
                 {
                     try
                     {

@@ -35,6 +35,38 @@ namespace Briterel.Crossfire.WordDesigner
         /// </summary>
         private event EventHandler<DocumentAfterCloseEventArgs> DocumentAfterCloseInternal;
 
+        /// <summary>
+        /// Occurs when a document has closed. Word's DocumentBeforeClose is listened to while
+        /// anyone subscribes.
+        /// </summary>
+        public event EventHandler<DocumentAfterCloseEventArgs> DocumentAfterClose
+        {
+            add
+            {
+                lock (this.objectLock)
+                {
+                    if (this.eventSubscriptionCount++ == 0)
+                    {
+                        ((ApplicationEvents4_Event)this.application).DocumentBeforeClose += OnDocumentBeforeClose;
+                    }
+
+                    this.DocumentAfterCloseInternal += value;
+                }
+            }
+
+            remove
+            {
+                lock (this.objectLock)
+                {
+                    this.DocumentAfterCloseInternal -= value;
+                    if (this.eventSubscriptionCount > 0 && --this.eventSubscriptionCount == 0)
+                    {
+                        ((ApplicationEvents4_Event)this.application).DocumentBeforeClose -= OnDocumentBeforeClose;
+                    }
+                }
+            }
+        }
+
         public void Dispose()
         {
             Dispose(true);

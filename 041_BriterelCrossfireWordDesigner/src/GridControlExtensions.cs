@@ -16,7 +16,7 @@ namespace Briterel.Crossfire.WordDesigner
         ///     The column indexes that should stretched to fill up the full width of the grid.
         ///     All other columns will keep their same size.
         /// </param>
-        public static void FitColumnsToGrid(this GridControl grid, int[] colIdsAdjust)
+        public static void FitColumnsToGrid(this GridControl grid, params int[] colIdsAdjust)
         {
             // No extra width is added, so the columns fill exactly grid.Width.
             grid.FitColumnsToGrid(colIdsAdjust, 0);

@@ -319,8 +319,8 @@ namespace Briterel.Crossfire.WordDesigner
                     // The document and the package are both saved and flushed before conversion,
                     // so the flat OPC text includes the inserted row.
                     myDoc.MainDocumentPart.Document.Save();
-                    myDoc.Package.Flush();
-                    XDocument Xsfd = OpenXmlDocumentHelper.OpcToFlatOpc(myDoc.Package);
+                    myDoc.Save();
+                    XDocument Xsfd = OpenXmlDocumentHelper.OpcToFlatOpc(myDoc);
                     Word.Range tmpRange = table.Range.Duplicate;
                     // The old table is deleted before the rebuilt one is inserted at the same
                     // range, so afterwards the ref parameter must point at the new table and the

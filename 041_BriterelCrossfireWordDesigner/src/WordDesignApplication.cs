@@ -18,7 +18,6 @@ using Jalvono.MAX.Crossfire.Managers;
 using Briterel.Crossfire.Presenters.Events;
 using ElvaVio.Common.Office.Word;
 using ElvaVio.OfficeConnect.Reporting.Clients;
-using ElvaVio.OfficeConnect.Clients;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Windows;
 using Briterel.Client.Win32Wrappers;
@@ -433,13 +432,13 @@ namespace Briterel.Crossfire.WordDesigner
                 response.ShiftTableType = shiftTableType == ShiftTableType.CursorCell
                                               ? this.GetSelectionShiftTableType()
                                               : shiftTableType;
-                if (response.ShiftTableType == ShiftTableType.RowCells && wordDesignDocument.DoesSelectionIncludeHiddenHeaderRow())
+                if (response.ShiftTableType == ShiftTableType.TableRowsDelete && wordDesignDocument.DoesSelectionIncludeHiddenHeaderRow())
                 {
                     ApplicationMessageBox.Show(StringResourceUtility.GetString("Briterel.Crossfire.WordDesigner.TableCannotRemoveHeaderRow"));
                     response.AllowDelete = false;
                     return response;
                 }
-                if (response.ShiftTableType == ShiftTableType.Table)
+                if (response.ShiftTableType == ShiftTableType.TableDelete)
                 {
                     wordDesignDocument.SelectParentTable(wordDesignDocument.GetCurrentLocation());
                 }
@@ -772,7 +771,7 @@ namespace Briterel.Crossfire.WordDesigner
 
 			SetIgnoreEvents(true, out flag);
 		    var screen_ok = theApp.ScreenUpdating;
-            var result = HighlightStage.Complete;
+            var result = HighlightStage.HighlightStageCompleted;
 
             if (screen_ok)
 		        SetScreenUpdating(false, out app_flag);
@@ -1483,7 +1482,7 @@ namespace Briterel.Crossfire.WordDesigner
         {
             if (theApp.Selection.Type == Word.WdSelectionType.wdSelectionRow)
             {
-                return ShiftTableType.RowCells;
+                return ShiftTableType.TableRowsDelete;
             }
 
             if (theApp.Selection.Type == Word.WdSelectionType.wdSelectionColumn)
@@ -1499,10 +1498,10 @@ namespace Briterel.Crossfire.WordDesigner
 
                 if (range.Start.Equals(theApp.Selection.Start) && range.End == theApp.Selection.End)
                 {
-                    return ShiftTableType.TableColumn;
+                    return ShiftTableType.TableColumnsDelete;
                 }
 
-                return ShiftTableType.Cell;
+                return ShiftTableType.TableRowsOrColumnsOrCellsDelete;
             }
 
             return ShiftTableType.CursorCell;
@@ -1531,34 +1530,34 @@ namespace Briterel.Crossfire.WordDesigner
                 // Disable the Track Changes
                 DocumentTrackChanges = false;
 
-                if (shiftTableType == ShiftTableType.AddRowAbove)
+                if (shiftTableType == ShiftTableType.TableRowsInsertAboveWord)
                 {
                     theApp.Selection.InsertRowsAbove(ref oMissing);
                     return;
                 }
-                if (shiftTableType == ShiftTableType.AddRowBelow)
+                if (shiftTableType == ShiftTableType.TableRowsInsertBelowWord)
                 {
                     theApp.Selection.InsertRowsBelow(ref oMissing);
                     return;
                 }
-                if (shiftTableType == ShiftTableType.AddColumnLeft)
+                if (shiftTableType == ShiftTableType.TableColumnsInsertLeft)
                 {
                     theApp.Selection.InsertColumns();
                     return;
                 }
-                if (shiftTableType == ShiftTableType.AddColumnRight)
+                if (shiftTableType == ShiftTableType.TableColumnsInsertRight)
                 {
                     theApp.Selection.InsertColumnsRight();
                     return;
                 }
-                if (shiftTableType == ShiftTableType.RowCells)
+                if (shiftTableType == ShiftTableType.TableRowsDelete)
                 {
                     if (theApp.Selection.Rows != null && theApp.Selection.Rows.Count > 0)
                     {
                         theApp.Selection.Rows.Delete();
                     }
                 }
-                else if (shiftTableType == ShiftTableType.Table)
+                else if (shiftTableType == ShiftTableType.TableDelete)
                 {
                     if (theApp.Selection.Tables != null && theApp.Selection.Tables.Count > 0)
                     {
@@ -1568,7 +1567,7 @@ namespace Briterel.Crossfire.WordDesigner
                         }
                     }
                 }
-                else if (shiftTableType == ShiftTableType.TableColumn)
+                else if (shiftTableType == ShiftTableType.TableColumnsDelete)
                 {
                     Word.Range selectionRange = theApp.Selection.Range.Duplicate;
 

@@ -15,12 +15,10 @@ using Jalvono.MAX.Common.Resources;
 using Jalvono.MAX.Common.Utilities;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.DesignerControls;
-using ElvaVio.OfficeConnect.Clients;
 using Briterel.Crossfire.VSTOCommon;
 using Briterel.Crossfire.VSTOCommon.Interfaces;
 
 
-using WordWinClient = Jalvono.MAX.Crossfire.Presenters.WordWinClient;
 using Syncfusion.Windows.Forms.Tools;
 using System.Xml.Serialization;
 using s=Jalvono.MAX.Common.Utilities;

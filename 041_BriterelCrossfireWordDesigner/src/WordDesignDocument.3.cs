@@ -8,19 +8,15 @@ using System.Windows.Forms;
 
 using ElvaVio.Common;
 using ElvaVio.Common.Office;
-using ElvaVio.OfficeConnect.Clients;
-using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients;
 using ElvaVio.OfficeConnect.Reporting.Common;
-using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.OfficeConnect.Windows;
 
 using Jalvono.MAX.Client.DocumentInterface;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
-using Jalvono.MAX.Client.DocumentInterface.Constants;
 using Jalvono.MAX.Client.DocumentInterface.Data;
 using Jalvono.MAX.Client.SessionManager;
 using Jalvono.MAX.Common.Data;
@@ -41,9 +37,7 @@ using Microsoft.Office.Tools.Word.Extensions;
 
 using Briterel.Crossfire.DesignerControls;
 using Briterel.Crossfire.VSTOCommon.Interfaces;
-using Briterel.Crossfire.WordDesigner.Constants;
 using Briterel.Crossfire.WordDesigner.Extensions;
-using Briterel.Crossfire.WordDesigner.Managers;
 
 using Word = Microsoft.Office.Interop.Word;
 

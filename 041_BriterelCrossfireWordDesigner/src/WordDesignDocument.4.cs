@@ -4,17 +4,13 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using ElvaVio.Common;
-using ElvaVio.Common.ExceptionHandling;
 using ElvaVio.Common.Office;
 using ElvaVio.OfficeConnect.Common;
-using ElvaVio.OfficeConnect.Reporting.Clients.Word;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.OfficeConnect.Windows;
 using Jalvono.MAX.Client.DocumentInterface;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
-using Jalvono.MAX.Client.DocumentInterface.Constants;
 using Jalvono.MAX.Client.DocumentInterface.Data;
-using Jalvono.MAX.Client.DocumentInterface.DocumentGuid;
 using Jalvono.MAX.Client.SessionManager;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.Data.Folio;
@@ -22,27 +18,19 @@ using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 using Jalvono.MAX.Common.Resources;
 using Jalvono.MAX.Common.Utilities;
 using Jalvono.MAX.Crossfire.Data;
-using Jalvono.MAX.Crossfire.Data.AppIntegration;
+using Jalvono.MAX.Crossfire.Data.Document;
 using Jalvono.MAX.Crossfire.DesignerControls;
 using Jalvono.MAX.Crossfire.Managers;
-using Jalvono.MAX.Crossfire.Managers.ReportingPortal;
 using Jalvono.MAX.Crossfire.Presenters;
-using Jalvono.MAX.Crossfire.Presenters.ReportingPortal;
-using Jalvono.MAX.Crossfire.Viewmodels.ReportingPortal;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Briterel.Client.Win32Wrappers;
 using Briterel.Crossfire.VSTOCommon;
-using Briterel.Crossfire.VSTOCommon.Enumerations;
-using Briterel.Crossfire.VSTOCommon.Forms;
 using Briterel.Crossfire.VSTOCommon.Interfaces;
 using Briterel.Crossfire.WordDesigner.Extensions;
-using Syncfusion.Grid;
-using Syncfusion.Grid.Windows;
 using Word = Microsoft.Office.Interop.Word;
 using Office = Microsoft.Office.Core;
 using Application = System.Windows.Forms.Application;
 using ContentControl = Microsoft.Office.Interop.Word.ContentControl;
-using XMLTags = Briterel.Crossfire.VSTOCommon.XMLTags;
 
 
 namespace Briterel.Crossfire.WordDesigner
@@ -584,7 +572,7 @@ namespace Briterel.Crossfire.WordDesigner
 
             foreach (Office.CustomXMLPart part in theDocument.CustomXMLParts)
             {
-                if (part != null && part.XML != null && part.XML.Contains("www.rivetsoftware.com"))
+                if (part != null && part.XML != null && part.XML.Contains(DocumentDataWrapper.IdentifyingElement))
                 {
                     // Found the part, save it off so we can delete it.
                     customPart = part;
@@ -619,7 +607,7 @@ namespace Briterel.Crossfire.WordDesigner
             {
                 // Parts with null or empty XML are skipped; null is returned when no part matches.
                 string partXML = part != null ? part.XML : null;
-                if (!string.IsNullOrEmpty(partXML) && partXML.Contains("www.rivetsoftware.com"))
+                if (!string.IsNullOrEmpty(partXML) && partXML.Contains(DocumentDataWrapper.IdentifyingElement))
                 {
                     // returned a crossfire meta-dB.
                     return part.XML;

@@ -110,7 +110,7 @@ namespace Briterel.Crossfire.WordDesigner
         internal void SetSelectionValue(string value, bool endingOrInsidesmallbookmark)
         {
             WdRange selectionRange = theDocument.Application.Selection.Range;
-            SetRangeValue(selectionRange, value, inheritingStyle: true, endingOrInsidesmallbookmark: endingOrInsidesmallbookmark);
+            SetRangeValue(selectionRange, value, moveCursor: true, endingOrInsidesmallbookmark: endingOrInsidesmallbookmark);
         }
         /// <summary>
         /// Returns the unique parent section ids for a section control

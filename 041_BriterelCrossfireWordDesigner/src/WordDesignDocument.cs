@@ -19,15 +19,10 @@ using Briterel.Crossfire.WordDesigner.Extensions;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.Common;
 using System.Reflection;
-using Jalvono.MAX.Crossfire.DesignerControls.Word.CustomControls;
 using Briterel.Client.Win32Wrappers;
 using Jalvono.MAX.Crossfire.Managers;
 using ElvaVio.Common.Office.Word;
-using ElvaVio.OfficeConnect.ExtendedAttributes;
-using RunXmlAttributes = ElvaVio.OfficeConnect.ExtendedAttributes.RunXmlAttributes;
-using WordDialogs.OfficeConnect.Dialog;
 using ElvaVio.OfficeConnect.Reporting.Clients;
-using Jalvono.MAX.Crossfire.DesignerControls.Word;
 using DetailBlockKey = Jalvono.MAX.Common.Data.DetailBlockKey;
 using TemplateRegion = Jalvono.MAX.Client.DocumentInterface.Data.TemplateRegion;
 

@@ -146,7 +146,7 @@ namespace Briterel.Crossfire.WordDesigner
 						image: Properties.Resources.RefreshData)
 					{
 						IsEnabled = () => this.addIn.IsLoggedIn && VSTOController.TheMgr.HasActiveFolio,
-						OnAction = () => UpdateLinks(UpdateLinkOptions.FullRefresh)
+						OnAction = () => UpdateLinks(UpdateLinkOptions.UpdateCurrentSectionAll)
 					},
 
 					new Button(
@@ -157,7 +157,7 @@ namespace Briterel.Crossfire.WordDesigner
 						image: Properties.Resources.Table_small)
 					{
 						IsEnabled = () => this.addIn.IsLoggedIn,
-						OnAction = () => UpdateLinks(UpdateLinkOptions.Tables)
+						OnAction = () => UpdateLinks(UpdateLinkOptions.UpdateCurrentSectionTables)
 					},
 
 					new Button(
@@ -168,7 +168,7 @@ namespace Briterel.Crossfire.WordDesigner
 						image: Properties.Resources.Paragraph_small)
 					{
 						IsEnabled = () => this.addIn.IsLoggedIn,
-						OnAction = () => UpdateLinks(UpdateLinkOptions.Paragraphs)
+						OnAction = () => UpdateLinks(UpdateLinkOptions.UpdateCurrentSectionNaratives)
 					}
 				};
 			}
@@ -194,10 +194,10 @@ namespace Briterel.Crossfire.WordDesigner
 						image: Properties.Resources.Table)
 					{
 						OnAction = (isPressed) => ShowLinkedResults(
-							filterType:PredefinedFilterType.AllTableFilter, 
-							showLinkManager: false),
+							filterType:PredefinedFilterType.LinkedTable, 
+							isReapplyHighlight: false),
 						IsEnabled = () => this.addIn.IsLoggedIn && VSTOController.TheMgr.HasActiveFolio,
-						IsPressed = () => IsFilterActive(PredefinedFilterType.AllTableFilter)
+						IsPressed = () => IsFilterActive(PredefinedFilterType.LinkedTable)
 					},
 
 					new PressableControl(
@@ -208,10 +208,10 @@ namespace Briterel.Crossfire.WordDesigner
 						image: Properties.Resources.Paragraph)
 					{
 						OnAction = (isPressed) => ShowLinkedResults(
-							filterType:PredefinedFilterType.AllParagraphFilter, 
-							showLinkManager: false),
+							filterType:PredefinedFilterType.LinkedNarrative, 
+							isReapplyHighlight: false),
 						IsEnabled = () => this.addIn.IsLoggedIn && VSTOController.TheMgr.HasActiveFolio,
-						IsPressed = () => IsFilterActive(PredefinedFilterType.AllParagraphFilter)
+						IsPressed = () => IsFilterActive(PredefinedFilterType.LinkedNarrative)
 					},
 
 					new PressableControl(

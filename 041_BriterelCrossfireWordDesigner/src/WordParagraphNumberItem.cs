@@ -101,5 +101,26 @@ namespace Briterel.Crossfire.WordDesigner
 		{
 			return GetValueMarkupId(false);
 		}
+
+		/// <summary>
+		/// The id of the tag (a GUID-named bookmark) over the value's range, or an empty string when
+		/// the value is not tagged. With looseMatch, a bookmark that Equals_LooseLogic the range
+		/// counts too, not only one over exactly the same span.
+		/// </summary>
+		public string GetValueMarkupId(bool looseMatch)
+		{
+			foreach (Bookmark bookmark in ValueRange.Bookmarks)
+			{
+				Range bookmarkRange = bookmark.Range;
+				bool matches = looseMatch ? bookmarkRange.Equals_LooseLogic(ValueRange) : bookmarkRange.CompareTo(ValueRange) == 0;
+				Guid markupId = WordDesignDocument.ConvertBookmarkIdToGuid(bookmark.Name);
+				if (matches && markupId != Guid.Empty)
+				{
+					return markupId.ToString();
+				}
+			}
+
+			return string.Empty;
+		}
 	}
 }

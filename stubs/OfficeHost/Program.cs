@@ -68,6 +68,15 @@ namespace OfficeHost
             {
                 if (addInPath != null)
                 {
+                    // The VSTO runtime runs an add-in with its own configuration, whose binding
+                    // redirects let it use the newer assemblies it ships with: an assembly asked for
+                    // by another version is taken from the add-in's folder.
+                    string addInFolder = Path.GetDirectoryName(Path.GetFullPath(addInPath));
+                    AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                    {
+                        string file = Path.Combine(addInFolder, new AssemblyName(e.Name).Name + ".dll");
+                        return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+                    };
                     addIn = session.Load(Assembly.LoadFrom(Path.GetFullPath(addInPath)));
                     ribbon = addIn.Ribbon == null ? null : new Ribbon(addIn.Ribbon, session);
                 }
@@ -249,10 +258,18 @@ namespace OfficeHost
             return text.ToString().TrimEnd();
         }
 
+        /// <summary>A get-callback's value; as in Office, a callback that fails leaves the control's default.</summary>
         private object Get(XElement e, string callback)
         {
             string name = (string)e.Attribute(callback);
-            return name == null || Id(e) == null ? null : Call(name, RibbonControl(e));
+            try
+            {
+                return name == null || Id(e) == null ? null : Call(name, RibbonControl(e));
+            }
+            catch (Exception ex) when (!(ex is MissingMethodException))
+            {
+                return null;
+            }
         }
 
         private IRibbonControl RibbonControl(XElement e) => new RibbonControl(Id(e), (string)e.Attribute("tag"), session.Context);
@@ -464,11 +481,35 @@ namespace OfficeHost
 
         public override object Context => app.ActiveWindow;
 
-        public override AddInHost Load(Assembly addIn) => AddInHost.Load(addIn, new WordApplicationFactory(), app);
+        // The blank document Word opens with, while nothing else has been opened or created.
+        private OfficeStandIn.Word.WordDocument startDocument;
 
-        public override void New() => app.AddDocument();
+        /// <summary>Word opens its window with a blank document before the add-ins start.</summary>
+        public override AddInHost Load(Assembly addIn)
+        {
+            startDocument = app.AddDocument();
+            return AddInHost.Load(addIn, new WordApplicationFactory(), app);
+        }
 
-        public override void Open(string file) => app.OpenDocument(file);
+        /// <summary>A new document; the first is the blank one Word started with, if there is one.</summary>
+        public override void New()
+        {
+            if (startDocument == null)
+            {
+                app.AddDocument();
+            }
+
+            startDocument = null;
+        }
+
+        /// <summary>Opens a file; as in Word, it takes the place of the blank start document.</summary>
+        public override void Open(string file)
+        {
+            OfficeStandIn.Word.WordDocument blank = startDocument;
+            startDocument = null;
+            app.OpenDocument(file);
+            ((Microsoft.Office.Interop.Word._Document)blank)?.Close(Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges);
+        }
 
         /// <summary>Selects the characters START:END of the document.</summary>
         public override void Select(string range)

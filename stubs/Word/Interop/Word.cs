@@ -173,6 +173,8 @@ namespace Microsoft.Office.Interop.Word
 
         void Close(object SaveChanges = null, object OriginalFormat = null, object RouteDocument = null);
 
+        void Protect(WdProtectionType Type, object NoReset = null, object Password = null, object UseIRM = null, object EnforceStyleLock = null);
+
         void Unprotect(object Password = null);
 
         void UndoClear();
@@ -687,7 +689,8 @@ namespace Microsoft.Office.Interop.Word
 
     public enum WdProtectionType
     {
-        wdNoProtection = -1
+        wdNoProtection = -1,
+        wdAllowOnlyReading = 3
     }
 
     public enum WdInformation

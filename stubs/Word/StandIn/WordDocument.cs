@@ -243,6 +243,8 @@ namespace OfficeStandIn.Word
             Close?.Invoke();
         }
 
+        public void Protect(W.WdProtectionType Type, object NoReset = null, object Password = null, object UseIRM = null, object EnforceStyleLock = null) => ProtectionType = Type;
+
         public void Unprotect(object Password = null) => ProtectionType = W.WdProtectionType.wdNoProtection;
 
         /// <summary>The stand-in keeps no undo list.</summary>

@@ -1,0 +1,52 @@
+using System.Linq;
+using System.Windows.Forms;
+using Briterel.Crossfire.VSTOCommon;
+using Briterel.Crossfire.WordDesigner;
+using Xunit;
+using W = Microsoft.Office.Interop.Word;
+
+namespace WordAddIn.Tests
+{
+    [Collection("Word add-in")]
+    public class DetailTaggingTests
+    {
+        private readonly WordAddInFixture word;
+
+        public DetailTaggingTests(WordAddInFixture word)
+        {
+            this.word = word;
+        }
+
+        /// <summary>
+        /// The paragraph tagging window lists the selected paragraph's numbers. (Under Mono the
+        /// ribbon's Show(Word window) cannot take a Word window as owner, so the window is shown
+        /// here without one, with what ShowDetailTaggingParagraph gives it.)
+        /// </summary>
+        [Fact]
+        public void TheTaggingWindowListsTheNumbersOfTheSelectedParagraph()
+        {
+            word.LogIn();
+            W._Document document = word.App.Documents.Add();
+            document.Content.Text = "Revenue grew 12.5 percent to 3,400 units.";
+            document.Content.Select();
+            var designDocument = (WordDesignDocument)VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument();
+            var numbers = new WordParagraphNumbers();
+            numbers.ParseWordBlock(word.App.Selection.Range, designDocument);
+
+            using (var form = new FormDetailTaggingParagraphs(designDocument, document.Name, designDocument.GetDocumentContainerIdentity()))
+            {
+                form.LoadNumberValues(numbers);
+                form.Show();
+                var pane = form.Controls.OfType<DetailTaggingParagraphs>().Single();
+
+                Assert.Equal(new[] { "12.5", "3,400" }, pane.MyParagraphNumbers.ListNumericItems.Select(i => i.Value));
+                Assert.Equal("3,400", pane.GetMappedParagraphNumberItem(2).Value);
+                // A row's number is selected in the document.
+                pane.GetMappedParagraphNumberItem(1).SelectValue();
+                Assert.Equal("12.5", word.App.Selection.Text);
+            }
+
+            document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+        }
+    }
+}
