@@ -73,7 +73,12 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 
 		private static Location GetLocation(string bookName, SheetInfo sheetInfo, CellAddress cellAddress)
 		{
-			return LocationManager.Instance.GetLocation(GetLocationInfo(bookName, sheetInfo, cellAddress));
+			// An empty address names the book or the sheet itself, which no data source holds: that
+			// location is made, not looked up.
+			var locationInfo = GetLocationInfo(bookName, sheetInfo, cellAddress);
+			return cellAddress == CellAddress.Empty
+				? LocationManager.Instance.CreateLocation(locationInfo, false)
+				: LocationManager.Instance.GetLocation(locationInfo);
 		}
 
 		/// <summary>

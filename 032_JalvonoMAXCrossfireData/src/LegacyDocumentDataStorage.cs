@@ -26,6 +26,8 @@ using ElvaVio.OfficeConnect.Windows;
 
 using ElvaVio.Common;
 using ElvaVio.Reporting.DataAdapter;
+using ReportDefinitionManager = ElvaVio.OfficeConnect.Reporting.ReportDefinitionManager;
+using Strings = Jalvono.MAX.Common.Resources.Strings;
 
 namespace Jalvono.MAX.Crossfire.Data
 {

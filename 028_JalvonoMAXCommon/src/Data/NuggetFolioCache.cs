@@ -37,6 +37,7 @@ namespace Jalvono.MAX.Common.Data
 			CalendarNugget,
 			EditedNameNugget,
 			REPORTDEFINITION,
+			DesignSheetQueryValues,
 		}
 
 		#endregion

@@ -18,6 +18,7 @@ namespace Jalvono.MAX.Common.Data
         DocumentData = 43,
         ExcelFile = 44,
         OsFile = 45,
-        Remote = 46
+        Remote = 46,
+        Nugget = 47
     }
 }
