@@ -340,14 +340,18 @@ namespace OfficeStandIn.Excel
         public dynamic Delete(object Shift = null)
         {
             bool left = Shift != null && Shift != System.Type.Missing && Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftToLeft;
-            Area a = First;
-            if (a.IsEntireColumns && !a.IsEntireRows || left)
+            // Each area is deleted, the last one first, so that a deletion does not move the
+            // areas still to be deleted.
+            foreach (Area a in AreaList.OrderByDescending(x => x.IsEntireColumns && !x.IsEntireRows || left ? x.Column1 : x.Row1).ToList())
             {
-                ShiftCells(a.Row1, a.Row2, a.Column1, -a.Columns, false);
-            }
-            else
-            {
-                ShiftCells(a.Column1, a.Column2, a.Row1, -a.Rows, true);
+                if (a.IsEntireColumns && !a.IsEntireRows || left)
+                {
+                    ShiftCells(a.Row1, a.Row2, a.Column1, -a.Columns, false);
+                }
+                else
+                {
+                    ShiftCells(a.Column1, a.Column2, a.Row1, -a.Rows, true);
+                }
             }
 
             Changed();
