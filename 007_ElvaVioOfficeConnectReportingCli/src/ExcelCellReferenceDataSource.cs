@@ -36,7 +36,18 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         private const string CurrentIdPropertyName = "CurrentId";
         private const string WildCard = "*";
         private const string SingleQuote = "'";
-        
+
+        /// <summary>
+        /// Keeps the cell references of every workbook of the application on its very hidden location map sheet.
+        /// </summary>
+        public ExcelCellReferenceDataSource(Application application, ISpreadsheetApplicationClient applicationClient)
+        {
+            this.applicationClient = applicationClient ?? throw new ArgumentNullException(nameof(applicationClient));
+            this.hiddenSheetHelper = new HiddenSheetHelper(application, WorkbookClient.OfficeConnectLocationMapSheetName);
+            this.calculateSuppression = new Suppression();
+            this.excelListSeperator = application.GetListSeparator();
+        }
+
         public event EventHandler<CellReferencesChangedEventArgs> CellReferencesChanged;
 
         public CellReferenceLocationInfoCollection GetLocationInfoCollection(string bookName, SheetInfo sheetInfo)

@@ -12,9 +12,12 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
     /// </summary>
     public class ContextMenuViewModel
     {
-        private readonly ApplicationViewModel applicationViewModel;
+        private ApplicationViewModel applicationViewModel;
 
-        public ContextMenuViewModel(ApplicationViewModel applicationViewModel)
+        /// <summary>
+        /// Joins the application view model, which is made after the ribbon that holds this view model.
+        /// </summary>
+        public void SetApplicationViewModel(ApplicationViewModel applicationViewModel)
         {
             this.applicationViewModel = applicationViewModel ?? throw new ArgumentNullException(nameof(applicationViewModel));
         }
@@ -26,7 +29,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         public bool CanCopyReport => (this.RibbonState?.CanEditWorkbookStructure ?? false) && (this.RibbonState?.IsReportingWorkbook ?? false);
 
-        private MenuState RibbonState => this.applicationViewModel.RibbonViewModel.RibbonState;
+        private MenuState RibbonState => this.applicationViewModel?.RibbonViewModel.RibbonState;
 
         public bool CanClearDesignElements()
         {

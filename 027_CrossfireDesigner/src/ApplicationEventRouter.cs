@@ -7,17 +7,12 @@ using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
-using ElvaVio.OfficeConnect.Reporting.Services.Sheets;
-using ElvaVio.OfficeConnect.Reporting.ViewModels.Controls;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using System.Diagnostics;
-using ElvaVio.OfficeConnect.Reporting.Clients.Excel.EventArguments;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Windows;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients;
-using ElvaVio.OfficeConnect.Utilities.ApplicationControl;
-using ElvaVio.OfficeConnect.Common.Logging;
 
 namespace CrossfireDesigner
 {
@@ -25,7 +20,7 @@ namespace CrossfireDesigner
     /// Routes spreadsheet application events to the view model. Every handler body runs inside
     /// HandleException, so one failing step ends only that handler.
     /// </summary>
-    public sealed class ApplicationEventRouter
+    public sealed partial class ApplicationEventRouter
     {
         private readonly ApplicationViewModel applicationViewModel;
         private readonly Microsoft.Office.Interop.Excel.Application application;

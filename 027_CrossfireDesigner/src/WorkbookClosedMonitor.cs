@@ -9,7 +9,7 @@ namespace CrossfireDesigner
     /// Infers that a workbook closed by pairing WorkbookBeforeClose with the next deactivate or
     /// activate, since the close itself may still be cancelled after BeforeClose.
     /// </summary>
-    class WorkbookClosedMonitor
+    partial class WorkbookClosedMonitor
     {
         private readonly object objectLock = new object(); // object instance for use in synchronization
         private readonly Excel.Application application;

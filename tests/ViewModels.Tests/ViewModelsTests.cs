@@ -116,7 +116,8 @@ namespace ViewModels.Tests
             workbook.Setup(w => w.IsReportingWorkbook).Returns(true);
             worksheet.Setup(s => s.IsReportingSheet).Returns(true);
             var application = CreateApplication(out var logOnViewModel);
-            var contextMenu = new ContextMenuViewModel(application);
+            var contextMenu = new ContextMenuViewModel();
+            contextMenu.SetApplicationViewModel(application);
             var state = application.RibbonViewModel.RibbonState;
             logOnViewModel.Execute();
 

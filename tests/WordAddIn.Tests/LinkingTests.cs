@@ -32,6 +32,6 @@ namespace WordAddIn.Tests
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
         }
 
-        private static int Refusals() => RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence"));
+        internal static int Refusals() => RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence"));
     }
 }

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Office.Core;
 using OfficeStandIn;
 using OfficeStandIn.Tools;
 using OfficeStandIn.Tools.Word;
 using OfficeStandIn.Word;
 using Xunit;
+using W = Microsoft.Office.Interop.Word;
 
 namespace WordAddIn.Tests
 {
@@ -56,6 +59,43 @@ namespace WordAddIn.Tests
         }
 
         public bool IsEnabled(string id) => Ribbon.GetEnabled(new RibbonControl(id, null, App.ActiveWindow));
+
+        /// <summary>
+        /// Runs a job while a timer, ticking in the job's modal loops, notes each window it shows and
+        /// closes the modal ones (message boxes and dialogs), each after <paramref name="answer"/> has
+        /// filled it in. Gives each window with its owner at the time.
+        /// </summary>
+        public Dictionary<Form, Form> WatchWindows(Action job, Action<Form> answer = null)
+        {
+            var shown = new Dictionary<Form, Form>();
+            using (var timer = new Timer { Interval = 1 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !shown.ContainsKey(f)).ToList())
+                    {
+                        shown.Add(form, form.Owner);
+                        if (form.Modal)
+                        {
+                            answer?.Invoke(form);
+                            form.Close();
+                        }
+                    }
+                };
+                timer.Start();
+                job();
+            }
+
+            return shown;
+        }
+
+        /// <summary>The hidden window that stands for a document's Word window.</summary>
+        public static Control WindowOf(W._Document document)
+        {
+            var window = Control.FromHandle(new IntPtr(document.ActiveWindow.Hwnd));
+            Assert.NotNull(window);
+            return window;
+        }
 
         public void LogIn()
         {

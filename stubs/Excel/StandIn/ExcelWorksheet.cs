@@ -85,6 +85,14 @@ namespace OfficeStandIn.Excel
             {
                 visible = value;
                 Book.Saved = false;
+
+                // As in Excel, hiding the active sheet activates the nearest visible sheet.
+                if (value != XlSheetVisibility.xlSheetVisible && Book.ActiveSheet == this)
+                {
+                    int index = Book.SheetList.IndexOf(this);
+                    Book.SetActiveSheet(Book.SheetList.Where(s => s.Visible == XlSheetVisibility.xlSheetVisible)
+                        .OrderBy(s => Math.Abs(Book.SheetList.IndexOf(s) - index)).FirstOrDefault() ?? this);
+                }
             }
         }
 

@@ -16,7 +16,6 @@ namespace OfficeStandIn.Word
     {
         private readonly List<WordDocument> documents = new List<WordDocument>();
         private WordDocument active;
-        private int nextWindowHandle = 0x10010;
         private int untitledCount;
 
         public WordApplication()
@@ -97,7 +96,7 @@ namespace OfficeStandIn.Word
         /// <summary>Creates a new empty document (Documents.Add).</summary>
         public WordDocument AddDocument()
         {
-            var document = new WordDocument(this, null, "Document" + (++untitledCount), nextWindowHandle++);
+            var document = new WordDocument(this, null, "Document" + (++untitledCount));
             documents.Add(document);
             NewDocument?.Invoke(document);
             SetActive(document);
@@ -115,7 +114,7 @@ namespace OfficeStandIn.Word
                 return open;
             }
 
-            var document = new WordDocument(this, fullPath, System.IO.Path.GetFileName(fullPath), nextWindowHandle++);
+            var document = new WordDocument(this, fullPath, System.IO.Path.GetFileName(fullPath));
             DocxFormat.Load(document, fullPath);
             documents.Add(document);
             DocumentOpen?.Invoke(document);

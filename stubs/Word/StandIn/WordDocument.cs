@@ -125,14 +125,14 @@ namespace OfficeStandIn.Word
         internal readonly List<EditorItem> EditorItems = new List<EditorItem>();
         internal readonly List<FormatItem> FormatItems = new List<FormatItem>();
 
-        internal WordDocument(WordApplication application, string fullName, string name, int windowHandle)
+        internal WordDocument(WordApplication application, string fullName, string name)
         {
             this.application = application;
             FullName = fullName ?? name;
             Name = name;
             HasPath = fullName != null;
             XmlParts = new XmlPartCollection(application);
-            Window = new WordWindow(this, windowHandle);
+            Window = new WordWindow(this);
             PageSetup = new WordPageSetup();
             Saved = true;
         }
@@ -241,6 +241,7 @@ namespace OfficeStandIn.Word
             IsClosed = true;
             application.Closed(this);
             Close?.Invoke();
+            Window.Destroy();
         }
 
         public void Protect(W.WdProtectionType Type, object NoReset = null, object Password = null, object UseIRM = null, object EnforceStyleLock = null) => ProtectionType = Type;
@@ -615,16 +616,21 @@ namespace OfficeStandIn.Word
         public float LeftMargin { get; set; } = 72f;
     }
 
-    /// <summary>The one window of a document, with its view and selection.</summary>
+    /// <summary>
+    /// The one window of a document, with its view and selection. Its handle is that of a hidden
+    /// WinForms window, made when the handle is first asked for, so that the add-ins' forms can
+    /// have it as their owner; the window is destroyed when the document closes.
+    /// </summary>
     public class WordWindow : W.Window, W.Pane
     {
         private readonly WordDocument document;
         private string caption;
+        private System.Windows.Forms.Form window;
+        private int handle;
 
-        internal WordWindow(WordDocument document, int handle)
+        internal WordWindow(WordDocument document)
         {
             this.document = document;
-            Hwnd = handle;
             View = new WordView();
             Selection = new WordSelection(document);
         }
@@ -635,8 +641,19 @@ namespace OfficeStandIn.Word
             set => caption = value;
         }
 
-        /// <summary>A number of its own for each window (there is no real window here).</summary>
-        public int Hwnd { get; }
+        public int Hwnd
+        {
+            get
+            {
+                if (window == null && handle == 0)
+                {
+                    window = new System.Windows.Forms.Form { Text = Caption, ShowInTaskbar = false };
+                    handle = window.Handle.ToInt32();
+                }
+
+                return handle;
+            }
+        }
 
         public W.View View { get; }
 
@@ -645,6 +662,12 @@ namespace OfficeStandIn.Word
         internal WordSelection Selection { get; }
 
         public void SetFocus() => document.Activate();
+
+        internal void Destroy()
+        {
+            window?.Dispose();
+            window = null;
+        }
 
         public void ScrollIntoView(object obj, object Start = null)
         {
