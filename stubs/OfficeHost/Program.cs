@@ -50,6 +50,25 @@ namespace OfficeHost
 
             int first = args.Length > 1 && !args[1].StartsWith("--", StringComparison.Ordinal) ? 2 : 1;
             string addInPath = first == 2 ? args[1] : null;
+
+            // The VSTO runtime runs an add-in in a domain of its own, with its folder as the base and its
+            // .dll.config as the configuration; the host's own assemblies are found in the host's folder.
+            if (AppDomain.CurrentDomain.GetData("HostFolder") is string hostFolder)
+            {
+                AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                {
+                    string file = Path.Combine(hostFolder, new AssemblyName(e.Name).Name + ".dll");
+                    return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+                };
+            }
+            else if (addInPath != null && File.Exists(Path.GetFullPath(addInPath) + ".config"))
+            {
+                string addInConfig = Path.GetFullPath(addInPath) + ".config";
+                var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(addInConfig), ConfigurationFile = addInConfig };
+                AppDomain domain = AppDomain.CreateDomain("AddIn", null, setup);
+                domain.SetData("HostFolder", AppDomain.CurrentDomain.BaseDirectory);
+                return domain.ExecuteAssembly(Assembly.GetEntryAssembly().Location, args);
+            }
             List<string> steps = args.Skip(first).ToList();
             bool headless = steps.Remove("--headless");
 
