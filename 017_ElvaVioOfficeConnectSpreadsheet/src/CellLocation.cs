@@ -51,13 +51,13 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 			return otherCell != null
 				&& LocationInfo?.Identity == otherCell.LocationInfo?.Identity
 				&& CellAddress == otherCell.CellAddress
-				&& SheetInfo == otherCell.SheetInfo
+				&& SheetInfo.SheetKey == otherCell.SheetInfo.SheetKey
 				&& LocationInfo?.Category == otherCell.LocationInfo?.Category;
 		}
 
 		public override int GetHashCode()
 		{
-			return GeneralUtility.CombineHashCodes(CellAddress, SheetInfo);
+			return GeneralUtility.CombineHashCodes(CellAddress, SheetInfo.SheetKey);
 		}
 
 		/// <summary>
