@@ -47,12 +47,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 return null;
             }
 
-            using (var memoryStream =
-                (System.IO.Stream)Clipboard.GetData(clipboardDataFormatName))
-            {
-                // The stream read back holds the XML bytes written by SetData.
-                return (CopyDefinitionInfo)serializer.Deserialize(memoryStream);
-            }
+            // The stream read back holds the XML bytes written by SetData. A clipboard that hands
+            // back the stream itself (as Mono's does) gives it at its end, so it is read from its
+            // start and left open for the next paste.
+            var memoryStream =
+                (System.IO.Stream)Clipboard.GetData(clipboardDataFormatName);
+            memoryStream.Position = 0;
+            return (CopyDefinitionInfo)serializer.Deserialize(memoryStream);
         }
 
         /// <summary>
@@ -68,14 +69,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(data));
             }
 
-            using (System.IO.MemoryStream memoryStream =
-                new System.IO.MemoryStream())
-            {
-                // After serializing, the stream's position is at the end. The whole buffer is
-                // still placed on the clipboard.
-                serializer.Serialize(memoryStream, data);
-                Clipboard.SetData(clipboardDataFormatName, memoryStream);
-            }
+            // After serializing, the stream's position is at the end. The whole buffer is still
+            // placed on the clipboard. The stream is not closed: a clipboard may keep the stream
+            // itself rather than a copy of its bytes.
+            System.IO.MemoryStream memoryStream =
+                new System.IO.MemoryStream();
+            serializer.Serialize(memoryStream, data);
+            Clipboard.SetData(clipboardDataFormatName, memoryStream);
         }
     }
 }

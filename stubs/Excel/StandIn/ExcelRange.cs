@@ -632,7 +632,12 @@ namespace OfficeStandIn.Excel
             }
 
             cell.Formula = null;
-            if (value is string number && double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) && number.Trim().Length > 0)
+            if (value is string quoted && quoted.StartsWith("'", StringComparison.Ordinal))
+            {
+                // A leading apostrophe is Excel's text prefix: the rest is kept as text.
+                cell.Value = quoted.Length > 1 ? quoted.Substring(1) : null;
+            }
+            else if (value is string number && double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed) && number.Trim().Length > 0)
             {
                 cell.Value = parsed;
             }
