@@ -415,7 +415,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             DatePartCalendarElement element;
             // The cache is keyed by absolute identities only, since AddNode always stores
             // IsRelative false. A relative identity that is not converted above would never match.
-            this.datePartElements.TryGetValue(existingIdentity, out element);
+            lock (this.datePartElementNodeLookup)
+            {
+                this.datePartElements.TryGetValue(existingIdentity, out element);
+            }
 
             return element;
         }
@@ -505,6 +508,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <param name="nodeName">The text of the node name.</param>
         /// <returns>The report element node.</returns>
         public ReportElementNode CreateDatePartElementNode(CalendarIdentity calendarId, string nodeName)
+        {
+            // Each workbook's pane builds its tree on a background thread, and they share this
+            // manager: the cache is built under the lock that EnsureDatePartLookupIsCreated takes.
+            lock (this.datePartElementNodeLookup)
+            {
+                return this.BuildDatePartElementNode(calendarId, nodeName);
+            }
+        }
+
+        private ReportElementNode BuildDatePartElementNode(CalendarIdentity calendarId, string nodeName)
         {
             if (calendarId == null)
             {

@@ -204,11 +204,23 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             // providers cache nothing.
             var reportElementAggregator = new MockReportElementAggregator(Credential, ConnectionInfo, this.useElementsAlternateOrder);
             var resultEvent = reportElementAggregator.GetElements(dataInstance);
+            resultEvent.HierarchyResult = CreateHierarchyResult(resultEvent);
             // Always reported with forceRefresh false and loadedFromServer true, whatever the
             // caller asked for.
             OnReportElementResultCompleted(dataInstance, dataInstance.Id, false, true, resultEvent, true, null);
 
             return resultEvent;
+        }
+
+        /// <summary>
+        /// The organization hierarchy handed on with the elements: the levels, each reporting in
+        /// the first currency, which is also the corporate currency.
+        /// </summary>
+        private static HierarchyResult CreateHierarchyResult(ReportElementResult elements)
+        {
+            var currency = (ReportElement)elements.GetElementTypeNode(new MockReportElementTypeIdentity(EntityType.Currency, 7)).FirstChild.Value;
+            var levels = elements.GetElementTypeNode(new MockReportElementTypeIdentity(EntityType.Level, 2)).Descendants.Select(n => (ReportElement)n.Value);
+            return new HierarchyResult(currency, levels.ToDictionary(l => (IOrganizationHierarchyIdentity)MockReportElementIdentity.Create(((MockReportElementIdentity)l.Id).Id, l.ElementType), l => currency));
         }
 
         protected override ReportValueResult GetValuesInternal(DataInstance dataInstance, ReportValueRequest request,

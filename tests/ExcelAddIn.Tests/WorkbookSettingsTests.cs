@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CrossfireDesigner;
+using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
+using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
+using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.OfficeConnect.Reporting.Services;
+using ElvaVio.OfficeConnect.Reporting.ViewModels;
+using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
+using ElvaVio.Reporting.DataAdapter;
+using OfficeStandIn.Excel;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ExcelAddIn.Tests
+{
+    /// <summary>
+    /// The jobs on a report's settings from the ribbon, on a small report made with the Mock
+    /// adapter: find and replace, worksheet filters, the Show check boxes, document properties and
+    /// user settings. Their windows and panes are WPF, which Mono does not run: each press runs up
+    /// to the window, and the test then drives the view model the program made (or, where the
+    /// window makes it, the one it would make) as the window does.
+    /// </summary>
+    [Collection("Excel")]
+    public class WorkbookSettingsTests : IDisposable
+    {
+        private readonly ExcelAddIn addIn;
+        private readonly string savedFile = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".xlsx");
+        private readonly ElvaVio.Common.Identity workbook;
+
+        public WorkbookSettingsTests(ExcelAddIn addIn)
+        {
+            this.addIn = addIn;
+            addIn.LogOn();
+            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
+            workbook = addIn.Workbook().Identity;
+        }
+
+        private ThisAddIn AddIn => addIn.AddIn();
+
+        private Excel.Worksheet Sheet => addIn.Sheet;
+
+        private FindReplaceTaskPaneContainerClient FindReplaceClient =>
+            (FindReplaceTaskPaneContainerClient)typeof(ThisAddIn).GetField("findReplaceTaskPaneContainerClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AddIn);
+
+        public void Dispose()
+        {
+            FindReplaceClient.RemoveTaskPane(workbook);
+            addIn.CloseElementsPane(workbook);
+            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
+            {
+                addIn.Press("UserLoginButton");
+            }
+
+            while (addIn.Application.Workbooks.Count > 1)
+            {
+                addIn.Application.ActiveWorkbook.Close(false);
+            }
+
+            File.Delete(savedFile);
+        }
+
+        [Fact]
+        public void FindLocatesAnElementAndReplaceAllSwapsItForAnotherInTheDefinition()
+        {
+            MakeReport();
+
+            Press("FindButton");
+            var pane = FindReplaceClient.GetViewModel(workbook);
+            Assert.Equal(new[] { "R3C0" }, FindAll(pane, "Bank Account"));
+
+            Press("ReplaceMenuButton");
+            pane = FindReplaceClient.GetViewModel(workbook);
+            pane.SelectedFindItems = new[] { Item(pane.FindTree, "Bank Account") };
+            pane.SelectedReplaceItems = new[] { Item(pane.ReplaceTree, "Savings Account") };
+            pane.ReplaceAllCommand.Execute(pane.ReplaceParameter);
+
+            Assert.Empty(FindAll(pane, "Bank Account"));
+            Assert.Equal(new[] { "R3C0" }, FindAll(pane, "Savings Account"));
+            addIn.Refresh("RefreshDataBriterelToolbarButton");
+            Assert.IsType<double>(Sheet.Range["C3"].Value);
+        }
+
+        [Fact]
+        public void AWorksheetFilterIsAddedToTheSheetAndSwitchedOnInTheFiltersTab()
+        {
+            MakeReport();
+            var pane = addIn.ElementsPane();
+
+            // The press runs to the WPF element selection window; its OK hands the picked element
+            // to the sheet's criteria as ShowFilterSelection does with the window's result.
+            Press("ParameterButton");
+            var retail = Identity(pane, "Custom Dimensions", "Retail");
+            var criteria = (IReportCriteriaService)typeof(ReportFiltersViewModel).GetField("criteriaService", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pane.ReportFiltersViewModel);
+            criteria.AddRemoveElements(new[] { retail }, Enumerable.Empty<ReportElementIdentity>());
+            pane.ReportFiltersViewModel.Reload();
+
+            // A new filter element comes unchecked; its check box in the Filters tab switches it on.
+            var item = Items(pane.ReportFiltersViewModel.FiltersTree).Single(i => i.Name == "Retail");
+            Assert.False(item.IsChecked);
+            Assert.Empty(SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
+
+            item.IsChecked = true;
+
+            Assert.Equal(new[] { retail }, SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
+            addIn.Refresh("RefreshDataBriterelToolbarButton");
+            Assert.IsType<double>(Sheet.Range["C3"].Value);
+        }
+
+        [Fact]
+        public void TheShowCheckBoxesSwitchTheElementsPaneToTheFiltersAndTheReviewTab()
+        {
+            MakeReport();
+            var pane = addIn.ElementsPane();
+
+            addIn.Ribbon.PerformPressAction(Control("ShowFilterTab"), true);
+
+            Assert.True(addIn.Ribbon.GetPressed(Control("ShowFilterTab")));
+            Assert.Equal(TaskPaneTab.Filters, pane.SelectedTab);
+
+            addIn.Ribbon.PerformPressAction(Control("ShowReviewPane"), true);
+
+            Assert.True(addIn.Ribbon.GetPressed(Control("ShowReviewPane")));
+            Assert.Equal(TaskPaneTab.SelectionDefinition, pane.SelectedTab);
+
+            addIn.Ribbon.PerformPressAction(Control("ShowReviewPane"), false);
+
+            Assert.Equal(TaskPaneTab.Elements, pane.SelectedTab);
+        }
+
+        [Fact]
+        public void ADocumentPropertyChangedInTheGeneralTabIsSavedInTheWorkbook()
+        {
+            MakeReport();
+            Assert.IsType<double>(Sheet.Range["C3"].Value);
+
+            // The press runs to the WPF properties window; its OK stores the edited copy of the
+            // definition as ShowDocumentProperties does.
+            Press("DocumentPropertiesButton");
+            var definition = (ReportDocumentDefinition)Document().GetDefinition<ReportDocumentDefinition>().DeepClone();
+            var general = new DocumentPropertiesGeneralViewModel(definition, DataSession.GetElements().HierarchyResult, DataSession.CalendarManager.EarliestCalendarDate,
+                DataSession.CalendarManager.LatestCalendarDate, DataSession.DataInstance.DataAdapterId, AddIn.ApplicationViewModel.RibbonViewModel.AreReportGroupsSupported());
+            general.ClearDataOnSave = true;
+            new DocumentDefinitionService(addIn.Workbook(), AddIn.ApplicationViewModel.ApplicationSession.DocumentManager).UpdateDefinition(definition);
+
+            ((ExcelWorkbook)addIn.Application.ActiveWorkbook).SaveAs(savedFile);
+            addIn.Application.ActiveWorkbook.Close(false);
+            addIn.Application.Workbooks.Open(savedFile);
+
+            Assert.True(Document().GetDefinition<ReportDocumentDefinition>().Options.ClearDataOnSave);
+            Assert.Null(Sheet.Range["C3"].Value);
+        }
+
+        [Fact]
+        public void TheUserSettingToShowNoZerosLeavesCellsWithoutDataEmpty()
+        {
+            var showZeros = SettingsProxy.DisplayZeroForNoDataDefault;
+            try
+            {
+                // The press runs to the settings dialog, which stops at its WPF colour options; its
+                // OK saves the settings as below.
+                Press("UserSettingsButton");
+                SettingsProxy.DisplayZeroForNoDataDefault = false;
+                SettingsProxy.Save();
+
+                MakeReport();
+
+                Assert.Null(Sheet.Range["C3"].Value);
+            }
+            finally
+            {
+                SettingsProxy.DisplayZeroForNoDataDefault = showZeros;
+                SettingsProxy.Save();
+            }
+        }
+
+        /// <summary>Bank Account and CD on rows 3 and 4, January 2010 on column C, refreshed.</summary>
+        private void MakeReport()
+        {
+            addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
+            addIn.ApplyElements("C:C", "Time", "January 2010");
+            addIn.Refresh("RefreshDataBriterelToolbarButton");
+        }
+
+        private DataSession DataSession => AddIn.ApplicationViewModel.ApplicationSession.GetDataSession(workbook);
+
+        private ElvaVio.OfficeConnect.DocumentModel.Document Document() =>
+            AddIn.ApplicationViewModel.ApplicationSession.DocumentManager.GetDocument(addIn.Workbook().GetDocumentId());
+
+        private ReportSheetDefinition SheetDefinition() =>
+            Document().GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
+
+        private static ReportElementIdentity Identity(TaskPaneViewModel pane, string root, string name) =>
+            (ReportElementIdentity)((EntityIdentityTreeItem)pane.Elements(root).First(i => i.Name == name).Value).Value;
+
+        /// <summary>Finds all parts holding the element, as the pane's Find All button does; their cells.</summary>
+        private static IEnumerable<string> FindAll(FindReplaceViewModel pane, string name)
+        {
+            pane.SelectedFindItems = new[] { Item(pane.FindTree, name) };
+            pane.FindAllCommand.Execute(pane.FindParameter);
+            return pane.Results.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[FindReplaceViewModel.CellColumnName]).ToList();
+        }
+
+        private static TreeItem Item(IEnumerable<TreeItem> items, string name) => Items(items).First(i => i.Name == name);
+
+        private static IEnumerable<TreeItem> Items(IEnumerable<TreeItem> items) => items.SelectMany(i => new[] { i }.Concat(Items(i.Children)));
+
+        /// <summary>Presses an enabled ribbon button, as Office does.</summary>
+        private void Press(string id)
+        {
+            Assert.True(addIn.IsEnabled(id), id + " is disabled.");
+            addIn.Perform(id);
+        }
+
+        private OfficeStandIn.RibbonControl Control(string id) => new OfficeStandIn.RibbonControl(id, null, addIn.Application.ActiveWindow);
+    }
+}
