@@ -28,6 +28,7 @@ namespace ExcelAddIn.Tests
     {
         private readonly ExcelAddIn addIn;
         private readonly ElvaVio.Common.Identity workbook;
+        private readonly List<string> questions = new List<string>();
 
         public ReportGroupTests(ExcelAddIn addIn)
         {
@@ -130,7 +131,8 @@ namespace ExcelAddIn.Tests
             Assert.Equal(2, item.EnabledCount);
 
             // The removal asks for OK first.
-            Assert.StartsWith("MessageBoxForm", Assert.Single(Answering(() => pane.RemoveCommand.Execute(pane.Items.ToList()))));
+            pane.RemoveCommand.Execute(pane.Items.ToList());
+            Assert.Single(questions);
 
             Assert.False(SheetDefinition.HasGroups);
             Assert.False(pane.HasReportGroups);
@@ -159,6 +161,8 @@ namespace ExcelAddIn.Tests
                 viewModel.SelectedIdentities,
                 viewModel.RefreshRepeatedReports);
 
+            // The repeated sheets are refreshed only when no refresh of the workbook is running.
+            addIn.WaitForRefresh(AddIn.ApplicationViewModel.RefreshRunner);
             var document = AddIn.ApplicationViewModel.ApplicationSession.DocumentManager.GetDocument(workbookClient.GetDocumentId());
             new RepeatingReportService(dataSession, AddIn.ApplicationViewModel.ApplicationClient, AddIn.ApplicationViewModel.ApplicationSession.DocumentManager, AddIn.ApplicationViewModel.RefreshRunner)
                 .Create(workbookClient, worksheetClient, result, document);
@@ -193,46 +197,31 @@ namespace ExcelAddIn.Tests
                 resultProvider,
                 applicationClient.DialogClient,
                 AddIn.ApplicationViewModel.ReportHighlightViewModel);
+            // The pane's questions are answered OK by the user.
             return new ManageGroupsViewModel(
                 session.DocumentManager,
                 workbookClient,
                 editGroupCommand,
                 manageReportGroupService,
                 new ManageGroupsViewModelItemCreator(resultProvider, workbookClient.FullName, workbookClient.LocationManager),
-                applicationClient.DialogClient);
+                new AnsweringOk(questions));
         }
 
-        /// <summary>Runs a pane command while the user answers its message boxes with OK or Yes.</summary>
-        private static List<string> Answering(Action action)
+        /// <summary>A user who answers OK (and Yes) to each question, which is kept.</summary>
+        private sealed class AnsweringOk : DialogClient, IDialogClient
         {
-            var seen = new List<string>();
-            using (var timer = new Timer { Interval = 100 })
+            private readonly List<string> questions;
+
+            public AnsweringOk(List<string> questions)
             {
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
-                    {
-                        seen.Add(DesignSteps.Text(form));
-                        if (!DesignSteps.Click(form, "OK") && !DesignSteps.Click(form, "Yes"))
-                        {
-                            form.Close();
-                        }
-                    }
-                };
-                timer.Start();
-                var owner = ApplicationMessageBox.DefaultOwner;
-                ApplicationMessageBox.DefaultOwner = null;
-                try
-                {
-                    action();
-                }
-                finally
-                {
-                    ApplicationMessageBox.DefaultOwner = owner;
-                }
+                this.questions = questions;
             }
 
-            return seen;
+            public new bool GetOkCancelInput(string message)
+            {
+                questions.Add(message);
+                return true;
+            }
         }
     }
 }
