@@ -280,7 +280,8 @@ namespace ElvaVio.Reporting.DataAdapter
                 throw new ArgumentNullException(nameof(id));
             }
 
-            this.elementLookup.TryGetValue(id, out ReportElementNode node);
+            // A wrapped identity, such as an injected currency, stands for the element it wraps.
+            this.elementLookup.TryGetValue((id as WrappedReportElementIdentity)?.WrappedElementIdentity ?? id, out ReportElementNode node);
 
             return node;
         }

@@ -78,7 +78,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 switch (entityType)
                 {
                     case EntityType.Time:
-                        return KnownElementType.Time;
+                        return KnownElementType.Calendar;
                     case EntityType.Context:
                         return KnownElementType.Scenario;
                     default:

@@ -390,7 +390,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 					if (elementIdGroup.Key.KnownElementType != KnownElementType.ElapsedTimePeriod) {
 						PlanningElementTypeIdentity typeId = elementIdGroup.Key.Id as PlanningElementTypeIdentity;
 
-						if(elementIdGroup.Key.KnownElementType == KnownElementType.Time) {
+						if(elementIdGroup.Key.KnownElementType == KnownElementType.Calendar) {
 							this.AddTimeElements(segment, elementIdGroup.Cast<PlanningCalendarElementIdentity>(), contextId);
 							timeAdded = true;
 							usedTypes.Add(typeId);

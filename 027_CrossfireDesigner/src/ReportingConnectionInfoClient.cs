@@ -5,19 +5,20 @@ using ElvaVio.Connection;
 using ElvaVio.OfficeConnect.Clients;
 using ElvaVio.OfficeConnect.Common.Configuration;
 using ElvaVio.Planning.Common;
+using ElvaVio.Reporting.DataAdapter;
 
 namespace CrossfireDesigner
 {
     /// <summary>
     /// The add-in's connections: a new one points at the configured Planning web API
     /// (PlanningApiBaseUrl) with the configured data adapter (DataAdapterId); a stored one is
-    /// copied with its properties.
+    /// copied with its properties. The configured adapter makes either into its own connection.
     /// </summary>
     internal sealed class ReportingConnectionInfoClient : ConnectionInfoClient
     {
         public override ConnectionInfo CreateNewConnection()
         {
-            return new ConnectionInfo(PlanningConfiguration.Instance.PlanningBaseUrl, ConfigurationInfo.Instance.DataAdapterId);
+            return DataAdapter.CreateConnectionInfo(ConfigurationInfo.Instance.DataAdapterId, new ConnectionInfo(PlanningConfiguration.Instance.PlanningBaseUrl, ConfigurationInfo.Instance.DataAdapterId));
         }
 
         public override ConnectionInfo CreateConnectionWithPropertiesApplied(ConnectionInfo connection)
@@ -41,7 +42,7 @@ namespace CrossfireDesigner
                 copy.ReadXml(reader);
             }
 
-            return copy;
+            return DataAdapter.CreateConnectionInfo(ConfigurationInfo.Instance.DataAdapterId, copy);
         }
     }
 }
