@@ -67,7 +67,31 @@ namespace ExcelAddIn.Tests
         public void Press(string id)
         {
             Assert.True(IsEnabled(id), id + " is disabled.");
+            if (id == "UserLoginButton")
+            {
+                WaitForElementLoads();
+            }
+
             Answering(() => Ribbon.PerformAction(Control(id)));
+        }
+
+        /// <summary>
+        /// Lets the element loads that the panes started in the background finish: a load still running at log-off
+        /// asks for a log-on again from its own thread, as a user would then see.
+        /// </summary>
+        private void WaitForElementLoads()
+        {
+            var session = ((ThisAddIn)Host.AddIn).ApplicationViewModel.ApplicationSession;
+            var workbook = this.Workbook().Identity;
+            DateTime end = DateTime.Now.AddSeconds(30);
+            int idle = 0;
+            while (session.IsLoggedIn && idle < 5 && DateTime.Now < end)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+                // The workbooks share the instance whose loads are counted.
+                idle = session.IsGettingElements(workbook) ? 0 : idle + 1;
+            }
         }
 
         /// <summary>Logs on as the Mock adapter's user, accepting the licence agreement.</summary>
