@@ -168,6 +168,9 @@ namespace ExcelAddIn.Tests
                 .Create(workbookClient, worksheetClient, result, document);
             addIn.WaitForRefresh(AddIn.ApplicationViewModel.RefreshRunner);
 
+            // Each copy is a report of its own: Refresh All fills it.
+            addIn.Refresh("RefreshDataBriterelToolbarButton");
+
             // The hyphen delimiter is "- ", as the view models' resources give it.
             var sheets = addIn.Application.ActiveWorkbook.Worksheets.Cast<Excel.Worksheet>().SkipWhile(s => s.Name != sheetName).ToList();
             Assert.Equal(new[] { sheetName }.Concat(chosen.Select(i => sheetName + "- " + i.Name)), sheets.Select(s => s.Name));
