@@ -26,9 +26,7 @@ namespace ExcelAddIn.Tests
         public ApplyAndDesignTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
-            addIn.LogOn();
-            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
-            workbook = addIn.Workbook().Identity;
+            workbook = addIn.LogOnWithNewWorkbook();
         }
 
         private ThisAddIn AddIn => addIn.AddIn();
@@ -37,16 +35,7 @@ namespace ExcelAddIn.Tests
 
         public void Dispose()
         {
-            addIn.CloseElementsPane(workbook);
-            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
-            {
-                addIn.Press("UserLoginButton");
-            }
-
-            while (addIn.Application.Workbooks.Count > 1)
-            {
-                addIn.Application.ActiveWorkbook.Close(false);
-            }
+            addIn.LogOffAndCloseWorkbooks(workbook);
 
             File.Delete(savedFile);
         }

@@ -10,7 +10,6 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
-using OfficeStandIn.Excel;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -29,9 +28,7 @@ namespace ExcelAddIn.Tests
         public ClipboardAndExplorerTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
-            addIn.LogOn();
-            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
-            workbook = addIn.Workbook().Identity;
+            workbook = addIn.LogOnWithNewWorkbook();
             addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
             addIn.ApplyElements("C:C", "Time", "January 2010");
         }
@@ -43,16 +40,7 @@ namespace ExcelAddIn.Tests
         public void Dispose()
         {
             AddIn.ApplicationViewModel.ApplicationClient.CreateClipboardClient().Clear();
-            addIn.CloseElementsPane(workbook);
-            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
-            {
-                addIn.Press("UserLoginButton");
-            }
-
-            while (addIn.Application.Workbooks.Count > 1)
-            {
-                addIn.Application.ActiveWorkbook.Close(false);
-            }
+            addIn.LogOffAndCloseWorkbooks(workbook);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows;
 using OfficeStandIn;
+using OfficeStandIn.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
@@ -54,6 +55,29 @@ namespace ExcelAddIn.Tests
             }
 
             return viewModel;
+        }
+
+        /// <summary>Logs on and adds the workbook a test makes its report in; the workbook's identity.</summary>
+        public static ElvaVio.Common.Identity LogOnWithNewWorkbook(this ExcelAddIn addIn)
+        {
+            addIn.LogOn();
+            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
+            return addIn.Workbook().Identity;
+        }
+
+        /// <summary>Closes the workbook's elements pane, logs off and closes the workbooks a test added.</summary>
+        public static void LogOffAndCloseWorkbooks(this ExcelAddIn addIn, ElvaVio.Common.Identity workbook)
+        {
+            addIn.CloseElementsPane(workbook);
+            if (addIn.AddIn().ApplicationViewModel.ApplicationSession.IsLoggedIn)
+            {
+                addIn.Press("UserLoginButton");
+            }
+
+            while (addIn.Application.Workbooks.Count > 1)
+            {
+                addIn.Application.ActiveWorkbook.Close(false);
+            }
         }
 
         /// <summary>Drops the view model that <see cref="ElementsPane"/> stored, as closing the pane does.</summary>

@@ -11,7 +11,6 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
 using ElvaVio.OfficeConnect.Spreadsheet;
-using OfficeStandIn.Excel;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -32,9 +31,7 @@ namespace ExcelAddIn.Tests
         public LabelTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
-            addIn.LogOn();
-            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
-            workbook = addIn.Workbook().Identity;
+            workbook = addIn.LogOnWithNewWorkbook();
         }
 
         private ThisAddIn AddIn => addIn.AddIn();
@@ -43,16 +40,7 @@ namespace ExcelAddIn.Tests
 
         public void Dispose()
         {
-            addIn.CloseElementsPane(workbook);
-            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
-            {
-                addIn.Press("UserLoginButton");
-            }
-
-            while (addIn.Application.Workbooks.Count > 1)
-            {
-                addIn.Application.ActiveWorkbook.Close(false);
-            }
+            addIn.LogOffAndCloseWorkbooks(workbook);
         }
 
         [Fact]

@@ -11,7 +11,6 @@ using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using ElvaVio.OfficeConnect.Windows;
-using OfficeStandIn.Excel;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -33,9 +32,7 @@ namespace ExcelAddIn.Tests
         public ReportGroupTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
-            addIn.LogOn();
-            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
-            workbook = addIn.Workbook().Identity;
+            workbook = addIn.LogOnWithNewWorkbook();
         }
 
         private ThisAddIn AddIn => addIn.AddIn();
@@ -47,16 +44,7 @@ namespace ExcelAddIn.Tests
 
         public void Dispose()
         {
-            addIn.CloseElementsPane(workbook);
-            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
-            {
-                addIn.Press("UserLoginButton");
-            }
-
-            while (addIn.Application.Workbooks.Count > 1)
-            {
-                addIn.Application.ActiveWorkbook.Close(false);
-            }
+            addIn.LogOffAndCloseWorkbooks(workbook);
         }
 
         [Fact]

@@ -37,9 +37,7 @@ namespace ExcelAddIn.Tests
         public WorkbookSettingsTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
-            addIn.LogOn();
-            ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
-            workbook = addIn.Workbook().Identity;
+            workbook = addIn.LogOnWithNewWorkbook();
         }
 
         private ThisAddIn AddIn => addIn.AddIn();
@@ -52,16 +50,7 @@ namespace ExcelAddIn.Tests
         public void Dispose()
         {
             FindReplaceClient.RemoveTaskPane(workbook);
-            addIn.CloseElementsPane(workbook);
-            if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
-            {
-                addIn.Press("UserLoginButton");
-            }
-
-            while (addIn.Application.Workbooks.Count > 1)
-            {
-                addIn.Application.ActiveWorkbook.Close(false);
-            }
+            addIn.LogOffAndCloseWorkbooks(workbook);
 
             File.Delete(savedFile);
         }
