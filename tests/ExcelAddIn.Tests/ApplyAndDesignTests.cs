@@ -187,31 +187,8 @@ namespace ExcelAddIn.Tests
             addIn.ApplyElements("3:3", "Accounts", "Current Assets");
             addIn.Select("3:3");
             Assert.Empty(addIn.Perform("ExpandButton"));
-            ExpandSelection();
+            addIn.ExpandSelection(HierarchyType.ExpandToLevel);
             addIn.WaitForRefresh(AddIn.ApplicationViewModel.RefreshRunner);
-        }
-
-        private void ExpandSelection()
-        {
-            var session = AddIn.ApplicationViewModel.ApplicationSession;
-            var workbookClient = addIn.Workbook();
-            var worksheetClient = workbookClient.GetActiveWorksheetClient();
-            var document = session.DocumentManager.GetDocument(workbookClient.GetDocumentId());
-            var definition = document.GetDefinition<ReportDocumentDefinition>();
-            var sheetDefinition = document.GetSheet(worksheetClient.GetSheetId()).GetDefinition<ReportSheetDefinition>();
-            var dataSession = session.GetDataSession(workbookClient.Identity);
-            var selected = AddIn.ApplicationViewModel.ApplicationClient.LocationProvider.GetSelectedLocations().ToList();
-            var parents = sheetDefinition.GetParentEntities(workbookClient.LocationManager.GetLocation(selected.Single()));
-            new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager).Expand(
-                dataSession,
-                AddIn.ApplicationViewModel.RefreshRunner,
-                workbookClient,
-                workbookClient.GetPartElementSelectionClient(dataSession, "Expand", definition.ReportDate, selected, parents),
-                document,
-                worksheetClient,
-                sheetDefinition,
-                selected,
-                new HierarchyOptions(HierarchyType.ExpandToLevel, 1, definition.Options.ExpandRowsBelow));
         }
 
         private object[] ColumnA(int first, int last) => Enumerable.Range(first, last - first + 1).Select(r => (object)Sheet.Cells[r, 1].Value).ToArray();

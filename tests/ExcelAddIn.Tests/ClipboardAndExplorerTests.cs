@@ -11,6 +11,7 @@ using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using Xunit;
+using static ExcelAddIn.Tests.DesignSteps;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
@@ -177,28 +178,6 @@ namespace ExcelAddIn.Tests
             var workbookClient = addIn.Workbook();
             var sheet = session.DocumentManager.GetDocument(workbookClient.GetDocumentId()).GetSheet(workbookClient.GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
             return sheet.GetParts().Select(p => p.Location.GetCellAddress()).Where(a => a.Column == 0).Select(a => a.Row).OrderBy(r => r).ToArray();
-        }
-
-        /// <summary>The product's trace (errors and warnings) written while <paramref name="action"/> runs.</summary>
-        private static string Logged(Action action)
-        {
-            var source = (TraceSource)typeof(ElvaVio.Common.Logger).GetField("source", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            using (var writer = new StringWriter())
-            using (var listener = new TextWriterTraceListener(writer))
-            {
-                source.Listeners.Add(listener);
-                try
-                {
-                    action();
-                }
-                finally
-                {
-                    source.Listeners.Remove(listener);
-                }
-
-                listener.Flush();
-                return writer.ToString();
-            }
         }
 
         private object[] ColumnA(int first, int last) => Enumerable.Range(first, last - first + 1).Select(r => (object)Sheet.Cells[r, 1].Value).ToArray();

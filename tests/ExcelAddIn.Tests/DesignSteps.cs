@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows;
 using OfficeStandIn;
@@ -104,6 +108,55 @@ namespace ExcelAddIn.Tests
             pane.SelectElements(names.Select(n => pane.Elements(root).Last(i => i.Name == n)).ToArray());
             bool split = RibbonViewModel.AreReportGroupsEnabled && addIn.AddIn().ApplicationViewModel.RibbonViewModel.AreReportGroupsSupported();
             return addIn.Perform(split ? "ApplySplitButtonApplyButton" : "ApplyButton", answer);
+        }
+
+        /// <summary>
+        /// Expands the selected row or column as the ribbon's view model does under the WPF wait
+        /// cursor, where Expand from the ribbon stops under Mono after its checks.
+        /// </summary>
+        public static void ExpandSelection(this ExcelAddIn addIn, HierarchyType type)
+        {
+            var session = addIn.AddIn().ApplicationViewModel.ApplicationSession;
+            var workbookClient = addIn.Workbook();
+            var worksheetClient = workbookClient.GetActiveWorksheetClient();
+            var document = session.DocumentManager.GetDocument(workbookClient.GetDocumentId());
+            var definition = document.GetDefinition<ReportDocumentDefinition>();
+            var sheetDefinition = document.GetSheet(worksheetClient.GetSheetId()).GetDefinition<ReportSheetDefinition>();
+            var dataSession = session.GetDataSession(workbookClient.Identity);
+            var selected = addIn.AddIn().ApplicationViewModel.ApplicationClient.LocationProvider.GetSelectedLocations().ToList();
+            var parents = sheetDefinition.GetParentEntities(workbookClient.LocationManager.GetLocation(selected.Single()));
+            new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager).Expand(
+                dataSession,
+                addIn.AddIn().ApplicationViewModel.RefreshRunner,
+                workbookClient,
+                workbookClient.GetPartElementSelectionClient(dataSession, "Expand", definition.ReportDate, selected, parents),
+                document,
+                worksheetClient,
+                sheetDefinition,
+                selected,
+                new HierarchyOptions(type, type == HierarchyType.ExpandToLevel ? 1 : 0, definition.Options.ExpandRowsBelow));
+        }
+
+        /// <summary>The product's trace (errors and warnings) written while <paramref name="action"/> runs.</summary>
+        public static string Logged(Action action)
+        {
+            var source = (TraceSource)typeof(ElvaVio.Common.Logger).GetField("source", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            using (var writer = new StringWriter())
+            using (var listener = new TextWriterTraceListener(writer))
+            {
+                source.Listeners.Add(listener);
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    source.Listeners.Remove(listener);
+                }
+
+                listener.Flush();
+                return writer.ToString();
+            }
         }
 
         /// <summary>Presses a refresh and lets it finish.</summary>
