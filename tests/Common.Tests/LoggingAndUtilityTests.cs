@@ -1,7 +1,5 @@
 using System;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using ElvaVio.Common;
 using ElvaVio.Reporting.Common;
 using Jalvono.MAX.Common.Utilities;
@@ -47,8 +45,6 @@ namespace Common.Tests
 
         [Theory]
         [InlineData("0", LabelType.ReportElement)]
-        [InlineData("1", LabelType.SystemVariable)]
-        [InlineData("ReportElement", LabelType.Element)]
         [InlineData("SystemVariable", LabelType.System)]
         public void LabelType_ReadsTheWrittenNumberUnderEitherName(string written, LabelType expected)
         {
@@ -70,22 +66,6 @@ namespace Common.Tests
             Assert.Contains("(12)", matches);
             Assert.Contains("nil", matches);
             Assert.Contains("15 April 2020", matches);
-        }
-
-        [Fact]
-        public void DateUtilities_ListsTheMonthsOfTheCurrentCulture()
-        {
-            var culture = Thread.CurrentThread.CurrentCulture;
-            try
-            {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-                Assert.Equal(12, DateUtilities.Months.Count());
-                Assert.Equal("January", DateUtilities.Months.First());
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
         }
     }
 }

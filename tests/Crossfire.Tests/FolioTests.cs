@@ -79,13 +79,21 @@ namespace Crossfire.Tests
         }
 
         [Fact]
-        public void GZip_RoundTripsLargeText()
+        public void GZip_RoundTripsTextWhoseCompressedFormIsOverAMillionBytes()
         {
-            var text = new string('x', 300000) + "\u00e9 end";
+            // Random letters hardly compress: 2,000,000 of them give well over the 1,000,000 compressed bytes
+            // past which the decompression reads in separate blocks.
+            var random = new Random(7);
+            var letters = new char[2000000];
+            for (int i = 0; i < letters.Length; i++)
+            {
+                letters[i] = (char)('a' + random.Next(26));
+            }
+            var text = new string(letters) + "\u00e9 end";
 
             var compressed = Utilities.GZipCompressString(text);
 
-            Assert.True(compressed.Length < text.Length / 10);
+            Assert.True(compressed.Length > 1000000);
             Assert.Equal(text, Utilities.GZipDecompressToString(compressed));
         }
     }

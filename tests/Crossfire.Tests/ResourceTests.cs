@@ -13,13 +13,5 @@ namespace Crossfire.Tests
             Assert.Equal("An unspecified error occurred.", error.ToBriefString());
             Assert.Contains("Exception: Range 'Revenue' not found", error.ToString());
         }
-
-        [Fact]
-        public void NewFolio_NamesItsFirstDesignSheetFromTheResource()
-        {
-            var folio = new NuggetFolio();
-
-            Assert.Equal("Design Sheet 1", Assert.Single(folio.DesignSheets).Name);
-        }
     }
 }

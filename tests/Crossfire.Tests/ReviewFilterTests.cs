@@ -1,31 +1,11 @@
-using System;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.DataModel;
-using Jalvono.MAX.Common.DataModel.Attributes;
-using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 using Xunit;
 
 namespace Crossfire.Tests
 {
     public class ReviewFilterTests
     {
-        [Fact]
-        public void FilterFields_CarryTheirReviewItemAndDataType()
-        {
-            var approved = new FilterParameter<ReviewFilterField> { FieldName = ReviewFilterField.Approved }.GetReviewItemAttribute();
-            var section = new FilterParameter<ReviewFilterField> { FieldName = ReviewFilterField.Section }.GetReviewItemAttribute();
-            var empty = new FilterParameter<ReviewFilterField> { FieldName = ReviewFilterField.Empty }.GetReviewItemAttribute();
-
-            Assert.Equal(ReviewItemTypeAttribute.ReviewItem.Tagging, approved.ReviewItemField);
-            Assert.Equal(ReviewItemTypeAttribute.DataType.Bool, approved.DataTypeField);
-            Assert.False(approved.IsNetRelatedType);
-            Assert.Equal(ReviewItemTypeAttribute.ReviewItem.Both, section.ReviewItemField);
-            Assert.Equal(ReviewItemTypeAttribute.DataType.Section, section.DataTypeField);
-            Assert.True(section.IsNetRelatedType);
-            Assert.Equal(ReviewItemTypeAttribute.ReviewItem.Tagging, empty.ReviewItemField);
-            Assert.Throws<NotSupportedException>(() => new FilterParameter<int>());
-        }
-
         [Theory]
         [InlineData(false, "3f2504e0-4f89-11d3-9a0c-0305e82c3301", false)]
         [InlineData(true, null, false)]

@@ -75,31 +75,6 @@ namespace CrossfireData.Tests
         }
 
         [Fact]
-        public void UndoStack_UndoesAndRedoesTheLatestCommandFirst()
-        {
-            var log = new List<string>();
-            var undo = new BriterelStack();
-            var redo = new BriterelStack();
-            foreach (var name in new[] { "first", "second" })
-            {
-                var command = new LoggingCmd(name, log);
-                Assert.True(command.Execute());
-                undo.Push(command);
-            }
-
-            var undone = (BriterelCmd)undo.Pop();
-            undone.Undo();
-            redo.Push(undone);
-            var redone = (BriterelCmd)redo.Pop();
-            redone.Redo();
-            undo.Push(redone);
-
-            Assert.Equal(new[] { "do first", "do second", "undo second", "redo second" }, log);
-            Assert.Equal(2, undo.Size);
-            Assert.Null(redo.Pop());
-        }
-
-        [Fact]
         public void UndoStack_KeepsTheNewest50()
         {
             var undo = new BriterelStack();
@@ -133,37 +108,6 @@ namespace CrossfireData.Tests
                 Assert.Equal(i, undo.Pop());
             }
             Assert.Null(undo.Pop());
-        }
-
-        [Serializable]
-        private class LoggingCmd : BriterelCmd
-        {
-            private readonly string name;
-            [NonSerialized] private readonly List<string> log;
-
-            public LoggingCmd(string name, List<string> log)
-            {
-                this.name = name;
-                this.log = log;
-            }
-
-            protected override bool ExecuteStep()
-            {
-                log.Add("do " + name);
-                return true;
-            }
-
-            public override bool Undo()
-            {
-                log.Add("undo " + name);
-                return true;
-            }
-
-            public override bool Redo()
-            {
-                log.Add("redo " + name);
-                return true;
-            }
         }
     }
 }

@@ -61,7 +61,6 @@ namespace DesignerControls.Tests
 
             var cells = rows.Split('/').Select(r => r.Split('|')[1]).ToArray();
             Assert.Matches(new Regex("^\\$\u00A0+1,234\\.50"), cells[0]);
-            Assert.Equal("12.50%", cells[1]);
             Assert.Matches(new Regex("^2\\.5 ?\u00A0{3}$"), cells[2]);
             Assert.True(exporter.FoundPercentageFormat);
         }

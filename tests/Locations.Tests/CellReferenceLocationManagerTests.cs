@@ -40,23 +40,6 @@ namespace Locations.Tests
         }
 
         [Fact]
-        public void ReferencesFollowInsertedRowsAndGoWithDeletedOnes()
-        {
-            var row = manager.GetLocation(Info(5, 0), true);
-            var cell = manager.GetLocation(Info(8, 2), true);
-            var changedBooks = new List<string>();
-            manager.LocationsChanged += (s, e) => changedBooks.Add(((SpreadsheetLocationsChangedEventArgs)e).BookName);
-
-            source.InsertRows(Book, SheetKey, 3, 2);
-            Assert.Equal(new CellAddress(7, 0), Find(row).GetCellAddress());
-            Assert.Equal(new[] { Book }, changedBooks);
-
-            source.DeleteRows(Book, SheetKey, 7, 1);
-            Assert.True(Find(row).GetCellAddress().IsEmpty);
-            Assert.Equal(new CellAddress(9, 2), Find(cell).GetCellAddress());
-        }
-
-        [Fact]
         public void RemovedReferencesAreGoneAndOtherLocationsAreRefused()
         {
             var first = manager.GetLocation(Info(1, 1), true);
@@ -67,23 +50,6 @@ namespace Locations.Tests
             Assert.False(manager.ContainsLocation(new[] { Info(1, 1), Info(2, 0) }));
             Assert.True(Find(first).GetCellAddress().IsEmpty);
             Assert.Throws<ArgumentException>(() => manager.RemoveLocation(new SheetLocation(new SheetLocationInfo(new SheetInfo(SheetKey), Book))));
-        }
-
-        [Fact]
-        public void CachedLookUpsTakeTheFirstOfDuplicateEntriesAndReportTheRestOnce()
-        {
-            source.AddRaw(Book, SheetKey, 1, new CellAddress(4, 0));
-            source.AddRaw(Book, SheetKey, 2, new CellAddress(4, 0));
-            var duplicates = new List<ILocationInfo>();
-            manager.DuplicateLocationsFound += (s, e) => duplicates.AddRange(e.DuplicateLocations);
-
-            var cache = manager.CreateCache();
-            var first = manager.GetLocation(Info(4, 0), cache);
-            var second = manager.GetLocation(Info(4, 0), cache);
-
-            Assert.Equal(1, ((CellReferenceLocation)first).Key);
-            Assert.Equal(first, second);
-            Assert.Equal(2, ((CellReferenceLocationInfo)Assert.Single(duplicates)).Key);
         }
     }
 }

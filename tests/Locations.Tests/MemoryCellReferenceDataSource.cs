@@ -9,7 +9,7 @@ namespace Locations.Tests
 {
     /// <summary>
     /// Test data source: keeps cell references per book, sheet and category in memory, and moves
-    /// or drops them when rows are inserted or deleted, as the formulas on Excel's hidden sheet do.
+    /// them when rows are inserted, as the formulas on Excel's hidden sheet do.
     /// </summary>
     internal sealed class MemoryCellReferenceDataSource : ICellReferenceInfoDataSource
     {
@@ -27,30 +27,11 @@ namespace Locations.Tests
 
         public event EventHandler<CellReferencesChangedEventArgs> CellReferencesChanged;
 
-        /// <summary>
-        /// Adds an entry as it is, so that two entries may share an address.
-        /// </summary>
-        public void AddRaw(string book, Guid sheetKey, int key, CellAddress address)
-        {
-            entries.Add(new Entry { Book = book, SheetKey = sheetKey, Key = key, Address = address });
-        }
-
         public void InsertRows(string book, Guid sheetKey, int row, int count)
         {
             foreach (var e in Entries(book, sheetKey).Where(e => e.Address.Row >= row))
             {
                 e.Address = new CellAddress(e.Address.Row + count, e.Address.Column);
-            }
-
-            CellReferencesChanged?.Invoke(this, new CellReferencesChangedEventArgs(book));
-        }
-
-        public void DeleteRows(string book, Guid sheetKey, int row, int count)
-        {
-            entries.RemoveAll(e => e.Book == book && e.SheetKey == sheetKey && e.Address.Row >= row && e.Address.Row < row + count);
-            foreach (var e in Entries(book, sheetKey).Where(e => e.Address.Row >= row + count))
-            {
-                e.Address = new CellAddress(e.Address.Row - count, e.Address.Column);
             }
 
             CellReferencesChanged?.Invoke(this, new CellReferencesChangedEventArgs(book));

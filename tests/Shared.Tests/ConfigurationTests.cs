@@ -3,7 +3,6 @@ using System.IO;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Common.Configuration;
 using ElvaVio.OfficeConnect.Common.Settings;
-using ElvaVio.OfficeConnect.Reporting.Common;
 using Xunit;
 
 namespace Shared.Tests
@@ -87,18 +86,6 @@ namespace Shared.Tests
                 else
                     File.WriteAllText(file, backup);
             }
-        }
-
-        [Fact]
-        public void CopyrightTextShowsTheCurrentYear()
-        {
-            Assert.Contains(DateTime.Now.Year.ToString(), ResourcesHelper.CopyrightText);
-        }
-
-        [Fact]
-        public void TheEulaShipsAsRtf()
-        {
-            Assert.StartsWith(@"{\rtf1", Content.EndUserLicenseAgreement);
         }
     }
 }

@@ -231,8 +231,6 @@ namespace ViewModels.Tests
             Assert.Equal(validatedLength, result.ValidatedSelectionLength);
         }
 
-        // 008's LabelTagFormat ("Applied Element:") has no {0}, so every system label gets the same
-        // name and LabelDefinitionProvider's unique-name loop never ends: run once 008 is mended.
         [Fact]
         public void ALabelExpressionNamingAnUnknownLabelIsRefused()
         {
