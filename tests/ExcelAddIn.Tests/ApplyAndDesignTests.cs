@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
+using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using OfficeStandIn.Excel;
@@ -130,29 +131,38 @@ namespace ExcelAddIn.Tests
         }
 
         [Fact]
-        public void AdaptiveCellsAreSwitchedOnAndOffForTheSheet()
+        public void AdaptiveCellsFillTheCrossingsAndClearThemWhenSwitchedOff()
         {
             addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
+            addIn.ApplyElements("C:C", "Time", "January 2010");
 
             addIn.Ribbon.PerformPressAction(Control("CrossTracksBriterelButton"), true);
 
             Assert.True(addIn.Ribbon.GetPressed(Control("CrossTracksBriterelButton")));
+            Assert.True(addIn.SheetDefinition().ShowContentIntersections);
+            Assert.Equal(SettingsProxy.ElementCellsFillColor, (int)Sheet.Range["C3:C4"].Interior.ColorIndex);
 
             addIn.Ribbon.PerformPressAction(Control("CrossTracksBriterelButton"), false);
 
             Assert.False(addIn.Ribbon.GetPressed(Control("CrossTracksBriterelButton")));
+            Assert.False(addIn.SheetDefinition().ShowContentIntersections);
+            Assert.Equal((int)Excel.XlColorIndex.xlColorIndexNone, (int)Sheet.Range["C3:C4"].Interior.ColorIndex);
         }
 
         [Fact]
-        public void ExpandAddsTheChildRowsOfTheSelectedRow()
+        public void ExpandAddsTheChildRowsOfTheSelectedRowAndCollapseTakesThemOut()
         {
             ExpandCurrentAssets();
 
             Assert.Equal(new[] { "Current Assets", "Bank Account", "CD", "Savings Account", "Other Account", "Accts Receivable", null }, ColumnA(3, 9));
 
-            // Collapse passes its checks too and stops at the same cursor.
+            // Collapse from the ribbon passes its checks too and stops at the same cursor.
             addIn.Select("3:3");
             Assert.Empty(addIn.Perform("CollapseButton"));
+            ChangeHierarchyOfSelection(false);
+            addIn.WaitForRefresh(AddIn.ApplicationViewModel.RefreshRunner);
+
+            Assert.Equal(new[] { "Current Assets", null }, ColumnA(3, 4));
         }
 
         [Fact]
@@ -180,18 +190,18 @@ namespace ExcelAddIn.Tests
         /// <summary>
         /// Applies Current Assets to row 3 and expands it. Expand from the ribbon passes its checks
         /// and stops at the WPF wait cursor (Mono has no WPF); the hierarchy service then expands as
-        /// the ribbon's view model does under that cursor.
+        /// the ribbon's view model does under that cursor (<see cref="ChangeHierarchyOfSelection"/>).
         /// </summary>
         private void ExpandCurrentAssets()
         {
             addIn.ApplyElements("3:3", "Accounts", "Current Assets");
             addIn.Select("3:3");
             Assert.Empty(addIn.Perform("ExpandButton"));
-            ExpandSelection();
+            ChangeHierarchyOfSelection(true);
             addIn.WaitForRefresh(AddIn.ApplicationViewModel.RefreshRunner);
         }
 
-        private void ExpandSelection()
+        private void ChangeHierarchyOfSelection(bool expand)
         {
             var session = AddIn.ApplicationViewModel.ApplicationSession;
             var workbookClient = addIn.Workbook();
@@ -201,8 +211,15 @@ namespace ExcelAddIn.Tests
             var sheetDefinition = document.GetSheet(worksheetClient.GetSheetId()).GetDefinition<ReportSheetDefinition>();
             var dataSession = session.GetDataSession(workbookClient.Identity);
             var selected = AddIn.ApplicationViewModel.ApplicationClient.LocationProvider.GetSelectedLocations().ToList();
+            var service = new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager);
+            if (!expand)
+            {
+                service.Collapse(dataSession, AddIn.ApplicationViewModel.RefreshRunner, workbookClient, document, worksheetClient, sheetDefinition, selected);
+                return;
+            }
+
             var parents = sheetDefinition.GetParentEntities(workbookClient.LocationManager.GetLocation(selected.Single()));
-            new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager).Expand(
+            service.Expand(
                 dataSession,
                 AddIn.ApplicationViewModel.RefreshRunner,
                 workbookClient,

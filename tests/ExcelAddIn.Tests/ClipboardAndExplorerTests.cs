@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using CrossfireDesigner;
-using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
@@ -150,25 +148,14 @@ namespace ExcelAddIn.Tests
         }
 
         [Fact]
-        public void HelpOpensTheHelpAddressOnThisMachine()
+        public void HelpHandsTheHelpAddressToTheProgramsProcessStartClient()
         {
-            // The address goes to the process-start client, which hands it to the system's browser:
-            // here a client that keeps it stands in for that.
-            var field = typeof(RibbonViewModel).GetField("processStartClient", BindingFlags.Instance | BindingFlags.NonPublic);
-            var ribbonViewModel = AddIn.ApplicationViewModel.RibbonViewModel;
-            var processStartClient = field.GetValue(ribbonViewModel);
-            var opened = new List<Uri>();
-            field.SetValue(ribbonViewModel, new OpenedUris(opened));
-            try
-            {
-                Assert.Empty(addIn.Perform("HelpButton"));
-            }
-            finally
-            {
-                field.SetValue(ribbonViewModel, processStartClient);
-            }
+            // The program's process-start client shell-executes the address. This Mono opens no web address: it
+            // looks for xdg-open but runs no program, so the start fails and the ribbon logs the failure.
+            string logged = Logged(() => Assert.Empty(addIn.Perform("HelpButton")));
 
-            Assert.Equal("localhost", Assert.Single(opened).Host);
+            Assert.Contains("Win32Exception", logged);
+            Assert.Contains("ProcessStartClient.Start", logged);
         }
 
         private int[] Rows()
@@ -202,14 +189,5 @@ namespace ExcelAddIn.Tests
         }
 
         private object[] ColumnA(int first, int last) => Enumerable.Range(first, last - first + 1).Select(r => (object)Sheet.Cells[r, 1].Value).ToArray();
-
-        private sealed class OpenedUris : IProcessStartClient
-        {
-            private readonly List<Uri> opened;
-
-            public OpenedUris(List<Uri> opened) => this.opened = opened;
-
-            public void Start(Uri uri) => opened.Add(uri);
-        }
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Windows;
 using OfficeStandIn;
@@ -25,6 +26,10 @@ namespace ExcelAddIn.Tests
         public static ThisAddIn AddIn(this ExcelAddIn addIn) => (ThisAddIn)addIn.Host.AddIn;
 
         public static WorkbookClient Workbook(this ExcelAddIn addIn) => new WorkbookClient((Excel.Workbook)addIn.Application.ActiveWorkbook);
+
+        /// <summary>The report definition of the active sheet.</summary>
+        public static ReportSheetDefinition SheetDefinition(this ExcelAddIn addIn) => addIn.AddIn().ApplicationViewModel.ApplicationSession.DocumentManager
+            .GetDocument(addIn.Workbook().GetDocumentId()).GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
 
         /// <summary>
         /// The elements pane's view model of the active workbook, made by the program's
@@ -150,6 +155,12 @@ namespace ExcelAddIn.Tests
         /// </summary>
         public static List<string> Perform(this ExcelAddIn addIn, string id, Func<Form, bool> answer = null)
         {
+            return Answering(() => addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow)), answer);
+        }
+
+        /// <summary>Runs <paramref name="action"/> (a pane's command, say) while the dialogs it opens are answered as in <see cref="Perform"/>.</summary>
+        public static List<string> Answering(Action action, Func<Form, bool> answer = null)
+        {
             var seen = new List<string>();
             using (var timer = new Timer { Interval = 100 })
             {
@@ -171,7 +182,7 @@ namespace ExcelAddIn.Tests
                 ApplicationMessageBox.DefaultOwner = null;
                 try
                 {
-                    addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow));
+                    action();
                 }
                 finally
                 {

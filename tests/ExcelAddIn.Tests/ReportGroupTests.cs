@@ -27,7 +27,6 @@ namespace ExcelAddIn.Tests
     {
         private readonly ExcelAddIn addIn;
         private readonly ElvaVio.Common.Identity workbook;
-        private readonly List<string> questions = new List<string>();
 
         public ReportGroupTests(ExcelAddIn addIn)
         {
@@ -39,8 +38,7 @@ namespace ExcelAddIn.Tests
 
         private Excel.Worksheet Sheet => addIn.Sheet;
 
-        private ReportSheetDefinition SheetDefinition => AddIn.ApplicationViewModel.ApplicationSession.DocumentManager
-            .GetDocument(addIn.Workbook().GetDocumentId()).GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
+        private ReportSheetDefinition SheetDefinition => addIn.SheetDefinition();
 
         public void Dispose()
         {
@@ -118,9 +116,9 @@ namespace ExcelAddIn.Tests
             Assert.Equal("Current Assets", item.PrimaryEntityName);
             Assert.Equal(2, item.EnabledCount);
 
-            // The removal asks for OK first.
-            pane.RemoveCommand.Execute(pane.Items.ToList());
-            Assert.Single(questions);
+            // The removal asks for OK first, and the user answers OK.
+            var asked = DesignSteps.Answering(() => pane.RemoveCommand.Execute(pane.Items.ToList()), f => DesignSteps.Click(f, "OK"));
+            Assert.Contains(ElvaVio.OfficeConnect.Reporting.Common.Strings.RemoveSelectedGroupsMessage, Assert.Single(asked));
 
             Assert.False(SheetDefinition.HasGroups);
             Assert.False(pane.HasReportGroups);
@@ -188,31 +186,13 @@ namespace ExcelAddIn.Tests
                 resultProvider,
                 applicationClient.DialogClient,
                 AddIn.ApplicationViewModel.ReportHighlightViewModel);
-            // The pane's questions are answered OK by the user.
             return new ManageGroupsViewModel(
                 session.DocumentManager,
                 workbookClient,
                 editGroupCommand,
                 manageReportGroupService,
                 new ManageGroupsViewModelItemCreator(resultProvider, workbookClient.FullName, workbookClient.LocationManager),
-                new AnsweringOk(questions));
-        }
-
-        /// <summary>A user who answers OK (and Yes) to each question, which is kept.</summary>
-        private sealed class AnsweringOk : DialogClient, IDialogClient
-        {
-            private readonly List<string> questions;
-
-            public AnsweringOk(List<string> questions)
-            {
-                this.questions = questions;
-            }
-
-            public new bool GetOkCancelInput(string message)
-            {
-                questions.Add(message);
-                return true;
-            }
+                applicationClient.DialogClient);
         }
     }
 }
