@@ -30,6 +30,10 @@ namespace ExcelAddIn.Tests
 
         public static WorkbookClient Workbook(this ExcelAddIn addIn) => new WorkbookClient((Excel.Workbook)addIn.Application.ActiveWorkbook);
 
+        /// <summary>The report definition of the active sheet.</summary>
+        public static ReportSheetDefinition SheetDefinition(this ExcelAddIn addIn) => addIn.AddIn().ApplicationViewModel.ApplicationSession.DocumentManager
+            .GetDocument(addIn.Workbook().GetDocumentId()).GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
+
         /// <summary>
         /// The elements pane's view model of the active workbook, made by the program's
         /// ElementsTaskPaneContainerClient as its pane control would be, with its element tree loaded.
@@ -114,7 +118,12 @@ namespace ExcelAddIn.Tests
         /// Expands the selected row or column as the ribbon's view model does under the WPF wait
         /// cursor, where Expand from the ribbon stops under Mono after its checks.
         /// </summary>
-        public static void ExpandSelection(this ExcelAddIn addIn, HierarchyType type)
+        public static void ExpandSelection(this ExcelAddIn addIn, HierarchyType type) => ChangeHierarchyOfSelection(addIn, type);
+
+        /// <summary>Collapses the selected row or column as the ribbon's view model does under the wait cursor.</summary>
+        public static void CollapseSelection(this ExcelAddIn addIn) => ChangeHierarchyOfSelection(addIn, null);
+
+        private static void ChangeHierarchyOfSelection(ExcelAddIn addIn, HierarchyType? type)
         {
             var session = addIn.AddIn().ApplicationViewModel.ApplicationSession;
             var workbookClient = addIn.Workbook();
@@ -124,8 +133,15 @@ namespace ExcelAddIn.Tests
             var sheetDefinition = document.GetSheet(worksheetClient.GetSheetId()).GetDefinition<ReportSheetDefinition>();
             var dataSession = session.GetDataSession(workbookClient.Identity);
             var selected = addIn.AddIn().ApplicationViewModel.ApplicationClient.LocationProvider.GetSelectedLocations().ToList();
+            var service = new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager);
+            if (type == null)
+            {
+                service.Collapse(dataSession, addIn.AddIn().ApplicationViewModel.RefreshRunner, workbookClient, document, worksheetClient, sheetDefinition, selected);
+                return;
+            }
+
             var parents = sheetDefinition.GetParentEntities(workbookClient.LocationManager.GetLocation(selected.Single()));
-            new ReportHierarchyService(session.DocumentManager, workbookClient.LocationManager).Expand(
+            service.Expand(
                 dataSession,
                 addIn.AddIn().ApplicationViewModel.RefreshRunner,
                 workbookClient,
@@ -134,7 +150,7 @@ namespace ExcelAddIn.Tests
                 worksheetClient,
                 sheetDefinition,
                 selected,
-                new HierarchyOptions(type, type == HierarchyType.ExpandToLevel ? 1 : 0, definition.Options.ExpandRowsBelow));
+                new HierarchyOptions(type.Value, type == HierarchyType.ExpandToLevel ? 1 : 0, definition.Options.ExpandRowsBelow));
         }
 
         /// <summary>The product's trace (errors and warnings) written while <paramref name="action"/> runs.</summary>
@@ -203,6 +219,12 @@ namespace ExcelAddIn.Tests
         /// </summary>
         public static List<string> Perform(this ExcelAddIn addIn, string id, Func<Form, bool> answer = null)
         {
+            return Answering(() => addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow)), answer);
+        }
+
+        /// <summary>Runs <paramref name="action"/> (a pane's command, say) while the dialogs it opens are answered as in <see cref="Perform"/>.</summary>
+        public static List<string> Answering(Action action, Func<Form, bool> answer = null)
+        {
             var seen = new List<string>();
             using (var timer = new Timer { Interval = 100 })
             {
@@ -224,7 +246,7 @@ namespace ExcelAddIn.Tests
                 ApplicationMessageBox.DefaultOwner = null;
                 try
                 {
-                    addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow));
+                    action();
                 }
                 finally
                 {
