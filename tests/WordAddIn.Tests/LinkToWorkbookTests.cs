@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
+using Jalvono.MAX.Common.Data.Linking;
 using Xunit;
 using W = Microsoft.Office.Interop.Word;
 
@@ -14,7 +11,7 @@ namespace WordAddIn.Tests
     public class LinkToWorkbookTests : IDisposable
     {
         private readonly WordAddInFixture word;
-        private readonly string workbook = Path.Combine(Path.GetTempPath(), "h041-revenue-" + Guid.NewGuid().ToString("N") + ".xlsx");
+        private readonly string file = Path.Combine(Path.GetTempPath(), "h041-linked-" + Guid.NewGuid().ToString("N") + ".xlsx");
 
         public LinkToWorkbookTests(WordAddInFixture word)
         {
@@ -22,54 +19,72 @@ namespace WordAddIn.Tests
         }
 
         /// <summary>
-        /// Link to workbook asks for the workbook in a file dialog over the document's window; the
-        /// link engine then stops at the refused Aspose licence (see LinkingTests).
+        /// Link to Workbook, then the table's name applied from the links pane: the document holds
+        /// the range as a table of the cells' shown text, tagged by a bookmark that the folio's
+        /// link to the range names; so it is again once the document is saved and opened.
         /// </summary>
         [Fact]
-        public void LinkToWorkbookAsksForTheWorkbookThenStopsAtTheRefusedLicence()
+        public void LinkToWorkbookPutsTheNamedRangeIntoTheDocumentAsALinkedTable()
         {
-            WriteWorkbook();
+            using (var workbook = new LinkedWorkbook())
+            {
+                word.LogIn();
+                W._Document document = word.App.Documents.Add();
+                document.Range(0, 0).Text = "Revenue by region:\r";
+                document.Range(19, 19).Select();
+
+                workbook.LinkTo(word);
+                Assert.Empty(workbook.Apply(word, document, "Revenue"));
+
+                AssertLinkedTable(document, workbook);
+                document.SaveAs2(Path.ChangeExtension(file, ".docx"));
+                document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+                var reopened = (W._Document)word.App.OpenDocument(Path.ChangeExtension(file, ".docx"));
+                AssertLinkedTable(reopened, workbook);
+                reopened.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+            }
+        }
+
+        /// <summary>
+        /// Without a test's own start behind the licence check, the link engine is refused at the
+        /// Aspose licence, and the workbook's ranges never show.
+        /// </summary>
+        [Fact]
+        public void WithoutALicenceLinkToWorkbookStopsAtTheRefusal()
+        {
             word.LogIn();
             W._Document document = word.App.Documents.Add();
-            int before = LinkingTests.Refusals();
+            // The engine is refused before it reads the workbook.
+            File.WriteAllBytes(file, new byte[0]);
+            int before = RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence"));
 
             var shown = word.WatchWindows(() => word.Press("LinkToWorkbookButton"), dialog =>
             {
-                dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = workbook;
-                ((Button)dialog.AcceptButton).PerformClick();
+                dialog.Controls.OfType<System.Windows.Forms.ComboBox>().Single(c => c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = file;
+                ((System.Windows.Forms.Button)dialog.AcceptButton).PerformClick();
             });
 
-            Assert.Same(WordAddInFixture.WindowOf(document), shown.Single().Value);
-            Assert.Equal(before + 1, LinkingTests.Refusals());
+            Assert.Single(shown);
+            Assert.Equal(before + 1, RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence")));
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+        }
+
+        private static void AssertLinkedTable(W._Document document, LinkedWorkbook workbook)
+        {
+            W.Table table = document.Content.Tables.Cast<W.Table>().Single();
+            Assert.Equal(new[] { "Region|Revenue", "North|1,250.50", "South|3,400.00" }, LinkedWorkbook.Rows(table));
+            LinkedFolioInfo link = Assert.Single(LinkedWorkbook.Links(document));
+            Assert.Equal(Path.GetFileName(workbook.Path), link.MyHeader.ObjectName);
+            Assert.Equal("Revenue", ((SourceExcelLinkDetail)link.SourceLinks.Single()).MyRangeName);
+            W.Bookmark tag = LinkedWorkbook.Destination(document, link);
+            Assert.Equal(table.Range.Start, tag.Start);
+            Assert.Equal(table.Range.End, tag.End);
         }
 
         public void Dispose()
         {
-            File.Delete(workbook);
+            File.Delete(file);
+            File.Delete(Path.ChangeExtension(file, ".docx"));
         }
-
-        /// <summary>A workbook with a small revenue table under the name Revenue.</summary>
-        private void WriteWorkbook()
-        {
-            using (var book = SpreadsheetDocument.Create(workbook, SpreadsheetDocumentType.Workbook))
-            {
-                var part = book.AddWorkbookPart();
-                var sheetPart = part.AddNewPart<WorksheetPart>();
-                sheetPart.Worksheet = new Worksheet(new SheetData(
-                    Row(1, Text("A1", "Region"), Text("B1", "Revenue")),
-                    Row(2, Text("A2", "North"), Number("B2", "1250.5")),
-                    Row(3, Text("A3", "South"), Number("B3", "3400"))));
-                part.Workbook = new Workbook(
-                    new Sheets(new Sheet { Name = "Sheet1", SheetId = 1, Id = part.GetIdOfPart(sheetPart) }),
-                    new DefinedNames(new DefinedName("Sheet1!$A$1:$B$3") { Name = "Revenue" }));
-            }
-        }
-
-        private static Row Row(uint index, params Cell[] cells) => new Row(cells) { RowIndex = index };
-
-        private static Cell Text(string reference, string text) => new Cell(new InlineString(new Text(text))) { CellReference = reference, DataType = CellValues.InlineString };
-
-        private static Cell Number(string reference, string value) => new Cell(new CellValue(value)) { CellReference = reference };
     }
 }

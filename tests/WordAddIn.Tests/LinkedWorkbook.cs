@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Jalvono.MAX.Common.Data.Linking;
+using Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking;
+using Jalvono.MAX.Crossfire.Managers;
+using Syncfusion.Windows.Forms.Tools;
+using W = Microsoft.Office.Interop.Word;
+
+namespace WordAddIn.Tests
+{
+    /// <summary>
+    /// A workbook the tests link to: on Sheet1 a small table under the name Revenue (A1:B3, the
+    /// numbers under the format #,##0.00) and a single cell under the name Growth (D1, under 0.0%).
+    /// While it lives, the test begins behind the Aspose licence check: it marks LocalCacheMgr's
+    /// Word and Cells licences as already initialized, and puts them back when disposed.
+    /// </summary>
+    public sealed class LinkedWorkbook : IDisposable
+    {
+        private static readonly FieldInfo[] LicenceFlags =
+        {
+            typeof(LocalCacheMgr).GetField("isAsposeWordInitialized", BindingFlags.Instance | BindingFlags.NonPublic),
+            typeof(LocalCacheMgr).GetField("isApsoseCellsInitialized", BindingFlags.Instance | BindingFlags.NonPublic),
+        };
+
+        private readonly object[] before;
+
+        public LinkedWorkbook()
+        {
+            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "h041-revenue-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            Write(1250.5, 3400, 0.125);
+            before = Array.ConvertAll(LicenceFlags, f => f.GetValue(LocalCacheMgr.TheMgr));
+            foreach (var flag in LicenceFlags)
+            {
+                flag.SetValue(LocalCacheMgr.TheMgr, true);
+            }
+        }
+
+        public string Path { get; }
+
+        /// <summary>Writes the workbook with these values in B2, B3 and D1.</summary>
+        public void Write(double north, double south, double growth)
+        {
+            using (var book = SpreadsheetDocument.Create(Path, SpreadsheetDocumentType.Workbook))
+            {
+                var part = book.AddWorkbookPart();
+                part.AddNewPart<WorkbookStylesPart>().Stylesheet = new Stylesheet(
+                    new NumberingFormats(
+                        new NumberingFormat { NumberFormatId = 164, FormatCode = "#,##0.00" },
+                        new NumberingFormat { NumberFormatId = 165, FormatCode = "0.0%" }),
+                    new Fonts(new Font()),
+                    new Fills(new Fill()),
+                    new Borders(new Border()),
+                    new CellFormats(
+                        new CellFormat(),
+                        new CellFormat { NumberFormatId = 164, ApplyNumberFormat = true },
+                        new CellFormat { NumberFormatId = 165, ApplyNumberFormat = true }));
+                var sheetPart = part.AddNewPart<WorksheetPart>();
+                sheetPart.Worksheet = new Worksheet(new SheetData(
+                    Row(1, Text("A1", "Region"), Text("B1", "Revenue"), Number("D1", growth, 2)),
+                    Row(2, Text("A2", "North"), Number("B2", north, 1)),
+                    Row(3, Text("A3", "South"), Number("B3", south, 1))));
+                part.Workbook = new Workbook(
+                    new Sheets(new Sheet { Name = "Sheet1", SheetId = 1, Id = part.GetIdOfPart(sheetPart) }),
+                    new DefinedNames(
+                        new DefinedName("Sheet1!$A$1:$B$3") { Name = "Revenue" },
+                        new DefinedName("Sheet1!$D$1") { Name = "Growth" }));
+            }
+        }
+
+        /// <summary>
+        /// Link to Workbook as a user does it: the button, then this workbook typed into the file
+        /// dialog. Its sheets and named ranges then show in the links tab of the document's pane.
+        /// </summary>
+        public void LinkTo(WordAddInFixture word)
+        {
+            word.WatchWindows(() => word.Press("LinkToWorkbookButton"), dialog =>
+            {
+                dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path;
+                ((Button)dialog.AcceptButton).PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// Picks the range (a node of the links tree in the document's pane) and chooses Apply to
+        /// Selection from the tree's context menu. Gives the windows the job showed.
+        /// </summary>
+        public Dictionary<Form, Form> Apply(WordAddInFixture word, W._Document document, string rangeName, Action<Form> answer = null)
+        {
+            var pane = word.Host.TaskPanes.Single(p => p.Window == document.ActiveWindow);
+            var tree = Find<TreeViewAdv>(Find<UCCrossfireLinks>(pane.Control));
+            tree.SelectedNode = Nodes(tree.Nodes).Single(n => n.Text == rangeName || n.Text.StartsWith(rangeName + " [", StringComparison.Ordinal));
+            return word.WatchWindows(() =>
+            {
+                tree.ContextMenuStrip.Show(tree, 0, 0);
+                var apply = tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "&Apply to Selection");
+                Xunit.Assert.True(apply.Enabled, "Apply to Selection is not available");
+                apply.PerformClick();
+                tree.ContextMenuStrip.Close();
+            }, answer);
+        }
+
+        /// <summary>The rows of a Word table, each as its cells' text joined by "|".</summary>
+        public static string[] Rows(W.Table table) =>
+            Enumerable.Range(1, table.Rows.Count).Select(r => string.Join("|", Enumerable.Range(1, table.Rows[r].Cells.Count)
+                .Select(c => table.Cell(r, c).Range.Text.TrimEnd('\r', '\a')))).ToArray();
+
+        /// <summary>The document's links to workbooks, as its folio keeps them.</summary>
+        public static List<LinkedFolioInfo> Links(W._Document document) =>
+            DocumentDataManager.TheMgr.GetWordDocumentData(Briterel.Crossfire.WordDesigner.DocumentExtensions.GetDocumentContainerIdentity(document)).MyFolioProperties.MyLinks.MyLinks;
+
+        /// <summary>The hidden bookmark that tags a link's destination in the document.</summary>
+        public static W.Bookmark Destination(W._Document document, LinkedFolioInfo link)
+        {
+            document.Bookmarks.ShowHidden = true;
+            string name = "_" + ((DestinationWordLinkDetail)link.DestinationLinks.Single()).MyBlockId.Replace("-", "_");
+            return document.Bookmarks.Exists(name) ? document.Bookmarks[name] : null;
+        }
+
+        public void Dispose()
+        {
+            for (int i = 0; i < LicenceFlags.Length; i++)
+            {
+                LicenceFlags[i].SetValue(LocalCacheMgr.TheMgr, before[i]);
+            }
+
+            File.Delete(Path);
+        }
+
+        private static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control =>
+            control as T ?? control.Controls.Cast<System.Windows.Forms.Control>().Select(Find<T>).FirstOrDefault(c => c != null);
+
+        private static IEnumerable<TreeNodeAdv> Nodes(TreeNodeCollection nodes) =>
+            nodes.Cast<TreeNodeAdv>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
+
+        private static Row Row(uint index, params Cell[] cells) => new Row(cells) { RowIndex = index };
+
+        private static Cell Text(string reference, string text) => new Cell(new InlineString(new Text(text))) { CellReference = reference, DataType = CellValues.InlineString };
+
+        private static Cell Number(string reference, double value, uint style) =>
+            new Cell(new CellValue(value.ToString(System.Globalization.CultureInfo.InvariantCulture))) { CellReference = reference, StyleIndex = style };
+    }
+}
