@@ -338,7 +338,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         /// <summary>
         /// Inserts the converted document (the linked Excel range written as a Word table) at the
-        /// publish selection and tags the new table.
+        /// publish selection; the callers tag the new table.
         /// </summary>
         private bool ApplyConvertedDocToCurrentDoc(ExcelLinkWordPublish pub)
         {
@@ -358,7 +358,7 @@ namespace Briterel.Crossfire.WordDesigner
                 }
 
                 pub.NewTable = insertRange.Tables[1];
-                return ApplyTableLevelBookmark(pub);
+                return true;
             }
             catch (IOException e)
             {

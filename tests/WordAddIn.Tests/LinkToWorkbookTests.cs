@@ -11,7 +11,7 @@ namespace WordAddIn.Tests
     public class LinkToWorkbookTests : IDisposable
     {
         private readonly WordAddInFixture word;
-        private readonly string file = Path.Combine(Path.GetTempPath(), "h041-linked-" + Guid.NewGuid().ToString("N") + ".xlsx");
+        private readonly string file = Path.Combine(Path.GetTempPath(), "h041-unlinked-" + Guid.NewGuid().ToString("N") + ".xlsx");
 
         public LinkToWorkbookTests(WordAddInFixture word)
         {
@@ -37,9 +37,9 @@ namespace WordAddIn.Tests
                 Assert.Empty(workbook.Apply(word, document, "Revenue"));
 
                 AssertLinkedTable(document, workbook);
-                document.SaveAs2(Path.ChangeExtension(file, ".docx"));
+                document.SaveAs2(workbook.DocumentPath);
                 document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
-                var reopened = (W._Document)word.App.OpenDocument(Path.ChangeExtension(file, ".docx"));
+                var reopened = (W._Document)word.App.OpenDocument(workbook.DocumentPath);
                 AssertLinkedTable(reopened, workbook);
                 reopened.Close(W.WdSaveOptions.wdDoNotSaveChanges);
             }
@@ -75,8 +75,7 @@ namespace WordAddIn.Tests
             Assert.Equal(new[] { "Region|Revenue", "North|1,250.50", "South|3,400.00" }, LinkedWorkbook.Rows(table));
             LinkedFolioInfo link = Assert.Single(LinkedWorkbook.Links(document));
             Assert.Equal(Path.GetFileName(workbook.Path), link.MyHeader.ObjectName);
-            Assert.Equal("Revenue", ((SourceExcelLinkDetail)link.SourceLinks.Single()).MyRangeName);
-            W.Bookmark tag = LinkedWorkbook.Destination(document, link);
+            W.Bookmark tag = LinkedWorkbook.Tag(document, "Revenue");
             Assert.Equal(table.Range.Start, tag.Start);
             Assert.Equal(table.Range.End, tag.End);
         }
@@ -84,7 +83,6 @@ namespace WordAddIn.Tests
         public void Dispose()
         {
             File.Delete(file);
-            File.Delete(Path.ChangeExtension(file, ".docx"));
         }
     }
 }

@@ -7,9 +7,12 @@ using System.Windows.Forms;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Briterel.Crossfire.VSTOCommon;
+using Briterel.Crossfire.WordDesigner;
 using Jalvono.MAX.Common.Data.Linking;
 using Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking;
 using Jalvono.MAX.Crossfire.Managers;
+using Syncfusion.Windows.Forms.Grid;
 using Syncfusion.Windows.Forms.Tools;
 using W = Microsoft.Office.Interop.Word;
 
@@ -43,6 +46,9 @@ namespace WordAddIn.Tests
         }
 
         public string Path { get; }
+
+        /// <summary>Where a test saves its linked document (deleted with the workbook).</summary>
+        public string DocumentPath => System.IO.Path.ChangeExtension(Path, ".docx");
 
         /// <summary>Writes the workbook with these values in B2, B3 and D1.</summary>
         public void Write(double north, double south, double growth)
@@ -88,6 +94,28 @@ namespace WordAddIn.Tests
         }
 
         /// <summary>
+        /// Logs in and makes a document linked to this workbook as a user would: the table Revenue
+        /// under "Revenue by region:", then the paragraph "Growth was 10.0% this year." with its
+        /// number linked to Growth.
+        /// </summary>
+        public W._Document NewLinkedDocument(WordAddInFixture word)
+        {
+            word.LogIn();
+            W._Document document = word.App.Documents.Add();
+            document.Range(0, 0).Text = "Revenue by region:\r\rGrowth was 10.0% this year.";
+            document.Range(19, 19).Select();
+            LinkTo(word);
+            Xunit.Assert.Empty(Apply(word, document, "Revenue"));
+            Growth(document).Range.Select();
+            LinkParagraph(word, document, "Growth");
+            return document;
+        }
+
+        /// <summary>The document's paragraph that starts with "Growth".</summary>
+        public static W.Paragraph Growth(W._Document document) =>
+            document.Content.Paragraphs.Cast<W.Paragraph>().Single(p => p.Range.Text.StartsWith("Growth", StringComparison.Ordinal));
+
+        /// <summary>
         /// Picks the range (a node of the links tree in the document's pane) and chooses Apply to
         /// Selection from the tree's context menu. Gives the windows the job showed.
         /// </summary>
@@ -106,6 +134,25 @@ namespace WordAddIn.Tests
             }, answer);
         }
 
+        /// <summary>
+        /// A paragraph link: with the paragraph selected, Paragraph Links opens the window that
+        /// lists the paragraph's numbers; the first number's row is picked there and the cell's
+        /// name applied from the links pane, then OK. (Under Mono the program's Show(Word window)
+        /// stops at its zero owner, see the README; the window it made is shown here without one.)
+        /// </summary>
+        public void LinkParagraph(WordAddInFixture word, W._Document document, string rangeName)
+        {
+            word.Press("ParagraphLinksButton");
+            var designDocument = VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument();
+            object dialogs = typeof(WordDesignDocument).GetField("dialogsClientProvider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(designDocument);
+            dialogs = dialogs.GetType().GetMethod("GetDialogsClient").Invoke(dialogs, new object[] { designDocument.GetDocumentContainerIdentity() });
+            var window = (FormDetailTaggingParagraphs)dialogs.GetType().GetProperty("TaggingParagraph").GetValue(dialogs);
+            window.Show();
+            Find<GridControl>(window).Selections.Add(GridRangeInfo.Row(1));
+            Xunit.Assert.Empty(Apply(word, document, rangeName));
+            Find<DetailTaggingParagraphs>(window).Controls.Find("btnOk", true).OfType<Button>().Single().PerformClick();
+        }
+
         /// <summary>The rows of a Word table, each as its cells' text joined by "|".</summary>
         public static string[] Rows(W.Table table) =>
             Enumerable.Range(1, table.Rows.Count).Select(r => string.Join("|", Enumerable.Range(1, table.Rows[r].Cells.Count)
@@ -115,11 +162,14 @@ namespace WordAddIn.Tests
         public static List<LinkedFolioInfo> Links(W._Document document) =>
             DocumentDataManager.TheMgr.GetWordDocumentData(Briterel.Crossfire.WordDesigner.DocumentExtensions.GetDocumentContainerIdentity(document)).MyFolioProperties.MyLinks.MyLinks;
 
-        /// <summary>The hidden bookmark that tags a link's destination in the document.</summary>
-        public static W.Bookmark Destination(W._Document document, LinkedFolioInfo link)
+        /// <summary>The hidden bookmark that tags the destination of the document's link to a range.</summary>
+        public static W.Bookmark Tag(W._Document document, string rangeName)
         {
+            var links = Links(document);
+            var source = links.SelectMany(l => l.SourceLinks).Cast<SourceExcelLinkDetail>().Single(s => s.MyRangeName == rangeName);
+            var destination = links.SelectMany(l => l.DestinationLinks).Cast<DestinationWordLinkDetail>().Single(d => d.MySourceLinkId == source.MyId);
+            string name = "_" + destination.MyBlockId.Replace("-", "_");
             document.Bookmarks.ShowHidden = true;
-            string name = "_" + ((DestinationWordLinkDetail)link.DestinationLinks.Single()).MyBlockId.Replace("-", "_");
             return document.Bookmarks.Exists(name) ? document.Bookmarks[name] : null;
         }
 
@@ -131,6 +181,7 @@ namespace WordAddIn.Tests
             }
 
             File.Delete(Path);
+            File.Delete(DocumentPath);
         }
 
         private static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control =>

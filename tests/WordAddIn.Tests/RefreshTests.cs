@@ -1,5 +1,3 @@
-using Briterel.Crossfire.WordDesigner;
-using Jalvono.MAX.Crossfire.Managers;
 using Xunit;
 using W = Microsoft.Office.Interop.Word;
 
@@ -16,25 +14,32 @@ namespace WordAddIn.Tests
         }
 
         /// <summary>
-        /// A refresh shows its progress window over the document's window, then stops at the
-        /// refused Aspose licence (see LinkingTests), which it tells in a message box.
+        /// A saved document with a linked table and a paragraph link; the workbook's values then
+        /// change on disk. Refresh Data puts the new values into both, Refresh Tables into the
+        /// table only and Refresh Paragraphs into the paragraph only.
         /// </summary>
         [Theory]
-        [InlineData("RefreshDataButton")]
-        [InlineData("RefreshTablesButton")]
-        [InlineData("RefreshParagraphsButton")]
-        public void RefreshStopsAtTheRefusedLicenceAndSaysSo(string button)
+        [InlineData("RefreshDataButton", true, true)]
+        [InlineData("RefreshTablesButton", true, false)]
+        [InlineData("RefreshParagraphsButton", false, true)]
+        public void ARefreshPutsTheWorkbooksNewValuesIntoWhatItRefreshes(string button, bool table, bool paragraph)
         {
-            word.LogIn();
-            W._Document document = word.App.Documents.Add();
-            DocumentDataManager.TheMgr.GetOrCreateWordDocumentData(document.GetDocumentContainerIdentity());
-            int before = LinkingTests.Refusals();
+            using (var workbook = new LinkedWorkbook())
+            {
+                W._Document document = workbook.NewLinkedDocument(word);
+                document.SaveAs2(workbook.DocumentPath);
+                workbook.Write(1300, 3500.25, 0.15);
 
-            var shown = word.WatchWindows(() => word.Press(button));
+                word.WatchWindows(() => word.Press(button));
 
-            Assert.Equal(before + 1, LinkingTests.Refusals());
-            Assert.Equal("MessageBoxForm", Assert.Single(shown.Keys).GetType().Name);
-            document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+                Assert.Equal(
+                    table ? new[] { "Region|Revenue", "North|1,300.00", "South|3,500.25" } : new[] { "Region|Revenue", "North|1,250.50", "South|3,400.00" },
+                    LinkedWorkbook.Rows(document.Content.Tables[1]));
+                Assert.Equal(paragraph ? "Growth was 15.0% this year.\r" : "Growth was 12.5% this year.\r", LinkedWorkbook.Growth(document).Range.Text);
+                Assert.Equal(document.Content.Tables[1].Range.Start, LinkedWorkbook.Tag(document, "Revenue").Start);
+                Assert.Equal(paragraph ? "15.0%" : "12.5%", LinkedWorkbook.Tag(document, "Growth").Range.Text);
+                document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+            }
         }
     }
 }
