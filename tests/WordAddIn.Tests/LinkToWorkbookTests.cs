@@ -46,6 +46,29 @@ namespace WordAddIn.Tests
         }
 
         /// <summary>
+        /// The workbook is moved away after it was linked: Refresh Source (links pane) says that
+        /// it failed to find the workbook.
+        /// </summary>
+        [Fact]
+        public void RefreshSourceOfAWorkbookMovedAwaySaysItCannotFindIt()
+        {
+            using (var workbook = new LinkedWorkbook())
+            {
+                word.LogIn();
+                W._Document document = word.App.Documents.Add();
+                workbook.LinkTo(word);
+                File.Move(workbook.Path, file);
+
+                string message = null;
+                var shown = LinkedWorkbook.Choose(word, document, Path.GetFileName(workbook.Path), "&Refresh Source", box => message = LinkedWorkbook.MessageText(box));
+
+                Assert.Single(shown);
+                Assert.Equal("Failed to find source document", message);
+                document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+            }
+        }
+
+        /// <summary>
         /// Without a test's own start behind the licence check, the link engine is refused at the
         /// Aspose licence, and the workbook's ranges never show.
         /// </summary>
@@ -58,11 +81,7 @@ namespace WordAddIn.Tests
             File.WriteAllBytes(file, new byte[0]);
             int before = RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence"));
 
-            var shown = word.WatchWindows(() => word.Press("LinkToWorkbookButton"), dialog =>
-            {
-                dialog.Controls.OfType<System.Windows.Forms.ComboBox>().Single(c => c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = file;
-                ((System.Windows.Forms.Button)dialog.AcceptButton).PerformClick();
-            });
+            var shown = LinkedWorkbook.LinkTo(word, file);
 
             Assert.Single(shown);
             Assert.Equal(before + 1, RecordingTraceListener.Messages.Count(m => m.Contains("accepts no licence")));

@@ -84,14 +84,15 @@ namespace WordAddIn.Tests
         /// Link to Workbook as a user does it: the button, then this workbook typed into the file
         /// dialog. Its sheets and named ranges then show in the links tab of the document's pane.
         /// </summary>
-        public void LinkTo(WordAddInFixture word)
-        {
+        public void LinkTo(WordAddInFixture word) => LinkTo(word, Path);
+
+        /// <summary>Link to Workbook with a workbook's path typed into the file dialog; gives the windows the job showed.</summary>
+        public static Dictionary<Form, Form> LinkTo(WordAddInFixture word, string path) =>
             word.WatchWindows(() => word.Press("LinkToWorkbookButton"), dialog =>
             {
-                dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path;
+                dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
                 ((Button)dialog.AcceptButton).PerformClick();
             });
-        }
 
         /// <summary>
         /// Logs in and makes a document linked to this workbook as a user would: the table Revenue
@@ -119,20 +120,28 @@ namespace WordAddIn.Tests
         /// Picks the range (a node of the links tree in the document's pane) and chooses Apply to
         /// Selection from the tree's context menu. Gives the windows the job showed.
         /// </summary>
-        public Dictionary<Form, Form> Apply(WordAddInFixture word, W._Document document, string rangeName, Action<Form> answer = null)
+        public Dictionary<Form, Form> Apply(WordAddInFixture word, W._Document document, string rangeName, Action<Form> answer = null) =>
+            Choose(word, document, rangeName, "&Apply to Selection", answer);
+
+        /// <summary>Picks a node of the links tree in the document's pane and chooses an item of the tree's context menu.</summary>
+        public static Dictionary<Form, Form> Choose(WordAddInFixture word, W._Document document, string node, string item, Action<Form> answer = null)
         {
             var pane = word.Host.TaskPanes.Single(p => p.Window == document.ActiveWindow);
             var tree = Find<TreeViewAdv>(Find<UCCrossfireLinks>(pane.Control));
-            tree.SelectedNode = Nodes(tree.Nodes).Single(n => n.Text == rangeName || n.Text.StartsWith(rangeName + " [", StringComparison.Ordinal));
+            tree.SelectedNode = Nodes(tree.Nodes).Single(n => n.Text == node || n.Text.StartsWith(node + " [", StringComparison.Ordinal));
             return word.WatchWindows(() =>
             {
                 tree.ContextMenuStrip.Show(tree, 0, 0);
-                var apply = tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "&Apply to Selection");
-                Xunit.Assert.True(apply.Enabled, "Apply to Selection is not available");
-                apply.PerformClick();
+                var choice = tree.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == item);
+                Xunit.Assert.True(choice.Enabled, item + " is not available");
+                choice.PerformClick();
                 tree.ContextMenuStrip.Close();
             }, answer);
         }
+
+        /// <summary>The text of a message box (Mono's message box draws it).</summary>
+        public static string MessageText(Form messageBox) =>
+            (string)messageBox.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(messageBox);
 
         /// <summary>
         /// A paragraph link: with the paragraph selected, Paragraph Links opens the window that

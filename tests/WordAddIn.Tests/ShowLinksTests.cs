@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
+using Jalvono.MAX.Crossfire.DesignerControls.ReviewersGuide;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Managers;
 using Briterel.Crossfire.WordDesigner;
@@ -39,5 +42,52 @@ namespace WordAddIn.Tests
             Assert.False(word.IsPressed("HighlightResultsCheckBox"));
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
         }
+
+        /// <summary>
+        /// Show paragraph links highlights the paragraph link's value, not the linked table, and
+        /// lists it in the pane's review results. A paragraph link added later joins the results
+        /// with Refresh results; the button pressed again clears the highlight.
+        /// </summary>
+        [Fact]
+        public void ShowParagraphLinksHighlightsTheParagraphLinkAndRefreshResultsListsANewOne()
+        {
+            using (var workbook = new LinkedWorkbook())
+            {
+                W._Document document = workbook.NewLinkedDocument(word);
+                W.Range growth = LinkedWorkbook.Tag(document, "Growth").Range;
+                W.Range revenue = LinkedWorkbook.Tag(document, "Revenue").Range;
+
+                word.WatchWindows(() => word.Toggle("ShowParagraphLinksButton"));
+
+                Assert.True(word.IsPressed("ShowParagraphLinksButton"));
+                Assert.Equal(W.WdColorIndex.wdBrightGreen, growth.HighlightColorIndex);
+                Assert.Equal(W.WdColorIndex.wdNoHighlight, revenue.HighlightColorIndex);
+                Assert.Single(ReviewResults(document));
+
+                document.Content.InsertAfter("Margin held at 9.0% last year.");
+                document.Content.Paragraphs.Last.Range.Select();
+                workbook.LinkParagraph(word, document, "Growth");
+                Assert.Single(ReviewResults(document));
+                word.WatchWindows(() => word.Press("RefreshResultsButton"));
+                Assert.Equal(2, ReviewResults(document).Count);
+
+                word.WatchWindows(() => word.Toggle("ShowParagraphLinksButton"));
+                Assert.False(word.IsPressed("ShowParagraphLinksButton"));
+                Assert.Equal(W.WdColorIndex.wdNoHighlight, growth.HighlightColorIndex);
+                document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+            }
+        }
+
+        /// <summary>The results listed under "Document" in the review tab of the document's pane.</summary>
+        private List<TreeNode> ReviewResults(W._Document document)
+        {
+            Control pane = word.Host.TaskPanes.Single(p => p.Window == document.ActiveWindow).Control;
+            var explorer = Controls(pane).OfType<ExplorerControl>().Single();
+            TreeNode root = Controls(explorer).OfType<TreeView>().Single().Nodes.Cast<TreeNode>().SingleOrDefault(n => n.Text == "Document");
+            return root?.Nodes.Cast<TreeNode>().ToList() ?? new List<TreeNode>();
+        }
+
+        private static IEnumerable<Control> Controls(Control control) =>
+            new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Controls));
     }
 }
