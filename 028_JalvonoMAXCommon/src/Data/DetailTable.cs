@@ -852,7 +852,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Rows[ca];
                     this.Rows.Remove(ca);
 
-                    nfc.UpdateLocation(args.Count, 0, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row + args.Count, nfc.Column, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, 0);
                     this.Rows[newCA] = nfc;
@@ -873,7 +873,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Cells[ca];
                     this.Cells.Remove(ca);
 
-                    nfc.UpdateLocation(args.Count, 0, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row + args.Count, nfc.Column, args.SheetInfo.SheetKey);
 
                     CellAddress newCA = new CellAddress(nfc.Row, nfc.Column);
                     this.Cells[newCA] = nfc;
@@ -921,7 +921,7 @@ namespace Jalvono.MAX.Common.Data
 
                     // A negative row delta moves the NFC's stored position back by the number of
                     // deleted rows. The key is then rebuilt from the updated Row.
-                    nfc.UpdateLocation(-1 * args.Count,0,args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row - args.Count, nfc.Column, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, 0);
                     this.Rows[newCA] =  nfc;
@@ -956,7 +956,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Cells[ca];
                     this.Cells.Remove(ca);
 
-                    nfc.UpdateLocation(-1 * args.Count, 0, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row - args.Count, nfc.Column, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, nfc.Column);
                     this.Cells[newCA] = nfc;
@@ -990,7 +990,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Columns[ca];
                     this.Columns.Remove(ca);
 
-                    nfc.UpdateLocation(0, args.Count, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row, nfc.Column + args.Count, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(0, nfc.Column);
                     this.Columns[newCA] =  nfc ;
@@ -1012,7 +1012,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Cells[ca];
                     this.Cells.Remove(ca);
 
-                    nfc.UpdateLocation(0, args.Count, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row, nfc.Column + args.Count, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, nfc.Column);
                     this.Cells[newCA] = nfc;
@@ -1054,7 +1054,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Columns[ca];
                     this.Columns.Remove(ca);
 
-                    nfc.UpdateLocation(0, -1 * args.Count, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row, nfc.Column - args.Count, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(0, nfc.Column);
                     this.Columns[newCA] = nfc;
@@ -1090,7 +1090,7 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Cells[ca];
                     this.Cells.Remove(ca);
 
-                    nfc.UpdateLocation(0, -1 * args.Count, args.SheetInfo.SheetKey);
+                    nfc.UpdateLocation(nfc.Row, nfc.Column - args.Count, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, nfc.Column);
                     this.Cells[newCA] = nfc;

@@ -193,13 +193,12 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// Constructor with location and id.
+        /// Constructor with a location on a sheet; the cache keeps its own new id.
         /// </summary>
-        public DocumentNuggetFolioCache(Int32 row, Int32 column, Guid id)
+        public DocumentNuggetFolioCache(Int32 row, Int32 column, Guid sheetKey)
         {
             this.row = row;
             this.column = column;
-            this.Id = id;
         }
 
         /// <summary>
@@ -379,15 +378,14 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// Updates location as well as Id of the NuggetFolio object
+        /// Updates the location on a sheet; the cache keeps its id.
         /// </summary>
         /// <param name="rowIndex"></param>
         /// <param name="columnIndex"></param>
-        /// <param name="id"></param>
-        public void UpdateLocation(Int32 rowIndex, Int32 columnIndex, Guid id)
+        /// <param name="sheetKey"></param>
+        public void UpdateLocation(Int32 rowIndex, Int32 columnIndex, Guid sheetKey)
         {
             UpdateLocation(rowIndex, columnIndex);
-            Id = id;
         }
 
         /// <summary>

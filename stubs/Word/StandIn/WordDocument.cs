@@ -515,7 +515,7 @@ namespace OfficeStandIn.Word
         internal void DeleteRow(TableItem table, RowItem row)
         {
             table.Rows.Remove(row);
-            RemoveText(row.Start, row.End);
+            RemoveCells(row.Start, row.End);
             if (table.Rows.Count == 0)
             {
                 TableItems.Remove(table);
@@ -528,12 +528,19 @@ namespace OfficeStandIn.Word
             {
                 CellItem cell = row.Cells[index];
                 row.Cells.RemoveAt(index);
-                RemoveText(cell.Span.Start, cell.Span.End);
+                RemoveCells(cell.Span.Start, cell.Span.End);
                 if (row.Cells.Count == 0)
                 {
                     DeleteRow(table, row);
                 }
             }
+        }
+
+        /// <summary>Removes deleted rows or cells: the bookmarks wholly inside them go with them.</summary>
+        private void RemoveCells(int start, int end)
+        {
+            BookmarkItems.RemoveAll(b => start <= b.Span.Start && b.Span.End <= end);
+            RemoveText(start, end);
         }
 
         internal void DeleteTable(TableItem table)

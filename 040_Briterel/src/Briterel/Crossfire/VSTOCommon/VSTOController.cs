@@ -2024,9 +2024,9 @@ namespace Briterel.Crossfire.VSTOCommon
                     }
                 }
 
-                var doc = DocumentDataManager.TheMgr.GetExcelDocumentData();
-                var region = doc.GetSelectedTemplateRegion();
-                var excelSheet = doc.GetActiveDesignSheetInfo();
+                var documentId = this.designApplication.GetDocumentContainerIdentity();
+                var region = DocumentDataManager.TheMgr.GetSelectedTemplateRegion(documentId);
+                var excelSheet = DocumentDataManager.TheMgr.GetActiveDesignSheetInfo(documentId);
 
                 SheetInfo si = new SheetInfo(excelSheet.SheetKey, 0, "Document");
 
