@@ -34,6 +34,7 @@ namespace Telerik.WinControls.UI
             view.CellEndEdit += (s, e) => CellEndEdit?.Invoke(this, CellArgs(e.RowIndex, e.ColumnIndex));
             view.CellValueChanged += OnViewCellValueChanged;
             view.CurrentCellDirtyStateChanged += OnViewCurrentCellDirtyStateChanged;
+            view.CellContentClick += OnViewCellContentClick;
             view.CellFormatting += OnViewCellFormatting;
             view.CellPainting += OnViewCellPainting;
             view.CellToolTipTextNeeded += OnViewCellToolTipTextNeeded;
@@ -311,12 +312,25 @@ namespace Telerik.WinControls.UI
 
         private void OnViewCurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
-            var current = view.CurrentCell;
-            if (current == null || !view.IsCurrentCellDirty)
+            if (view.IsCurrentCellDirty)
             {
-                return;
+                OnEdited(view.CurrentCell);
             }
-            var cell = DataCell(current.RowIndex, current.ColumnIndex);
+        }
+
+        private void OnViewCellContentClick(object sender, DataGridViewCellEventArgs e)
+        {
+            // Mono's check-box cell takes a click into its edited value without marking the cell dirty.
+            var current = view.CurrentCell;
+            if (current is DataGridViewCheckBoxCell && view.IsCurrentCellInEditMode && !view.IsCurrentCellDirty && !Equals(current.EditedFormattedValue, current.Value))
+            {
+                OnEdited(current);
+            }
+        }
+
+        private void OnEdited(DataGridViewCell current)
+        {
+            var cell = current == null ? null : DataCell(current.RowIndex, current.ColumnIndex);
             if (cell == null)
             {
                 return;

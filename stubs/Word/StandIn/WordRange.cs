@@ -884,7 +884,10 @@ namespace OfficeStandIn.Word
         }
     }
 
-    /// <summary>The bookmarks of a document, or those that meet a range; names starting with "_" are hidden unless ShowHidden is on.</summary>
+    /// <summary>
+    /// The bookmarks of a document, or those that meet a range, in the order of their starts (of two starting together, the
+    /// enclosing one first); names starting with "_" are hidden unless ShowHidden is on.
+    /// </summary>
     internal sealed class WordBookmarks : W.Bookmarks
     {
         private readonly WordDocument document;
@@ -898,7 +901,7 @@ namespace OfficeStandIn.Word
 
         private List<BookmarkItem> Items => document.BookmarkItems
             .Where(b => document.IsShown(b) && (range == null || range.Overlaps(b.Span.Start, b.Span.End)))
-            .OrderBy(b => b.Span.Start).ThenBy(b => b.Name, StringComparer.OrdinalIgnoreCase).ToList();
+            .OrderBy(b => b.Span.Start).ThenByDescending(b => b.Span.End).ThenBy(b => b.Name, StringComparer.OrdinalIgnoreCase).ToList();
 
         public int Count => Items.Count;
 
