@@ -919,8 +919,8 @@ namespace Jalvono.MAX.Common.Data
                     var nfc = this.Rows[ca];
                     this.Rows.Remove(ca);
 
-                    // A negative row delta moves the NFC's stored position back by the number of
-                    // deleted rows. The key is then rebuilt from the updated Row.
+                    // The NFC's stored position moves back by the number of deleted rows. The key is
+                    // then rebuilt from the updated Row.
                     nfc.UpdateLocation(nfc.Row - args.Count, nfc.Column, args.SheetInfo.SheetKey);
 
                     var newCA = new CellAddress(nfc.Row, 0);
