@@ -14,7 +14,7 @@ namespace OfficeStandIn.Excel
 
     public partial class ExcelApplication : Application
     {
-        private static int nextHwnd = 0x1000;
+        private readonly HostWindow window;
 
         internal readonly List<ExcelWorkbook> OpenBooks = new List<ExcelWorkbook>();
         private ExcelWorkbook activeWorkbook;
@@ -24,7 +24,7 @@ namespace OfficeStandIn.Excel
         {
             Workbooks = new ExcelWorkbooks(this);
             CommandBars = new CommandBarCollection(this);
-            Hwnd = nextHwnd++;
+            window = new HostWindow(() => "Excel");
             International = new IndexedProperty<dynamic>(a => GetInternational(a[0]));
         }
 
@@ -84,7 +84,8 @@ namespace OfficeStandIn.Excel
 
         public bool Ready => true;
 
-        public int Hwnd { get; }
+        /// <summary>The handle of a hidden WinForms window (made when first asked for), so that the add-ins' forms can have it as their owner.</summary>
+        public int Hwnd => window.Handle;
 
         public string Version => "16.0";
 
@@ -95,6 +96,9 @@ namespace OfficeStandIn.Excel
 
         /// <summary>Raised when the workbooks, the active sheet or a sheet's cells change (for a host's view).</summary>
         public event EventHandler Changed;
+
+        /// <summary>Raised when Quit has closed the workbooks: Excel ends (for a host).</summary>
+        public event EventHandler Quitted;
 
         public Range Union(Range Arg1, Range Arg2, object Arg3 = null, object Arg4 = null)
         {
@@ -122,6 +126,9 @@ namespace OfficeStandIn.Excel
             {
                 book.Close(false);
             }
+
+            window.Destroy();
+            Quitted?.Invoke(this, EventArgs.Empty);
         }
 
         internal ExcelWorkbook CreateWorkbook()
@@ -298,21 +305,25 @@ namespace OfficeStandIn.Excel
         public IEnumerator GetEnumerator() => windows.GetEnumerator();
     }
 
-    /// <summary>The one window of a workbook: its active sheet, selected sheets and selection.</summary>
+    /// <summary>
+    /// The one window of a workbook: its active sheet, selected sheets and selection. Its handle is that
+    /// of a hidden WinForms window, made when the handle is first asked for, so that the add-ins' forms
+    /// can have it as their owner; the window is destroyed when the workbook closes.
+    /// </summary>
     public class ExcelWindow : Window
     {
-        private static int nextHwnd = 0x2000;
         private readonly ExcelWorkbook workbook;
+        private readonly HostWindow window;
 
         internal ExcelWindow(ExcelWorkbook workbook)
         {
             this.workbook = workbook;
-            Hwnd = nextHwnd++;
+            window = new HostWindow(() => workbook.Name);
         }
 
         public Application Application => workbook.Application;
 
-        public int Hwnd { get; }
+        public int Hwnd => window.Handle;
 
         public string Caption => workbook.Name;
 
@@ -325,5 +336,7 @@ namespace OfficeStandIn.Excel
         public Sheets SelectedSheets => new ExcelSheets(workbook, workbook.SelectedSheets);
 
         public void Activate() => workbook.Activate();
+
+        internal void Destroy() => window.Destroy();
     }
 }

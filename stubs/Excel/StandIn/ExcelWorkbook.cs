@@ -115,6 +115,7 @@ namespace OfficeStandIn.Excel
             }
 
             App.Closed(this);
+            Window.Destroy();
         }
 
         internal void SaveTo(string fullName, bool saveAs)

@@ -624,13 +624,13 @@ namespace OfficeStandIn.Word
     public class WordWindow : W.Window, W.Pane
     {
         private readonly WordDocument document;
+        private readonly HostWindow window;
         private string caption;
-        private System.Windows.Forms.Form window;
-        private int handle;
 
         internal WordWindow(WordDocument document)
         {
             this.document = document;
+            window = new HostWindow(() => Caption);
             View = new WordView();
             Selection = new WordSelection(document);
         }
@@ -641,19 +641,7 @@ namespace OfficeStandIn.Word
             set => caption = value;
         }
 
-        public int Hwnd
-        {
-            get
-            {
-                if (window == null && handle == 0)
-                {
-                    window = new System.Windows.Forms.Form { Text = Caption, ShowInTaskbar = false };
-                    handle = window.Handle.ToInt32();
-                }
-
-                return handle;
-            }
-        }
+        public int Hwnd => window.Handle;
 
         public W.View View { get; }
 
@@ -663,11 +651,7 @@ namespace OfficeStandIn.Word
 
         public void SetFocus() => document.Activate();
 
-        internal void Destroy()
-        {
-            window?.Dispose();
-            window = null;
-        }
+        internal void Destroy() => window.Destroy();
 
         public void ScrollIntoView(object obj, object Start = null)
         {
