@@ -344,12 +344,22 @@ namespace OfficeHost
         public abstract void RefreshView(Control view);
 
         public abstract void Quit();
+
+        /// <summary>Raised when an add-in quits the application: the host ends, as Office does.</summary>
+        public event EventHandler Quitted;
+
+        protected void OnQuitted() => Quitted?.Invoke(this, EventArgs.Empty);
     }
 
     internal sealed class ExcelSession : Session
     {
         private readonly XlApp app = new XlApp();
         private bool refreshing;
+
+        public ExcelSession()
+        {
+            app.Quitted += (s, e) => OnQuitted();
+        }
 
         public override string RibbonId => "Microsoft.Excel.Workbook";
 
@@ -614,6 +624,9 @@ namespace OfficeHost
 
             // The grid takes its selection only once it is shown.
             Shown += (s, e) => RefreshAll();
+            EventHandler quitted = (s, e) => BeginInvoke((Action)Close);
+            session.Quitted += quitted;
+            FormClosed += (s, e) => session.Quitted -= quitted;
         }
 
         private Control CreateRibbonBar()

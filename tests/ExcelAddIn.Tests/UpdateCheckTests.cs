@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
+using System.Threading;
 using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Common.Configuration;
-using ElvaVio.OfficeConnect.Windows;
+using OfficeStandIn.Excel;
 using Xunit;
 
 namespace ExcelAddIn.Tests
@@ -18,17 +17,19 @@ namespace ExcelAddIn.Tests
     public class UpdateCheckTests : IDisposable
     {
         private readonly ExcelAddIn addIn;
-        private readonly List<string> messages = new List<string>();
+        private readonly string folder = ConfigurationInfo.Instance.ProductUpdateUrl.LocalPath;
 
         public UpdateCheckTests(ExcelAddIn addIn)
         {
             this.addIn = addIn;
+            Directory.CreateDirectory(folder);
         }
 
         private ThisAddIn AddIn => (ThisAddIn)addIn.Host.AddIn;
 
         public void Dispose()
         {
+            File.Delete(Path.Combine(folder, "updateInfo.xml"));
             if (AddIn.ApplicationViewModel.ApplicationSession.IsLoggedIn)
             {
                 addIn.Press("UserLoginButton");
@@ -38,48 +39,64 @@ namespace ExcelAddIn.Tests
         [Fact]
         public void CheckForUpdateReadsTheUpdateInfoFromTheConfiguredFolder()
         {
-            string folder = ConfigurationInfo.Instance.ProductUpdateUrl.LocalPath;
-            Directory.CreateDirectory(folder);
-            string info = Path.Combine(folder, "updateInfo.xml");
-            File.WriteAllText(info,
-                "<updateInfo><version>0.0.0.1</version><userPackageRelativeLocation>OfficeConnectSetup.exe</userPackageRelativeLocation>" +
-                "<machinePackageRelativeLocation>OfficeConnectSetup.exe</machinePackageRelativeLocation><allowedPostponement>0</allowedPostponement>" +
-                "<maxPostponement>0</maxPostponement><releaseDate>2020-01-01T00:00:00Z</releaseDate></updateInfo>");
+            WriteUpdateInfo("0.0.0.1");
+            addIn.LogOn();
+
+            // The folder offers an older version than the one running: the user is told so.
+            Assert.Contains("no update available", Assert.Single(addIn.Perform("UpdateButton")));
+        }
+
+        [Fact]
+        public void ANewerVersionAcceptedClosesExcelAndRunsTheUpdateLauncher()
+        {
+            string bundle = Path.Combine(folder, "OfficeConnectSetup.exe");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InstallerBundle.exe"), bundle, true);
+            WriteUpdateInfo("99.0.0.0");
+            string[] launchers = LauncherFolders();
             try
             {
                 addIn.LogOn();
-                Press("UpdateButton");
 
-                // The folder offers an older version than the one running: the user is told so.
-                Assert.Contains("no update available", Assert.Single(messages));
+                // The user answers Yes to the offer: Excel is closed for the installer.
+                Assert.Contains("available", Assert.Single(addIn.Perform("UpdateButton", f => DesignSteps.Click(f, "Yes"))));
+                Assert.Equal(0, addIn.Application.Workbooks.Count);
+
+                // The launcher, copied to a folder of its own, downloads the bundle, runs it and starts Excel again.
+                string log = Path.Combine(LauncherFolders().Except(launchers).Single(), "UpdateLauncher.log");
+                for (int i = 0; i < 600 && !(File.Exists(log) && File.ReadAllText(log).Contains("Starting launch application")); i++)
+                {
+                    Thread.Sleep(100);
+                }
+
+                string text = File.ReadAllText(log);
+                Assert.Contains("/INSTALLATIONURL:" + new Uri(bundle), text);
+                Assert.Contains("/LAUNCHAPPLICATIONPATH:" + Process.GetCurrentProcess().MainModule.FileName, text);
+                Assert.Contains("Update installed successfully.", text);
+                Assert.Contains("Starting launch application", text);
             }
             finally
             {
-                File.Delete(info);
+                File.Delete(bundle);
+                if (addIn.Application.Workbooks.Count == 0)
+                {
+                    // Excel as it is started again.
+                    ((ExcelWorkbooks)addIn.Application.Workbooks).Add();
+                }
             }
         }
 
-        /// <summary>
-        /// Presses a ribbon control and reads the message boxes it shows. The Excel stand-in's
-        /// windows have no native window that Mono's message box can take as its owner, so they
-        /// are shown without one; Mono's message box draws its text, so it is read from the form.
-        /// </summary>
-        private void Press(string id)
+        private void WriteUpdateInfo(string version)
         {
-            ApplicationMessageBox.DefaultOwner = null;
-            using (var timer = new Timer { Interval = 20 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
-                        form.Close();
-                    }
-                };
-                timer.Start();
-                addIn.Press(id);
-            }
+            File.WriteAllText(Path.Combine(folder, "updateInfo.xml"),
+                "<updateInfo><version>" + version + "</version><userPackageRelativeLocation>OfficeConnectSetup.exe</userPackageRelativeLocation>" +
+                "<machinePackageRelativeLocation>OfficeConnectSetup.exe</machinePackageRelativeLocation><allowedPostponement>0</allowedPostponement>" +
+                "<maxPostponement>0</maxPostponement><releaseDate>2020-01-01T00:00:00Z</releaseDate></updateInfo>");
+        }
+
+        /// <summary>The folders that 019's ProductUpdater copied the launcher to.</summary>
+        private static string[] LauncherFolders()
+        {
+            return Directory.GetDirectories(Path.GetTempPath()).Where(d => File.Exists(Path.Combine(d, "UpdateLauncher.exe"))).ToArray();
         }
     }
 }

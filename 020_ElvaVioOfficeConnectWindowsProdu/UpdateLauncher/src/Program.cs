@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Windows.ProductUpdate;
 
 namespace ElvaVio.OfficeConnect.Windows.UpdateLauncher
@@ -14,6 +15,9 @@ namespace ElvaVio.OfficeConnect.Windows.UpdateLauncher
         [STAThread]
         public static void Main(string[] args)
         {
+            // The launcher works in its own folder, where its configuration writes its log (UpdateLauncher.log).
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Logger.WriteInformation("Update started: " + string.Join(" ", args));
             var parameters = UpdateParameters.FromArray(args);
 
             // Only the launcher and the update libraries are copied beside it: any other assembly they need
