@@ -7,7 +7,6 @@ using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
-using ElvaVio.OfficeConnect.Windows;
 using OfficeStandIn;
 using OfficeStandIn.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -165,18 +164,7 @@ namespace ExcelAddIn.Tests
                     }
                 };
                 timer.Start();
-                // The Excel stand-in's windows have no real window behind their Hwnd, and Mono's
-                // MessageBox cannot be owned by a foreign window: message boxes go unowned.
-                var owner = ApplicationMessageBox.DefaultOwner;
-                ApplicationMessageBox.DefaultOwner = null;
-                try
-                {
-                    addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow));
-                }
-                finally
-                {
-                    ApplicationMessageBox.DefaultOwner = owner;
-                }
+                addIn.Ribbon.PerformAction(new RibbonControl(id, null, addIn.Application.ActiveWindow));
             }
 
             return seen;

@@ -124,7 +124,8 @@ namespace ExcelAddIn.Tests
 
         private IRibbonControl Control(string id) => new RibbonControl(id, null, Application.ActiveWindow);
 
-        private void Answering(Action action)
+        /// <summary>Does what the user does in Excel (opens a workbook…) while the user answers the dialogs the add-in opens.</summary>
+        public void Answering(Action action)
         {
             using (var timer = new Timer { Interval = 100 })
             {

@@ -60,7 +60,7 @@ namespace ExcelAddIn.Tests
             var session = AddIn.ApplicationViewModel.ApplicationSession;
             SaveLegacyWorkbook(1);
 
-            addIn.Application.Workbooks.Open(legacyFile);
+            addIn.Answering(() => addIn.Application.Workbooks.Open(legacyFile));
             var workbook = new WorkbookClient((Excel.Workbook)addIn.Application.ActiveWorkbook);
             var document = session.DocumentManager.GetDocument(workbook.GetDocumentId());
             Assert.NotNull(document);
@@ -74,7 +74,7 @@ namespace ExcelAddIn.Tests
 
             ((ExcelWorkbook)addIn.Application.ActiveWorkbook).SaveAs(savedFile);
             addIn.Application.ActiveWorkbook.Close(false);
-            addIn.Application.Workbooks.Open(savedFile);
+            addIn.Answering(() => addIn.Application.Workbooks.Open(savedFile));
             var reopened = new WorkbookClient((Excel.Workbook)addIn.Application.ActiveWorkbook);
             // Saving stored the definition in the current form, beside the legacy data.
             Assert.True(reopened.ContainsXmlProperty("document"));
@@ -87,7 +87,7 @@ namespace ExcelAddIn.Tests
         public void RefreshOfTheSelectionWritesOnlyItsRows()
         {
             SaveLegacyWorkbook(2);
-            addIn.Application.Workbooks.Open(legacyFile);
+            addIn.Answering(() => addIn.Application.Workbooks.Open(legacyFile));
 
             addIn.Select("B4");
             addIn.Press("RefreshSelectionBriterelToolbarButton");

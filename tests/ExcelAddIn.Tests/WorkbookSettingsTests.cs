@@ -68,7 +68,7 @@ namespace ExcelAddIn.Tests
             pane = FindReplaceClient.GetViewModel(workbook);
             pane.SelectedFindItems = new[] { Item(pane.FindTree, "Bank Account") };
             pane.SelectedReplaceItems = new[] { Item(pane.ReplaceTree, "Savings Account") };
-            pane.ReplaceAllCommand.Execute(pane.ReplaceParameter);
+            addIn.Answering(() => pane.ReplaceAllCommand.Execute(pane.ReplaceParameter));
 
             Assert.Empty(FindAll(pane, "Bank Account"));
             Assert.Equal(new[] { "R3C0" }, FindAll(pane, "Savings Account"));
@@ -189,10 +189,10 @@ namespace ExcelAddIn.Tests
             (ReportElementIdentity)((EntityIdentityTreeItem)pane.Elements(root).First(i => i.Name == name).Value).Value;
 
         /// <summary>Finds all parts holding the element, as the pane's Find All button does; their cells.</summary>
-        private static IEnumerable<string> FindAll(FindReplaceViewModel pane, string name)
+        private IEnumerable<string> FindAll(FindReplaceViewModel pane, string name)
         {
             pane.SelectedFindItems = new[] { Item(pane.FindTree, name) };
-            pane.FindAllCommand.Execute(pane.FindParameter);
+            addIn.Answering(() => pane.FindAllCommand.Execute(pane.FindParameter));
             return pane.Results.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[FindReplaceViewModel.CellColumnName]).ToList();
         }
 
