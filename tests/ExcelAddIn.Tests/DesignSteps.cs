@@ -11,7 +11,6 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
-using ElvaVio.OfficeConnect.Windows;
 using OfficeStandIn;
 using OfficeStandIn.Excel;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -240,18 +239,7 @@ namespace ExcelAddIn.Tests
                     }
                 };
                 timer.Start();
-                // The Excel stand-in's windows have no real window behind their Hwnd, and Mono's
-                // MessageBox cannot be owned by a foreign window: message boxes go unowned.
-                var owner = ApplicationMessageBox.DefaultOwner;
-                ApplicationMessageBox.DefaultOwner = null;
-                try
-                {
-                    action();
-                }
-                finally
-                {
-                    ApplicationMessageBox.DefaultOwner = owner;
-                }
+                action();
             }
 
             return seen;
