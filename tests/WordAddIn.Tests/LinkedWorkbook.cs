@@ -139,6 +139,10 @@ namespace WordAddIn.Tests
             }, answer);
         }
 
+        /// <summary>Clicks the window's button of that text, if it has one (the window closes anyway).</summary>
+        public static void Click(Form form, string button) =>
+            form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", string.Empty) == button)?.PerformClick();
+
         /// <summary>The text of a message box (Mono's message box draws it).</summary>
         public static string MessageText(Form messageBox) =>
             (string)messageBox.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(messageBox);

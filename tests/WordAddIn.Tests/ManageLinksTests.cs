@@ -46,7 +46,7 @@ namespace WordAddIn.Tests
                     Assert.Equal(new[] { file + "|Revenue|Table", file + "|Growth|Paragraph" }, Rows(window));
                     Check(window, 0);
                     Assert.Equal("Are you sure you want to break this link?",
-                        LinkedWorkbook.MessageText(word.WatchWindows(() => Button(window, "btnBreakLink").PerformClick(), f => Click(f, "Yes")).Keys.Single(f => f != window)));
+                        LinkedWorkbook.MessageText(word.WatchWindows(() => Button(window, "btnBreakLink").PerformClick(), f => LinkedWorkbook.Click(f, "Yes")).Keys.Single(f => f != window)));
 
                     Assert.Equal(new[] { file + "|Growth|Paragraph" }, Rows(window));
                 }
@@ -152,8 +152,6 @@ namespace WordAddIn.Tests
         private static DataGridView Grid(LinkManagerView window) => window.Controls.Find("radGridView1", true).Single().Controls.OfType<DataGridView>().Single();
 
         private static Button Button(LinkManagerView window, string name) => (Button)window.Controls.Find(name, true).Single();
-
-        private static void Click(Form form, string button) => WordCommandsTests.Click(form, button);
 
         private void SelectIn(W.Table table)
         {

@@ -117,9 +117,9 @@ namespace WordAddIn.Tests
                 SelectCell(table, 2, 2);
 
                 const string Confirm = "The selection holds tagged or linked content. Do you want to delete it?";
-                Assert.Equal((true, Confirm), Command("TableRowsDelete", f => Click(f, "No")));
+                Assert.Equal((true, Confirm), Command("TableRowsDelete", f => LinkedWorkbook.Click(f, "No")));
                 Assert.Equal(3, table.Rows.Count);
-                Assert.Equal((true, Confirm), Command("TableRowsDelete", f => Click(f, "Yes")));
+                Assert.Equal((true, Confirm), Command("TableRowsDelete", f => LinkedWorkbook.Click(f, "Yes")));
 
                 Assert.Equal(new[] { "Region|Revenue", "South|3,400.00" }, LinkedWorkbook.Rows(table));
                 Assert.False(document.Bookmarks.Exists(north));
@@ -167,7 +167,7 @@ namespace WordAddIn.Tests
                 string region = CellTag(document, table.Cell(1, 1)), revenue = CellTag(document, table.Cell(1, 2));
                 SelectCell(table, 2, 1);
 
-                Assert.Equal((true, "The selection holds tagged or linked content. Do you want to delete it?"), Command("TableColumnsDelete", f => Click(f, "Yes")));
+                Assert.Equal((true, "The selection holds tagged or linked content. Do you want to delete it?"), Command("TableColumnsDelete", f => LinkedWorkbook.Click(f, "Yes")));
 
                 Assert.Equal(new[] { "Revenue", "1,250.50", "3,400.00" }, LinkedWorkbook.Rows(table));
                 Assert.False(document.Bookmarks.Exists(region));
@@ -191,10 +191,6 @@ namespace WordAddIn.Tests
                 document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
             }
         }
-
-        /// <summary>Clicks the window's button of that text, if it has one (the window closes anyway).</summary>
-        internal static void Click(Form form, string button) =>
-            form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", string.Empty) == button)?.PerformClick();
 
         /// <summary>
         /// Runs a built-in command as Word does while the add-in's customUI takes it over: the
