@@ -74,7 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             var totalsFromResults = GetTotalsFromResults(replaceResults);
             var totalPossibleReplacements = totalsFromResults.totalPossibleReplacements;
             var successfulReplacements = totalsFromResults.successfulReplacements;
-            var replaceMessage = GetReplacementMessage(totalPossibleReplacements, successfulReplacements, replaceResults);
+            var replaceMessage = GetReplacementMessage(totalPossibleReplacements, successfulReplacements, replaceResults, replaceParameter.existingElements.First().Name);
 
             if (!string.IsNullOrEmpty(replaceMessage))
             {
@@ -138,7 +138,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// </summary>
         private string GetReplacementMessage(int totalPossibleReplacements,
                                        int successfulReplacements,
-                                       IEnumerable<ReportPartReplaceResult> replaceResults)
+                                       IEnumerable<ReportPartReplaceResult> replaceResults,
+                                       string elementName)
         {
             string message = null;
 
@@ -146,9 +147,9 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             {
                 if (totalPossibleReplacements == successfulReplacements)
                 {
-                    // One success uses the singular text; more use the format string with the
-                    // count.
-                    message = successfulReplacements == 1 ? Strings.ReplaceAllSuccessMessageSingleOccurrenceSingleElement : string.Format(CultureInfo.CurrentCulture, Strings.ReplaceAllSuccessMessageMultipleOccurrencesSingleElement, successfulReplacements);
+                    // One success uses the singular text; more the plural one; both name the
+                    // replaced element, and the plural one the count.
+                    message = string.Format(CultureInfo.CurrentCulture, successfulReplacements == 1 ? Strings.ReplaceAllSuccessMessageSingleOccurrenceSingleElement : Strings.ReplaceAllSuccessMessageMultipleOccurrencesSingleElement, elementName, successfulReplacements);
                     this.Action(emptyReplaceResults);
                 }
                 else

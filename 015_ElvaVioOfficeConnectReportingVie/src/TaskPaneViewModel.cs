@@ -490,10 +490,10 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             this.StatusText = hasChanges ? Resources.LabelTextNotCurrent : Resources.LabelTextCurrent;
 
-            // MinValue means never refreshed; otherwise the time is shown in local time in the
-            // current culture.
+            // MinValue means never refreshed; otherwise the local date and time are shown in the
+            // current culture, with the local time zone.
             this.DocumentLastUpdatedMessage = (refreshTime == DateTime.MinValue) ? Resources.LabelTextBookNotRefreshed :
-            string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.LabelTextSheetRefreshTime, refreshTime.ToLocalTime());
+            string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.LabelTextSheetRefreshTime, refreshTime.ToLocalTime().ToShortDateString(), refreshTime.ToLocalTime().ToShortTimeString(), TimeZoneInfo.Local.StandardName);
         }
 
         /// <summary>

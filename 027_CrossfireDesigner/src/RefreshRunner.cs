@@ -11,6 +11,7 @@ using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Spreadsheet;
 
@@ -190,7 +191,8 @@ namespace CrossfireDesigner
             {
                 var dataSession = this.applicationSession.GetDataSession(workbookClient.Identity);
                 Document document = this.applicationSession.DocumentManager.GetDocument(workbookClient.GetDocumentId());
-                var resultService = new ReportResultService(workbookClient.FullName, dataSession, document, new LabelRefreshService(dataSession, document, workbookClient, DateTime.Now));
+                DateTime refreshTime = DateTime.Now;
+                var resultService = new ReportResultService(workbookClient.FullName, dataSession, document, new LabelRefreshService(dataSession, document, workbookClient, refreshTime));
 
                 // The await comes back on Excel's thread (its synchronization context), where the
                 // values are written, without screen updates.
@@ -205,6 +207,18 @@ namespace CrossfireDesigner
                         presentationService.Update(sheetResult, workbookClient.GetWorksheetClient(sheetResult.SheetId), cancellation.Token);
                     }
                 });
+
+                // A whole sheet's refresh is its last refresh, as its labels show; a refresh of some
+                // rows or columns keeps the sheet's time.
+                if (scope.Rows == null && scope.Columns == null)
+                {
+                    foreach (SheetResult sheetResult in result.SheetResults)
+                    {
+                        var definition = document.GetSheet(sheetResult.SheetId).GetDefinition<ReportSheetDefinition>();
+                        definition.LastRefreshTime = refreshTime;
+                        definition.HasChanges = false;
+                    }
+                }
 
                 if (result.Messages.Any())
                 {

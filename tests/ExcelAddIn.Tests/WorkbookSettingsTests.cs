@@ -68,12 +68,58 @@ namespace ExcelAddIn.Tests
             pane = FindReplaceClient.GetViewModel(workbook);
             pane.SelectedFindItems = new[] { Item(pane.FindTree, "Bank Account") };
             pane.SelectedReplaceItems = new[] { Item(pane.ReplaceTree, "Savings Account") };
-            addIn.Answering(() => pane.ReplaceAllCommand.Execute(pane.ReplaceParameter));
+            var seen = DesignSteps.Answering(() => pane.ReplaceAllCommand.Execute(pane.ReplaceParameter));
 
+            Assert.Contains("Bank Account: Replaced 1 occurrence of element", seen.Single());
             Assert.Empty(FindAll(pane, "Bank Account"));
             Assert.Equal(new[] { "R3C0" }, FindAll(pane, "Savings Account"));
             addIn.Refresh("RefreshDataBriterelToolbarButton");
             Assert.IsType<double>(Sheet.Range["C3"].Value);
+        }
+
+        [Fact]
+        public void ReplaceAllOfAnElementOnTwoRowsNamesItAndCountsBoth()
+        {
+            MakeReport();
+            addIn.ApplyElements("6:6", "Accounts", "Bank Account");
+
+            Press("ReplaceMenuButton");
+            var pane = FindReplaceClient.GetViewModel(workbook);
+            pane.SelectedFindItems = new[] { Item(pane.FindTree, "Bank Account") };
+            pane.SelectedReplaceItems = new[] { Item(pane.ReplaceTree, "Savings Account") };
+            var seen = DesignSteps.Answering(() => pane.ReplaceAllCommand.Execute(pane.ReplaceParameter));
+
+            Assert.Contains("Bank Account: Replaced 2 occurrences of element", seen.Single());
+            Assert.Equal(new[] { "R3C0", "R6C0" }, FindAll(pane, "Savings Account").OrderBy(c => c));
+        }
+
+        [Fact]
+        public void ARefreshFromTheRibbonIsTheSheetsLastRefreshThroughSaveAndInTheElementsPane()
+        {
+            DateTime start = DateTime.Now;
+            MakeReport();
+            DateTime refreshed = SheetDefinition().LastRefreshTime;
+            Assert.InRange(refreshed, start, DateTime.Now);
+            Assert.False(SheetDefinition().HasChanges);
+
+            // A refresh of some rows keeps the sheet's time, as its labels do.
+            addIn.Select("3:3");
+            addIn.Refresh("RefreshSelectionBriterelToolbarButton");
+            Assert.Equal(refreshed, SheetDefinition().LastRefreshTime);
+
+            ((ExcelWorkbook)addIn.Application.ActiveWorkbook).SaveAs(savedFile);
+            addIn.Application.ActiveWorkbook.Close(false);
+            addIn.Application.Workbooks.Open(savedFile);
+
+            Assert.Equal(refreshed, SheetDefinition().LastRefreshTime);
+            Assert.False(SheetDefinition().HasChanges);
+            // Activating the sheet sets it as its pane's sheet and reloads the status, as the pane's
+            // SetActiveSheet starts; Mono runs none of that method, which requeries WPF commands.
+            var pane = addIn.ElementsPane();
+            typeof(TaskPaneViewModel).GetProperty(nameof(pane.ActiveSheet)).SetValue(pane, Document().GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()));
+            pane.ReloadStatus();
+            Assert.Equal("Current", pane.StatusText);
+            Assert.Equal("Last Text Refresh: " + refreshed.ToShortDateString() + " " + refreshed.ToShortTimeString() + " (" + TimeZoneInfo.Local.StandardName + ")", pane.DocumentLastUpdatedMessage);
         }
 
         [Fact]
