@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
@@ -18,25 +17,17 @@ namespace ExcelAddIn.Tests
     /// suppressed, expanded and collapsed, reading the cells (and the saved workbook) back.
     /// </summary>
     [Collection("Excel")]
-    public class ApplyAndDesignTests : IDisposable
+    public class ApplyAndDesignTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
         private readonly string savedFile = Path.Combine(Path.GetTempPath(), "design-" + Guid.NewGuid().ToString("N") + ".xlsx");
-        private readonly ElvaVio.Common.Identity workbook;
 
-        public ApplyAndDesignTests(ExcelAddIn addIn)
+        public ApplyAndDesignTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
         }
 
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
-
-        public void Dispose()
+        public override void Dispose()
         {
-            addIn.LogOffAndCloseWorkbooks(workbook);
+            base.Dispose();
 
             File.Delete(savedFile);
         }

@@ -1,16 +1,13 @@
-using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using Xunit;
 using static ExcelAddIn.Tests.DesignSteps;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
 {
@@ -19,27 +16,18 @@ namespace ExcelAddIn.Tests
     /// other items and help, from the ribbon and context menus on a small Mock report.
     /// </summary>
     [Collection("Excel")]
-    public class ClipboardAndExplorerTests : IDisposable
+    public class ClipboardAndExplorerTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
-        private readonly ElvaVio.Common.Identity workbook;
-
-        public ClipboardAndExplorerTests(ExcelAddIn addIn)
+        public ClipboardAndExplorerTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
             addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
             addIn.ApplyElements("C:C", "Time", "January 2010");
         }
 
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
-
-        public void Dispose()
+        public override void Dispose()
         {
             AddIn.ApplicationViewModel.ApplicationClient.CreateClipboardClient().Clear();
-            addIn.LogOffAndCloseWorkbooks(workbook);
+            base.Dispose();
         }
 
         [Fact]

@@ -23,6 +23,31 @@ namespace ExcelAddIn.Tests
     }
 
     /// <summary>
+    /// Tests of the jobs on a workbook of their own: each logs on with a new workbook, and logs off and
+    /// closes it after (see <see cref="DesignSteps"/>).
+    /// </summary>
+    public abstract class WorkbookTests : IDisposable
+    {
+        protected readonly ExcelAddIn addIn;
+        protected readonly ElvaVio.Common.Identity workbook;
+
+        protected WorkbookTests(ExcelAddIn addIn)
+        {
+            this.addIn = addIn;
+            workbook = addIn.LogOnWithNewWorkbook();
+        }
+
+        protected ThisAddIn AddIn => addIn.AddIn();
+
+        protected Excel.Worksheet Sheet => addIn.Sheet;
+
+        public virtual void Dispose()
+        {
+            addIn.LogOffAndCloseWorkbooks(workbook);
+        }
+    }
+
+    /// <summary>
     /// The add-in as Excel runs it: ThisAddIn loaded by the VSTO stand-in into the Excel stand-in
     /// with a new workbook, its ribbon pressed by control id as Office does, and a user who answers
     /// the dialogs the add-in opens (the licence agreement, the log-on form, message boxes). As in

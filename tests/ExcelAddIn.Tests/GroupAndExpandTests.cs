@@ -1,15 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using Xunit;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
 {
@@ -20,24 +17,10 @@ namespace ExcelAddIn.Tests
     /// cursor, as the elements pane's commands and the ribbon's view model do.
     /// </summary>
     [Collection("Excel")]
-    public class GroupAndExpandTests : IDisposable
+    public class GroupAndExpandTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
-        private readonly ElvaVio.Common.Identity workbook;
-
-        public GroupAndExpandTests(ExcelAddIn addIn)
+        public GroupAndExpandTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
-        }
-
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
-
-        public void Dispose()
-        {
-            addIn.LogOffAndCloseWorkbooks(workbook);
         }
 
         [Fact]

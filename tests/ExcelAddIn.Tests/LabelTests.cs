@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
-using CrossfireDesigner;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
@@ -12,7 +11,6 @@ using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
 using ElvaVio.OfficeConnect.Spreadsheet;
 using Xunit;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
 {
@@ -23,24 +21,10 @@ namespace ExcelAddIn.Tests
     /// Label suppression has a view model and no window: the one the ribbon makes is driven.
     /// </summary>
     [Collection("Excel")]
-    public class LabelTests : IDisposable
+    public class LabelTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
-        private readonly ElvaVio.Common.Identity workbook;
-
-        public LabelTests(ExcelAddIn addIn)
+        public LabelTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
-        }
-
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
-
-        public void Dispose()
-        {
-            addIn.LogOffAndCloseWorkbooks(workbook);
         }
 
         [Fact]

@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using CrossfireDesigner;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
@@ -23,27 +21,13 @@ namespace ExcelAddIn.Tests
     /// drives the pane's view model and the form's view model as their windows would.
     /// </summary>
     [Collection("Excel")]
-    public class ReportGroupTests : IDisposable
+    public class ReportGroupTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
-        private readonly ElvaVio.Common.Identity workbook;
-
-        public ReportGroupTests(ExcelAddIn addIn)
+        public ReportGroupTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
         }
-
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
 
         private ReportSheetDefinition SheetDefinition => addIn.SheetDefinition();
-
-        public void Dispose()
-        {
-            addIn.LogOffAndCloseWorkbooks(workbook);
-        }
 
         [Fact]
         public void CreateGroupsMakesAGroupOfTheSelectedSiblingRows()

@@ -16,7 +16,6 @@ using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
 using ElvaVio.Reporting.DataAdapter;
 using OfficeStandIn.Excel;
 using Xunit;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelAddIn.Tests
 {
@@ -28,29 +27,21 @@ namespace ExcelAddIn.Tests
     /// window makes it, the one it would make) as the window does.
     /// </summary>
     [Collection("Excel")]
-    public class WorkbookSettingsTests : IDisposable
+    public class WorkbookSettingsTests : WorkbookTests
     {
-        private readonly ExcelAddIn addIn;
         private readonly string savedFile = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N") + ".xlsx");
-        private readonly ElvaVio.Common.Identity workbook;
 
-        public WorkbookSettingsTests(ExcelAddIn addIn)
+        public WorkbookSettingsTests(ExcelAddIn addIn) : base(addIn)
         {
-            this.addIn = addIn;
-            workbook = addIn.LogOnWithNewWorkbook();
         }
-
-        private ThisAddIn AddIn => addIn.AddIn();
-
-        private Excel.Worksheet Sheet => addIn.Sheet;
 
         private FindReplaceTaskPaneContainerClient FindReplaceClient =>
             (FindReplaceTaskPaneContainerClient)typeof(ThisAddIn).GetField("findReplaceTaskPaneContainerClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AddIn);
 
-        public void Dispose()
+        public override void Dispose()
         {
             FindReplaceClient.RemoveTaskPane(workbook);
-            addIn.LogOffAndCloseWorkbooks(workbook);
+            base.Dispose();
 
             File.Delete(savedFile);
         }
@@ -98,21 +89,21 @@ namespace ExcelAddIn.Tests
         {
             DateTime start = DateTime.Now;
             MakeReport();
-            DateTime refreshed = SheetDefinition().LastRefreshTime;
+            DateTime refreshed = addIn.SheetDefinition().LastRefreshTime;
             Assert.InRange(refreshed, start, DateTime.Now);
-            Assert.False(SheetDefinition().HasChanges);
+            Assert.False(addIn.SheetDefinition().HasChanges);
 
             // A refresh of some rows keeps the sheet's time, as its labels do.
             addIn.Select("3:3");
             addIn.Refresh("RefreshSelectionBriterelToolbarButton");
-            Assert.Equal(refreshed, SheetDefinition().LastRefreshTime);
+            Assert.Equal(refreshed, addIn.SheetDefinition().LastRefreshTime);
 
             ((ExcelWorkbook)addIn.Application.ActiveWorkbook).SaveAs(savedFile);
             addIn.Application.ActiveWorkbook.Close(false);
             addIn.Application.Workbooks.Open(savedFile);
 
-            Assert.Equal(refreshed, SheetDefinition().LastRefreshTime);
-            Assert.False(SheetDefinition().HasChanges);
+            Assert.Equal(refreshed, addIn.SheetDefinition().LastRefreshTime);
+            Assert.False(addIn.SheetDefinition().HasChanges);
             // Activating the sheet sets it as its pane's sheet and reloads the status, as the pane's
             // SetActiveSheet starts; Mono runs none of that method, which requeries WPF commands.
             var pane = addIn.ElementsPane();
@@ -139,11 +130,11 @@ namespace ExcelAddIn.Tests
             // A new filter element comes unchecked; its check box in the Filters tab switches it on.
             var item = Items(pane.ReportFiltersViewModel.FiltersTree).Single(i => i.Name == "Retail");
             Assert.False(item.IsChecked);
-            Assert.Empty(SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
+            Assert.Empty(addIn.SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
 
             item.IsChecked = true;
 
-            Assert.Equal(new[] { retail }, SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
+            Assert.Equal(new[] { retail }, addIn.SheetDefinition().Criteria.GetElementIdentities(DataSession.DataInstance));
             addIn.Refresh("RefreshDataBriterelToolbarButton");
             Assert.IsType<double>(Sheet.Range["C3"].Value);
         }
@@ -227,9 +218,6 @@ namespace ExcelAddIn.Tests
 
         private ElvaVio.OfficeConnect.DocumentModel.Document Document() =>
             AddIn.ApplicationViewModel.ApplicationSession.DocumentManager.GetDocument(addIn.Workbook().GetDocumentId());
-
-        private ReportSheetDefinition SheetDefinition() =>
-            Document().GetSheet(addIn.Workbook().GetActiveWorksheetClient().GetSheetId()).GetDefinition<ReportSheetDefinition>();
 
         private static ReportElementIdentity Identity(TaskPaneViewModel pane, string root, string name) =>
             (ReportElementIdentity)((EntityIdentityTreeItem)pane.Elements(root).First(i => i.Name == name).Value).Value;
