@@ -86,9 +86,7 @@ namespace WordAddIn.Tests
                     word.WatchWindows(() => Button(window, "btnUpdate").PerformClick());
                 }
 
-                Assert.Equal(new[] { "Region|Revenue", "North|1,300.00", "South|3,500.25" }, LinkedWorkbook.Rows(document.Content.Tables[1]));
-                Assert.Equal(document.Content.Tables[1].Range.Start, LinkedWorkbook.Tag(document, "Revenue").Start);
-                Assert.Equal("Growth was 12.5% this year.\r", LinkedWorkbook.Growth(document).Range.Text);
+                AssertTheTableAloneIsRefreshed(document);
                 document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
             }
         }
@@ -106,9 +104,7 @@ namespace WordAddIn.Tests
 
                 word.WatchWindows(() => ((WordMenuHandler)word.Ribbon).RefreshLinkedItem(new RibbonControl("RefreshLinkedItemTable", "RefreshLinkedItem")));
 
-                Assert.Equal(new[] { "Region|Revenue", "North|1,300.00", "South|3,500.25" }, LinkedWorkbook.Rows(document.Content.Tables[1]));
-                Assert.Equal(document.Content.Tables[1].Range.Start, LinkedWorkbook.Tag(document, "Revenue").Start);
-                Assert.Equal("Growth was 12.5% this year.\r", LinkedWorkbook.Growth(document).Range.Text);
+                AssertTheTableAloneIsRefreshed(document);
                 document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
             }
         }
@@ -152,6 +148,14 @@ namespace WordAddIn.Tests
         private static DataGridView Grid(LinkManagerView window) => window.Controls.Find("radGridView1", true).Single().Controls.OfType<DataGridView>().Single();
 
         private static Button Button(LinkManagerView window, string name) => (Button)window.Controls.Find(name, true).Single();
+
+        /// <summary>The linked table holds the workbook's new values under its link's tag; the paragraph link is as it was.</summary>
+        private static void AssertTheTableAloneIsRefreshed(W._Document document)
+        {
+            Assert.Equal(new[] { "Region|Revenue", "North|1,300.00", "South|3,500.25" }, LinkedWorkbook.Rows(document.Content.Tables[1]));
+            Assert.Equal(document.Content.Tables[1].Range.Start, LinkedWorkbook.Tag(document, "Revenue").Start);
+            Assert.Equal("Growth was 12.5% this year.\r", LinkedWorkbook.Growth(document).Range.Text);
+        }
 
         private void SelectIn(W.Table table)
         {
