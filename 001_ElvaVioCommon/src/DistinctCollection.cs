@@ -29,8 +29,8 @@ namespace ElvaVio.Common
         public DistinctCollection(IEqualityComparer<T> comparer)
         {
             this.items = new List<T>();
-            // The comparer applies only to the set; list operations such as Remove and
-            // BinarySearch use the default equality and ordering of T.
+            // The comparer applies to the set and to Remove; list operations such as
+            // BinarySearch use the default ordering of T.
             this.itemSet = new HashSet<T>(comparer);
         }
 
@@ -157,7 +157,13 @@ namespace ElvaVio.Common
         public bool Remove(T item)
         {
             // The list is searched only if the set held the item.
-            return itemSet.Remove(item) && items.Remove(item);
+            if (!itemSet.Remove(item))
+            {
+                return false;
+            }
+
+            items.RemoveAt(items.FindIndex(x => itemSet.Comparer.Equals(x, item)));
+            return true;
         }
 
         public int Count
