@@ -266,7 +266,7 @@ namespace ElvaVio.Common
 
                 for (var i = 0; i < args.Length; ++i)
                 {
-                    strings[i] = args[i].ToString();
+                    strings[i] = args[i] == null ? string.Empty : args[i].ToString();
                 }
 
                 strings[args.Length] = "ProcessId=" + this.processId.ToString(CultureInfo.InvariantCulture);
