@@ -482,10 +482,10 @@ namespace ElvaVio.Common
         /// </returns> 
         public static bool IsUserAdmin()
         {
-            // This checks the token's group claims for the built-in Administrators SID. Under UAC
+            // This checks the token's enabled membership in the built-in Administrators group. Under UAC
             // a filtered token may lack it, so a non-elevated administrator can return false.
             return new WindowsPrincipal(WindowsIdentity.GetCurrent())
-                .HasClaim(c => c.Value == new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null).ToString());
+                .IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         /// <summary>
