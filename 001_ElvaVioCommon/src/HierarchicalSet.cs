@@ -109,20 +109,31 @@ namespace ElvaVio.Common
             }
 
             var childrenSet = new HashSet<T>(this.comparer);
-            foreach (var child in children)
+            try
             {
-                // The check runs before each child is linked; if it throws partway, children
-                // linked earlier in the same call remain in parentByItem with no matching children
-                // entry.
-                if (this.ChildIsAncestor(item, child))
+                foreach (var child in children)
                 {
-                    throw new ArgumentException("An item can't have itself or an ancestor as a child.");
+                    // The check runs before each child is linked; if it throws partway, children
+                    // linked earlier in the same call are unlinked again below.
+                    if (this.ChildIsAncestor(item, child))
+                    {
+                        throw new ArgumentException("An item can't have itself or an ancestor as a child.");
+                    }
+
+                    // Dictionary.Add throws when the child already has a parent, so a child can belong
+                    // to one parent only.
+                    this.parentByItem.Add(child, new ParentItem(child, item));
+                    childrenSet.Add(child);
+                }
+            }
+            catch
+            {
+                foreach (var linked in childrenSet)
+                {
+                    this.parentByItem.Remove(linked);
                 }
 
-                // Dictionary.Add throws when the child already has a parent, so a child can belong
-                // to one parent only.
-                this.parentByItem.Add(child, new ParentItem(child, item));
-                childrenSet.Add(child);
+                throw;
             }
 
             ParentItem parentByItemItem;
