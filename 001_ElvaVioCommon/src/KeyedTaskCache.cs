@@ -196,7 +196,7 @@ namespace ElvaVio.Common
             /// A null value counts as no result, so a task that completes with null is never served
             /// from the shortcut in GetOrAdd.
             /// </summary>
-            public bool HasResult => this.value != null;
+            public bool HasResult => this.task == null && this.value != null;
 
             public bool IsInvalid { get; private set; }
 
@@ -206,25 +206,37 @@ namespace ElvaVio.Common
                 // between the two checks.
                 if (this.task != null)
                 {
+                    TaskCompletionSource<TValue> taskCompletetionSource = null;
+                    var hasToken = cancellationToken != default(CancellationToken) && !cancellationToken.Equals(CancellationToken.None);
                     try
                     {
                         this.taskSemaphore.Wait();
                         if (this.task != null)
                         {
-                            var taskCompletetionSource = new TaskCompletionSource<TValue>();
+                            taskCompletetionSource = new TaskCompletionSource<TValue>();
                             this.subTasks.Add(taskCompletetionSource);
-                            if (cancellationToken != default(CancellationToken) && !cancellationToken.Equals(CancellationToken.None))
+                            if (hasToken)
                             {
                                 this.cancellationTokenCount++;
-                                cancellationToken.Register(() => this.CancelationRegistration(taskCompletetionSource));
                             }
-
-                            return taskCompletetionSource.Task;
                         }
                     }
                     finally
                     {
                         this.taskSemaphore.Release();
+                    }
+
+                    if (taskCompletetionSource != null)
+                    {
+                        // Registered after the semaphore is released: a token that is already
+                        // cancelled runs the callback at once, and the callback takes the semaphore.
+                        if (hasToken)
+                        {
+                            var registration = cancellationToken.Register(() => this.CancelationRegistration(taskCompletetionSource));
+                            taskCompletetionSource.Task.ContinueWith(_ => registration.Dispose());
+                        }
+
+                        return taskCompletetionSource.Task;
                     }
                 }
 

@@ -65,6 +65,42 @@ namespace Common.Tests
         }
 
         [Fact]
+        public async Task KeyedTaskCache_AValueTypeResultIsAwaitedWhileTheTaskRuns()
+        {
+            using (var cache = new KeyedTaskCache<string, int>())
+            {
+                var source = new TaskCompletionSource<int>();
+                var first = cache.GetOrAdd("k", CancellationToken.None, _ => source.Task);
+                var second = cache.GetOrAdd("k", CancellationToken.None, _ => source.Task);
+                Assert.False(second.IsCompleted);
+
+                source.SetResult(5);
+                Assert.Equal(5, await first);
+                Assert.Equal(5, await second);
+            }
+        }
+
+        [Fact]
+        public async Task KeyedTaskCache_AnAlreadyCancelledTokenCancelsTheWaitWithoutBlocking()
+        {
+            using (var cache = new KeyedTaskCache<int, string>())
+            using (var cancelled = new CancellationTokenSource())
+            {
+                var source = new TaskCompletionSource<string>();
+                var first = cache.GetOrAdd(1, CancellationToken.None, _ => source.Task);
+                cancelled.Cancel();
+
+                Task<string> second = null;
+                var call = Task.Run(() => { second = cache.GetOrAdd(1, cancelled.Token, _ => source.Task); });
+                Assert.True(call.Wait(TimeSpan.FromSeconds(10)));
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => second);
+
+                source.SetResult("value");
+                Assert.Equal("value", await first);
+            }
+        }
+
+        [Fact]
         public async Task KeyedTaskCache_PassesAFailureToEveryWaiter()
         {
             using (var cache = new KeyedTaskCache<int, string>())
