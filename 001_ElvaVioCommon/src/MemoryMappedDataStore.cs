@@ -37,12 +37,14 @@ namespace ElvaVio.Common
                 throw new ArgumentException("The data cannot contain more data than the memory map has allocated.", "data");
             }
 
-            // Writing starts at offset 0 and leaves the rest of the view untouched, so bytes past
-            // the end of a shorter write remain from an earlier longer one and Restore returns
-            // them.
+            // Writing starts at offset 0 and the rest of the view is zeroed, so no bytes from an
+            // earlier longer write remain past the end of a shorter one for Restore to return.
             using (var stream = this.memoryMappedFile.CreateViewStream(0, this.bufferSize))
             {
                 stream.Write(data, 0, data.Length);
+
+                var tail = new byte[this.bufferSize - data.Length];
+                stream.Write(tail, 0, tail.Length);
             }
         }
 
