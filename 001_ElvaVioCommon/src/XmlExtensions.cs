@@ -170,9 +170,9 @@ namespace ElvaVio.Common
 
             var attribute = element.Attribute(name);
 
-            // A missing attribute gives null, but an empty attribute throws, even though the
-            // summary says otherwise. The reader overload below treats empty as null.
-            return attribute == null ? default(T?) : GetValue<T>(attribute.Value);
+            // Both a missing attribute and an empty one yield null, as in the reader overload
+            // below.
+            return attribute == null || String.IsNullOrEmpty(attribute.Value) ? default(T?) : GetValue<T>(attribute.Value);
         }
 
         /// <summary>
