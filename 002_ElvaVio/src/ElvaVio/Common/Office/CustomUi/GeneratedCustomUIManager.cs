@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 using Microsoft.Office.Core;
 namespace ElvaVio.Common.Office.CustomUi
 {
-    [XmlRoot("customUI")]
+    [XmlRoot("customUI", Namespace = "http://schemas.microsoft.com/office/2009/07/customui")]
     [ComVisible(true)]
     public abstract class GeneratedCustomUIManager : CustomUiManager, IXmlSerializable
     {
