@@ -17,7 +17,7 @@ namespace ElvaVio.Common.Office.Excel.Clipboard
         internal static bool IsDefinedName(string rangeString, out DefinedName definedName)
         {
             definedName = null;
-            var definedNames = GetAllDefinedNames().ToArray();
+            var definedNames = (GetAllDefinedNames() ?? Enumerable.Empty<DefinedName>()).ToArray();
             if (definedNames.Any())
             {
                 if (definedNames.Length == 1)
