@@ -506,7 +506,7 @@ namespace ElvaVio.Connection
                     return false;
                 }
 
-                if (!p.Equals(otherProperty) && p.IsCommon != otherProperty.IsCommon)
+                if (!p.Equals(otherProperty) || p.IsCommon != otherProperty.IsCommon)
                 {
                     return false;
                 }
@@ -608,6 +608,7 @@ namespace ElvaVio.Connection
                         // "Type" is replaced by a DataAdapterId entry with the same meaning, so
                         // only the DataAdapterId key is written back to XML.
                         this.RemoveProperty(AdapterTypeName);
+                        this.RemoveProperty(nameof(this.DataAdapterId));
                         this.AddProperty(nameof(this.DataAdapterId), this.DataAdapterId.Value.ToString(CultureInfo.InvariantCulture));
                         break;
                 }
