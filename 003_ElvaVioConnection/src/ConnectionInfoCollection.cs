@@ -106,9 +106,10 @@ namespace ElvaVio.Connection
                 // Applied first, so a matched connection receives the common properties as part of
                 // the copied set.
                 this.ApplyCommonProperties(connection);
-                if (current.TryGetValue(connection.Name, out ConnectionInfo match))
+                if (current.TryGetValue(connection.Name, out ConnectionInfo match)
+                    || (this.Contains(connection.Id) && (match = this[connection.Id]) != null))
                 {
-                    // An existing match keeps its Id and object identity. Only the name's casing
+                    // An existing match keeps its Id and object identity. Only the name
                     // and the properties are taken over.
                     match.Name = connection.Name;
                     // SetProperties does not re-derive DataSourceUri or DataAdapterId on the
@@ -117,8 +118,8 @@ namespace ElvaVio.Connection
                 }
                 else
                 {
-                    // base.Add skips Add's replacement by name and Id. An incoming Id that is
-                    // already present throws ArgumentException.
+                    // base.Add skips Add's replacement by name. An Id already present is
+                    // matched above instead.
                     base.Add(connection);
                 }
 
@@ -256,6 +257,7 @@ namespace ElvaVio.Connection
                 }
             }
 
+            reader.MoveToElement();
             if (reader.IsEmptyElement)
             {
                 reader.Skip();
