@@ -12,7 +12,7 @@ namespace ElvaVio.Connection
     public class ListConnectionPropertyMetaData<TValue, TDisplay> : ValueConnectionPropertyMetadata<ListItem<TValue, TDisplay>> where TValue : IEquatable<TValue>
     {
         /// <summary>
-        /// Stays null when a constructor without items is used. CheckForErrors needs it to be set.
+        /// Stays null when a constructor without items is used. CheckForErrors then skips the list check.
         /// </summary>
         public ListItemCollection<TValue, TDisplay> Items { get; }
 
@@ -104,7 +104,7 @@ namespace ElvaVio.Connection
             base.CheckForErrors();
             // Enumerable.Contains uses ListItem's default equality, so the selected item must be
             // equal to an entry under that equality. A null Value is reported as not in the list.
-            if (!this.Items.Contains(this.Value))
+            if (this.Items != null && !this.Items.Contains(this.Value))
             {
                 this.AddError(Strings.ItemNotInList);
             }
