@@ -90,7 +90,16 @@ namespace ElvaVio.Connection
                 return;
             }
 
-            this.Token = credential;
+            // The XML made by ToPersistentString is read through FromXmlElement; any other text is
+            // taken as the token itself.
+            if (credential.StartsWith("<", StringComparison.Ordinal))
+            {
+                this.FromXmlElement(XElement.Parse(credential));
+            }
+            else
+            {
+                this.Token = credential;
+            }
         }
 
         /// <summary>

@@ -68,5 +68,15 @@ namespace ElvaVio.Connection.Tests
             Assert.True(credential.IsValid());
             Assert.Equal("<tokenCredential token=\"abc\" />", credential.ToPersistentString());
         }
+
+        [Fact]
+        public void PersistedTokenCredentialIsReadBack()
+        {
+            var credential = new TokenCredential();
+
+            credential.FromString(new TokenCredential("abc").ToPersistentString());
+
+            Assert.Equal("abc", credential.Token);
+        }
     }
 }
