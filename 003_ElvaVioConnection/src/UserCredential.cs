@@ -190,7 +190,7 @@ namespace ElvaVio.Connection
             var o = credential as UserCredential;
             // Only another UserCredential can match. User names are compared without regard to
             // case.
-            return o != null && o.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
+            return o != null && o.UserName != null && o.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
