@@ -118,7 +118,7 @@ namespace ElvaVio.OfficeConnect.Clients
 			// When the removed connection was current, the next stored one takes its place, or
 			// null if none are left, in which case GetConnection rebuilds it on the next call.
 			if (currentConnectionInfo?.Id == connection.Id) {
-				currentConnectionInfo = connections.FirstOrDefault();
+				currentConnectionInfo = connections.Any() ? CreateConnectionWithPropertiesApplied(connections.First()) : null;
 			}
 
 			ConnectionConfiguration.SaveSharedConnections(connections);
