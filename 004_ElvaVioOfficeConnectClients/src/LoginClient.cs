@@ -246,7 +246,7 @@ namespace ElvaVio.OfficeConnect.Clients
 							                       currentLoginProvider;
 							currentLoginProvider?.SetConnectionInfo(this.connectionInfo);
 
-							if (currentLoginProvider == null)
+							if (currentLoginProvider == null || currentLoginProvider == this.LoginProvider)
 							{
 								return null;
 							}

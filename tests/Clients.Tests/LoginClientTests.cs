@@ -55,6 +55,25 @@ namespace Clients.Tests
             Assert.Null(connections.Updated);
         }
 
+        [Fact]
+        public void CancelledConnectionsDialogEndsTheLogOnWhenTheOnlyProviderCannotLogOn()
+        {
+            var connections = new FakeConnectionInfoClient();
+            var view = new FakeLoginViewClient();
+            var client = new LoginClient(connections, view, new LoginProvider[] { new NoConnectionLoginProvider() });
+
+            Assert.Null(client.GetCredential(false, false));
+            Assert.Equal(1, view.ManageConnectionsCount);
+            Assert.Equal(0, view.LogOnCount);
+        }
+
+        private sealed class NoConnectionLoginProvider : LoginProvider
+        {
+            public override string Id => "none";
+
+            public override LoginDisplay LoginDisplay => null;
+        }
+
         private sealed class FakeLoginViewClient : ILoginViewClient
         {
             private readonly Queue<LoginResult> results;
@@ -84,7 +103,12 @@ namespace Clients.Tests
 
             public ConnectionInfo ManageConnections(LoginProvider loginProvider, IConnectionInfoClient connectionInfoClient)
             {
-                this.ManageConnectionsCount++;
+                // A dialog that keeps reopening would never end the log on.
+                if (++this.ManageConnectionsCount > 5)
+                {
+                    throw new System.InvalidOperationException("The connections dialog was opened again and again.");
+                }
+
                 return this.ManagedConnection;
             }
 
