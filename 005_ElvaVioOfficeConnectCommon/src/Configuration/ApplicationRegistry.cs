@@ -248,9 +248,9 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
         /// <param name="name">The name of the value to delete.</param>
         public static void DeleteValue(string name)
         {
-            // This always targets applicationRegistryKey, so deleting an update entry through
-            // SetBinaryValue(null) misses the install key where it is stored.
-            DeleteValue(applicationRegistryKey, name);
+            // Routing by value name targets the install key for update entries, matching where
+            // they are stored.
+            DeleteValue(GetRegistrySubKey(name), name);
         }
 
         /// <summary>
