@@ -143,13 +143,13 @@ namespace ElvaVio.OfficeConnect.Common
 
                         // Find destination parent
                         while (treeItemsDestinationStack.Count > 0 &&
-                            !destinationParent.Name.Equals(sourceParent.Name, System.StringComparison.Ordinal))
+                            destinationParent.Value != sourceParent)
                         {
-                            // Parents are matched by Name with ordinal comparison, so two sibling
-                            // parents with the same name are not told apart.
+                            // Parents are matched by the source item each destination item was made
+                            // from, so parents with the same name are told apart.
                             previous = null;
                             destinationParent = treeItemsDestinationStack.Peek();
-                            if (sourceParent.Name.Equals(destinationParent.Name, System.StringComparison.Ordinal))
+                            if (destinationParent.Value == sourceParent)
                             {
                                 // When the destination parent already has children, the new item
                                 // links after the last of them.

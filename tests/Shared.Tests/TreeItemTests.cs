@@ -72,6 +72,26 @@ namespace Shared.Tests
         }
 
         [Fact]
+        public void BuildTreeIterative_KeepsLaterSiblingsUnderTheirParent_WhenAChildHasTheParentsName()
+        {
+            // A
+            // ├ A
+            // │ └ A1
+            // └ C
+            var a = new Node("A", 1);
+            var inner = new Node("A", 2, a);
+            new Node("A1", 3, inner);
+            new Node("C", 4, a);
+            var source = new List<ITreeItem> { a };
+
+            BuildTreeResult recursive = new TreeHelper().BuildTree(source);
+            BuildTreeResult iterative = new TreeHelper().BuildTreeIterative(source);
+
+            Assert.Equal(new[] { "A", "C" }, iterative.TreeItems[0].Children.Select(i => i.Name));
+            Assert.Equal(Flatten(recursive.TreeItems).Select(Describe), Flatten(iterative.TreeItems).Select(Describe));
+        }
+
+        [Fact]
         public void CheckingASingleSelectionItem_UnchecksItsSiblingsAndReportsEachChange()
         {
             var helper = new TreeHelper();
