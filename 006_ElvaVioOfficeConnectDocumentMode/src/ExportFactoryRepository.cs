@@ -29,6 +29,11 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
         private readonly CompositionContainer container;
 
         /// <summary>
+        /// Catalog backing the composition container; it lives as long as the container does.
+        /// </summary>
+        private readonly AggregateCatalog catalog;
+
+        /// <summary>
         /// Configuration key for retrieving a list of assemblies names that implement sheet definitions
         /// </summary>
         private const string DocumentModelsAssembliesConfigKey = "DocumentModelAssemblies";
@@ -103,12 +108,11 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
             // Each comma-separated entry is used as given as a file search pattern in the
             // application base directory, so "A.dll,B.dll" gives two catalogs.
             IEnumerable<DirectoryCatalog> sheetDefinitionsassemblies = config.Split(Delimiter.ToCharArray()).Select(s => new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, s));
-            using (AggregateCatalog catalog = new AggregateCatalog(sheetDefinitionsassemblies)) {
-                container = new CompositionContainer(catalog);
-                // Fills the three ImportMany properties from the catalogs; a composition error
-                // surfaces here and so also through Instance.
-                container.ComposeParts(this);
-            }
+            this.catalog = new AggregateCatalog(sheetDefinitionsassemblies);
+            container = new CompositionContainer(this.catalog);
+            // Fills the three ImportMany properties from the catalogs; a composition error
+            // surfaces here and so also through Instance.
+            container.ComposeParts(this);
         }
 
         /// <summary>
@@ -131,6 +135,10 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
 
                 if (this.container != null) {
                     this.container.Dispose();
+                }
+
+                if (this.catalog != null) {
+                    this.catalog.Dispose();
                 }
 
                 this.isDisposed = true;
