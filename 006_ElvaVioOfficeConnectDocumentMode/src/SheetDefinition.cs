@@ -33,8 +33,8 @@ namespace ElvaVio.OfficeConnect.DocumentModel
         }
 
         /// <summary>
-        /// Replaces any part already at the location. The change handler is attached only when the
-        /// location was new, so replacing a part leaves the new part without a handler.
+        /// Replaces any part already at the location. The replaced part's change handler is detached
+        /// and the new part's change handler is attached.
         /// </summary>
         protected void AddOrUpdatePart(Location location, TPart part)
         {
@@ -48,13 +48,14 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                 throw new ArgumentNullException("part");
             }
 
-            var wasAdded = false;
-
             Dictionary<Location, TPart> partsForLocationInfo;
             if (parts.TryGetValue(location.LocationInfo.TargetIdentity, out partsForLocationInfo))
             {
-                // True here means the location was already occupied, not that something was added.
-                wasAdded = partsForLocationInfo.ContainsKey(location);
+                TPart existing;
+                if (partsForLocationInfo.TryGetValue(location, out existing))
+                {
+                    existing.PartLocationChanged -= PartLocationChanged;
+                }
                 partsForLocationInfo[location] = part;
             }
             else
@@ -62,10 +63,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                 parts[location.LocationInfo.TargetIdentity] = new Dictionary<Location, TPart> { { location, part } };
             }
 
-            if (!wasAdded)
-            {
-                part.PartLocationChanged += PartLocationChanged;
-            }
+            part.PartLocationChanged += PartLocationChanged;
         }
 
         /// <summary>
