@@ -267,7 +267,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 			if (string.IsNullOrEmpty(targetBookName)) { throw new ArgumentException("The target book name cannot be null or empty.", "targetBookName"); }
 			if (string.IsNullOrEmpty(targetSheetName)) { throw new ArgumentException("The target sheet name cannot be null or empty.", "targetSheetName"); }
 
-			return CopyMoveSheets(bookName, sheets, targetBookName, true, targetSheetName, true);
+			return CopyMoveSheets(bookName, sheets, targetBookName, true, targetSheetName, copyAfter);
 		}
 
 		public CopyMoveSheetResult MoveSheets(string bookName, IEnumerable<SheetInfo> sheets)
@@ -595,11 +595,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 			}
 			else
 			{
+				bool sameBook = ((Microsoft.Office.Interop.Excel.Workbook)sourceWorksheets.Parent).Name == targetWorkbook.Name;
 				sourceWorksheets.Move(After: lastVisibleSheet);
-				// For a move, the last visible sheet's index drops by the number of moved sheets
+				// For a move within one book, the last visible sheet's index drops by the number of moved sheets
 				// that stood before it, and the moved block ends at the old index. Example: index
-				// 4 with two sheets gives results read from 3 and 4.
-				targetWorksheetIndex = targetWorksheetIndex - sheetList.Count + 1;
+				// 4 with two sheets gives results read from 3 and 4. From another book, the
+				// moved sheets start right after the last visible sheet, as for a copy.
+				targetWorksheetIndex = sameBook ? targetWorksheetIndex - sheetList.Count + 1 : targetWorksheetIndex + 1;
 			}
 			
 			var msg = new StringBuilder();

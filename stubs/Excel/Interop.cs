@@ -183,6 +183,8 @@ namespace Microsoft.Office.Interop.Excel
     {
         int Count { get; }
 
+        dynamic Parent { get; }
+
         dynamic this[object Index] { get; }
 
         dynamic Add(object Before = null, object After = null, object Count = null, object Type = null);

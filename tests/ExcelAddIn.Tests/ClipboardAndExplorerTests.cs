@@ -1,11 +1,14 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Spreadsheet;
+using OfficeStandIn.Excel;
 using Xunit;
 using static ExcelAddIn.Tests.DesignSteps;
 
@@ -101,6 +104,26 @@ namespace ExcelAddIn.Tests
             addIn.Refresh("RefreshDataBriterelToolbarButton");
 
             Assert.Equal(value, Sheet.Range["C3"].Value);
+        }
+
+        [Fact]
+        public void ReportSheetMovedIntoAnotherWorkbookTakesItsReportAlong()
+        {
+            var workbookClient = addIn.Workbook();
+            var source = workbookClient.GetActiveWorksheetClient();
+            var sources = new[] { new SheetLocationInfo(new SheetInfo(source.GetSheetId(), source.Index, source.SheetName), workbookClient.FullName) };
+            // The source book keeps a sheet, and the target book has a sheet of its own.
+            addIn.Application.ActiveWorkbook.Worksheets.Add();
+            var target = new WorkbookClient(((ExcelWorkbooks)addIn.Application.Workbooks).Add());
+
+            var service = AddIn.ApplicationViewModel.CopyMoveSheetService;
+            AddIn.ApplicationViewModel.ApplicationClient.ExecuteAsBusy(() => service.Move(sources, new BookLocationInfo(target.FullName)));
+
+            // The report goes with the moved sheet; the target book's own sheet stays out of it.
+            Assert.Equal(Guid.Empty, target.GetWorksheetClient("Sheet1").GetSheetId());
+            var moved = target.WorksheetClients.Single(w => w.GetSheetId() != Guid.Empty);
+            var document = AddIn.ApplicationViewModel.ApplicationSession.DocumentManager.GetDocument(target.GetDocumentId());
+            Assert.Equal(3, document.GetSheet(moved.GetSheetId()).GetDefinition<ReportSheetDefinition>().GetParts().Count());
         }
 
         [Fact]

@@ -235,6 +235,8 @@ namespace OfficeStandIn.Excel
 
         public int Count => sheets.Count;
 
+        public dynamic Parent => workbook;
+
         /// <summary>Index is a sheet name, a 1-based position, or an array of names or positions.</summary>
         public dynamic this[object Index]
         {
