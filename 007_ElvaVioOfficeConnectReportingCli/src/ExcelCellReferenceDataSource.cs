@@ -414,6 +414,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                             returnValue = argv.GetValue(argv.GetLowerBound(0));
                         }
                     }
+                    else if (rvalue is string text)
+                    {
+                        returnValue = text;
+                    }
                     else
                     {
                         throw new InvalidOperationException("Unknown evaluation for formula: " + formula);
@@ -643,7 +647,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentException("Value can't be null or empty.", nameof(locationInfo));
             }
 
-            StringBuilder deleteAddressBuilder = new StringBuilder();
             CellReferenceLocationInfo sample = locationInfo.FirstOrDefault(l => !string.IsNullOrEmpty(l.CellLocationInfo.BookLocationInfo?.BookName));
             if (sample == null)
             {
@@ -666,16 +669,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                         IEnumerable<int> referenceRows = GetCellReferenceRowIndices(typeGroup, range);
                         if (referenceRows.Any())
                         {
-                            this.HandeCellReferenceDelete(bookName, rangeInfo, category, referenceRows, deleteAddressBuilder);
+                            this.DeleteCellReferences(bookName, rangeInfo, category, referenceRows);
                         }
                     }
                 }
-            }
-
-            if (deleteAddressBuilder.Length > 0)
-            {
-                // Delete ranges in batch when all delete locations have been deleted
-                this.DeleteFromHiddenSheet(bookName, deleteAddressBuilder.ToString(), category);
             }
         }
 
