@@ -54,9 +54,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
 
             // Remove old nodes first.
-            foreach (CustomXMLNode node in customXmlPart.DocumentElement.ChildNodes)
+            foreach (CustomXMLNode node in customXmlPart.DocumentElement.ChildNodes.OfType<CustomXMLNode>().ToList())
             {
-                // Children are removed while the collection is being enumerated.
+                // Children are removed from a snapshot of the collection.
                 customXmlPart.DocumentElement.RemoveChild(node);
             }
 
