@@ -165,8 +165,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // of throwing on a duplicate key.
             ViewModels[identity] = viewModel;
             // Only the latest view model is kept in this field and it is overwritten on each
-            // creation; OnTaskPaneControlDisposed closes this one, while ViewModels keeps one
-            // entry per workbook identity.
+            // creation; OnTaskPaneControlDisposed closes the one stored in ViewModels, which keeps
+            // one entry per workbook identity.
             this.manageGroupsViewModel = viewModel;
 
             return GeneralUtility.SafeDisposableExecute(
@@ -244,10 +244,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 throw new ArgumentNullException(nameof(workbookIdentity));
             }
 
-            // Every workbook's pane closes the view model stored in this field, and that is the
-            // one from the most recent CreateUserControl call, which may belong to a different
-            // workbook than workbookIdentity.
-            this.manageGroupsViewModel.Close();
+            // Each workbook's pane closes the view model stored for workbookIdentity.
+            if (ViewModels.TryGetValue(workbookIdentity, out var workbookViewModel) && workbookViewModel is ManageGroupsViewModel manageGroupsViewModelToClose)
+            {
+                manageGroupsViewModelToClose.Close();
+            }
             ViewModels.Remove(key: workbookIdentity);
             base.OnTaskPaneControlDisposed(workbookIdentity);
         }
