@@ -70,6 +70,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 			var retval = new List<Excel.Range>();
 
 			var rangeBuffer = new StringBuilder();
+			var chunkAddresses = new List<CellAddress>();
 
 			foreach (CellAddress address in addresses)
 			{
@@ -89,7 +90,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 					// Every buffered address ends with the separator, so the last character is
 					// always that separator.
 					rangeString = rangeString.Substring(0, rangeString.Length - 1); // Omit the trailing list seperator
-					var range = this.GetRange(rangeString);
+					var range = this.GetRange(rangeString, chunkAddresses);
 					if (range != null)
 					{
 						retval.Add(range);
@@ -97,10 +98,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
 					rangeBuffer = new StringBuilder();
 					rangeBuffer.Append(addressString);
+					chunkAddresses = new List<CellAddress>();
+					chunkAddresses.Add(address);
 				}
 				else
 				{
 					rangeBuffer.Append(addressString);
+					chunkAddresses.Add(address);
 				}
 			}
 
@@ -108,9 +112,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 			if (finalRangeString.Length > 0)
 			{
 				finalRangeString = finalRangeString.Substring(0, finalRangeString.Length - 1); // Omit the trailing list seperator
-				// Only the final chunk gets the address list, so only it can fall back to per-cell
-				// union on failure; earlier failing chunks are dropped.
-				Excel.Range range = this.GetRange(finalRangeString, addresses);
+				// Like every chunk, the final one gets its own address list, so it can fall back
+				// to per-cell union on failure.
+				Excel.Range range = this.GetRange(finalRangeString, chunkAddresses);
 				if (range != null)
 				{
 					retval.Add(range);
