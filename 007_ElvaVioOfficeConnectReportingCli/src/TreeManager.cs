@@ -55,9 +55,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             };
 
             treeOptions.AddExpandedNodeIdentities(this.GetIdentities(treeCreationOptions.ExpandedItems));
-            // Only the original selection is marked in the tree; items added or removed since then
-            // are not reflected in the built tree.
-            treeOptions.AddSelectedIdentities(this.originalSelectedIdentities);
+            // The current selection is marked in the tree: the original selection without removed
+            // items, plus items added since then.
+            treeOptions.AddSelectedIdentities(new HashSet<ReportElementIdentity>(this.originalSelectedIdentities.Except(this.removedIdentities).Concat(this.addedIdentities)));
 
             return this.GetTreeInternal(treeOptions, treeBuildInfo);
         }
