@@ -47,10 +47,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 		/// <inheritdoc/>
         public override bool Equals(Identity other)
         {
-            // The cast throws InvalidCastException when other is an Identity of a different
-            // subclass, instead of returning false; a null other passes through to the typed
-            // overload.
-            return Equals((WorkbookIdentity)other);
+            // An Identity of a different subclass converts to null, as does a null other,
+            // and the typed overload returns false for it.
+            return Equals(other as WorkbookIdentity);
         }
 
         /// <summary>
