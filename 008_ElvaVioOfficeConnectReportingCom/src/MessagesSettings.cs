@@ -53,7 +53,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
         /// </summary>
         public override int GetHashCode()
         {
-            return GeneralUtility.CombineHashCodes(ShowInformation, ShowWarnings);
+            return GeneralUtility.CombineHashCodes(ShowErrors, ShowInformation, ShowWarnings);
         }
         public override bool Equals(object obj)
         {
@@ -72,7 +72,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
             {
                 // Keep these compared fields in step with GetHashCode; adding one here without
                 // adding it there breaks hashing.
-                return (ShowInformation.Equals(partner.ShowInformation) && ShowWarnings.Equals(partner.ShowWarnings));
+                return (ShowErrors.Equals(partner.ShowErrors) && ShowInformation.Equals(partner.ShowInformation) && ShowWarnings.Equals(partner.ShowWarnings));
             }
 
             return false;
