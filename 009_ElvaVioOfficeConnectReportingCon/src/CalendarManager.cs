@@ -825,18 +825,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// </summary>
         private void EnsureDatePartLookupIsCreated(CalendarIdentity calendarId)
         {
-            if (this.datePartElements == null)
+            // Creation is checked per calendar under the lock so that concurrent first lookups
+            // build each calendar's date part entries once. Locking on the node lookup object
+            // serialises this against other callers that take the same lock.
+            lock (this.datePartElementNodeLookup)
             {
-                // Double-checked creation so that concurrent first lookups build the date part
-                // cache once. Locking on the node lookup object serialises this against other
-                // callers that take the same lock.
-                lock (this.datePartElementNodeLookup)
+                if (this.datePartElementNodeLookup[calendarId] == null)
                 {
-                    if (this.datePartElements == null)
-                    {
-                        // Note: Creates the lookup list.
-                        this.CreateDatePartElementNode(calendarId, Guid.Empty.ToString());
-                    }
+                    // Note: Creates the lookup list.
+                    this.CreateDatePartElementNode(calendarId, Guid.Empty.ToString());
                 }
             }
         }
