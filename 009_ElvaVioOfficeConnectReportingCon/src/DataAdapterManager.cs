@@ -573,9 +573,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             // attached once per adapter.
             if (this.dataAdapter?.IsConnectionCompatible(connectionInfo) != true)
             {
-                // CreateDataAdapter returns null on load failure; the handler attachment below
-                // then throws.
+                // CreateDataAdapter returns null on load failure; the operation then ends as
+                // cancelled.
                 this.dataAdapter = this.CreateDataAdapter(connectionInfo);
+
+                if (this.dataAdapter == null)
+                {
+                    operationToken.Canceled = true;
+                    return null;
+                }
 
                 this.dataAdapter.ElementResultCompleted += (sender, e) =>
                 {
