@@ -153,12 +153,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 }
             }
 
-            // Cell parts lying in a requested row or column are only recorded, not returned, so
+            // Cell parts lying in a requested row or column are returned once and recorded, so
             // the expansion below skips them.
             foreach (var p in GetIntersectingCellParts(sheetDefinition, rows, columns))
             {
                 var cellAddress = p.Location.GetCellAddress();
-                cells.Add(cellAddress);
+                if (cells.Add(cellAddress))
+                {
+                    yield return cellAddress;
+                }
             }
 
             // A row is expanded across every column part and a column across every row part; an

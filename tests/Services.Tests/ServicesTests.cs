@@ -95,6 +95,24 @@ namespace Services.Tests
         }
 
         [Fact]
+        public void ClearingARowAlsoClearsItsCellWithAPartOfItsOwn()
+        {
+            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
+            var report = new TestReport(logOn.Service.GetInstances().Single(), new DateTime(2014, 6, 15));
+            report.AddCriteria(2, 0);
+            report.AddCriteria(3, 0);
+            report.AddCriteria(0, 2);
+            report.AddCriteria(0, 3);
+            report.AddCriteria(3, 3);
+            var presentation = new RecordingPresentationService();
+            var clearing = new ReportValueClearingService(Book, presentation, new RecordingUpdateLocationsService(), new ReportCellProvider(), report.Document, "n/a");
+
+            clearing.Clear(report.Sheet, new[] { report.At(3, 0) });
+
+            Assert.Equal(new[] { new CellAddress(3, 2), new CellAddress(3, 3) }, presentation.Results.Single().CellResults.Select(c => c.CellAddress).OrderBy(a => a));
+        }
+
+        [Fact]
         public void SelectionRulesRunUntilTheFirstRefusalAndAnEmptyRuleSetIsAnError()
         {
             var sheetId = Guid.NewGuid();
