@@ -60,7 +60,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// the current user.
         /// </summary>
         public IEnumerable<ReportElement> RestrictedRootElements
-            => elementResults.Value.RestrictedRootElements;
+            => elementResults.Value?.RestrictedRootElements;
 
         /// <summary>
         /// The report element types that are restricted.
