@@ -113,7 +113,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <summary>
         /// Specifies whether this report scope contains the given sheet.
         /// </summary>
-        public bool ContainsSheet(Guid sheetId) => this.sheetIds?.Contains(sheetId) ?? true;
+        public bool ContainsSheet(Guid sheetId) => this.sheetCount == 0 || this.sheetIds.Contains(sheetId);
 
         public override bool Equals(object obj)
         {
