@@ -44,6 +44,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         private bool initializingCalendarManager;
         private DataInstance dataInstance;
         private ReportElementResult reportElementResult;
+        private DataInstance reportElementResultInstance;
 
         /// <summary>
         /// Gets the active session.
@@ -355,11 +356,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             {
                 // Cancelling only cancels the shared completion source, which also cancels every
                 // other waiter on the same fetch; the registration is not disposed.
-                cancellationToken.Register(() => this.getElementsTaskCompletionSource.TrySetCanceled());
+                var taskCompletionSource = this.getElementsTaskCompletionSource;
+                cancellationToken.Register(() => taskCompletionSource.TrySetCanceled());
 
                 // Returns the in-progress fetch's result, which may belong to a different instance
                 // than the one passed in.
-                return await this.getElementsTaskCompletionSource.Task.ConfigureAwait(false);
+                return await taskCompletionSource.Task.ConfigureAwait(false);
             }
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -373,6 +375,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                         // Live options always refetch and overwrite the cached result, whatever
                         // instance it came from.
                         this.reportElementResult = await this.adapterManager.Value.GetElementsAsync(dataInstance, getElementsOption, cancellationToken).ConfigureAwait(false);
+                        this.reportElementResultInstance = dataInstance;
                         return this.reportElementResult;
                     }
 
@@ -381,12 +384,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 case GetElementsOption.LastRetrieved:
                 default:
                     {
-                        // The cache is not keyed by instance: once any result is stored it is
-                        // returned for every instance until a live fetch replaces it.
-                        if (this.reportElementResult == null)
+                        // The cached result is returned only for the instance it was retrieved for;
+                        // another instance triggers a new retrieval.
+                        if (this.reportElementResult == null || !dataInstance.Equals(this.reportElementResultInstance))
                         {
                            // failure to retrieve elements likely will result in unrecoverable exceptions.
                             this.reportElementResult = await this.adapterManager.Value.GetElementsAsync(dataInstance, getElementsOption, cancellationToken).ConfigureAwait(false);
+                            this.reportElementResultInstance = dataInstance;
                         }
 
                         return this.reportElementResult;
