@@ -492,7 +492,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             if (filteredIdentities.FilteredIdentities.Count == 0)
                 return;
 
-            var colElementCriteria = GetElementCriteria(cell.CellProperties, requestBuildData);
+            var colElementCriteria = GetElementCriteria(cell.ColumnProperties, requestBuildData);
 
             foreach (var identity in filteredIdentities.FilteredIdentities)
             {
