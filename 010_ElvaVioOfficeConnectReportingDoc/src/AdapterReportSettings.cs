@@ -96,15 +96,18 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 						var reportSettings = DataAdapter.GetReportSettings(AdapterId);
 						reportSettings.ReadXml(reader);
 						ReportSettings = reportSettings;
+						// The settings read only their attributes, so the element itself is still
+						// to be consumed.
+						reader.Skip();
 						break;
 					default:
 						reader.Skip();
 						break;
 				}
 
-				// After the child reader or Skip, the reader is advanced one more node before the
-				// loop checks the type again.
-				reader.Read();
+				// After the child reader or Skip, the reader is moved to the next content node
+				// before the loop checks the type again.
+				reader.MoveToContent();
 			}
 
 			reader.ReadEndElement();
