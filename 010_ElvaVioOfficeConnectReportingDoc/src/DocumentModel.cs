@@ -281,7 +281,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// is required or a newer version of the report model
         /// needs to be used to load report documents.
         /// </returns>
-        public bool IsLatestVersion => (documentDefinition.Version == ReportDocumentVersion.LatestVersion && documentDefinition.Revision >= 0);
+        public bool IsLatestVersion => (documentDefinition.Version == ReportDocumentVersion.LatestVersion && documentDefinition.Revision >= ReportDocumentVersion.LatestRevision);
 
         /// <summary>
         /// Returns the report document definition version
