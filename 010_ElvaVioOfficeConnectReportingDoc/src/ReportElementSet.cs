@@ -489,9 +489,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
             foreach (TypeElementSet otherTypeSet in other.elementIdentities)
             {
                 TypeElementSet localTypeSet;
-                // Local entries win. Only identities missing locally are copied, with other's
-                // info. A type absent locally takes other's group object itself, so that group is
-                // then shared between both sets.
+                // Local entries win. Only identities missing locally are copied, with a copy of
+                // other's info. A type absent locally takes a copy of other's group.
                 if (elementIdentities.TryGetItem(otherTypeSet.ElementType, out localTypeSet))
                 {
                     foreach (var otherElementPair in otherTypeSet)
@@ -499,13 +498,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
                         ReportElementIdentityInfo localElement;
                         if (!localTypeSet.TryGetValue(otherElementPair.Key, out localElement))
                         {
-                            localTypeSet.Add(otherElementPair.Key, otherElementPair.Value);
+                            localTypeSet.Add(otherElementPair.Key, new ReportElementIdentityInfo(otherElementPair.Value.Identity, otherElementPair.Value.Enabled));
                         }
                     }
                 }
                 else
                 {
-                    elementIdentities.Add(otherTypeSet);
+                    elementIdentities.Add(otherTypeSet.DeepClone());
                 }
             }
         }

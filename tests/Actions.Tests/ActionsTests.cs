@@ -159,6 +159,27 @@ namespace Actions.Tests
         }
 
         [Fact]
+        public void InsertingElementsKeepsTheMergedCriteriaApartFromWhatRevertRestores()
+        {
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, accounts[0]);
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, year);
+            var criteria = new ReportCriteria();
+            criteria.AddElementSet(instance).AddElementIdentity(accounts[1]);
+            var insert = new InsertElementsAction(criteria, Sheet, At(2, 0));
+
+            Assert.Equal(ActionResult.Success, insert.Execute());
+            var merged = Definition.GetPart(At(2, 0)).Criteria.GetElementSet(instance);
+            merged.EnableElementIdentity(year, false);
+            merged.EnableElementIdentity(accounts[0], false);
+
+            Assert.Equal(ActionResult.Success, insert.Revert());
+            var reverted = Definition.GetPart(At(2, 0)).Criteria.GetElementSet(instance);
+            Assert.True(reverted.IsElementEnabled(year));
+            Assert.True(reverted.IsElementEnabled(accounts[0]));
+            Assert.False(reverted.Contains(accounts[1]));
+        }
+
+        [Fact]
         public void AGroupIsAppliedToOnlyWhenTheUserKeepsItAndBreakingItKeepsTheParts()
         {
             Apply(ReplacePromptResponse.None, new[] { (2, 0), (3, 0) }, accounts[0], accounts[1]);
