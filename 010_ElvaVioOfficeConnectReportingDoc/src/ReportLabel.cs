@@ -229,7 +229,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
                         }
                         else
                         {
-                            sb.Append(EscapeTags(l));
+                            sb.Append(EscapeTags(l.Substring(indexOfToken)));
                             l = string.Empty;
                         }
                     }
