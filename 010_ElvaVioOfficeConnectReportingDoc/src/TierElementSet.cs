@@ -283,12 +283,15 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    // Only "element" children are read. Any other child element makes no progress
-                    // here because neither branch reads it, so the loop depends on the input
-                    // containing only these names.
+                    // Only "element" children are read. Any other child element is skipped so the
+                    // loop always advances.
                     if (reader.LocalName.Equals("element", StringComparison.Ordinal))
                     {
                         ReadElement(reader);
+                    }
+                    else
+                    {
+                        reader.Skip();
                     }
                 }
                 else
