@@ -76,13 +76,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         return result;
                     case ActionEndState.Failed:
                         // On failure the steps already done are replayed in the opposite
-                        // direction. If that rollback finishes without a cancel, the loop carries
-                        // on with the next action.
-                        var rollbackResult = shouldRevert ? RollbackActions(count, this.actions.Count, shouldRevert) : RollbackActions(0, count, shouldRevert);
+                        // direction. If that rollback finishes without a cancel, the failure is
+                        // returned.
+                        var rollbackResult = shouldRevert ? RollbackActions(this.actions.Count - count, this.actions.Count, false) : RollbackActions(0, count, true);
                         if (string.IsNullOrEmpty(rollbackResult))
                         {
-                            count++;
-                            continue;
+                            return result;
                         }
                         else
                         {
