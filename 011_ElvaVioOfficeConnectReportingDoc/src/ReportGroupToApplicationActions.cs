@@ -62,6 +62,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			TimingEventSource.Log.EventStarted(EventType.ApplyReportGroup, bookName);
 			// Resets the result so a previous success does not leak through if this run throws.
 			actionResult = new ActionResult();
+			newLocations.Clear();
+			internalResult.Clear();
 			var (document, sheet) = GetActiveDocumentAndSheet();
 			var documentDefinition = document.GetDefinition<ReportDocumentDefinition>();
 			reportSheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
