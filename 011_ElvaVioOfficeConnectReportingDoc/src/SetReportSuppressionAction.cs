@@ -137,8 +137,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 return;
             }
 
-            // The same address set is hidden or shown depending on the flag, so turning
-            // suppression off unhides exactly what the current values would suppress.
+            // Turning suppression on hides what the current values would suppress; turning it off
+            // also shows every row and column of the report cells.
             var suppressedCellAddresses = GetSuppressedAddresses(sheet, reportCells, worksheetClient.GetGridValueProvider(reportCellsRangeInfo));
 
             if (isSuppressActive)
@@ -147,7 +147,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
             else
             {
-                worksheetClient.SetVisibility(suppressedCellAddresses, visible: true);
+                var reportAddresses = reportCells.Where(c => c != null)
+                    .SelectMany(c => new[] { new CellAddress(c.CellAddress.Row, 0), new CellAddress(0, c.CellAddress.Column) });
+                worksheetClient.SetVisibility(suppressedCellAddresses.Concat(reportAddresses).Distinct().ToList(), visible: true);
             }
         }
 

@@ -122,6 +122,21 @@ namespace ExcelAddIn.Tests
         }
 
         [Fact]
+        public void HideZerosAndBlanksOffShowsARowWhoseValueChangedWhileItWasHidden()
+        {
+            addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
+            addIn.ApplyElements("C:C", "Time", "January 2010");
+            addIn.Refresh("RefreshDataBriterelToolbarButton");
+            addIn.Ribbon.PerformPressAction(Control("SuppressionModeBriterelButton"), true);
+            Assert.True((bool)Sheet.Range["A3"].EntireRow.Hidden);
+
+            Sheet.Range["C3"].Value = 5.0;
+            addIn.Ribbon.PerformPressAction(Control("SuppressionModeBriterelButton"), false);
+
+            Assert.False((bool)Sheet.Range["A3"].EntireRow.Hidden);
+        }
+
+        [Fact]
         public void AdaptiveCellsFillTheCrossingsAndClearThemWhenSwitchedOff()
         {
             addIn.ApplyElements("3:4", "Accounts", "Bank Account", "CD");
