@@ -165,18 +165,24 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         {
 
             var updatedLocations = new List<Location>();
+            var remapped = false;
             foreach(var location in suppressions.SuppressionLocations)
             {
-                // Locations that are not in the map are dropped, not kept.
+                // Locations that are not in the map are kept as they are.
                 if(locationMap.TryGetValue(location, out var suppressionLocation))
                 {
                     updatedLocations.Add(suppressionLocation);
+                    remapped = true;
+                }
+                else
+                {
+                    updatedLocations.Add(location);
                 }
             }
 
             // The collection is rewritten only if at least one location was remapped. Otherwise it
             // stays untouched, even if it holds unmapped entries.
-            if(updatedLocations.Any())
+            if(remapped)
             {
                 suppressions.ClearSuppressionLocations();
                 suppressions.AddSuppressionLocations(updatedLocations);
