@@ -95,6 +95,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		protected override ActionResult ExecuteInternal()
 		{
 			this.updatedLocations.Clear();
+			this.updatedSheets.Clear();
 
 			// The document is fetched again at execution, while UpdateHierarchy uses the one
 			// captured in the constructor.
@@ -116,8 +117,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 				{
 					// Don't over-report the number of sheets which have been updated.
 					int currentCount = this.updatedLocations.Count;
+					int currentSheetCount = this.updatedSheets.Count;
 					this.UpdateHierarchy(worksheetClient, sheetDefinition, root);
-					if (this.updatedLocations.Count > currentCount)
+					if (this.updatedLocations.Count > currentCount || this.updatedSheets.Count > currentSheetCount)
 					{
 						updatedSheets.Add(sheet);
 					}
@@ -130,8 +132,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 				return ActionResult.Success;
 			}
 
-			// Failed here means only that no locations were added; collapse-only runs also end up
-			// here.
+			// Failed here means no sheet was changed by a collapse or an expansion.
 			return ActionResult.Failed;
 		}
 
