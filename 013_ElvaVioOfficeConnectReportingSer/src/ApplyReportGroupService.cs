@@ -32,8 +32,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// </summary>
         private IEnumerable<ILocationInfo> locationsToApply;
         /// <summary>
-        /// Set by Apply from the active workbook. GetActiveDocumentAndSheet reads it, so it holds
-        /// whichever workbook was active at the last Apply.
+        /// Set from the active workbook by Apply and by validation. GetActiveDocumentAndSheet reads
+        /// it, so it holds whichever workbook was active at the last such call.
         /// </summary>
         private IWorkbookClient workbookClient;
         /// <summary>
@@ -118,7 +118,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             // This is used for dragging label drag/drop however in ReportGroup, we decide at apply time
             //   if it's valid to apply.
-            return ValidateInternal(locations, null);
+            return new RuleResult()
+            {
+                IsValid = true,
+                ErrorMessage = String.Empty
+            };
         }
 
         /// <inheritdoc/>
@@ -246,7 +250,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             var result = true;
 
-            foreach (var businessRule in RetrieveAllRules(document, sheet, locations, input, groupApplyType))
+            foreach (var businessRule in RetrieveAllRules(document, sheet, locations, input, groupApplyType, DataToApply))
             {
                 var validate = businessRule.IsValid();
                 if (!validate.IsValid)
@@ -261,7 +265,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         }
 
         private IEnumerable<IBusinessRule> RetrieveAllRules(Document document, Sheet sheet,
-            IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType)
+            IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType,
+            ReportGroupApplyInput dataToApply)
         {
             // With no sheet in the document model, an empty Guid is used, so the location rule
             // sees a sheet id that matches nothing.
@@ -272,7 +277,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 new SingleRowOrColumnSelectionRule(locations),
                 new LocationInReportGroupRule(document, sheetId, locations),
-                new AtLeastOneElementSelectedRule(DataToApply),
+                new AtLeastOneElementSelectedRule(dataToApply),
                 new ReportGroupTimeRule(input)
             };
             // Exactly one apply-type rule is appended. Any type other than Siblings gets the
@@ -292,7 +297,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         private RuleResult ValidateInternal(IEnumerable<ILocationInfo> locations,
             ReportGroupApplyInput dataToApply)
         {
-            // Relies on workbookClient having been set by an earlier Apply call.
+            // Uses the workbook that is active now.
+            workbookClient = applicationClient.GetActiveWorkbookClient();
             var worksheetClient = workbookClient.GetActiveWorksheetClient();
             var (document, sheet) = GetActiveDocumentAndSheet(worksheetClient);
 
@@ -301,7 +307,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var input = new ApplyActionInput();
 
             foreach (IBusinessRule businessRule in 
-                RetrieveAllRules(document, sheet, locations, input, dataToApply.GroupApplyType))
+                RetrieveAllRules(document, sheet, locations, input, dataToApply.GroupApplyType, dataToApply))
             {
                 var result = businessRule.IsValid();
                 if (!result.IsValid)
