@@ -79,6 +79,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var sheet = document.GetSheet(locations.First().GetSheetInfo().SheetKey);
 
                 var isSheetReport = sheet?.GetDefinition<ReportSheetDefinition>();
+                // A sheet that is not found or holds no report has no report content to clear.
+                if (isSheetReport == null)
+                {
+                    return;
+                }
+
                 var reportHierarchyService = new ReportHierarchyService(documentManager, workbookClient.LocationManager);
 
                 var isHierarchyReport = reportHierarchyService.ContainsHierarchy(isSheetReport, selectedLocations);
