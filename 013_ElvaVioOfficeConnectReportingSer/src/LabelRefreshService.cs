@@ -288,7 +288,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     continue;
                 }
 
-                foreach (ReportCriteria criteria in reportCriteria)
+                foreach (ReportCriteria criteria in reportCriteria.TakeWhile(c => !result.IsResolved))
                 {
                     IEnumerable<ReportElementIdentity> identities = criteria?.GetElementIdentities(this.session.DataInstance);
 

@@ -67,6 +67,32 @@ namespace Services.Tests
         }
 
         [Fact]
+        public async Task ACellLabelBetweenARowAndAColumnOfItsTypeShowsTheColumnsElementOnly()
+        {
+            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
+            var instance = logOn.Service.GetInstances().Single();
+            var session = new DataSession(instance, logOn.Service);
+            var elements = session.GetElements(GetElementsOption.MostCurrent);
+            var accountNodes = elements.ElementTrees.Single(t => t.Value.Name == "Accounts").Descendants.First(n => n.Children.Count() >= 2).Children.Take(2).ToArray();
+            var accounts = accountNodes.Select(IdOf).ToArray();
+            var workbook = new MemoryWorkbookClient(Book, "Sheet1");
+            var report = new TestReport(instance, new DateTime(2014, 6, 15));
+            report.Definition.Criteria = report.Criteria(IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Scenarios").FirstChild));
+            report.Definition.IsCriteriaEnabled = true;
+            report.AddCriteria(2, 0, accounts[0]);
+            report.AddCriteria(3, 0, accounts[0]);
+            report.AddCriteria(0, 2, accounts[1]);
+            // The label sits where row 2 and column 2 cross; row 3 keeps a value cell in the report.
+            report.SheetDefinition.AddPart(report.At(2, 2), new ReportLabel("{0}", new[] { accounts[0].ElementType.SupportedLabels.First() }));
+            var service = new ReportResultService(Book, session, report.Document, new LabelRefreshService(session, report.Document, workbook, DateTime.Now));
+
+            var result = await service.GetReportResult(new ReportScope { SheetIds = new[] { report.Sheet.Id } }, CancellationToken.None);
+
+            var label = result.SheetResults.Single().CellResults.Single(c => c.CellAddress.Equals(new CellAddress(2, 2)));
+            Assert.Equal("'" + accountNodes[1].Value.Name, label.StringValue);
+        }
+
+        [Fact]
         public void ClearDataWritesTheReplacementOverValueCellsOnlyAndClearsTheCellsOfRemovedLocations()
         {
             var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
