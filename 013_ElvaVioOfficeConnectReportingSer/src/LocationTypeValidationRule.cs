@@ -765,7 +765,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     // Only the direct children of the primary node are compared, not deeper
                     // descendants; a child with no Value adds a null entry.
                     var firstLevelSecondaryEntities = new HashSet<DataAdapter.EntityIdentity>(primaryElement?.Children
-                            .Select(n => n.Value?.Id));
+                            .Select(n => n.Value?.Id) ?? Enumerable.Empty<DataAdapter.EntityIdentity>());
 
                     isValid = !firstLevelSecondaryEntities.Overlaps(input.NewIdentities);
                 }
