@@ -301,10 +301,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                             var loc = locationManager.GetLocation(formatLocation.CellLocation.LocationInfo, cache);
                             var address = LocationHelper.GetCellAddress(loc);
 
-                            // Cell entries are filtered only by the cell set; row and column
-                            // filters do not select them here.
-                            if (!address.IsEmpty &&
-                                (IsClearingAll(cellInclusions, rowInclusions, columnInclusions) || cellInclusions?.Contains(address) == true))
+                            // Cell entries are filtered with the same cell, row and column rules
+                            // that Apply used to select them.
+                            if (IsValidAddress(address, cellInclusions, rowInclusions, columnInclusions))
                             {
                                 existingAddresses.Add(address);
                                 existingLocations.Add(loc);
