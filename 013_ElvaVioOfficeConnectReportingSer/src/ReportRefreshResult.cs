@@ -47,10 +47,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             if (!this.sheetResults.TryGetValue(sheetId, out sheetResult))
             {
                 sheetResult = new SheetResult(sheetId);
-                // Check then set is not atomic: two threads can both miss and each build a
-                // SheetResult, and the later write replaces the first, so a caller may keep one no
-                // longer stored.
-                this.sheetResults[sheetId] = sheetResult;
+                // Two threads can both miss and each build a SheetResult; GetOrAdd keeps the one
+                // stored first and returns it to every caller.
+                sheetResult = this.sheetResults.GetOrAdd(sheetId, sheetResult);
             }
 
             return sheetResult;
