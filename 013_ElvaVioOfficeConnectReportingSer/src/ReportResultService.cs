@@ -366,14 +366,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             Parallel.ForEach(
                 result.SheetResults.Where(r => r.Success).Select(r => r.SheetId), id =>
                 {
-                    // reportScope is dereferenced here without a null check, although
-                    // GetReportResultInternal accepts a null scope.
+                    // A null reportScope, which GetReportResultInternal accepts, passes no rows
+                    // or columns.
                     labelResults[id] = labelRefreshService
                         .ResolveLabelDefinitions(
                             document.GetSheet(id),
                             criteriaProvider,
-                            reportScope.Rows,
-                            reportScope.Columns).ToList();
+                            reportScope?.Rows,
+                            reportScope?.Columns).ToList();
                 });		    
 
             foreach (var r in result.SheetResults)

@@ -67,6 +67,32 @@ namespace Services.Tests
         }
 
         [Fact]
+        public async Task ARefreshWithoutAScopeMapsTheValuesAndResolvesTheLabels()
+        {
+            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
+            var instance = logOn.Service.GetInstances().Single();
+            var session = new DataSession(instance, logOn.Service);
+            var elements = session.GetElements(GetElementsOption.MostCurrent);
+            var account = elements.ElementTrees.Single(t => t.Value.Name == "Accounts").Descendants.First(n => n.Children.Any()).FirstChild;
+            var year = IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Custom Calendar").FirstChild);
+            var workbook = new MemoryWorkbookClient(Book, "Sheet1");
+            var report = new TestReport(instance, new DateTime(2014, 6, 15));
+            report.Definition.Criteria = report.Criteria(IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Scenarios").FirstChild));
+            report.Definition.IsCriteriaEnabled = true;
+            report.AddCriteria(2, 0, IdOf(account));
+            report.AddCriteria(0, 2, year);
+            report.SheetDefinition.AddPart(report.At(0, 4), new ReportLabel("{0}", new[] { IdOf(account).ElementType.SupportedLabels.First() }));
+            var service = new ReportResultService(Book, session, report.Document, new LabelRefreshService(session, report.Document, workbook, DateTime.Now));
+
+            var result = await service.GetReportResult(null);
+
+            Assert.True(result.Succeeded);
+            var cells = result.SheetResults.Single().CellResults.ToDictionary(c => c.CellAddress);
+            Assert.True(cells.ContainsKey(new CellAddress(2, 2)));
+            Assert.Equal("'" + account.Value.Name, cells[new CellAddress(2, 4)].StringValue);
+        }
+
+        [Fact]
         public async Task ACellLabelBetweenARowAndAColumnOfItsTypeShowsTheColumnsElementOnly()
         {
             var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
