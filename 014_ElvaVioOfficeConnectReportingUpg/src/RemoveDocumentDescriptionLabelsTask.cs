@@ -124,16 +124,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                 else
                 {
                     definitions.Add(definition);
+                    // A kept token takes its definition's index in the kept list. New numbers are
+                    // never above old ones, so a renumbered token is not matched again later.
+                    var originalToken = $"{{{currentItemIndex.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}";
+                    var keptToken = $"{{{(definitions.Count - 1).ToString(System.Globalization.CultureInfo.InvariantCulture)}}}";
+                    tokenizedString = tokenizedString.Replace(originalToken, keptToken);
                 }
 
                 // The index moves on for kept definitions as well, so it stays aligned with the
                 // original token numbers.
                 currentItemIndex += 1;
             }
-
-            // After removal the remaining tokens can have gaps, and they are renumbered to match
-            // the order of the kept definitions.
-            tokenizedString = ReindexTokenizedString(tokenizedString);
 
             // A label that has no text left or no definitions left is returned as null, and the
             // caller then clears the part.
@@ -143,32 +144,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             }
 
             return null;
-        }
-
-        /// <summary>
-        /// Reindex tokens in a token string so that they are properly formatted
-        /// </summary>
-        /// <param name="tokenString"></param>
-        /// <returns>A token string with properly formatted label tokens</returns>
-        private static string ReindexTokenizedString(string tokenString)
-        {
-            if (string.IsNullOrWhiteSpace(tokenString))
-            {
-                return tokenString;
-            }
-
-            var reindexedString = tokenString;
-            var newIndex = 0;
-            // Tokens are numbered in the order they appear in the text, so "{0} - {2}" becomes
-            // "{0} - {1}".
-            var indexSubstitution = new System.Text.RegularExpressions.MatchEvaluator(
-                (System.Text.RegularExpressions.Match match) => $"{{{newIndex++.ToString(System.Globalization.CultureInfo.InvariantCulture)}}}");
-
-            // Only brace-wrapped digit runs are matched, and literal text in the label is left
-            // unchanged.
-            reindexedString = System.Text.RegularExpressions.Regex.Replace(reindexedString, @"(?<token>{\d+?})", indexSubstitution, System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
-
-            return reindexedString;
         }
     }
 }
