@@ -172,8 +172,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade {
 
                     if (replacedRelativeElementId != null) {
                         elementSet.RemoveElementIdentity(item);
-                        // This add call gives no enabled flag, unlike the mapped time ids above.
-                        elementSet.AddElementIdentity(replacedRelativeElementId);
+                        // This add call gives the enabled flag, like the mapped time ids above.
+                        elementSet.AddElementIdentity(replacedRelativeElementId, processEnabledElements);
                     }
                 }
             }
