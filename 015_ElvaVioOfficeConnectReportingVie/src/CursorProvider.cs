@@ -30,10 +30,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         private WpfOverrideCursor GetCursor(System.Windows.Input.Cursor cursor)
         {
-            using (var newCursor = new WpfOverrideCursor(this.dispatcher, cursor))
-            {
-                return newCursor;
-            }
+            var newCursor = new WpfOverrideCursor(this.dispatcher, cursor);
+            return newCursor;
         }
     }
 }
