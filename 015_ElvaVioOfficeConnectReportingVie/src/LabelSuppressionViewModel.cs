@@ -261,7 +261,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     {
                         // An empty current row takes the added cells. A filled one keeps its
                         // cells, and the added cells go into a new row just below it.
-                        if (string.IsNullOrEmpty(this.CurrentRow.Value))
+                        if (string.IsNullOrEmpty(this.CurrentRow?.Value))
                         {
                             this.PopulateCurrentRow(updatedSelection);
                         }
@@ -334,7 +334,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 // the previous cell. (2,2) then (2,3) gives 0+1=1 and stays in the group. (2,2)
                 // then (2,5) gives 3 and starts a new one. The count check stops the first cell
                 // from yielding an empty group, whatever the value of Empty.
-                if ((address.Row - lastPooledAddress.Row) + (address.Column - lastPooledAddress.Column) > 1 && pooledAddresses.Count > 0)
+                if (Math.Abs(address.Row - lastPooledAddress.Row) + Math.Abs(address.Column - lastPooledAddress.Column) > 1 && pooledAddresses.Count > 0)
                 {
                     yield return pooledAddresses;
                     // A new list is needed, not Clear, because the list just yielded is kept by
