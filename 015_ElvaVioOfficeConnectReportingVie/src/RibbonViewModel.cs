@@ -470,8 +470,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 return;
             }
 
-            // The scope is only used to decide whether to go on; the update itself runs over every
-            // worksheet in the workbook.
+            // The update runs only over the selected rows or columns of the active worksheet.
             var reportScope = GetSelectedScope(reportSheetClient);
 
             if (reportScope == null)
@@ -479,7 +478,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 return;
             }
 
-            this.UpdateGroups();
+            this.UpdateGroups(reportScope);
         }
 
         /// <summary>
@@ -711,6 +710,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             }
 
             var workbookClient = this.applicationViewModel.ApplicationClient.GetActiveWorkbookClient();
+            if (workbookClient == null)
+            {
+                return false;
+            }
+
             var sheetClient = workbookClient?.GetActiveWorksheetClient();
 
             var suppressionLocationClient = this.applicationViewModel.ApplicationClient.GetSuppressionLocationClient(workbookClient.Identity);
