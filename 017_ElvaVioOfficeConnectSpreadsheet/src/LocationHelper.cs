@@ -309,8 +309,8 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 				case LocationType.CellReference:
 					return new CellReferenceLocationInfo(GetTargetLocationInfo(bookName, sheetInfo, cellAddress));
 				case LocationType.Sheet:
-					// The sheet info is built without the book name, unlike in the book case.
-					return new SheetLocationInfo(sheetInfo);
+					// The sheet info is built with the book name, as in the book case.
+					return new SheetLocationInfo(sheetInfo, bookName);
 				case LocationType.Book:
 					return new BookLocationInfo(bookName);
 				default:
