@@ -48,7 +48,7 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 		#region IComparer Methods
 		public override int CompareTo(object obj)
 		{
-			return (obj == null) ? -1 : CompareTo(obj as SheetLocation);
+			return (obj == null) ? -1 : CompareTo(obj as Locations.Location);
 		}
 
 		public override int CompareTo(Locations.Location other)
