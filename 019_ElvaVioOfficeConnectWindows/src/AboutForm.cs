@@ -147,7 +147,9 @@ namespace ElvaVio.OfficeConnect.Windows
 				// executable.
 				var fileName = Assembly.GetExecutingAssembly().Location;
 				var versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(fileName);
-				this.Version = new Version(versionInfo.ProductVersion);
+				this.Version = Version.TryParse(versionInfo.ProductVersion, out var parsedVersion)
+					? parsedVersion
+					: new Version(versionInfo.ProductMajorPart, versionInfo.ProductMinorPart, versionInfo.ProductBuildPart, versionInfo.ProductPrivatePart);
 			}
 		}
 		#endregion
