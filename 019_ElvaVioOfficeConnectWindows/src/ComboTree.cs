@@ -128,6 +128,10 @@ namespace ElvaVio.OfficeConnect.Windows
 					d.AutoSize = true;
 					d.Margin = Padding.Empty;
 					d.Items.Add(this.treeViewHost);
+					// A click on the combo itself is left to the toggle in WndProc; closing here too
+					// would have that toggle open the tree again.
+					d.Closing += (sender, e) => e.Cancel = e.CloseReason == ToolStripDropDownCloseReason.AppClicked
+						&& this.ClientRectangle.Contains(this.PointToClient(Cursor.Position));
 				});
 		}
 
@@ -269,7 +273,7 @@ namespace ElvaVio.OfficeConnect.Windows
 			{
 				// Each CBN_DROPDOWN toggles the tree, and base handling is skipped for this
 				// notification.
-				this.IsDroppedDown = !this.IsDroppedDown;
+				this.IsDroppedDown = !(this.dropDown?.Visible ?? false);
 				return;
 			}
 			base.WndProc(ref m);
