@@ -9,7 +9,7 @@ namespace ElvaVio.OfficeConnect.Windows.Controls
     /// </summary>
     public class DataGridViewCheckBoxHeaderColumn : DataGridViewCheckBoxColumn
     {
-        private readonly DataGridViewCheckBoxHeaderCell checkBoxHeaderCell;
+        private DataGridViewCheckBoxHeaderCell checkBoxHeaderCell;
         private HorizontalAlignment headerCheckBoxAlignment;
         private bool isChecked;
 
@@ -85,6 +85,17 @@ namespace ElvaVio.OfficeConnect.Windows.Controls
             DataGridViewCheckBoxHeaderColumn column = base.Clone() as DataGridViewCheckBoxHeaderColumn;
             if (column != null)
             {
+                if (column.checkBoxHeaderCell != null)
+                {
+                    column.checkBoxHeaderCell.CheckedChanged -= column.checkBoxHeaderCellCheckedChanged;
+                }
+
+                column.checkBoxHeaderCell = column.HeaderCell as DataGridViewCheckBoxHeaderCell;
+                if (column.checkBoxHeaderCell != null)
+                {
+                    column.checkBoxHeaderCell.CheckedChanged += column.checkBoxHeaderCellCheckedChanged;
+                }
+
                 column.CheckBoxChecked = this.CheckBoxChecked;
                 column.HeaderCheckBoxAlignment = this.HeaderCheckBoxAlignment;
             }
