@@ -45,11 +45,11 @@ namespace ElvaVio.OfficeConnect.Windows.Controls
                 Rectangle rectangle = new Rectangle(0, 0, size.Width, size.Height);
                 Color color = this.Enabled ? this.ForeColor : SystemColors.GrayText;
                 TextRenderer.DrawText(e.Graphics, this.Text, this.Font, rectangle, color, TextFormatFlags.WordBreak);
-            }
 
-            // The height follows the measured, word-wrapped text on every paint, so the control
-            // shrinks or grows to fit.
-            this.Height = textSize.Height;
+                // The height follows the measured, word-wrapped text on every paint, so the
+                // control shrinks or grows to fit.
+                this.Height = textSize.Height;
+            }
 
             // Text wrapped to the full width leaves no room for the line.
             if (textEndX >= this.Width)
