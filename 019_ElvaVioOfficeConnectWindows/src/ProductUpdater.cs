@@ -53,9 +53,15 @@ namespace ElvaVio.OfficeConnect.Windows
 				return DetailedUpdateInfo.UpdateCheckSkipped;
 			}
 
-			var infoFileRelativePath = this.updateLocation.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? "updateInfo.xml" : "/updateInfo.xml";
+			// The location names a folder: the info file and, later, the packages are resolved inside it.
+			if (!this.updateLocation.AbsolutePath.EndsWith("/", StringComparison.Ordinal))
+			{
+				var baseUriBuilder = new UriBuilder(this.updateLocation);
+				baseUriBuilder.Path += "/";
+				this.updateLocation = baseUriBuilder.Uri;
+			}
 
-			var infoFileUri = new Uri(this.updateLocation, new Uri(infoFileRelativePath, UriKind.Relative));
+			var infoFileUri = new Uri(this.updateLocation, new Uri("updateInfo.xml", UriKind.Relative));
 
 			ProductUpdateDefinition updateDefinition = null;
 			if (infoFileUri.Scheme == Uri.UriSchemeHttp || infoFileUri.Scheme == Uri.UriSchemeHttps)
@@ -213,7 +219,7 @@ namespace ElvaVio.OfficeConnect.Windows
 				this.CheckForDetailedUpdate();
 			}
 
-			if (this.updateDetail.UpdateCheckResult != ProductUpdateCheckResult.UpdateAvailable)
+			if (this.updateDetail == null || this.updateDetail.UpdateCheckResult != ProductUpdateCheckResult.UpdateAvailable)
 			{
 				return ProductUpdateResult.None;
 			}

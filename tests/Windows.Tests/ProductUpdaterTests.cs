@@ -56,6 +56,26 @@ namespace Windows.Tests
         }
 
         [Fact]
+        public void AFolderLocationWithoutATrailingSlashIsReadInsideTheFolder()
+        {
+            this.WriteUpdateInfo(NewerVersion);
+
+            var result = new ProductUpdater(new UpdateClient(new Uri(this.updateFolder))).CheckForDetailedUpdate();
+
+            Assert.Equal(ProductUpdateCheckResult.UpdateAvailable, result.UpdateCheckResult);
+        }
+
+        [Fact]
+        public void InstallingWhileTheCheckIsNotDueOffersNothing()
+        {
+            this.WriteUpdateInfo(NewerVersion);
+            Assert.True(new ProductUpdater(this.client).CheckForDetailedUpdate().IsUpdateAvailable);
+
+            Assert.Equal(ProductUpdateResult.None, new ProductUpdater(this.client).TryInstallUpdate());
+            Assert.Empty(this.client.Questions);
+        }
+
+        [Fact]
         public void APostponedUpdateIsOfferedAgainAsPostponed()
         {
             this.WriteUpdateInfo(NewerVersion);
