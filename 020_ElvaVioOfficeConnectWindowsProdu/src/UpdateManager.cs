@@ -113,10 +113,20 @@ namespace ElvaVio.OfficeConnect.Windows.ProductUpdate
 
         private async void PerformUpdateAsync()
         {
-            await this.DownloadInstallation().ConfigureAwait(false);
-            this.InstallUpdate();
-
-            this.progressReporter?.Close();
+            try
+            {
+                await this.DownloadInstallation().ConfigureAwait(false);
+                this.InstallUpdate();
+            }
+            catch (Exception exception)
+            {
+                Logger.LogException(exception);
+                this.progressReporter?.DisplayMessage(Strings.UpdateFailed);
+            }
+            finally
+            {
+                this.progressReporter?.Close();
+            }
         }
 
         private void PerformUpdate()
