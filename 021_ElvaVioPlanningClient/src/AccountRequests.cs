@@ -18,6 +18,8 @@ namespace ElvaVio.Planning.Client
             // Defaults to the invalid ID, so versionID is left out of the XML unless a caller sets
             // one.
             this.VersionId = Constants.InvalidId;
+            this.IncludeAttributes = true;
+            this.IncludeFormulas = true;
         }
 
         /// <summary>
