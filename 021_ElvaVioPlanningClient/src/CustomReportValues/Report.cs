@@ -108,8 +108,9 @@ namespace ElvaVio.Planning.Client.CustomReportValues
         }
 
         /// <summary>
-        /// The first axis set fills the list with three null slots, so each axis sits at the index
-        /// of its enum value: X at 0, Y at 1, Filter at 2.
+        /// The first axis set fills the list with three null slots, so on a new report each axis sits
+        /// at the index of its enum value: X at 0, Y at 1, Filter at 2. Otherwise an axis replaces the
+        /// one of its type, fills its free slot, or is appended.
         /// </summary>
         private void SetAxis(AxisType axisType, Axis axis)
         {
@@ -125,7 +126,19 @@ namespace ElvaVio.Planning.Client.CustomReportValues
 
             // The type is stamped on the axis so GetAxis and ValidateAxis can find it by type.
             axis.AxisType = axisType;
-            Axes[(int)axisType] = axis;
+            var existing = GetAxis(axisType);
+            if (existing != null)
+            {
+                Axes[Axes.IndexOf(existing)] = axis;
+            }
+            else if ((int)axisType < Axes.Count && Axes[(int)axisType] == null)
+            {
+                Axes[(int)axisType] = axis;
+            }
+            else
+            {
+                Axes.Add(axis);
+            }
         }
 
         private Axis GetAxis(AxisType type)
