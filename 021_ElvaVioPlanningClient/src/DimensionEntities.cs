@@ -316,12 +316,10 @@ namespace ElvaVio.Planning.Client
                 switch (reader.LocalName)
                 {
                     case "include":
-                        // A missing versionID becomes "0", not "-1". After a round trip that value
-                        // differs from "-1", so versionID="0" is written out.
-                        this.VersionId = reader.GetAttribute(VersionIdAttributeName) ?? "0";
-                        // A missing attributes flag reads as false, although the property's own
-                        // default is true.
-                        this.IncludeAttributes = reader.GetAttributeValue<bool>(IncludeAttributesAttributeName, false);
+                        // A missing versionID becomes the default "-1", matching what the writer omits.
+                        this.VersionId = reader.GetAttribute(VersionIdAttributeName) ?? "-1";
+                        // A missing attributes flag reads as true, the property's own default.
+                        this.IncludeAttributes = reader.GetAttributeValue<bool>(IncludeAttributesAttributeName, true);
                         this.Uncategorized = reader.GetAttributeValue<bool>("uncategorized", false);
 
                         string dimensionIDs = reader.GetAttribute(DimensionIdsAttributeName);
