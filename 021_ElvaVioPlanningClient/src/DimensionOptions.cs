@@ -117,7 +117,10 @@ namespace ElvaVio.Planning.Client
                 // int.Parse tolerates the leading space that WriteXml puts after each comma, e.g.
                 // "3, 7, 12" reads back as 3, 7, 12; an empty entry such as "3,,7" throws
                 // FormatException.
-                this.LinkedAttributeIds = new Collection<int>(Array.ConvertAll(linkedAttributeIds, int.Parse));
+                // An empty attribute, as written for an empty collection, reads back as an empty collection.
+                this.LinkedAttributeIds = new Collection<int>(linkedAttributeIds.Length == 1 && linkedAttributeIds[0].Length == 0
+                    ? new int[0]
+                    : Array.ConvertAll(linkedAttributeIds, int.Parse));
             }
         }
 
