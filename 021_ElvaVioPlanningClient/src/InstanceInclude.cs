@@ -60,6 +60,8 @@ namespace ElvaVio.Planning.Client
             UserPermissions = reader.GetAttribute(UserPermissionsAttributeName);
             PasswordExpired = reader.GetAttributeValue(PasswordExpiredAttributeName, false);
             UserLocked = reader.GetAttributeValue(UserLockedAttributeName, false);
+
+            reader.Skip();
         }
 
         public void WriteXml(XmlWriter writer)
