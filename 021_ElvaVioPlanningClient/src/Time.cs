@@ -117,6 +117,7 @@ namespace ElvaVio.Planning.Client
                 {
                     this.ChildStratum = new Stratum();
                     this.ChildStratum.ReadXml(reader);
+                    reader.MoveToContent();
                 }
             }
 
