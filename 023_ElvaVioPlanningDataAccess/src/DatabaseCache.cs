@@ -18,7 +18,9 @@ namespace ElvaVio.Planning.DataAccess
 
         private readonly string databaseFilePath;
 
-        private readonly Lazy<bool> isInitialized;
+        private readonly Func<bool> initialize;
+
+        private Lazy<bool> isInitialized;
         #endregion
 
         #region Properties
@@ -52,8 +54,8 @@ namespace ElvaVio.Planning.DataAccess
             this.databaseFilePath = ElementDatabaseHelper.GetDatabaseFileName(credential, instanceCode);
             // Lazy<bool> runs this wipe-and-create step once, on the first cache call, and not in
             // the constructor. Its result is stored, so a false result makes every later
-            // CacheResponseAsync return false for the life of this object.
-            this.isInitialized = new Lazy<bool>(() =>
+            // CacheResponseAsync return false until Clear.
+            this.initialize = () =>
             {
                 // Discard the existing database.
                 if (!DeleteCache())
@@ -73,7 +75,8 @@ namespace ElvaVio.Planning.DataAccess
                 }
 
                 return true;
-            });
+            };
+            this.isInitialized = new Lazy<bool>(this.initialize);
         }
         #endregion
 
@@ -134,9 +137,10 @@ namespace ElvaVio.Planning.DataAccess
         /// </summary>
         public void Clear()
         {
-            // Only the file is removed; isInitialized is not reset, so the database is not rebuilt
-            // on the next call.
+            // Only the file is removed here; isInitialized is reset, so the database is rebuilt on
+            // the next cache call.
             this.DeleteCache();
+            this.isInitialized = new Lazy<bool>(this.initialize);
         }
         #endregion
 
