@@ -65,8 +65,12 @@ namespace ElvaVio.Planning.DataAccess
             }
 
             var handler = ResponseCacheHandlerFactory.Create(request.MethodName);
-            // A method with no handler gives null through the null-conditional; awaiting a null
-            // task would throw, so this depends on the awaited expression being valid.
+            // A method with no handler gives null, meaning no cached answer.
+            if (handler == null)
+            {
+                return null;
+            }
+
             return await (handler?.RetrieveAsync<TResponse>(request, databaseConnection.Value, cancellationToken)).ConfigureAwait(false);
         }
 
