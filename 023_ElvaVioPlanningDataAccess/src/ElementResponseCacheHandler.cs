@@ -66,10 +66,7 @@ namespace ElvaVio.Planning.DataAccess
                 throw new ArgumentException("The response must be of type: " + typeof(TResponse).Name, nameof(response));
             }
 
-            using (var task = new Task(async () => { await StoreAsync(response).ConfigureAwait(false); }))
-            {
-                task.RunSynchronously();
-            }
+            Task.Run(() => StoreAsync(response)).GetAwaiter().GetResult();
         }
 
         /// <inheritdoc />
