@@ -35,7 +35,7 @@ namespace ElvaVio.Planning.DataAccess
             var levelOutput = new LevelOutput();
             using (var planningDbContext = GetPlanningDbContext(connection))
             {
-                var levelEntityId = planningDbContext.Entities.FirstOrDefault(e => e.Type == ModelElementType.Level)?.Id.ToString(CultureInfo.InvariantCulture) ?? "0";
+                var levelEntityId = planningDbContext.Entities.FirstOrDefault(e => e.Type == ModelElementType.Level)?.Id.ToString(CultureInfo.InvariantCulture);
                 if (levelEntityId == null)
                 {
                     return null;
