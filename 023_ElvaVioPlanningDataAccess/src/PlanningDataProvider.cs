@@ -112,7 +112,7 @@ namespace ElvaVio.Planning.DataAccess
                                                                await dataCache.CacheResponseAsync(memberAccessResponse, cancellationToken).ContinueWith(prevTask =>
                                                                {
                                                                    // Examine results
-                                                                   var result = prevTask.Result;
+                                                                   var result = prevTask.Status == TaskStatus.RanToCompletion && prevTask.Result;
                                                                    if (!result)
                                                                        Logger.WriteVerbose($"A data cache of type: {dataCache.GetType().Name} could not " +
                                                                                            $"store response of type: {innerResponse.GetType().Name}");
