@@ -331,9 +331,9 @@ namespace ElvaVio.Reporting.DataAdapter
         /// the element represented by the specified date; otherwise, <see langword="false"/>.</returns>
         public bool Contains(DateTime date)
         {
-            // The passed date keeps its time of day while the bounds are midnight, so 2016-03-31
-            // 10:00 is outside a period ending on 2016-03-31.
-            return this.StartDate <= date && this.EndDate >= date;
+            // The passed date's time of day is dropped to match the midnight bounds, so 2016-03-31
+            // 10:00 is inside a period ending on 2016-03-31.
+            return this.StartDate <= date.Date && this.EndDate >= date.Date;
         }
 
         // Used by the debugger.

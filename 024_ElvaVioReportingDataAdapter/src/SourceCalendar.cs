@@ -133,7 +133,7 @@ namespace ElvaVio.Reporting.DataAdapter
         {
             // Both bounds are inclusive. A date in a gap between elements still counts as
             // contained, so per-type lookups can still find nothing.
-            return date >= StartDate && date <= EndDate;
+            return date.Date >= StartDate && date.Date <= EndDate;
         }
 
         /// <summary>
@@ -447,8 +447,8 @@ namespace ElvaVio.Reporting.DataAdapter
         private static int GetIndex(IList<ReportCalendarElement> elements, DateTime date)
         {
             // -1 sends the search toward earlier elements and 1 toward later ones. Both element
-            // ends count as inside.
-            Func<ReportCalendarElement, DateTime, int> compare = (e, dt) => dt < e.StartDate ? -1 : (dt > e.EndDate ? 1 : 0);
+            // ends count as inside, whatever the date's time of day.
+            Func<ReportCalendarElement, DateTime, int> compare = (e, dt) => dt.Date < e.StartDate ? -1 : (dt.Date > e.EndDate ? 1 : 0);
             return GetIndex(elements, date, compare);
         }
 

@@ -110,6 +110,18 @@ namespace ElvaVio.Reporting.DataAdapter.Tests
         }
 
         [Fact]
+        public void ADateWithATimeOfDayOnAPeriodsLastDayIsInThatPeriod()
+        {
+            var (adapter, instance) = LogOn();
+            var calendars = adapter.GetCalendars(instance);
+            var calendar = calendars.Calendars.Single();
+            var lastDayAfternoon = new DateTime(2014, 3, 31, 15, 0, 0);
+
+            Assert.Equal(new DateTime(2014, 3, 1), calendars.GetElement(calendar.Id, CalendarDurationType.Month, lastDayAfternoon).StartDate);
+            Assert.Equal(new DateTime(2013, 12, 31), calendars.GetElement(calendar.Id, CalendarDurationType.Quarter, lastDayAfternoon, -1).EndDate);
+        }
+
+        [Fact]
         public void IdentitiesRoundTripThroughXmlAndTheAdapter()
         {
             var (adapter, instance) = LogOn();
