@@ -366,9 +366,9 @@ namespace ElvaVio.Reporting.DataAdapter
         private IEnumerable<ReportElementNode> Enumerate(bool includeSelf)
         {
             var stack = new Stack<ReportElementNode>();
-            // Starting from this node also walks this node's following siblings and their
-            // subtrees, because the loop follows NextSibling from the start node too. With
-            // includeSelf false and no children, null is pushed and nothing is yielded.
+            // Only this node's subtree is walked; the NextSibling of this node itself is never
+            // followed. With includeSelf false and no children, null is pushed and nothing is
+            // yielded.
             var current = includeSelf ? this : FirstChild;
 
             stack.Push(current);
@@ -384,7 +384,7 @@ namespace ElvaVio.Reporting.DataAdapter
                 {
                     yield return current;
 
-                    if (current.NextSibling != null)
+                    if (current.NextSibling != null && !ReferenceEquals(current, this))
                     {
                         stack.Push(current.NextSibling);
                     }

@@ -86,6 +86,17 @@ namespace ElvaVio.Reporting.DataAdapter.Tests
         }
 
         [Fact]
+        public void EnumeratingANodeWalksItsOwnSubtreeButNotItsSiblings()
+        {
+            var (adapter, instance) = LogOn();
+            var accounts = adapter.RetrieveReportElements(instance).ElementTrees.First();
+            var otherAccount = accounts.Descendants.Single(n => n.Value.Name == "Other Account");
+
+            Assert.Equal("Accts Receivable", otherAccount.NextSibling.Value.Name);
+            Assert.Equal(new[] { "Other Account", "Swiss Bank" }, otherAccount.Select(n => n.Value.Name));
+        }
+
+        [Fact]
         public void TwoElementTypesWithOneNameAreRefused()
         {
             var (adapter, instance) = LogOn("http://www.nonuniquetype.com/");
