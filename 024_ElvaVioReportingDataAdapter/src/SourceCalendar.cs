@@ -259,6 +259,8 @@ namespace ElvaVio.Reporting.DataAdapter
             List<ReportCalendarElement> convertedElements = ConvertElement(element, durationType);
             //Find the index of the converted element
             int baseElementIndex = GetIndex(convertedElements, date);
+            // -1 means no converted element contains the date, including when there are none.
+            if (baseElementIndex < 0) return null;
             //Use the index plus the offset to figure out what the element should be.
             int resultIndex = baseElementIndex + offset % convertedElements.Count;
             if (resultIndex < 0)
