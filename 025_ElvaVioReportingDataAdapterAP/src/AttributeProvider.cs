@@ -121,7 +121,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                                     new StringEntityIdentity(string.Format(
                                             CultureInfo.InvariantCulture,
                                             "AttributeDimension{0}.GroupId",
-                                            dimension.Name)),
+                                            dimension.Id)),
                                     string.Format(
                                         CultureInfo.CurrentCulture,
                                         Strings.DimensionAttributeGroupName,
