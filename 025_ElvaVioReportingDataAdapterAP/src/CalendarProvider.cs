@@ -214,9 +214,10 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
         private static ReportCalendarElement CreateCalendarElement(Period element, CalendarDurationType type)
         {
-            // One millisecond is taken off so the end falls before the next period's start. An
-            // EndDate at midnight therefore displays as the previous day in the description.
-            var endDate = element.EndDate.AddMilliseconds(-1);
+            // The inclusive EndDate is moved to the last millisecond of its day, so the end falls
+            // just before the next period's start. An EndDate at midnight therefore displays as
+            // that same day in the description.
+            var endDate = element.EndDate.AddDays(1).AddMilliseconds(-1);
             var description = string.Format(CultureInfo.CurrentCulture, Strings.CalendarElementDescriptionFormat, element.StartDate.ToShortDateString(), endDate.ToShortDateString());
             return new PlanningCalendarElement(new PlanningCalendarElementIdentity(element.Id.ParseAsInt(), element.LegacyTimeId.ParseAsInt()), element.Name, description, element.StartDate, endDate, type);
         }

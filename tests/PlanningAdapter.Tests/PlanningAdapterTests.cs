@@ -115,6 +115,18 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
         }
 
         [Fact]
+        public void PeriodsEndOnTheirLastDay()
+        {
+            var (adapter, instance) = this.LogOn();
+            var period = adapter.RetrieveReportElements(instance).ElementTrees.Single(t => t.Value.Name == "Period");
+
+            var january = (ReportCalendarElement)Find(period, "Jan 2024").Value;
+            Assert.Equal((new DateTime(2024, 1, 1), new DateTime(2024, 1, 31)), (january.StartDate, january.EndDate));
+            Assert.True(january.Contains(new DateTime(2024, 1, 31)));
+            Assert.Equal(new DateTime(2024, 12, 31), ((ReportCalendarElement)Find(period, "2024").Value).EndDate);
+        }
+
+        [Fact]
         public void TwoAxisValuesAreTheSumsOfTheDataRows()
         {
             var (adapter, instance) = this.LogOn();
