@@ -92,7 +92,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 			// Create Request
 			DataAdapterEventSource.Log.RequestCreationStarted(this.request.RequestProperties);
 			Planning.Client.CustomReportValues.CustomReportValuesRequest planningRequest = new Planning.Client.CustomReportValues.CustomReportValuesRequest();
-			planningRequest.Report.SuppressDataOption = this.request.IncludeZeroResults ? SuppressDataOption.NonZero : SuppressDataOption.NonEmpty;
+			planningRequest.Report.SuppressDataOption = this.request.IncludeZeroResults ? SuppressDataOption.NonEmpty : SuppressDataOption.NonZero;
 
 			// An empty result from here is not marked failed. It is returned when time or account
 			// is missing from both axes and defaults, or when an axis ends up with no segments.
