@@ -78,9 +78,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <inheritdoc />
         protected override int GetHashCodeInternal()
         {
-            // This hashes with the default case-sensitive comparer while Equals ignores case, so
-            // equal identities can get different hash codes.
-            return this.Id.GetHashCode();
+            // This hashes with the same case-insensitive comparison that Equals uses, so equal
+            // identities get equal hash codes.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.Id);
         }
     }
 }
