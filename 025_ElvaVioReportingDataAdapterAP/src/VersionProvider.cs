@@ -26,6 +26,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 			var parentGroup = new ReportElementTypeGroup(new PlanningElementTypeIdentity(EntityType.Version), Strings.VersionsGroupName);
 
 			var parent = new ReportElementNode(parentGroup);
+			this.foundDefault = false;
+			this.firstPlanningVersion = null;
 			foreach (APVersion version in response.Output.Versions)
 			{
 				this.AddChildVersions(parent, version);
