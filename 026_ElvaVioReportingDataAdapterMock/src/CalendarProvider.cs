@@ -106,7 +106,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			return new MockCalendarElement
 				(new MockCalendarElementIdentity(CalendarType, GetMonthId(year, month)),
 				 cultureInfo.DateTimeFormat.MonthNames[month - 1] + " " + year.ToString(CultureInfo.CurrentCulture), null,
-				 new DateTime(year, month, 1), new DateTime(year, month, cultureInfo.Calendar.GetDaysInMonth(year, month)),
+				 new DateTime(year, month, 1), new DateTime(year, month, DateTime.DaysInMonth(year, month)),
 				 CalendarDurationType.Month);
 		}
 
@@ -117,7 +117,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			return new MockCalendarElement
 				(new MockCalendarElementIdentity(CalendarType, GetQuarterId(year, quarterNumber)),
 				 "Q" + quarterNumber.ToString(cultureInfo) + " " + year.ToString(cultureInfo), null, new DateTime(year, startMonth, 1),
-				 new DateTime(year, endMonth, cultureInfo.Calendar.GetDaysInMonth(year, endMonth)),
+				 new DateTime(year, endMonth, DateTime.DaysInMonth(year, endMonth)),
 				 CalendarDurationType.Quarter);
 		}
 
@@ -157,7 +157,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 		{
 			CultureInfo cultureInfo = CultureInfo.CurrentCulture;
 
-			for (int day = 1; day <= cultureInfo.Calendar.GetDaysInMonth(year, month); day++)
+			for (int day = 1; day <= DateTime.DaysInMonth(year, month); day++)
 			{
 				// The day is appended without padding, so March 1 and March 10 of 2014 give
 				// 2014031 and 20140310.
