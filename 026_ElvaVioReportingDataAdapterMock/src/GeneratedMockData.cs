@@ -286,14 +286,15 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			const int quartersPerYear = 4;
 			for (var quarter = 1; quarter <= quartersPerYear; quarter++)
 			{
-				var startQYear = year;
 				if (firstMonth > standardYearPeriodCount)
-					firstMonth -= standardYearPeriodCount;
-				if (lastMonth > standardYearPeriodCount)
 				{
-					lastMonth -= standardYearPeriodCount;
-					startQYear = year + 1;
+					firstMonth -= standardYearPeriodCount;
+					year = year + 1;
 				}
+				if (lastMonth > standardYearPeriodCount)
+					lastMonth -= standardYearPeriodCount;
+				// A quarter that crosses December ends in the year after the one it starts in.
+				var startQYear = lastMonth < firstMonth ? year + 1 : year;
 				// The quarter id is the start year's digits followed by the quarter number, so
 				// year 2020, quarter 3 gives 20203.
 				var qId = Convert.ToInt32(year.ToString(CultureInfo.InvariantCulture) + quarter.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
@@ -304,13 +305,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 					new DateTime(startQYear, lastMonth, DateTime.DaysInMonth(startQYear, lastMonth)),
 					CalendarDurationType.Quarter);
 				var qNode = node.AppendChild(qCalEle);
-				AddMonths(qNode, firstMonth, lastMonth, startQYear);
+				AddMonths(qNode, firstMonth, lastMonth, year);
 				//loop it all back around
 				firstMonth += 3;
 				lastMonth += 3;
-				// After a quarter crosses December, year moves to the end year of that quarter, so
-				// later quarters start in the following calendar year.
-				year = startQYear;
 			}
 		}
 
