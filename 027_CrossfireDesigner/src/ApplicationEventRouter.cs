@@ -327,10 +327,13 @@ namespace CrossfireDesigner
                 var workbookClient = new WorkbookClient(Wb);
                 
                 // Pairs with the suppression in OnWorkbookBeforeSave. Restoring the highlight
-                // changes cells, so the dirty flag is cleared afterwards to leave the just-saved
-                // workbook clean.
+                // changes cells, so after a successful save the dirty flag is cleared afterwards
+                // to leave the just-saved workbook clean.
                 this.applicationViewModel.ReportHighlightViewModel.ResumeFormatting(workbookClient);
-                workbookClient.ClearDirtyFlag();
+                if (Success)
+                {
+                    workbookClient.ClearDirtyFlag();
+                }
                 Logger.WriteVerbose("Workbook after save has ended for " + workbookFullName);
             });
         }

@@ -58,6 +58,18 @@ namespace ExcelAddIn.Tests
         }
 
         [Fact]
+        public void AWorkbookWhoseSaveFailsKeepsItsUnsavedEdits()
+        {
+            addIn.ApplyElements("3:3", "Accounts", "Bank Account");
+            var book = (ExcelWorkbook)addIn.Application.ActiveWorkbook;
+            Assert.False(book.Saved);
+
+            // The folder doesn't exist, so the file can't be written.
+            Assert.ThrowsAny<IOException>(() => book.SaveAs(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "design.xlsx")));
+            Assert.False(book.Saved);
+        }
+
+        [Fact]
         public void UpdateElementsFetchesTheElementsAgainForTheWorkbook()
         {
             addIn.ElementsPane();
