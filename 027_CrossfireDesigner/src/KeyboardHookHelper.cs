@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
@@ -11,6 +12,7 @@ namespace CrossfireDesigner
         /// </summary>
         private const int wh_Keyboard = 2;
         private static HookProcedure appHookProc;
+        private static readonly List<HookProcedure> installedHookProcs = new List<HookProcedure>();
 
         public static KeyboardHookResult HookKeyboardApi(Callback callback)
         {
@@ -29,6 +31,11 @@ namespace CrossfireDesigner
                     wParam,
                     lParam,
                     callback));
+
+            lock (installedHookProcs)
+            {
+                installedHookProcs.Add(appHookProc);
+            }
 
             var hHook = NativeMethods.SetWindowsHookEx(hookId, appHookProc, IntPtr.Zero, NativeMethods.GetCurrentThreadId());
 
