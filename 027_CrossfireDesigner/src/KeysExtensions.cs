@@ -9,17 +9,17 @@ namespace CrossfireDesigner
             
             // Left and right Control, Shift and Alt collapse into the generic modifier values,
             // checked in that order; a key matching none is returned unchanged.
-            if ((key & Keys.LControlKey) == Keys.LControlKey || (key & Keys.RControlKey) == Keys.RControlKey)
+            if ((key & Keys.KeyCode) == Keys.LControlKey || (key & Keys.KeyCode) == Keys.RControlKey)
             {
                 return Keys.Control;
             }
 
-            if ((key & Keys.LShiftKey) == Keys.LShiftKey || (key & Keys.RShiftKey) == Keys.RShiftKey)
+            if ((key & Keys.KeyCode) == Keys.LShiftKey || (key & Keys.KeyCode) == Keys.RShiftKey)
             {
                 return Keys.Shift;
             }
 
-            if ((key & Keys.LMenu) == Keys.LMenu || (key & Keys.RMenu) == Keys.RMenu)
+            if ((key & Keys.KeyCode) == Keys.LMenu || (key & Keys.KeyCode) == Keys.RMenu)
             {
                 return Keys.Alt;
             }
