@@ -23,10 +23,10 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// Deep-copies the NuggetData. It throws if the source's NuggetData is null.
+        /// Deep-copies the NuggetData. A null NuggetData in the source stays null in the copy.
         /// </summary>
         private CategoryNuggetContainer(CategoryNuggetContainer src)
-            : this((src.NuggetData as NuggetData).Clone() as NuggetData)
+            : this(src.NuggetData == null ? null : (src.NuggetData as NuggetData).Clone() as NuggetData)
         {
         }
 
