@@ -360,8 +360,8 @@ namespace Jalvono.MAX.Common.Data
             nfc = null;
 
             // A non-empty address takes priority over the block id. The address is looked up
-            // without checking DetailBlockId.
-            if (!blockKey.DetailCellAddress.IsEmpty)
+            // only when DetailBlockId matches this block.
+            if (!blockKey.DetailCellAddress.IsEmpty && blockKey.DetailBlockId == BlockId)
             {
                 TryGetNuggetFolioCache(blockKey.DetailCellAddress, out nfc);
             }
@@ -377,7 +377,7 @@ namespace Jalvono.MAX.Common.Data
         {
             var da = blockKey.DetailCellAddress;
 
-            if (!blockKey.DetailCellAddress.IsEmpty)
+            if (!blockKey.DetailCellAddress.IsEmpty && blockKey.DetailBlockId == BlockId)
             {
                 // A positive row with no column means row markup, and the reverse means column
                 // markup. Addresses that have neither fall through and return false.
@@ -534,7 +534,7 @@ namespace Jalvono.MAX.Common.Data
             DocumentNuggetFolioCache nfc;
 
             // The null check matters here because the (0, 0) path can return true with a null NFC.
-            return TryGetNuggetFolioCache(rowIndex, columnIndex, out nfc) && !nfc.IsEmpty();
+            return TryGetNuggetFolioCache(rowIndex, columnIndex, out nfc) && nfc != null && !nfc.IsEmpty();
         }
 
         public DocumentNuggetFolioCache[] GetRows()
@@ -630,7 +630,7 @@ namespace Jalvono.MAX.Common.Data
             }
 
             DocumentNuggetFolioCache originalNfc;
-            if (this.TryGetNuggetFolioCache(rowIndex, columnIndex, out originalNfc))
+            if (this.TryGetNuggetFolioCache(rowIndex, columnIndex, out originalNfc) && originalNfc != null)
             {
                 // An existing entry at the address keeps its Id, so replacing markup does not
                 // change the identity other places refer to.
@@ -766,8 +766,8 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// This checks only that this table's entries appear in the other table. Extra entries in
-        /// the other table do not make the result false.
+        /// Both tables must hold the same number of entries, and each of this table's entries
+        /// must appear in the other table.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -776,6 +776,9 @@ namespace Jalvono.MAX.Common.Data
                 return false;
 
             if (!base.Equals(dt))
+                return false;
+
+            if (Rows.Count != dt.Rows.Count || Columns.Count != dt.Columns.Count || Cells.Count != dt.Cells.Count)
                 return false;
 
             foreach (CellAddress key in this.Rows.Keys)
