@@ -8,6 +8,8 @@ using Jalvono.MAX.Common.Data.Folio;
 using Jalvono.MAX.Common.Data.Linking;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Data.Document;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.Reporting.DataAdapter;
 using Xunit;
 
 namespace CrossfireData.Tests
@@ -72,6 +74,21 @@ namespace CrossfireData.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void MergingANuggetIntoParagraphMarkup_KeepsTheNugget()
+        {
+            // Adding a nugget to a paragraph without replacing its markup merges it into a copy of
+            // the paragraph's markup.
+            var markup = new DocumentNuggetFolioCache(new DetailParagraph().MyNuggetFolioCache);
+            var criteria = new ReportCriteria();
+            criteria.AddElementSet(new DataInstance(new SimpleCalendarIdentity("Actuals"), "Actuals", 1));
+            var nugget = new DocumentNuggetFolioCache { MyCategoryNuggetContainers = new[] { new CategoryNuggetContainer(new NuggetData { Criteria = criteria }) } };
+
+            Assert.False(markup.MergeNFC(nugget));  // the document is affected
+            Assert.False(markup.IsEmpty());
+            Assert.Same(criteria, Assert.Single(markup.MyCategoryNuggetContainers).NuggetData.Criteria);
         }
 
         [Fact]

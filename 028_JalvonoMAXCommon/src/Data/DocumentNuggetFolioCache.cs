@@ -212,7 +212,8 @@ namespace Jalvono.MAX.Common.Data
             this.column = src.column;
             this.row = src.row;
             this.isDesignDirty = src.isDesignDirty;
-            // The dynamic label definition is not copied, so a clone starts with it null.
+            // DynamicLabelDefinition is not ICloneable, so the copy shares the source's definition.
+            this.myDynamicLabelDefinition = src.myDynamicLabelDefinition;
             this.myLabelSuppression = Utilities.GetClone<LabelSuppression>(src.myLabelSuppression);
             this.suppressionAttributes = Utilities.GetClone<SuppressionAttributes>(src.suppressionAttributes);
             // Containers are cloned as a list rather than shared, so merging into the clone leaves
@@ -400,11 +401,17 @@ namespace Jalvono.MAX.Common.Data
 
         private void AddNuggetData(NuggetData nuggetData, out CategoryNuggetContainer cnc)
         {
-            // A new container wraps the data, but nothing here stores it into this cache's list.
-            cnc = new CategoryNuggetContainer(nuggetData);
+            // Without a container, a new one wraps the data and is stored into this cache's list.
+            if (this.myCategoryNuggetContainers == null || this.myCategoryNuggetContainers.Count == 0)
+            {
+                cnc = new CategoryNuggetContainer(nuggetData);
+                this.myCategoryNuggetContainers = new ArrayList { cnc };
+                return;
+            }
 
-            // Empty data is kept as given instead of being combined.
-            if (cnc.NuggetData.IsEmpty)
+            // Otherwise the data goes into the first container; empty data there is replaced instead of being combined.
+            cnc = (CategoryNuggetContainer)this.myCategoryNuggetContainers[0];
+            if (cnc.IsEmpty())
             {
                 // Replace whatever was there, as the nugget itself is blank, hence no point in merge.
                 cnc.NuggetData = nuggetData;
@@ -557,9 +564,8 @@ namespace Jalvono.MAX.Common.Data
         {
             if ((object)x == null || (object)y == null)
                 return false;
-            // True if either the column or the row is smaller, so (1,5) < (2,3) and (2,3) < (1,5)
-            // can both hold.
-            return (x.Column < y.Column || x.Row < y.Row);
+            // Follows CompareTo ordering: row first, then column.
+            return (x.CompareTo(y) < 0);
         }
 
         /// <summary>
@@ -572,8 +578,8 @@ namespace Jalvono.MAX.Common.Data
         {
             if ((object)x == null || (object)y == null)
                 return false;
-            // Same either-coordinate rule as <, so this is not the reverse of CompareTo ordering.
-            return (x.Column > y.Column || x.Row > y.Row);
+            // Follows CompareTo ordering, the reverse of <.
+            return (x.CompareTo(y) > 0);
         }
     }
 }
