@@ -75,9 +75,8 @@ namespace Jalvono.MAX.Common.Data
         public String StringResourceKey
         {
             get { return stringResourceKey; }
-            // Null or empty falls back to DEFAULT_RESOURCE_KEY, but isStringKeyFound is not
-            // recomputed. If the new key is not a resource key, ToBriefString still looks it up as
-            // one.
+            // Null or empty falls back to DEFAULT_RESOURCE_KEY, and isStringKeyFound is
+            // recomputed. If the new key is not a resource key, it is used as the message text.
             set
             {
                 if(value== null || value == String.Empty)
@@ -87,6 +86,11 @@ namespace Jalvono.MAX.Common.Data
                 else
                 {
                     stringResourceKey = value;
+                }
+                isStringKeyFound = StringResourceUtility.ContainsKey(stringResourceKey);
+                if (!isStringKeyFound)
+                {
+                    stringValue = stringResourceKey;
                 }
             }
         }
