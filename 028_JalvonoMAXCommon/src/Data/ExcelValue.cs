@@ -101,7 +101,10 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>hash code</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return ((int)MyValueType * 397) ^ (this.myValue?.GetHashCode() ?? 0);
+            }
         }
 
         /// <summary>
@@ -115,7 +118,7 @@ namespace Jalvono.MAX.Common.Data
             var copy = obj as ExcelValue;
 
             // The type and the value must both match; null or another type gives false.
-            // GetHashCode is reference-based, so equal values can hash differently.
+            // GetHashCode uses the same type and value, so equal values hash alike.
             return MyValueType == copy?.MyValueType && this.myValue == copy.myValue;
         }
 
