@@ -639,8 +639,7 @@ namespace Jalvono.MAX.Common.Data
     /// <returns>Copied object</returns>
     public object Clone()
     {
-      // Returns a copy made by the copy constructor, in which Hierarchy and InstanceIdentity keep
-      // their defaults.
+      // Returns a copy made by the copy constructor, in which InstanceIdentity keeps its default.
       return new FolioProperties(this);
     }
 
@@ -685,6 +684,7 @@ namespace Jalvono.MAX.Common.Data
       }
 
       this.defaultSheetKey = copy.defaultSheetKey;
+      this.hierarchy = copy.hierarchy;
       this.folioDataRequestTimeStamp = copy.folioDataRequestTimeStamp;
       this.RoundTo = copy.RoundTo;
       this.myAdditionalSignificantDigits = copy.myAdditionalSignificantDigits;
