@@ -69,7 +69,12 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>true if equal, false if not</returns>
         public override bool Equals(object obj)
         {
-            // Throws on null or on an object of another type rather than returning false.
+            // Returns false for null or for an object of another type.
+            if (!(obj is KeyTypeKey))
+            {
+                return false;
+            }
+
             KeyTypeKey compare = (KeyTypeKey)obj;
 
             return this.KeyTypeId.Equals(compare.KeyTypeId) && this.CategoryKey.Equals(compare.CategoryKey);
