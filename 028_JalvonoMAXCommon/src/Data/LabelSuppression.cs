@@ -168,7 +168,12 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>A 32-bit signed integer that is the hash code for this instance.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 17;
+            foreach (int index in DependentRangeIndexes)
+            {
+                hash = unchecked(hash * 31 + index);
+            }
+            return hash;
         }
 
         /// <summary>
@@ -397,6 +402,7 @@ namespace Jalvono.MAX.Common.Data
             // it, therefore leaves the list empty.
             this.dependentRows.Clear();
             this.dependentRows.AddRange(locations);
+            this.dependentRows.Sort();
         }
         #endregion update methods
     }
