@@ -52,8 +52,8 @@ namespace Jalvono.MAX.Common.Data.Linking
 
         public override int GetHashCode()
         {
-            // Reference-based hash, so equal copies may land in different hash buckets.
-            return base.GetHashCode();
+            // Based on MyId, which Equals also compares, so equal copies share a hash code.
+            return MyId.GetHashCode();
         }
 
         public object Clone()
