@@ -56,10 +56,11 @@ namespace Jalvono.MAX.Common.Data.Linking
         [OnDeserialized]
         internal void OnDeserializedMethod(StreamingContext context)
         {
-            // An old payload without the array leaves the list as the field initializer made it
-            // (empty).
+            // An old payload without the array gets an empty list.
             if (binarySerializationOnly != null)
                 this.MyLinks = new List<LinkedFolioInfo>(binarySerializationOnly);
+            else
+                this.MyLinks = new List<LinkedFolioInfo>();
             binarySerializationOnly = null;
         }
 
@@ -120,9 +121,8 @@ namespace Jalvono.MAX.Common.Data.Linking
             SourceExcelLinkDetail source = null;
             Guid oldGuid = Guid.Empty;
             
-            // This match uses reference equality on the header, unlike AddLink, which uses
-            // SpecialEquals.
-            LinkedFolioInfo folioLink = MyLinks.Where(a =>a.MyHeader == header).FirstOrDefault();
+            // This match uses SpecialEquals on the header, like AddLink.
+            LinkedFolioInfo folioLink = MyLinks.Where(a =>a.MyHeader.SpecialEquals(header)).FirstOrDefault();
             foreach (LinkedFolioInfo myLink in MyLinks)
             {
                 dest = (DestinationWordLinkDetail)myLink.DestinationLinks.Where(a => a.Found(blockId.ToString())).SingleOrDefault();
