@@ -175,8 +175,8 @@ namespace Jalvono.MAX.Common.Data {
         internal void AddDependentNugget(NuggetKey dependentNuggetKey) {
             // A null list is first replaced by a zero-length array, so the code below can always
             // read its length.
-            if(dependentNuggets == null) dependentNuggets = new NuggetKey[0];
-            lock(dependentNuggets) {
+            lock(this) {
+                if(dependentNuggets == null) dependentNuggets = new NuggetKey[0];
                 foreach(var nuggetKey in dependentNuggets) {
                     // Duplicates are rejected by Equals, so each key appears at most once.
                     if(nuggetKey.Equals(dependentNuggetKey)) {
