@@ -33,6 +33,8 @@ namespace Jalvono.MAX.Common.Data
         };
 
     private FolioResult folioResultData = new FolioResult();
+
+    private readonly object designSheetsLock = new object();
     #endregion
 
     /// <summary>
@@ -117,9 +119,9 @@ namespace Jalvono.MAX.Common.Data
     {
       designSheet = null;
 
-      // The lock is taken on the array object, and Add and Remove swap in a new array, so threads
-      // that locked the old and the new array do not exclude each other.
-      lock (DesignSheets)
+      // The lock is taken on a dedicated object, so it stays the same while Add and Remove swap in
+      // a new array.
+      lock (this.designSheetsLock)
       {
         // The array must stay sorted by DesignSheetInfo's order for this search.
         int index = Array.BinarySearch<DesignSheetInfo>(DesignSheets, new DesignSheetInfo(sheetKey));
@@ -138,7 +140,7 @@ namespace Jalvono.MAX.Common.Data
     /// </summary>
     public void AddDesignSheet( DesignSheetInfo designSheet )
     {
-        lock (DesignSheets)
+        lock (this.designSheetsLock)
         {
             int index = Array.BinarySearch<DesignSheetInfo>(DesignSheets, designSheet);
             if (index >= 0)
@@ -165,7 +167,7 @@ namespace Jalvono.MAX.Common.Data
     /// <param name="sheetKey">The sheet key.</param>
     public void RemoveDesignSheet( Guid sheetKey )
     {
-        lock (DesignSheets)
+        lock (this.designSheetsLock)
         {
             int index = Array.BinarySearch<DesignSheetInfo>(DesignSheets, new DesignSheetInfo(sheetKey));
             if (index >= 0)
