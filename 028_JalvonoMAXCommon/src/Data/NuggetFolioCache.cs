@@ -370,7 +370,7 @@ namespace Jalvono.MAX.Common.Data
 				}
 
 				// don't want to take a null excel value
-				if (null != replaceNFC.MyExcelValue)
+				if (null != replaceNFC.myExcelValue)
 				{
 					myExcelValue = replaceNFC.myExcelValue;
 				}
@@ -554,6 +554,7 @@ namespace Jalvono.MAX.Common.Data
 		{
 			if (MyCategoryNuggetContainer != null)
 			{
+				MyCategoryNuggetContainer = null;
 				CleanUpMySuppressionAttributes();
 			}
 		}
