@@ -190,6 +190,7 @@ namespace Jalvono.MAX.Common.Data
             Key = new NuggetKey(a.Key); // avoid cloning
             myObjectType = a.MyObjectType;
             CategoryId = a.CategoryId;
+            AauId = a.AauId;
             Description = a.Description;
             // Copied through GetClone so the two instances do not share ObjectInfo or its
             // UserKeys.
