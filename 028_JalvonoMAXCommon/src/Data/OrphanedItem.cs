@@ -80,9 +80,15 @@ namespace Jalvono.MAX.Common.Data
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Reference-based, while Equals compares content; equal items can hash differently, so
-            // do not use them as hashed keys.
-            return base.GetHashCode();
+            // Built from the simple fields that Equals compares, so equal items hash alike.
+            unchecked
+            {
+                int hash = OriginalStartPosition;
+                hash = hash * 31 + OrphanedDate.GetHashCode();
+                hash = hash * 31 + (OrphaningUser != null ? OrphaningUser.GetHashCode() : 0);
+                hash = hash * 31 + (SectionName != null ? SectionName.GetHashCode() : 0);
+                return hash;
+            }
         }
 
         /// <summary>
