@@ -132,7 +132,7 @@ namespace Jalvono.MAX.Common.Data
         /// <value><c>true</c> if this instance is row region; otherwise, <c>false</c>.</value>
         public bool IsRow
         {
-            get { return MyCellAddress.Row >= 0 && MyCellAddress.Column == 0; }
+            get { return MyCellAddress.Row > 0 && MyCellAddress.Column == 0; }
         }
 
         /// <summary>
