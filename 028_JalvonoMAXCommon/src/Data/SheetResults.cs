@@ -157,7 +157,7 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>the hashcode of the object</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.sheetKey.GetHashCode();
         }
         #endregion
 
