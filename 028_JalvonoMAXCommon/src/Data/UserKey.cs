@@ -66,9 +66,13 @@ namespace Jalvono.MAX.Common.Data
 
         public override bool Equals(object obj)
         {
-            // A cast that throws on other types. string.Compare here is culture-sensitive and
+            // Null and other types are never equal. string.Compare here is culture-sensitive and
             // treats two null names as equal.
-            UserKey o = (UserKey)obj;
+            UserKey o = obj as UserKey;
+            if (o == null)
+            {
+                return false;
+            }
             if ((string.Compare(userName, o.userName)) != 0)
             {
                 return false;
@@ -77,7 +81,7 @@ namespace Jalvono.MAX.Common.Data
             return true;
         }
 
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => userName == null ? 0 : StringComparer.CurrentCulture.GetHashCode(userName);
         #endregion
     }
 }
