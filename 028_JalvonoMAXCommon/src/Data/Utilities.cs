@@ -337,7 +337,7 @@ namespace Jalvono.MAX.Common.Data
         {
             var objSerializer = new XmlSerializer(obj.GetType());
             var memstream = new MemoryStream();
-            var objXmlEncoding = new XmlTextWriter(memstream, Encoding.UTF8);
+            var objXmlEncoding = new XmlTextWriter(memstream, new UTF8Encoding(false));
 
             objSerializer.Serialize(objXmlEncoding, obj);
             objXmlEncoding.Close();
