@@ -43,10 +43,10 @@ namespace Jalvono.MAX.Common.DataModel.ReviewersGuide
         EndsWith,
 
         /// <summary>
-        /// This member has the same description as EndsWith, so lookups by description cannot tell
-        /// the two apart.
+        /// This member has its own description, distinct from EndsWith, so lookups by description
+        /// can tell the two apart.
         /// </summary>
-        [Description("EndsWith")]
+        [Description("NotEndsWith")]
         NotEndsWith,
 
         [Description("StartsWith")]
