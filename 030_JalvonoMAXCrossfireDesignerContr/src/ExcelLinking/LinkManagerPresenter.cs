@@ -156,11 +156,12 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
             // grows too.
             var results = lfdis;
             var existing = view.LinkedFolioDisplayInfo.ToList();
+            var freshBlockIds = lfdis.Select(a => a.BlockId).ToList();
             foreach (var lfdi in existing)
             {
                 // Matching is by BlockId alone, so a fresh row replaces every existing row for the
                 // same block.
-                if (!results.Where(a => a.BlockId == lfdi.BlockId).Any())
+                if (!freshBlockIds.Contains(lfdi.BlockId))
                 { 
                     results.Add(lfdi);
                 }
