@@ -641,7 +641,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 							}
 						case (int)eGridColumns.Status:
 							{
-								e.ToolTipText = radGridView1.Rows[(sender as GridCellElement).RowIndex].Cells[(int)eGridColumns.Status].Value.ToString();
+								e.ToolTipText = Convert.ToString(radGridView1.Rows[(sender as GridCellElement).RowIndex].Cells[(int)eGridColumns.Status].Value);
 								break;
 							}
 						case (int)eGridColumns.SourceFile:
