@@ -148,7 +148,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.HTML_Editor
 
             //Loop through the cells of the column, collecting the label.
             //If we cannot find a label, give up.
-            for (var i = 1; i <= this.NumColumns; i++)
+            for (var i = 1; i <= this.NumRows; i++)
             {
                 var entireWord = string.Empty;
                 var cellCoord = new CellAddress(i, colIdx);
@@ -196,9 +196,9 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.HTML_Editor
                         if (CellValues.ContainsKey(colOneCoord) && !string.IsNullOrEmpty(CellValues[colOneCoord].Value) && !string.IsNullOrEmpty(CellValues[colOneCoord].Value.Trim()))
                         {
                             //Check if a potential data value is in the same column, if it is, than its probably a markup label
-                            for (var j = i; j < numRows; ++j)
+                            for (var j = i + 1; j < numRows; ++j)
                             {
-                                var cellCoord2 = new CellAddress(i, colIdx);
+                                var cellCoord2 = new CellAddress(j, colIdx);
                                 decimal valueAddress;
                                 if (CellValues.ContainsKey(new CellAddress(j, colIdx)) && !string.IsNullOrEmpty(CellValues[cellCoord2].Value) && !string.IsNullOrEmpty(CellValues[cellCoord2].Value.Trim()) && decimal.TryParse(CellValues[cellCoord2].Value, out valueAddress))
                                 {
