@@ -35,6 +35,19 @@ namespace DesignerControls.Tests
         }
 
         [Fact]
+        public void ReviewResultsWithAParentShowOnlyUnderIt()
+        {
+            var pane = new ExplorerPane();
+            var section = new ExplorerItem { Key = Guid.NewGuid(), Label = "Section 1" };
+            var table = new ExplorerItem { Key = Guid.NewGuid(), ParentKey = section.Key, Label = "Revenue" };
+
+            pane.SetReviewFilter(new IExplorerItem[] { section, table });
+            var root = pane.Tree.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "Section 1" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal("Revenue", root.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
+        }
+
+        [Fact]
         public void AddingAWorkbookAgainRebuildsItsNodeInsteadOfAddingAnother()
         {
             var links = new UCCrossfireLinks();

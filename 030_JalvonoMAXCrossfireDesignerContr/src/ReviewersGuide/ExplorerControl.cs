@@ -65,7 +65,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ReviewersGuide
                     Text = "Document"
                 };
                 treeView1.Nodes.Add(root);
-                // A null parent key means the whole sequence is taken at this level.
+                // A null parent key means the items whose parent is not in the sequence are taken at this level.
                 AddChildNodes(root.Nodes, null, value);
                 root.ExpandAll();
             }
@@ -87,7 +87,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ReviewersGuide
         /// </summary>
         private void AddChildNodes(TreeNodeCollection treeNode, Guid? parentKey, IEnumerable<IExplorerItem> explorerItems)
         {
-            var collection = explorerItems;
+            var collection = explorerItems.Where(x => !explorerItems.Any(p => p.Key == x.ParentKey));
             if (parentKey.HasValue)
             {
                 collection = explorerItems.Where(x => x.ParentKey == parentKey);
