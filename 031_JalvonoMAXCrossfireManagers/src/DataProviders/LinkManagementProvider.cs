@@ -925,6 +925,11 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                 }
                 DocumentData.MyDesignTemplate.UpdateBookMarkValue(destDetail.MyBlockId, text);   // UpdateBookmarkValue
             }
+            else
+            {
+                errorMessage = "Cell update Error. The named range is no longer a single cell.";
+                success = false;
+            }
             return success;
         }
 
@@ -940,24 +945,24 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
             foreach (DestinationWordLinkDetail dest in destinations)
             {
                 // A block with no parent section, a missing section, or a section already locked
-                // by this user makes the method return at once. Later destinations of the same
-                // link are then not checked or checked out.
+                // by this user needs no checkout, and the loop goes on to the next destination of
+                // the same link.
                 string sectionId = designTemplate.GetParentSectionId(new Guid(dest.MyBlockId));
                 if (sectionId == string.Empty)
                 {
-                    return true;
+                    continue;
                 }
 
                 ContentSection section = DocumentDataManager.TheMgr.GetContentSections(documentId).GetSectionById(new Guid(sectionId));
 
                 if (section == null)
                 {
-                    return true;
+                    continue;
                 }
 
                 if (section.IsLockedForEdit(user.UserName))
                 {
-                    return true;
+                    continue;
                 }
 
                 // A section that is locked by someone else, or otherwise unavailable, is recorded
@@ -1023,9 +1028,13 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                     link.MyLocalExcelFileName = link.MySourceLinkInfo.MyHeader.GetObjectLocation();
                     return;
                 }
-                // Only rooted paths are supported. The finally block still runs after this throw
-                // and marks the link invalid, but the exception still propagates.
+                // Only rooted paths are supported. The exception is caught below and the finally
+                // block marks the link invalid.
                 throw new ApplicationException("Unsupported excel source location");
+            }
+            catch (ApplicationException ex)
+            {
+                Logger.LogException(ex);
             }
             finally
             {
@@ -1445,9 +1454,9 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                     foreach(DestinationWordLinkDetail wld in destinationLinks)
                     {
                         LinkedFolioDisplayInfo lfd = new LinkedFolioDisplayInfo();
-                        // The status is matched by source id only, so several destinations of one
-                        // source share the first status detail.
-                        var statusDetail = lui.MyLinkStatusDetails.Where(a => a.SourceLinkId == seld.MyId).FirstOrDefault();
+                        // The status is matched by source and destination id, so each destination
+                        // of one source shows its own status detail.
+                        var statusDetail = lui.MyLinkStatusDetails.Where(a => a.SourceLinkId == seld.MyId && a.DestinationLinkId == wld.MyId).FirstOrDefault();
                         lfd.BlockId = new Guid( wld.MyBlockId);
                         lfd.LinkFolioId = lui.MySourceLinkInfo.MyId;
                         lfd.SourceId = seld.MyId;
