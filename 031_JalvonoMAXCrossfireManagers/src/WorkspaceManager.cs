@@ -71,6 +71,11 @@ namespace Jalvono.MAX.Crossfire.Managers
                         Logger.LogException(ex, "Copying settings to the new settings file failed.");
                         return;
                     }
+                    catch (InvalidOperationException ex)
+                    {
+                        Logger.LogException(ex, "Copying settings to the new settings file failed.");
+                        return;
+                    }
 
                     // Save runs only when something was copied; a null workspace or null
                     // preferences leaves the store untouched.
