@@ -35,9 +35,11 @@ namespace Jalvono.MAX.Crossfire.Data.ClientContracts
 
         public override int GetHashCode()
         {
-            // Based on reference identity, so two equal instances can give different hashes and
-            // will not match reliably as dictionary keys.
-            return base.GetHashCode();
+            // Based on tenant and environment identifier, so equal instances give equal hashes.
+            unchecked
+            {
+                return (this.TenantId.GetHashCode() * 397) ^ (this.EnvironmentIdentifier != null ? this.EnvironmentIdentifier.GetHashCode() : 0);
+            }
         }
     }
 }
