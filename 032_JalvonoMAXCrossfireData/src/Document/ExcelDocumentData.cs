@@ -184,7 +184,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 			// inside runs only when the template is absent or automatic.
 			if (TryGetDesignSheet(ActiveDesignTemplateSheetName, out result))
 			{
-                if (!MyDesignTemplate.IsCalculationAutomatic)
+                if (MyDesignTemplate?.IsCalculationAutomatic ?? true)
                 {
                     if (!ActiveDesignTemplateSheetName.Equals(result.Name, StringComparison.CurrentCulture))
                     {
