@@ -14,7 +14,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
     /// </summary>
     public class ExcelDocumentProperties : IDocumentProperties
     {
-        const string excelFileSaveFilter = "Excel Workbook (*.xlsx), *.xlsx";
+        const string excelFileSaveFilter = "Excel Workbook (*.xlsx)|*.xlsx";
 
         /// <summary>
         /// Every instance shares the single static container identity for the spreadsheet
