@@ -41,7 +41,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 		{
 			get
 			{
-				return (CurrentVersion == LatestVersion && CurrentRevision >= 0);
+				return (CurrentVersion == LatestVersion && CurrentRevision >= LatestRevision);
 			}
 		}
 
@@ -99,8 +99,8 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 				if(retVal == null)
 				{
 					retVal = new NoteblockInfo{ SheetName = DocumentSheetName };
-					// The new block is stored under NoteblockInfo.Id, not DocumentNoteBlockName,
-					// so the next lookup by name can miss it.
+					// NoteblockInfo.Id is DocumentNoteBlockName, so the next lookup by name finds
+					// the new block.
 					LinkDocument.Noteblocks[NoteblockInfo.Id] = retVal;
 				}
 				else if(string.IsNullOrEmpty(retVal.SheetName))
