@@ -413,6 +413,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 			HashRowDataCollection.Clear();
 			HashColumnDataCollection.Clear();
 			HashCellDataCollection.Clear();
+			InvalidateSortedDataCache();
 		}
 
 		public override IEnumerable<NuggetFolioCache> SheetNuggets {
