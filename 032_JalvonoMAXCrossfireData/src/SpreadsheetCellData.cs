@@ -218,7 +218,8 @@ namespace Jalvono.MAX.Crossfire.Data
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equality rests on Utilities.CheckEquals over a settable cache, so every instance shares one hash code.
+            return 0;
         }
     }
 }
