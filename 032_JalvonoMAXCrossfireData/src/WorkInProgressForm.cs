@@ -169,7 +169,7 @@ namespace Jalvono.MAX.Crossfire.Data
                 // and a 40 percent stage at 50 of 100 units, the bar shows 30 + (int)(0.5 * 40) =
                 // 50.
                 int fractionalStageCompleted = (int)(fractionComplete * currentStage.ProcessingPercentage);
-                this.wipProgressBar.Value = this.percentStagesComplete + fractionalStageCompleted;
+                this.wipProgressBar.Value = Math.Min(this.percentStagesComplete + fractionalStageCompleted, this.wipProgressBar.Maximum);
                 
                 this.wipProgressBar.Refresh();
                 this.currentActivityProgressBar.Refresh();
