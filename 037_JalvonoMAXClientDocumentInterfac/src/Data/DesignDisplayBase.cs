@@ -48,8 +48,10 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
         /// current <see cref="DesignDisplayBase"/> object.</returns>
         public override bool Equals(object obj)
         {
-            // A direct cast throws on an object of another type and on null.
-            DesignDisplayBase castedObj = (DesignDisplayBase) obj;
+            // An object of another type, or null, is never equal.
+            DesignDisplayBase castedObj = obj as DesignDisplayBase;
+            if (castedObj == null)
+                return false;
 
             if (!myCellAddress.Equals(castedObj.myCellAddress))
                 return false;
@@ -61,12 +63,11 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
         }
 
         /// <summary>
-        /// The hash code is the default object hash, so two items that are equal do not share it;
-        /// hash-based collections will not match them.
+        /// The hash code is taken from the cell address, so two items that are equal share it.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return myCellAddress.GetHashCode();
         }
 
         #endregion Equal

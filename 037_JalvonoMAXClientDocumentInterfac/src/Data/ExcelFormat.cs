@@ -89,8 +89,6 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
         /// <returns>true if the given object is equal to this object.</returns>
         public override bool Equals(object obj)
         {
-            // The base check casts directly, so a non-DesignDisplayBase argument throws there
-            // before the as-cast below is reached.
             if (!base.Equals(obj))
                 return false;
 
