@@ -56,7 +56,7 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
 
         public bool IsColumns
         {
-            get { return (StartRow == 0 && StartColumn > 0 && EndColumn == 0); }
+            get { return (StartRow == 0 && StartColumn > 0 && EndRow == 0); }
         }
 
         public bool IsCells
