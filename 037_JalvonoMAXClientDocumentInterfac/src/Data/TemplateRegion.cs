@@ -205,9 +205,9 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
 
        /// <summary>
        /// Sorts MyRegions in place, then merges cells into rectangles scanning in sorted order. A
-       /// cell joins an area when it sits right of that area's last cell on the same row, or starts
-       /// the next row at the area's first column and the following cells fill that row out to the
-       /// area's widest column. Otherwise it starts a new area.
+       /// cell joins an area when the area is a single row and the cell sits right of its last cell,
+       /// or starts the next row at the area's first column and the following cells fill that row
+       /// out to the area's widest column. Otherwise it starts a new area.
        /// </summary>
        public TemplateRegion[] CreateAreas()
        {
@@ -221,7 +221,7 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                {
                    //check if c extend temp. temp could extend multiple rows
                    var last = temp.MultiCells[temp.MultiCells.Count - 1];
-                   if (last.Row == current.Row && current.Column == last.Column + 1)  //c extends r horizontically
+                   if (last.Row == current.Row && last.Row == temp.MultiCells[0].Row && current.Column == last.Column + 1)  //c extends r horizontically
                    {
                        area = temp;
                        area.MultiCells.Add(current);
@@ -235,7 +235,7 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                    {
                        bool extends = true;
                        //verify if c extends temp vertically
-                       for (int offset = 1; offset <= temp.maxCol - last.Column; offset++)
+                       for (int offset = 1; offset <= temp.maxCol - temp.MultiCells[0].Column; offset++)
                        {
                            int tempIndex = i + offset;
                            if (tempIndex >= MyRegions.Count) { extends = false; break; }
@@ -252,12 +252,11 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                        {
                            area = temp;
                            // Takes the whole next row of the area in one step; with an area
-                           // spanning columns 2 to 4 and last cell at column 4, maxCol minus last
-                           // column plus one would be 1, so the width added depends on where the
-                           // last cell sits.
-                           area.MultiCells.AddRange(MyRegions.GetRange(i, temp.maxCol - last.Column + 1)); //all region piccked has greater that selection row (we sorted it earlier).
+                           // spanning columns 2 to 4, maxCol minus first column plus one is 3,
+                           // so the width added is the area's full width.
+                           area.MultiCells.AddRange(MyRegions.GetRange(i, temp.maxCol - temp.MultiCells[0].Column + 1)); //all region piccked has greater that selection row (we sorted it earlier).
                            // Skips the cells just consumed so they are not placed again.
-                           i = i + temp.maxCol - last.Column;
+                           i = i + temp.maxCol - temp.MultiCells[0].Column;
                            break;
                        }
                    }
