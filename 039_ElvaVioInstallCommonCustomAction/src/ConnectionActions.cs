@@ -78,6 +78,8 @@ namespace ElvaVio.Install.Common.CustomActions
 
                         using (var registryView = session.Database.OpenView("select * from `Registry`"))
                         {
+                            registryView.Execute();
+
                             foreach (var connectionDefinition in connectionDefinitions)
                             {
                                 if (connectionDefinition.Values.Count > 0)
@@ -163,6 +165,7 @@ namespace ElvaVio.Install.Common.CustomActions
                     name = connectionIndex == 1 ? "default" : "connection" + connectionIndex.ToString(CultureInfo.CurrentCulture);
                 }
                 var connectionDefinition = new ConnectionDefinition(name);
+                bool requiredMissing = false;
 
                 session.Log("Attempting to use the \"{0}\" connection", name);
 
@@ -179,8 +182,8 @@ namespace ElvaVio.Install.Common.CustomActions
                         {
                             session.Log("Required element \"{0}\" for connection \"{1}\" was not found, or its value is null, empty or whitespace.", registryName, name);
                             // A missing required value stops the remaining required names for this
-                            // connection. Optional values are still added, which can make up the
-                            // count checked below.
+                            // connection, and the connection is not used.
+                            requiredMissing = true;
                             break;
                         }
 
@@ -213,9 +216,9 @@ namespace ElvaVio.Install.Common.CustomActions
                     }
 
                 }
-                // Counts all values, including optional ones. With required "a,b" and optional
-                // "c", a connection missing b but having a and c still passes with 2 values.
-                if (connectionDefinition.Values.Count >= requiredValueNamesArray.Length)
+                // Every required value must be present, and the count of all values must reach
+                // the number of required names.
+                if (!requiredMissing && connectionDefinition.Values.Count >= requiredValueNamesArray.Length)
                 {
                     connectionDefinitions.Add(connectionDefinition);
                 }

@@ -62,6 +62,7 @@ namespace Install.Tests
         [InlineData("<connections><connection>", "False")]
         [InlineData("<settings><connection><url>u</url><user>u</user></connection></settings>", "False")]
         [InlineData("<connections><connection name='NoUrl'><user>nobody</user></connection></connections>", "False")]
+        [InlineData("<connections><connection name='NoUser'><url>http://localhost/n</url><type>planning</type></connection></connections>", "False")]
         [InlineData("<connections><connection><url>u</url><url>v</url><user>u</user></connection></connections>", "False")]
         [InlineData(Connections, "yes")]
         public void ProcessConnectionConfigFailsOnBadInput(string xml, string isCommonConfig)
