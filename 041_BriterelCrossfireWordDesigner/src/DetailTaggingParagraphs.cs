@@ -418,7 +418,7 @@ namespace Briterel.Crossfire.WordDesigner
                     selectedRangeInfo = rangeInfoList[0];
                 }
 
-                ParagraphNumberItemBase paaragraph = GetMappedParagraphNumberItem(SelectedRangeInfo.Top);
+                ParagraphNumberItemBase paaragraph = GetMappedParagraphNumberItem(CurrentRow);
                 if (paaragraph != null)
                 {
                     paaragraph.SelectValue();
