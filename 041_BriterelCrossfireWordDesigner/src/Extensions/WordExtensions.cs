@@ -329,7 +329,7 @@ namespace Briterel.Crossfire.WordDesigner.Extensions
             // finer level.
             if (string.IsNullOrEmpty(sourceRange.Font.Name)) // if its some custom font then just migrate it.
             {
-                if (!targetTable.HasVerticallyMergedCells())
+                if (!targetTable.HasVerticallyMergedCells() && !sourceTable.HasVerticallyMergedCells())
                 {
                     var sourceRows = sourceRange.Rows;
                     var targetRows = targetRange.Rows;
