@@ -368,11 +368,11 @@ namespace Briterel.Crossfire.WordDesigner
                     {
                         tmpVerticalMerge.Remove();
                     }
-                    foreach (DocumentFormat.OpenXml.Wordprocessing.Run tmpRun in tmpCell.Descendants<DocumentFormat.OpenXml.Wordprocessing.Run>())
+                    foreach (DocumentFormat.OpenXml.Wordprocessing.Run tmpRun in tmpCell.Descendants<DocumentFormat.OpenXml.Wordprocessing.Run>().ToList())
                     {
                         tmpRun.Remove();
                     }
-                    foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph tmpParagraph in tmpCell.Descendants<DocumentFormat.OpenXml.Wordprocessing.Paragraph>())
+                    foreach (DocumentFormat.OpenXml.Wordprocessing.Paragraph tmpParagraph in tmpCell.Descendants<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().ToList())
                     {
                         tmpParagraph.Remove();
                     }
@@ -428,7 +428,7 @@ namespace Briterel.Crossfire.WordDesigner
                 }
                 else // Add RowProperties with RowHeight Element
                 {
-                    tmpNewRow.Append(new DocumentFormat.OpenXml.Wordprocessing.TableRowProperties(tableRowHeight));
+                    tmpNewRow.TableRowProperties = new DocumentFormat.OpenXml.Wordprocessing.TableRowProperties(tableRowHeight);
                 }
 
                 // The hidden row becomes the first row of the table, ahead of all existing rows.
