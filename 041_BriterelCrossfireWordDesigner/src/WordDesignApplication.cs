@@ -730,7 +730,7 @@ namespace Briterel.Crossfire.WordDesigner
 		public void ClearReviewHighlighting()
 		{
             bool savedIgnoreEvents;
-            bool savedScreenUpdating = false;
+            bool savedScreenUpdating = theApp.ScreenUpdating;
             SetIgnoreEvents(true, out savedIgnoreEvents);
 
             try
@@ -839,13 +839,13 @@ namespace Briterel.Crossfire.WordDesigner
             if (docExt == null)
                 return;
 
+            var identity = theApp.ActiveDocument.GetDocumentContainerIdentity();
+
             docExt.Close();
 
-            // Removes the highlight info of whichever document is active after the close, not the
-            // one closed. The closed document's entry stays in the cache.
-            if (theApp.Documents.Count > 0)
+            // Removes the highlight info of the closed document from the cache.
+            if (identity != null)
             {
-                var identity = theApp.ActiveDocument.GetDocumentContainerIdentity();
                 highlightInfoCache.Remove(identity);
             }
         }
