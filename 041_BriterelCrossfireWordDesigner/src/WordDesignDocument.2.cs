@@ -343,9 +343,9 @@ namespace Briterel.Crossfire.WordDesigner
                 if (sec != null)
                 {
                     item.SectionName = sec.Name;
-                    // SectionId in the key is the parent of the containing section. It stays empty
+                    // SectionId in the key is the containing section. It stays empty
                     // when no section was found.
-                    containingSectionId = sec.ParentId;
+                    containingSectionId = parentSectionId;
                 }
             }
             item.OrphanedDate = DateTime.Now;
