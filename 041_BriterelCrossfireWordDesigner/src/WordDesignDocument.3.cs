@@ -924,7 +924,7 @@ namespace Briterel.Crossfire.WordDesigner
                     {
                         // make sure the control is in the range of the content control. Also, get rid of the headers --
                         //   we don't want the heas here, so delete every ssection that is not a header.
-                        if ((control.Range.InRange(foundControl.Range)) && (control.Tag.Contains(CONTENT_SECTION_PREFIX) == true))
+                        if ((control.Range.InRange(foundControl.Range)) && !String.IsNullOrEmpty(control.Tag) && (control.Tag.Contains(CONTENT_SECTION_PREFIX) == true))
                         {
                             //Need to make sure the parent is unlocked, so we can remove the child control.
                             if (control.ParentContentControl != null)
