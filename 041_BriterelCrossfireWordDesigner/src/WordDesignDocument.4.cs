@@ -370,10 +370,10 @@ namespace Briterel.Crossfire.WordDesigner
                 // control wrapper.
                 range.ParentContentControl.Delete(false); //false=don't delete contents  Using "true" removes the original restoration bookmark, although our system doesn't rely on Bookmarks owned by nuggets anyway...
                 // If the range still reports a parent control after the delete, that control is
-                // marked temporary.
+                // kept non-temporary.
                 if (range.ParentContentControl != null)
                 {
-                    range.ParentContentControl.Temporary = true;
+                    range.ParentContentControl.Temporary = false;
                 }
             }
             finally
