@@ -670,7 +670,8 @@ namespace Briterel.Crossfire.WordDesigner
                 // GetParentMarkupLink on the table range to name the table.
                 if (requestedRow > rows.Count)
                 {
-                    Logger.WriteInformation("WordDesignDocument.GetTableRange: Can not get the range, the row index is outside the bounds of the table.  Table {0}, Row {1}", GetParentMarkupLink(tableRange).MarkupId, requestedRow);
+                    var tableLink = GetParentMarkupLink(tableRange);
+                    Logger.WriteInformation("WordDesignDocument.GetTableRange: Can not get the range, the row index is outside the bounds of the table.  Table {0}, Row {1}", tableLink != null ? tableLink.MarkupId : null, requestedRow);
                     return null;
                 }
                 Word.Row row = rows[requestedRow];
