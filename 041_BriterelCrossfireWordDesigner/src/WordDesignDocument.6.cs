@@ -747,7 +747,7 @@ namespace Briterel.Crossfire.WordDesigner
 
 			// Content controls brought in by a copy-paste are removed, keeping their text, so
 			// copied tags don't duplicate existing ids.
-			foreach (WordDoc.ContentControl control in selectionRange.ContentControls)
+			foreach (WordDoc.ContentControl control in selectionRange.ContentControls.Cast<WordDoc.ContentControl>().ToList())
 			{
 				control.Delete(false);
 			}
