@@ -7,10 +7,5 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
     {
         private readonly ApplicationSession applicationSession;
         private readonly IReportHighlightViewModel reportHighlightViewModel;
-
-        /// <summary>
-        /// The view model of the pane created last.
-        /// </summary>
-        private ManageGroupsViewModel manageGroupsViewModel;
     }
 }

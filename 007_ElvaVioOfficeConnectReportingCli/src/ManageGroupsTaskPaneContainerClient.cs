@@ -164,10 +164,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // The indexer replaces any earlier view model stored under the same identity instead
             // of throwing on a duplicate key.
             ViewModels[identity] = viewModel;
-            // Only the latest view model is kept in this field and it is overwritten on each
-            // creation; OnTaskPaneControlDisposed closes the one stored in ViewModels, which keeps
-            // one entry per workbook identity.
-            this.manageGroupsViewModel = viewModel;
 
             return GeneralUtility.SafeDisposableExecute(
                 execute: userControl =>
