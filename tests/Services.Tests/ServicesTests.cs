@@ -30,18 +30,11 @@ namespace Services.Tests
         [Fact]
         public async Task RefreshMapsTheAdaptersValuesAndResolvesLabelsIntoOneResultPerSheet()
         {
-            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
-            var instance = logOn.Service.GetInstances().Single();
-            var session = new DataSession(instance, logOn.Service);
-            var elements = session.GetElements(GetElementsOption.MostCurrent);
-            var accountNodes = elements.ElementTrees.Single(t => t.Value.Name == "Accounts").Descendants.First(n => n.Children.Count() >= 2).Children.Take(2).ToArray();
+            var refresh = new ScenarioReport();
+            var report = refresh.Report;
+            var accountNodes = refresh.TwoAccounts();
             var accounts = accountNodes.Select(IdOf).ToArray();
-            var years = elements.ElementTrees.Single(t => t.Value.Name == "Custom Calendar").Children.Take(2).Select(IdOf).ToArray();
-            // Made before the report, so that the report's location manager is the current one.
-            var workbook = new MemoryWorkbookClient(Book, "Sheet1");
-            var report = new TestReport(instance, new DateTime(2014, 6, 15));
-            report.Definition.Criteria = report.Criteria(IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Scenarios").FirstChild));
-            report.Definition.IsCriteriaEnabled = true;
+            var years = refresh.Tree("Custom Calendar").Children.Take(2).Select(IdOf).ToArray();
             report.AddCriteria(2, 0, accounts[0]);
             report.AddCriteria(3, 0, accounts[1]);
             report.AddCriteria(0, 2, years[0]);
@@ -49,9 +42,8 @@ namespace Services.Tests
             report.AddCriteria(3, 3, years[0]);
             // A column of account names beside the values.
             report.SheetDefinition.AddPart(report.At(0, 4), new ReportLabel("{0}", new[] { accounts[0].ElementType.SupportedLabels.First() }));
-            var service = new ReportResultService(Book, session, report.Document, new LabelRefreshService(session, report.Document, workbook, DateTime.Now));
 
-            var result = await service.GetReportResult(new ReportScope { SheetIds = new[] { report.Sheet.Id } }, CancellationToken.None);
+            var result = await refresh.Service().GetReportResult(new ReportScope { SheetIds = new[] { report.Sheet.Id } }, CancellationToken.None);
 
             Assert.True(result.Succeeded);
             var sheet = result.SheetResults.Single();
@@ -69,22 +61,14 @@ namespace Services.Tests
         [Fact]
         public async Task ARefreshWithoutAScopeMapsTheValuesAndResolvesTheLabels()
         {
-            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
-            var instance = logOn.Service.GetInstances().Single();
-            var session = new DataSession(instance, logOn.Service);
-            var elements = session.GetElements(GetElementsOption.MostCurrent);
-            var account = elements.ElementTrees.Single(t => t.Value.Name == "Accounts").Descendants.First(n => n.Children.Any()).FirstChild;
-            var year = IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Custom Calendar").FirstChild);
-            var workbook = new MemoryWorkbookClient(Book, "Sheet1");
-            var report = new TestReport(instance, new DateTime(2014, 6, 15));
-            report.Definition.Criteria = report.Criteria(IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Scenarios").FirstChild));
-            report.Definition.IsCriteriaEnabled = true;
+            var refresh = new ScenarioReport();
+            var report = refresh.Report;
+            var account = refresh.Tree("Accounts").Descendants.First(n => n.Children.Any()).FirstChild;
             report.AddCriteria(2, 0, IdOf(account));
-            report.AddCriteria(0, 2, year);
+            report.AddCriteria(0, 2, IdOf(refresh.Tree("Custom Calendar").FirstChild));
             report.SheetDefinition.AddPart(report.At(0, 4), new ReportLabel("{0}", new[] { IdOf(account).ElementType.SupportedLabels.First() }));
-            var service = new ReportResultService(Book, session, report.Document, new LabelRefreshService(session, report.Document, workbook, DateTime.Now));
 
-            var result = await service.GetReportResult(null);
+            var result = await refresh.Service().GetReportResult(null);
 
             Assert.True(result.Succeeded);
             var cells = result.SheetResults.Single().CellResults.ToDictionary(c => c.CellAddress);
@@ -95,24 +79,17 @@ namespace Services.Tests
         [Fact]
         public async Task ACellLabelBetweenARowAndAColumnOfItsTypeShowsTheColumnsElementOnly()
         {
-            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
-            var instance = logOn.Service.GetInstances().Single();
-            var session = new DataSession(instance, logOn.Service);
-            var elements = session.GetElements(GetElementsOption.MostCurrent);
-            var accountNodes = elements.ElementTrees.Single(t => t.Value.Name == "Accounts").Descendants.First(n => n.Children.Count() >= 2).Children.Take(2).ToArray();
+            var refresh = new ScenarioReport();
+            var report = refresh.Report;
+            var accountNodes = refresh.TwoAccounts();
             var accounts = accountNodes.Select(IdOf).ToArray();
-            var workbook = new MemoryWorkbookClient(Book, "Sheet1");
-            var report = new TestReport(instance, new DateTime(2014, 6, 15));
-            report.Definition.Criteria = report.Criteria(IdOf(elements.ElementTrees.Single(t => t.Value.Name == "Scenarios").FirstChild));
-            report.Definition.IsCriteriaEnabled = true;
             report.AddCriteria(2, 0, accounts[0]);
             report.AddCriteria(3, 0, accounts[0]);
             report.AddCriteria(0, 2, accounts[1]);
             // The label sits where row 2 and column 2 cross; row 3 keeps a value cell in the report.
             report.SheetDefinition.AddPart(report.At(2, 2), new ReportLabel("{0}", new[] { accounts[0].ElementType.SupportedLabels.First() }));
-            var service = new ReportResultService(Book, session, report.Document, new LabelRefreshService(session, report.Document, workbook, DateTime.Now));
 
-            var result = await service.GetReportResult(new ReportScope { SheetIds = new[] { report.Sheet.Id } }, CancellationToken.None);
+            var result = await refresh.Service().GetReportResult(new ReportScope { SheetIds = new[] { report.Sheet.Id } }, CancellationToken.None);
 
             var label = result.SheetResults.Single().CellResults.Single(c => c.CellAddress.Equals(new CellAddress(2, 2)));
             Assert.Equal("'" + accountNodes[1].Value.Name, label.StringValue);
@@ -237,6 +214,39 @@ namespace Services.Tests
             fetching.Set();
             Assert.NotEmpty((await first).ElementTrees);
             Assert.False(service.IsGettingElements(workbook));
+        }
+
+        /// <summary>
+        /// A logged-on mock session with its elements, and a report on Sheet1 of Book whose
+        /// criteria are the first scenario.
+        /// </summary>
+        private sealed class ScenarioReport
+        {
+            private readonly DataSession session;
+            private readonly ReportElementResult elements;
+            private readonly MemoryWorkbookClient workbook;
+
+            public ScenarioReport()
+            {
+                var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
+                var instance = logOn.Service.GetInstances().Single();
+                session = new DataSession(instance, logOn.Service);
+                elements = session.GetElements(GetElementsOption.MostCurrent);
+                // Made before the report, so that the report's location manager is the current one.
+                workbook = new MemoryWorkbookClient(Book, "Sheet1");
+                Report = new TestReport(instance, new DateTime(2014, 6, 15));
+                Report.Definition.Criteria = Report.Criteria(IdOf(Tree("Scenarios").FirstChild));
+                Report.Definition.IsCriteriaEnabled = true;
+            }
+
+            public TestReport Report { get; }
+
+            public ReportElementNode Tree(string name) => elements.ElementTrees.Single(t => t.Value.Name == name);
+
+            /// <summary>The first two children of the first account with two or more.</summary>
+            public ReportElementNode[] TwoAccounts() => Tree("Accounts").Descendants.First(n => n.Children.Count() >= 2).Children.Take(2).ToArray();
+
+            public ReportResultService Service() => new ReportResultService(Book, session, Report.Document, new LabelRefreshService(session, Report.Document, workbook, DateTime.Now));
         }
 
         private sealed class WorkbookIdentity : Identity
