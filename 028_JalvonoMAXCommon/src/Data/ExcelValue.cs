@@ -101,10 +101,7 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>hash code</returns>
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return ((int)MyValueType * 397) ^ (this.myValue?.GetHashCode() ?? 0);
-            }
+            return GeneralUtility.CombineHashCodes(MyValueType, this.myValue);
         }
 
         /// <summary>

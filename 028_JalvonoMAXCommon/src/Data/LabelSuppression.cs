@@ -168,12 +168,7 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>A 32-bit signed integer that is the hash code for this instance.</returns>
         public override int GetHashCode()
         {
-            int hash = 17;
-            foreach (int index in DependentRangeIndexes)
-            {
-                hash = unchecked(hash * 31 + index);
-            }
-            return hash;
+            return DependentRangeIndexes.CombineHashCodes();
         }
 
         /// <summary>

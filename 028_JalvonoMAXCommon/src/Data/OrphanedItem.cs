@@ -1,4 +1,5 @@
 using System;
+using ElvaVio.Common;
 
 namespace Jalvono.MAX.Common.Data
 {
@@ -81,14 +82,7 @@ namespace Jalvono.MAX.Common.Data
         public override int GetHashCode()
         {
             // Built from the simple fields that Equals compares, so equal items hash alike.
-            unchecked
-            {
-                int hash = OriginalStartPosition;
-                hash = hash * 31 + OrphanedDate.GetHashCode();
-                hash = hash * 31 + (OrphaningUser != null ? OrphaningUser.GetHashCode() : 0);
-                hash = hash * 31 + (SectionName != null ? SectionName.GetHashCode() : 0);
-                return hash;
-            }
+            return GeneralUtility.CombineHashCodes(OriginalStartPosition, OrphanedDate, OrphaningUser, SectionName);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
   using System;
+  using ElvaVio.Common;
 
 namespace Jalvono.MAX.Crossfire.Data.ClientContracts
 {
@@ -36,10 +37,7 @@ namespace Jalvono.MAX.Crossfire.Data.ClientContracts
         public override int GetHashCode()
         {
             // Based on tenant and environment identifier, so equal instances give equal hashes.
-            unchecked
-            {
-                return (this.TenantId.GetHashCode() * 397) ^ (this.EnvironmentIdentifier != null ? this.EnvironmentIdentifier.GetHashCode() : 0);
-            }
+            return GeneralUtility.CombineHashCodes(this.TenantId, this.EnvironmentIdentifier);
         }
     }
 }
