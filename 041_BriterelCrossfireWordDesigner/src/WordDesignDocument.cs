@@ -1292,9 +1292,9 @@ namespace Briterel.Crossfire.WordDesigner
             if (bookmark != null && bookmark.Range.Paragraphs != null && bookmark.Range.Paragraphs.Count > 1)
             {
                 int start = bookmark.Range.Paragraphs[1].Range.Start;
-                // Word collections are 1-based, so Count - 1 is the second-to-last paragraph;
+                // Word collections are 1-based, so Paragraphs[Count] is the last paragraph;
                 // Tables[Count] is the last table.
-                int end = bookmark.Range.Paragraphs[bookmark.Range.Paragraphs.Count - 1].Range.End;
+                int end = bookmark.Range.Paragraphs[bookmark.Range.Paragraphs.Count].Range.End;
                 int tableEnd = end;
                 if (bookmark.Range.Tables != null && bookmark.Range.Tables.Count > 0)
                 {
