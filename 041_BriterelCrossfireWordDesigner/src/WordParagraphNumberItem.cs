@@ -64,6 +64,7 @@ namespace Briterel.Crossfire.WordDesigner
 			StructuralContext = new NumericContextTemplate(copy.StructuralContext.Context,
 				copy.StructuralContext.TaggableValue, copy.StructuralContext.Position);
 			ValueRange = copy.ValueRange;
+			_textValue = copy._textValue;
 			ValuePosition = copy.ValuePosition;
 			ValueContext = copy.ValueContext;
 		}
