@@ -93,6 +93,7 @@ namespace Briterel.Crossfire.WordDesigner
 			try
 			{
 				int matchPosition = 0;
+				int workingRangePosition = 0;
 				// The matches come in document order, and workingRange moves past each value it
 				// accepts, so later searches start after the earlier values.
 				foreach (Match match in reqExMatches)
@@ -107,8 +108,8 @@ namespace Briterel.Crossfire.WordDesigner
 					if (match.Captures.Count == 1 && match.Captures[0].Index > -1)
 					{
 						// Match indexes point into the original text but workingRange has been
-						// shortened, so the index is shifted by the end of the previous match.
-						valuePosition = match.Captures[0].Index - matchPosition;
+						// shortened, so the index is shifted by the position workingRange starts at.
+						valuePosition = match.Captures[0].Index - workingRangePosition;
 						matchPosition = match.Captures[0].Index + match.Captures[0].Length;
 					}
 
@@ -437,6 +438,7 @@ namespace Briterel.Crossfire.WordDesigner
 							}
 
 							workingRange.Start = txtRange.End;
+							workingRangePosition = matchPosition;
 						}
 					}
 				}

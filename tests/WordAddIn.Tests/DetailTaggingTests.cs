@@ -48,5 +48,23 @@ namespace WordAddIn.Tests
 
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
         }
+
+        /// <summary>
+        /// A number after a value that the parser skips (a list too long to tag as one value) is
+        /// still found at its place in the paragraph.
+        /// </summary>
+        [Fact]
+        public void ANumberAfterASkippedValueIsStillListed()
+        {
+            word.LogIn();
+            W._Document document = word.App.Documents.Add();
+            document.Content.Text = "See notes 1,2,3,4,5,6,7,8,9,10,11,12 for the 300 units.";
+            document.Content.Select();
+            var numbers = new WordParagraphNumbers();
+            numbers.ParseWordBlock(word.App.Selection.Range, (WordDesignDocument)VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument());
+
+            Assert.Contains("300", numbers.ListNumericItems.Select(i => i.Value));
+            document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+        }
     }
 }
