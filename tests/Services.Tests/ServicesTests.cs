@@ -98,12 +98,7 @@ namespace Services.Tests
         [Fact]
         public void ClearDataWritesTheReplacementOverValueCellsOnlyAndClearsTheCellsOfRemovedLocations()
         {
-            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
-            var report = new TestReport(logOn.Service.GetInstances().Single(), new DateTime(2014, 6, 15));
-            report.AddCriteria(2, 0);
-            report.AddCriteria(3, 0);
-            report.AddCriteria(0, 2);
-            report.AddCriteria(0, 3);
+            var report = TwoRowsByTwoColumnsReport();
             report.SheetDefinition.AddPart(report.At(4, 0), new ReportLabel("Total", Enumerable.Empty<ElvaVio.Reporting.Common.LabelDefinition>()));
             var presentation = new RecordingPresentationService();
             var locations = new RecordingUpdateLocationsService();
@@ -126,12 +121,7 @@ namespace Services.Tests
         [Fact]
         public void ClearingARowAlsoClearsItsCellWithAPartOfItsOwn()
         {
-            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
-            var report = new TestReport(logOn.Service.GetInstances().Single(), new DateTime(2014, 6, 15));
-            report.AddCriteria(2, 0);
-            report.AddCriteria(3, 0);
-            report.AddCriteria(0, 2);
-            report.AddCriteria(0, 3);
+            var report = TwoRowsByTwoColumnsReport();
             report.AddCriteria(3, 3);
             var presentation = new RecordingPresentationService();
             var clearing = new ReportValueClearingService(Book, presentation, new RecordingUpdateLocationsService(), new ReportCellProvider(), report.Document, "n/a");
@@ -220,6 +210,18 @@ namespace Services.Tests
         /// A logged-on mock session with its elements, and a report on Sheet1 of Book whose
         /// criteria are the first scenario.
         /// </summary>
+        /// <summary>A report with rows 2 and 3 and columns 2 and 3 on a logged-on session's instance.</summary>
+        private static TestReport TwoRowsByTwoColumnsReport()
+        {
+            var logOn = new MockLogOn(MockLogOn.GeneratedDataAdapterId, MockLogOn.ValidUser);
+            var report = new TestReport(logOn.Service.GetInstances().Single(), new DateTime(2014, 6, 15));
+            report.AddCriteria(2, 0);
+            report.AddCriteria(3, 0);
+            report.AddCriteria(0, 2);
+            report.AddCriteria(0, 3);
+            return report;
+        }
+
         private sealed class ScenarioReport
         {
             private readonly DataSession session;
