@@ -25,13 +25,7 @@ namespace WordAddIn.Tests
         [Fact]
         public void TheTaggingWindowListsTheNumbersOfTheSelectedParagraph()
         {
-            word.LogIn();
-            W._Document document = word.App.Documents.Add();
-            document.Content.Text = "Revenue grew 12.5 percent to 3,400 units.";
-            document.Content.Select();
-            var designDocument = (WordDesignDocument)VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument();
-            var numbers = new WordParagraphNumbers();
-            numbers.ParseWordBlock(word.App.Selection.Range, designDocument);
+            var numbers = ParseNewDocument("Revenue grew 12.5 percent to 3,400 units.", out W._Document document, out WordDesignDocument designDocument);
 
             using (var form = new FormDetailTaggingParagraphs(designDocument, document.Name, designDocument.GetDocumentContainerIdentity()))
             {
@@ -56,15 +50,23 @@ namespace WordAddIn.Tests
         [Fact]
         public void ANumberAfterASkippedValueIsStillListed()
         {
-            word.LogIn();
-            W._Document document = word.App.Documents.Add();
-            document.Content.Text = "See notes 1,2,3,4,5,6,7,8,9,10,11,12 for the 300 units.";
-            document.Content.Select();
-            var numbers = new WordParagraphNumbers();
-            numbers.ParseWordBlock(word.App.Selection.Range, (WordDesignDocument)VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument());
+            var numbers = ParseNewDocument("See notes 1,2,3,4,5,6,7,8,9,10,11,12 for the 300 units.", out W._Document document, out _);
 
             Assert.Contains("300", numbers.ListNumericItems.Select(i => i.Value));
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+        }
+
+        /// <summary>Logs on, puts the text in a new document, selects it all and parses the selection as ShowDetailTaggingParagraph does.</summary>
+        private WordParagraphNumbers ParseNewDocument(string text, out W._Document document, out WordDesignDocument designDocument)
+        {
+            word.LogIn();
+            document = word.App.Documents.Add();
+            document.Content.Text = text;
+            document.Content.Select();
+            designDocument = (WordDesignDocument)VSTOController.TheMgr.DesignApplication.GetActiveDesignDocument();
+            var numbers = new WordParagraphNumbers();
+            numbers.ParseWordBlock(word.App.Selection.Range, designDocument);
+            return numbers;
         }
     }
 }
