@@ -76,7 +76,7 @@ namespace ElvaVio.Common
 
         private void AssignHandle()
         {
-            int res = SetWindowSubclass(this.Handle, this.winProcInner, this.uIdSubclass, (IntPtr)0);
+            int res = SetWindowSubclass(this.Handle, this.winProcInner, this.uIdSubclass, IntPtr.Zero);
             // The call returns 1 on success. A failure is only logged, so the object is still
             // built but receives no messages.
             if (res != 1)
