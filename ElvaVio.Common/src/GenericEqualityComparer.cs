@@ -69,12 +69,12 @@ namespace ElvaVio.Common
         /// <returns><see langword="true"/> when the first item is equal to the other item; otherwise, <see langword="false"/>.</returns>
         public bool Equals(T x, T y)
         {
-            var xValue = Equals(x, y, getValue);
+            var firstValuesEqual = Equals(x, y, getValue);
             // With no second selector this side is true, so equality depends on the first value
             // alone.
-            var xValue2 = getValue2 == null || Equals(x, y, getValue2);
+            var secondValuesEqual = getValue2 == null || Equals(x, y, getValue2);
 
-            return xValue && xValue2;
+            return firstValuesEqual && secondValuesEqual;
         }
 
         private static bool Equals(T x, T y, Func<T, object> getValue)
