@@ -278,8 +278,7 @@ namespace ElvaVio.Common
                 throw new ArgumentNullException(nameof(item));
             }
 
-            var children = this.GetChildren(item);
-            return children.Count();
+            return this.GetChildren(item).Count();
         }
 
         /// <summary>
