@@ -99,7 +99,7 @@ namespace ElvaVio.Connection
             // Matching here is case-insensitive, unlike Add. Two existing names that differ only
             // in case make ToDictionary throw ArgumentException.
             var current = this.ToDictionary(c => c.Name, StringComparer.OrdinalIgnoreCase);
-            var set = new HashSet<string>();
+            var incomingNames = new HashSet<string>();
 
             foreach (var connection in connections)
             {
@@ -123,7 +123,7 @@ namespace ElvaVio.Connection
                     base.Add(connection);
                 }
 
-                set.Add(connection.Name);
+                incomingNames.Add(connection.Name);
             }
 
             if (removeNonMatches)
@@ -132,9 +132,9 @@ namespace ElvaVio.Connection
                 // break the loop.
                 foreach (var match in current.Values)
                 {
-                    // The set holds the incoming names. A match whose name was found above has
-                    // already been given that exact casing, so it is found here.
-                    if (!set.Contains(match.Name))
+                    // A match whose name was found above has already been given the incoming
+                    // name's exact casing, so it is found in incomingNames.
+                    if (!incomingNames.Contains(match.Name))
                     {
                         this.Remove(match);
                     }

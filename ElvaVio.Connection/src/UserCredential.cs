@@ -187,10 +187,10 @@ namespace ElvaVio.Connection
                 // Unlike TokenCredential.UserEquals, a null argument throws here.
                 throw new ArgumentNullException(nameof(credential));
             }
-            var o = credential as UserCredential;
+            var other = credential as UserCredential;
             // Only another UserCredential can match. User names are compared without regard to
             // case.
-            return o != null && o.UserName != null && o.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
+            return other != null && other.UserName != null && other.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
