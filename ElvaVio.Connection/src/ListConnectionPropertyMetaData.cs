@@ -20,10 +20,9 @@ namespace ElvaVio.Connection
         {
             get
             {
-                    var item = this.Value;
                 // No selected item gives null. Otherwise the item value's ToString is used, so an
                 // int value of 3 becomes "3".
-                return item?.Value.ToString();
+                return this.Value?.Value.ToString();
             }
         }
 

@@ -45,8 +45,7 @@ namespace ElvaVio.Connection
             // secure password is set.
             get
             {
-                var securePassword = this.SecurePassword;
-                return securePassword?.ConvertToUnsecureString();
+                return this.SecurePassword?.ConvertToUnsecureString();
             }
         }
 
