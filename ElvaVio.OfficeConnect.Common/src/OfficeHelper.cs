@@ -187,7 +187,7 @@ namespace ElvaVio.OfficeConnect.Common
 				// on startup.
 				object loadValue = Registry.GetValue(addinKeyPath, LoadBehaviorEntry, null);
 				// A LoadBehavior of 3 is the only value treated as load on startup.
-				return Convert.ToInt32(loadValue, CultureInfo.InvariantCulture) == 3;
+				return Convert.ToInt32(loadValue, CultureInfo.InvariantCulture) == (int)AddInLoadBehavior.AutomaticLoadAtStartup;
 			}
 			catch (InvalidCastException)
 			{
