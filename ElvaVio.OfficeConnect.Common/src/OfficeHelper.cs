@@ -347,7 +347,7 @@ namespace ElvaVio.OfficeConnect.Common
 			{
 				// The 32-bit NT header layout is enough here because FileHeader.Machine sits at
 				// the same offset in both 32-bit and 64-bit images.
-				Marshal.Copy(headersBuffer, (int)dosHeader.e_lfanew, ntHeadersPtr, Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
+				Marshal.Copy(headersBuffer, dosHeader.e_lfanew, ntHeadersPtr, Marshal.SizeOf(typeof(IMAGE_NT_HEADERS32)));
 				var ntHeaders = (IMAGE_NT_HEADERS32)Marshal.PtrToStructure(ntHeadersPtr, typeof(IMAGE_NT_HEADERS32));
 				machine = (TargetPlatform)ntHeaders.FileHeader.Machine;
 			}
