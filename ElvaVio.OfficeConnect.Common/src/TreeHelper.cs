@@ -31,7 +31,6 @@ namespace ElvaVio.OfficeConnect.Common
         public BuildTreeResult BuildTree(IEnumerable<ITreeItem> treeItems, IEnumerable<ITreeItem> selectedItems)
         {
             CommonTimingEventSource.Log.EventStarted(TimingEventType.EffortLogger, "TreeHelper");
-            BuildTreeResult returnValue = null;
 
             try
             {
@@ -51,8 +50,7 @@ namespace ElvaVio.OfficeConnect.Common
                 }
 
                 ObservableCollection<TreeItem> items = this.CreateItems(treeItems, ref index, selectedTreeItems, selectedTreeItemsHashSet);
-                returnValue = new BuildTreeResult(items, selectedTreeItems);
-                return returnValue;
+                return new BuildTreeResult(items, selectedTreeItems);
             }
             finally
             {

@@ -305,8 +305,7 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
         /// <returns>The string value of the entry.</returns>
         public static string GetSharedStringValue(string name)
         {
-            var value = GetValue(SharedRegistryKey, name, null);
-            return value?.ToString();
+            return GetValue(SharedRegistryKey, name, null)?.ToString();
         }
 
         /// <summary>

@@ -199,8 +199,7 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
             {
                 if (!isInternal.HasValue)
                 {
-                    var applicationConfiguration = new ApplicationConfiguration();
-                    isInternal = applicationConfiguration.IsInternal;
+                    isInternal = new ApplicationConfiguration().IsInternal;
                 }
 
                 return isInternal.Value;
