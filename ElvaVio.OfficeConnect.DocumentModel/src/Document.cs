@@ -526,10 +526,10 @@ namespace ElvaVio.OfficeConnect.DocumentModel
 
                 // The element name picks the factory by its exported serialization name.
                 // SingleOrDefault throws if two factories share a name.
-                var documentDefinitionSelector =
+                var documentDefinitionFactory =
                     ExportFactoryRepository.Instance.DocumentDefinitionFactories.SingleOrDefault(
                         f => f.Metadata.Name == reader.Name);
-                if (documentDefinitionSelector == null)
+                if (documentDefinitionFactory == null)
                 {
                     throw new SerializationException(
                         FormattableString.Invariant(
@@ -537,7 +537,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                 }
 
                 // Each definition element gets a new export instance, which reads its own element.
-                var contractFrame = documentDefinitionSelector.CreateExport();
+                var contractFrame = documentDefinitionFactory.CreateExport();
                 var documentDefinition = contractFrame.Value;
                 documentDefinition.ReadXml(reader);
                 // A second definition of the same type is not checked for here, unlike

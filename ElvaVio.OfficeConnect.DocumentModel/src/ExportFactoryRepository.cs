@@ -107,8 +107,8 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
 
             // Each comma-separated entry is used as given as a file search pattern in the
             // application base directory, so "A.dll,B.dll" gives two catalogs.
-            IEnumerable<DirectoryCatalog> sheetDefinitionsassemblies = config.Split(Delimiter.ToCharArray()).Select(s => new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, s));
-            this.catalog = new AggregateCatalog(sheetDefinitionsassemblies);
+            IEnumerable<DirectoryCatalog> assemblyCatalogs = config.Split(Delimiter.ToCharArray()).Select(s => new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, s));
+            this.catalog = new AggregateCatalog(assemblyCatalogs);
             container = new CompositionContainer(this.catalog);
             // Fills the three ImportMany properties from the catalogs; a composition error
             // surfaces here and so also through Instance.

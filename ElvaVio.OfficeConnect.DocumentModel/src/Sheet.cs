@@ -301,16 +301,16 @@ namespace ElvaVio.OfficeConnect.DocumentModel
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
-                    var definitionSelector =
+                    var definitionFactory =
                         ExportFactoryRepository.Instance.SheetDefinitionFactories.SingleOrDefault(
                             f => f.Metadata.Name == reader.Name);
-                    if (definitionSelector == null)
+                    if (definitionFactory == null)
                     {
                         throw new SerializationException(
                             FormattableString.Invariant(
                             $"Can't deserialize sheet definition. Unknown sheet definition, {reader.Name}."));
                     }
-                    var contractFrame = definitionSelector.CreateExport();
+                    var contractFrame = definitionFactory.CreateExport();
                     var definition = contractFrame.Value;
                     definition.ReadXml(reader);
                     definitionsCollection.Add(definition);
