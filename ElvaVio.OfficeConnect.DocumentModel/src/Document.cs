@@ -537,8 +537,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                 }
 
                 // Each definition element gets a new export instance, which reads its own element.
-                var contractFrame = documentDefinitionFactory.CreateExport();
-                var documentDefinition = contractFrame.Value;
+                var documentDefinition = documentDefinitionFactory.CreateExport().Value;
                 documentDefinition.ReadXml(reader);
                 // A second definition of the same type is not checked for here, unlike
                 // AddDefinition.

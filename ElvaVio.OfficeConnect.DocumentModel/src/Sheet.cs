@@ -310,8 +310,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                             FormattableString.Invariant(
                             $"Can't deserialize sheet definition. Unknown sheet definition, {reader.Name}."));
                     }
-                    var contractFrame = definitionFactory.CreateExport();
-                    var definition = contractFrame.Value;
+                    var definition = definitionFactory.CreateExport().Value;
                     definition.ReadXml(reader);
                     definitionsCollection.Add(definition);
                 }

@@ -125,8 +125,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
             if (parts.TryGetValue(location.LocationInfo.TargetIdentity, out partsForLocationInfo) && partsForLocationInfo.TryGetValue(location, out part))
             {
                 part.PartLocationChanged -= PartLocationChanged;
-                var result = partsForLocationInfo.Remove(location);
-                if (result)
+                if (partsForLocationInfo.Remove(location))
                 {
                     // Drops the inner map once it is empty so that HasParts and identity lookups
                     // stay accurate.
@@ -184,8 +183,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
             {
                 // Returns the live value collection, so enumerating it while parts are added or
                 // removed for this identity throws.
-                IEnumerable<TPart> results = partsForLocationInfo.Values;
-                return results;
+                return partsForLocationInfo.Values;
             }
 
             return Enumerable.Empty<TPart>();
