@@ -177,11 +177,11 @@ namespace ElvaVio.Install.Common.CustomActions
                 {
                     // Column 1 is the Id, which also serves as the file name of the extracted
                     // certificate.
-                    string binaryKey = record.GetString(1);
+                    string certificateId = record.GetString(1);
 
                     var certificateItem = new CertificateItem
                     {
-                        Id = binaryKey
+                        Id = certificateId
                     };
 
                     if(removeTask)
@@ -193,14 +193,14 @@ namespace ElvaVio.Install.Common.CustomActions
                     // member name exactly, for example "LocalMachine".
                     if (!Enum.TryParse(record.GetString(2), out StoreLocation storeLocation))
                     {
-                        session.Log("Invalid StoreLocation value for certificate {0}.", binaryKey);
+                        session.Log("Invalid StoreLocation value for certificate {0}.", certificateId);
                         return null;
                     }
                     certificateItem.StoreLocation = storeLocation;
 
                     if (!Enum.TryParse(record.GetString(3), out StoreName storeName))
                     {
-                        session.Log("Invalid StoreName value for certificate {0}.", binaryKey);
+                        session.Log("Invalid StoreName value for certificate {0}.", certificateId);
                         return null;
                     }
                     certificateItem.StoreName = storeName;
@@ -209,13 +209,13 @@ namespace ElvaVio.Install.Common.CustomActions
                     {
                         // The certificate is written next to this assembly under its Id and then
                         // loaded from that file; two rows with the same Id overwrite each other.
-                        if (!ExtractBinary(session.Database, record.GetString(4), Path.Combine(InstallationPath, binaryKey)))
+                        if (!ExtractBinary(session.Database, record.GetString(4), Path.Combine(InstallationPath, certificateId)))
                         {
-                            session.Log("Unable to retrieve certificate file from the database for {0}.", binaryKey);
+                            session.Log("Unable to retrieve certificate file from the database for {0}.", certificateId);
                             return null;
                         }
 
-                        certificateItem.Certificate = new X509Certificate2(Path.Combine(InstallationPath, binaryKey));
+                        certificateItem.Certificate = new X509Certificate2(Path.Combine(InstallationPath, certificateId));
                     }
 
                     certificates.Add(certificateItem);
