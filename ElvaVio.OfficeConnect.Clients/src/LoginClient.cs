@@ -336,8 +336,7 @@ namespace ElvaVio.OfficeConnect.Clients
 				}
 			}
 
-			var bestMatchingProvider = bestMatch.Provider;
-			return bestMatchingProvider;
+			return bestMatch.Provider;
 		}
 
 		/// <summary>
