@@ -8,6 +8,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
+using ElvaVio.Common.Office.Excel;
 using Microsoft.Office.Core;
 namespace ElvaVio.Common.Office.CustomUi
 {
@@ -88,7 +89,7 @@ namespace ElvaVio.Common.Office.CustomUi
             {
                 ribbonUI?.InvalidateControl(controlId);
             }
-            catch (COMException ex) when (ex.HResult == -2147467259)
+            catch (COMException ex) when (ex.HResult == ExcelConstants.EFailErrorCode)
             {
                 Logger.LogException(ex);
             }
@@ -100,7 +101,7 @@ namespace ElvaVio.Common.Office.CustomUi
             {
                 ribbonUI?.Invalidate();
             }
-            catch (COMException ex) when (ex.HResult == -2147467259)
+            catch (COMException ex) when (ex.HResult == ExcelConstants.EFailErrorCode)
             {
                 Logger.LogException(ex);
             }

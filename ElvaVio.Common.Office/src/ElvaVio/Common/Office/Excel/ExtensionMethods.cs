@@ -637,9 +637,9 @@ namespace ElvaVio.Common.Office.Excel
                 action();
                 return true;
             }
-            catch (System.Runtime.InteropServices.COMException comex) when (comex.ErrorCode == unchecked((int)0x800AC472) ||
-                                                                            comex.ErrorCode == unchecked((int)0x8001010A) ||
-                                                                            comex.ErrorCode == unchecked((int)0x800A03EC))
+            catch (System.Runtime.InteropServices.COMException comex) when (comex.ErrorCode == ExcelConstants.ApplicationIsBusy1 ||
+                                                                            comex.ErrorCode == ExcelConstants.ApplicationIsBusy2 ||
+                                                                            comex.ErrorCode == ExcelConstants.ErrorHResult)
             {
                 Logger.WriteVerbose("Excel application is busy. Its object model couldn't be updated." + comex.ToString());
                 return false;
@@ -691,9 +691,9 @@ namespace ElvaVio.Common.Office.Excel
                         success = true;
                     }
                 }
-                catch (System.Runtime.InteropServices.COMException comex) when (comex.ErrorCode == unchecked((int)0x800AC472) ||
-                                                                                comex.ErrorCode == unchecked((int)0x8001010A) ||
-                                                                                comex.ErrorCode == unchecked((int)0x800A03EC))
+                catch (System.Runtime.InteropServices.COMException comex) when (comex.ErrorCode == ExcelConstants.ApplicationIsBusy1 ||
+                                                                                comex.ErrorCode == ExcelConstants.ApplicationIsBusy2 ||
+                                                                                comex.ErrorCode == ExcelConstants.ErrorHResult)
                 {
                     Logger.WriteVerbose("Excel application is busy. Its object model couldn't be queried." + comex.ToString());
                 }

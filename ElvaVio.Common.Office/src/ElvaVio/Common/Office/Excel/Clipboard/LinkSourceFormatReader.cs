@@ -85,7 +85,7 @@ namespace ElvaVio.Common.Office.Excel.Clipboard
             format.cfFormat = (short)DataFormats.GetFormat("Link Source").Id;
             format.dwAspect = DVASPECT.DVASPECT_CONTENT;
             format.lindex = -1;
-            format.ptd = new IntPtr(0);
+            format.ptd = IntPtr.Zero;
             format.tymed = TYMED.TYMED_ISTREAM;
 
             dataObject.GetData(ref format, out medium);
