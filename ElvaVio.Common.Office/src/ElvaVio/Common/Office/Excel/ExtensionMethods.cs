@@ -517,7 +517,7 @@ namespace ElvaVio.Common.Office.Excel
                     timeout, progressProvider, waitMessage).ConfigureAwait(false)
                 : false;
 
-            var calculate = await application.TryGet(() => application.Calculation, timeout, progressProvider,
+            var initialCalculationMode = await application.TryGet(() => application.Calculation, timeout, progressProvider,
                 waitMessage).ConfigureAwait(false);
 
             // Each change is applied with its own retry and timeout, so each step may wait again
@@ -567,7 +567,7 @@ namespace ElvaVio.Common.Office.Excel
                 }
 
                 await application.TryExecute(() =>
-                        ExcelCalculationUtility.SetCalculation(application, calculate),
+                        ExcelCalculationUtility.SetCalculation(application, initialCalculationMode),
                     timeout, progressProvider, waitMessage).ConfigureAwait(false);
             }
 

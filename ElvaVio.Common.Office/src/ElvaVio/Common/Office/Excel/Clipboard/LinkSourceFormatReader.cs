@@ -136,12 +136,12 @@ namespace ElvaVio.Common.Office.Excel.Clipboard
                 return null;
             }
 
-            var monikerList2 = new IMoniker[1];
+            var nextMoniker = new IMoniker[1];
             // Next returns 0 (S_OK) while items remain, so this loop collects one moniker per
             // call.
-            while (monikerEnumerator.Next(1, monikerList2, IntPtr.Zero) == 0)
+            while (monikerEnumerator.Next(1, nextMoniker, IntPtr.Zero) == 0)
             {
-                monikerList.Add(monikerList2[0]);
+                monikerList.Add(nextMoniker[0]);
             }
 
             return monikerList;
