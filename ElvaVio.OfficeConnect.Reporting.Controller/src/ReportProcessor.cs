@@ -185,14 +185,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                     var operationToken = new DataAdapterOperationToken();
 
                     // Perform the callouts to the server to retrieve the data
-                    var parallelOptions2 = new ParallelOptions
+                    var calloutOptions = new ParallelOptions
                     {
                         CancellationToken = cancellationToken,
                         MaxDegreeOfParallelism = AppThreading.MaxParallelWebRequests
                     };
                     // Requests run independently, capped at the web request limit; a failure is
                     // queued and does not stop the other requests.
-                    Parallel.ForEach(initialResults, parallelOptions2, (sheetData) =>
+                    Parallel.ForEach(initialResults, calloutOptions, (sheetData) =>
                     {
                         try
                         {
