@@ -104,8 +104,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <param name="cancellationToken">The token to signal cancellation of the operation.</param>
         public async Task Execute(CancellationToken cancellationToken)
         {
-            var result = await this.GenerateReport(cancellationToken).ConfigureAwait(false);
-            ReportResult = result;
+            ReportResult = await this.GenerateReport(cancellationToken).ConfigureAwait(false);
             Success = ReportResult.Succeeded;
         }
 
