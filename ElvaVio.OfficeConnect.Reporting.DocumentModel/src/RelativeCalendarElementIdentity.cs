@@ -82,8 +82,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 			return new XElement("relativeCalendarElement",
 					new XAttribute("offset", XmlConvert.ToString(this.Offset)),
 					new XAttribute("durationTypeId", this.DurationTypeId),
-					new XElement("calendarId", ((Identity)this.CalendarId).ToXml()),
-					new XElement("typeId", ((Identity)this.ElementType.Id).ToXml())
+					new XElement("calendarId", this.CalendarId.ToXml()),
+					new XElement("typeId", this.ElementType.Id.ToXml())
 				);
 		}
 

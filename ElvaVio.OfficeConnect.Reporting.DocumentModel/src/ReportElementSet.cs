@@ -719,13 +719,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
             IEnumerable<ReportElementIdentity> enabledIdentities = ElementIdentities(ReportElementFilterOptions.Enabled);
             if (enabledIdentities.Any())
             {
-                root.Add(new XElement(ElementsElementName, enabledIdentities.Select(id => ((Identity)id).ToXml())));
+                root.Add(new XElement(ElementsElementName, enabledIdentities.Select(id => id.ToXml())));
             }
 
             IEnumerable<ReportElementIdentity> disabledIdentities = ElementIdentities(ReportElementFilterOptions.Disabled);
             if (disabledIdentities.Any())
             {
-                root.Add(new XElement(DisabledElementsElementName, disabledIdentities.Select(id => ((Identity)id).ToXml())));
+                root.Add(new XElement(DisabledElementsElementName, disabledIdentities.Select(id => id.ToXml())));
             }
 
             root.WriteTo(writer);
