@@ -33,7 +33,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// <summary>
         /// Gets or sets the document model version of the report.
         /// </summary>
-        public int Version { get; set; } = 23;
+        public int Version { get; set; } = ReportDocumentVersion.LatestVersion;
 
         /// <summary>
         /// Gets or sets the report revision. We incrememt on every refresh.
