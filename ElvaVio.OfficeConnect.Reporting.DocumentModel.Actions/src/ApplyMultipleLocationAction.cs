@@ -253,11 +253,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         /// </summary>
         private (Guid, CreateLocationResult<Guid>) CreateLocationLookupItem(
             EntityIdentityInfo entity,
-            Location exitingLocation)
+            Location existingLocation)
         {
             var correlationId = Guid.NewGuid();
             this.lookup.Add(correlationId, entity);
-            var locationResult = new CreateLocationResult<Guid>(exitingLocation, correlationId);
+            var locationResult = new CreateLocationResult<Guid>(existingLocation, correlationId);
 
             return (correlationId, locationResult);
         }
