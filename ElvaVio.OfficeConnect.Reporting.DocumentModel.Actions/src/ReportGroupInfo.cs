@@ -361,8 +361,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private static Sheet GetSheet(Document document, SheetInfo sheetInfo)
         {
-            var sheet = document?.GetSheet(sheetInfo.SheetKey);
-            return sheet;
+            return document?.GetSheet(sheetInfo.SheetKey);
         }
     }
 }
