@@ -152,7 +152,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // This input feeds only the business rules. The action gets its own input built later
             // by ToReportGroupApplyActionInput.
-            ApplyActionInput prubyInput = dataToApply.SelectedElements.ToApplyActionInputCore(
+            ApplyActionInput ruleInput = dataToApply.SelectedElements.ToApplyActionInputCore(
                 false, reportDate, areDatesRelative, dataSession, reportElementResultProvider);
 
             // Exiting earlier if user select not to continue the Apply operation
@@ -168,7 +168,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // Shows only the first failing rule. Rules run in list order: selection shape, overlap
             // with an existing group, element selected, time, then the apply-type rule.
-            if (!WarnForFailedBusinessRule(document, sheet, locationsToApply, prubyInput, dataToApply.GroupApplyType))
+            if (!WarnForFailedBusinessRule(document, sheet, locationsToApply, ruleInput, dataToApply.GroupApplyType))
             {
                 return;
             }

@@ -202,10 +202,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 return ReplaceResult.NoMatchFound;
             }
 
-            var activeWorkbookClient = workbookClient.GetActiveWorksheetClient();
+            var activeWorksheetClient = workbookClient.GetActiveWorksheetClient();
             // The user is asked about the report hierarchy before any replace happens. Declining
             // stops the operation with NotCompleted.
-            if (!ApplyReportPartContentHelper.ConditionallyPromptAndRemoveHierarchy(workbookClient, activeWorkbookClient, workbookClient.DialogClient,
+            if (!ApplyReportPartContentHelper.ConditionallyPromptAndRemoveHierarchy(workbookClient, activeWorksheetClient, workbookClient.DialogClient,
                                            new ReportHierarchyService(documentManager, workbookClient.LocationManager), LocationHelper.GetLocationInfo(workbookClient.FullName, LocationHelper.GetSheetInfo(location.LocationInfo), location.LocationInfo), document, existingIdentities, session.DataInstance))
             {
                 return ReplaceResult.Canceled;

@@ -54,14 +54,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 Guid? groupId = default;
                 var foundDefaultGroup = false;
                 ReportSheetDefinition sheetDefinition = null;
-                foreach (var el in this.locations)
+                foreach (var locationInfo in this.locations)
                 {
                     // The sheet definition comes from the first location only, and is assumed to
                     // apply to all the others. If the first sheet has no groups, the whole
                     // selection is valid.
                     if (sheetDefinition == null)
                     {
-                        sheetDefinition = GetSheetDefinition(el);
+                        sheetDefinition = GetSheetDefinition(locationInfo);
                         if (sheetDefinition?.HasGroups != true)
                         {
                             break;
@@ -69,7 +69,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     }
 
                     // Very large sheets skip the cache, so their locations are not all held in it.
-                    var location = LocationManager.Instance.GetLocation(el, sheetDefinition.IsVeryLargeSheet ? null : cache);
+                    var location = LocationManager.Instance.GetLocation(locationInfo, sheetDefinition.IsVeryLargeSheet ? null : cache);
                     var group = sheetDefinition.GetGroup(location);
 
                     // Once a group has been seen, every later location must be in that same group.

@@ -296,7 +296,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 // Each target cell becomes the top-left anchor for a full copy of the source
                 // block.
-                foreach (var result in toAddresses.Select(a => Update(sourceAddresses, a, sourceWidth, sourceHeight)))
+                foreach (var result in toAddresses.Select(a => MapToAnchor(sourceAddresses, a, sourceWidth, sourceHeight)))
                 {
                     foreach (var pair in result)
                     {
@@ -306,16 +306,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
         }
 
-        private static IEnumerable<(CellAddress, CellAddress)> Update(List<CellAddress> sourceAddresses,
+        private static IEnumerable<(CellAddress, CellAddress)> MapToAnchor(List<CellAddress> sourceAddresses,
             CellAddress toAddress, int sourceWidth, int sourceHeight)
         {
-            var plustCells = new List<CellAddress>();
+            var destinationAddresses = new List<CellAddress>();
             for (int i = 0; i < sourceAddresses.Count; i++)
             {
-                plustCells.Add(GetNthLocation(toAddress, i, sourceWidth, sourceHeight));
+                destinationAddresses.Add(GetNthLocation(toAddress, i, sourceWidth, sourceHeight));
             }
 
-            return CreateDirectMapping(sourceAddresses, plustCells);
+            return CreateDirectMapping(sourceAddresses, destinationAddresses);
         }
 
         private static List<CellAddress> GetLocationsToApply(CellAddress address,
@@ -443,8 +443,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             // Only the first element set of the first definition with element sets decides the
             // instance. All sets are assumed to share it.
-            var hasCriteria = info.ReportDefinitions.FirstOrDefault(d => d.Criteria?.HasElementSets == true);
-            var copyInstance = hasCriteria?.Criteria.ElementSets.First().InstanceIdentity;
+            var definitionWithCriteria = info.ReportDefinitions.FirstOrDefault(d => d.Criteria?.HasElementSets == true);
+            var copyInstance = definitionWithCriteria?.Criteria.ElementSets.First().InstanceIdentity;
 
             if (copyInstance != null && !dataInstance.Id.Equals(copyInstance))
             {

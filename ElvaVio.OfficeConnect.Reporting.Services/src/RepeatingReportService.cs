@@ -406,10 +406,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             // An existing element set for this data instance is reused, and one is added only when
             // absent. The selected identity is appended to it.
-            var ecs = newSheetDefinition.Criteria.GetElementSet(this.session.DataInstance)
+            var elementSet = newSheetDefinition.Criteria.GetElementSet(this.session.DataInstance)
                       ?? newSheetDefinition.Criteria.AddElementSet(this.session.DataInstance);
 
-            ecs.AddElementIdentity(repeatingReportElement);
+            elementSet.AddElementIdentity(repeatingReportElement);
 
             newSheetDefinition.IsCriteriaEnabled = true;
             // Resetting the refresh time and flagging changes marks the copy as needing a refresh,

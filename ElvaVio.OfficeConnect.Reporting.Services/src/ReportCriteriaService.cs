@@ -110,15 +110,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 }
 
                 // When the sortOrder is identical, use the sortOrder from the ElementResult.
-                var nodex = elementResult.GetElementTypeNode(x.Id);
-                if (nodex == null)
+                var xNode = elementResult.GetElementTypeNode(x.Id);
+                if (xNode == null)
                 {
                     return 0;
                 }
                 // Ties on the element type's own sort order fall back to the order from the
                 // element result. If x has no node there, the pair counts as equal. A missing node
                 // for y compares as null, and that orders x after y.
-                return nodex.SortOrder.CompareTo(elementResult.GetElementTypeNode(y.Id)?.SortOrder);
+                return xNode.SortOrder.CompareTo(elementResult.GetElementTypeNode(y.Id)?.SortOrder);
             });
 
             var types = elementSet?.ElementTypes().OrderBy(e => e, comparer);

@@ -48,9 +48,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var reportSheetDefinition = sourceSheet?.GetDefinition<ReportSheetDefinition>();
                 if (reportSheetDefinition != null)
                 {
-                    foreach (var id in locations)
+                    foreach (var locationInfo in locations)
                     {
-                        var locationPart = reportSheetDefinition.GetPart(locationManager.GetLocation(id));
+                        var locationPart = reportSheetDefinition.GetPart(locationManager.GetLocation(locationInfo));
 
                         // A single criteria or label cell is enough to allow the copy or cut, so
                         // the loop stops at the first one found.

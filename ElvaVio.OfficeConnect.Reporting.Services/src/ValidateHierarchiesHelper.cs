@@ -57,8 +57,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services {
                 for (var currentNode = hierarchyParts.First; currentNode != null; currentNode = currentNode.Next) {
                     if (prevNode != null) {
                         var prevCellAddress = LocationHelper.GetCellAddress(prevNode.Value);
-                        var curntCellAddress = LocationHelper.GetCellAddress(currentNode.Value);
-                        if (!prevCellAddress.IsContiguous(curntCellAddress)) {
+                        var currentCellAddress = LocationHelper.GetCellAddress(currentNode.Value);
+                        if (!prevCellAddress.IsContiguous(currentCellAddress)) {
                             // The result lists hierarchy roots, not the exact parts where the
                             // break occurs.
                             hierarchies.Add(hierarchyParent);
