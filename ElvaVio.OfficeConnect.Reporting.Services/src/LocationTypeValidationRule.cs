@@ -437,10 +437,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var sourceCellsCount = copyDefinitionInfo.ReportDefinitions.Count();
             // True when the target count differs from the source count. For example, 3 sources
             // pasted on 3 targets give false, so line 420 is never reached whatever the shapes.
-            var isCopyShapeCountMatching = !(locations.Count() == sourceCellsCount);
+            var isCopyShapeCountDifferent = !(locations.Count() == sourceCellsCount);
 
             //If copy and target both of cell types, skip validation
-            if (isCopyShapeCountMatching && isCopyShapeSelected != isTargetShapeSelected)
+            if (isCopyShapeCountDifferent && isCopyShapeSelected != isTargetShapeSelected)
             { 
                 isValid = false;
             }
