@@ -436,7 +436,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var isTargetShapeSelected = locations.Any(l => LocationHelper.GetTargetLocationInfoIdentity(l) == LocationInfo.CellLocationInfoIdentity);
             var sourceCellsCount = copyDefinitionInfo.ReportDefinitions.Count();
             // True when the target count differs from the source count. For example, 3 sources
-            // pasted on 3 targets give false, so line 420 is never reached whatever the shapes.
+            // pasted on 3 targets give false, and then the shapes pass whatever they are.
             var isCopyShapeCountDifferent = !(locations.Count() == sourceCellsCount);
 
             //If copy and target both of cell types, skip validation
@@ -566,7 +566,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                             }
                             
                             // The key set is snapshotted once. Later rows cannot add keys because
-                            // line 490 rejects unknown columns.
+                            // the column check above rejects unknown columns.
                             if( allColumns == null )
                             {
                                 //Record the first row for validation
