@@ -811,9 +811,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 var expandableElement = session.CalendarManager.GetElement(calendarElement, reportDate);
                 if (expandableElement != null)
                 {
-                    var id = expandableElement.Id;
-                    var elementNode = reportElementResult.GetElementNode(id);
-                    return elementNode;
+                    return reportElementResult.GetElementNode(expandableElement.Id);
                 }
             }
 
