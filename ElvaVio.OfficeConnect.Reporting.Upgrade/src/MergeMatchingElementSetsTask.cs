@@ -182,21 +182,20 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
 		/// <summary>
 		/// Copies the elements of one <see cref="ReportElementSet"/> that the other doesn't have into the other.
 		/// </summary>
-		/// <param name="sourceSet">The constant element set.</param>
-		/// <param name="destinationSet">The element set containing elements of interest that may or may not be in the sourceSet.</param>
-		/// <returns>True when the parameter source was changed as a result of the operation; otherwise, false.</returns>
-		private static bool CopyElement(ReportElementSet sourceSet, ReportElementSet destinationSet)
+		/// <param name="destinationSet">The constant element set.</param>
+		/// <param name="sourceSet">The element set containing elements of interest that may or may not be in the destinationSet.</param>
+		/// <returns>True when the parameter destination was changed as a result of the operation; otherwise, false.</returns>
+		private static bool CopyElement(ReportElementSet destinationSet, ReportElementSet sourceSet)
 		{
-			// Despite the parameter names, identities flow from destinationSet into sourceSet. For
-			// example, with a first set {A,B} and a later set {B,C}, only C is added and the
-			// method returns true.
+			// Identities flow from sourceSet into destinationSet. For example, with a first set
+			// {A,B} and a later set {B,C}, only C is added and the method returns true.
 			bool succeeded = false;
 
-			foreach (ElvaVio.Reporting.DataAdapter.ReportElementIdentity elementSource in destinationSet.ElementIdentities())
+			foreach (ElvaVio.Reporting.DataAdapter.ReportElementIdentity elementSource in sourceSet.ElementIdentities())
 			{
-				if (!sourceSet.Contains(elementSource))
+				if (!destinationSet.Contains(elementSource))
 				{
-					sourceSet.AddElementIdentity(elementSource);
+					destinationSet.AddElementIdentity(elementSource);
 
 					succeeded = true;
 				}

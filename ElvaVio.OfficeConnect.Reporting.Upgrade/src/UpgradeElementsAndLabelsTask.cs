@@ -105,7 +105,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             }
         }
 
-        private static void UpgradeNuggets(DataInstance dataInstance, NuggetFolioCache nuggetFolioCache, DataMapper upgradeDataNugget, UpgradeResult result)
+        private static void UpgradeNuggets(DataInstance dataInstance, NuggetFolioCache nuggetFolioCache, DataMapper dataMapper, UpgradeResult result)
         {
             if (nuggetFolioCache.MyCategoryNuggetContainer != null)
             {
@@ -128,7 +128,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                     var queryKeyFormula = nuggetData.GetQueryKeyFormula(key);
                     if (queryKeyFormula != null)
                     {
-                        AddElementsToCriteria(upgradeDataNugget, reportElementSet, queryKeyFormula, key, result);
+                        AddElementsToCriteria(dataMapper, reportElementSet, queryKeyFormula, key, result);
                     }
                 }
 

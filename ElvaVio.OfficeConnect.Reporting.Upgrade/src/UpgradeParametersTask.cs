@@ -64,9 +64,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             Logger.WriteInformation(FormattableString.Invariant(
                 $"Updating parameters for {documentData.MyFolioProperties.Name} (version {AppliesToVersion})."));
 
-            var upgradeDataNugget = new DataMapper(dataSession);
+            var dataMapper = new DataMapper(dataSession);
 
-            UpgradeParameters(dataSession.DataInstance, documentData, upgradeDataNugget);
+            UpgradeParameters(dataSession.DataInstance, documentData, dataMapper);
 
             return results;
         }
@@ -74,7 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
         private static void UpgradeParameters(
             ReportingDataAdapter.DataInstance dataInstance,
             ExcelDocumentData documentData,
-            DataMapper upgradeDataNugget)
+            DataMapper dataMapper)
         {
             foreach (var sheetInfo in documentData.DesignSheets)
             {
@@ -82,14 +82,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                 // to -1 below keeps the conversion from running again.
                 if (sheetInfo.NodeId != -1)
                 {
-                    var identity = upgradeDataNugget.GetElementIdentityForNodeId(sheetInfo.NodeId);
+                    var identity = dataMapper.GetElementIdentityForNodeId(sheetInfo.NodeId);
 
                     if (identity == null)
                     {
                         // When the mapper finds no identity, one is built from the raw node id.
-                        // Ids of 25001 or more are marked as parent-templated.
-                        var isParentTemplated = sheetInfo.NodeId >= 25001;
-                        identity = new ReportingDataAdapterAP.PlanningElementIdentity(sheetInfo.NodeId, ReportingDataAdapterAP.PlanningElementType.LevelElementType, isParentTemplated);
+                        // Ids of 25001 or more are marked as uncategorized.
+                        var isUncategorized = sheetInfo.NodeId >= 25001;
+                        identity = new ReportingDataAdapterAP.PlanningElementIdentity(sheetInfo.NodeId, ReportingDataAdapterAP.PlanningElementType.LevelElementType, isUncategorized);
                     }
 
                     sheetInfo.Criteria = CreateCriteriaForParameter(dataInstance, identity);
