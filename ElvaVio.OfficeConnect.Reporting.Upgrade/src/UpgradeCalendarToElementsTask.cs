@@ -73,9 +73,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                 throw new ArgumentNullException(nameof(dataSession));
             }
 
-            // Only sessions whose data adapter id is 2 are upgraded; any other adapter gets an
+            // Only sessions of the AdaptivePlanning adapter are upgraded; any other adapter gets an
             // empty result and the document is left unchanged.
-            if (dataSession.DataInstance.DataAdapterId != 2)
+            if (dataSession.DataInstance.DataAdapterId != (int)DataAdapterType.AdaptivePlanning)
             {
                 return Enumerable.Empty<UpgradeResult>();
             }

@@ -87,8 +87,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
                     if (identity == null)
                     {
                         // When the mapper finds no identity, one is built from the raw node id.
-                        // Ids of 25001 or more are marked as uncategorized.
-                        var isUncategorized = sheetInfo.NodeId >= 25001;
+                        // Ids from the first uncategorized level id up are marked as uncategorized.
+                        var isUncategorized = sheetInfo.NodeId >= DataMapper.FirstUncategorizedLevelId;
                         identity = new ReportingDataAdapterAP.PlanningElementIdentity(sheetInfo.NodeId, ReportingDataAdapterAP.PlanningElementType.LevelElementType, isUncategorized);
                     }
 
