@@ -389,9 +389,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
             // For calendars not starting in January, months after the start month belong to the
             // earlier calendar year, so the offset drops by one. Example: first month 8, offset
             // 116, month 11 gives 1915.
-            int yearOffset = (int)(this.firstMonth.Value > 0 && calendarMonth > this.firstMonth.Value
+            int yearOffset = this.firstMonth.Value > 0 && calendarMonth > this.firstMonth.Value
                 ? calendarData.FromDate.YearOffset - 1
-                : calendarData.FromDate.YearOffset);
+                : calendarData.FromDate.YearOffset;
             // The cast to byte wraps an offset of -1 to 255.
             return new DateTime(GetYearFromOffset((byte)yearOffset), calendarMonth, 1);
         }
