@@ -80,14 +80,14 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
         {
             int columnCount = (maxColumn - minColumn) <= 0 ? 1 : (maxColumn - minColumn) + 1;
             int totalRowCount = (maxRow - minRow) <= 0 ? 1 : (maxRow - minRow) + 1;
-            // Despite its name, this is the number of rows per band. For example, 1000 cells over
-            // 30 columns gives ceil(33.3) = 34 rows.
-            int cellCountInOneBatch = (int)Math.Ceiling((float)batchCellCount / columnCount);
+            // The number of rows per band. For example, 1000 cells over 30 columns gives
+            // ceil(33.3) = 34 rows.
+            int rowCountInOneBatch = (int)Math.Ceiling((float)batchCellCount / columnCount);
             // For example, 100 rows at 34 rows per band gives 3 bands covering 1-34, 35-68 and
             // 69-100.
-            int batchCount = (totalRowCount > cellCountInOneBatch) ? (int)Math.Ceiling((float)totalRowCount / cellCountInOneBatch) : 1;
+            int batchCount = (totalRowCount > rowCountInOneBatch) ? (int)Math.Ceiling((float)totalRowCount / rowCountInOneBatch) : 1;
             int startRow = minRow;
-            int endRow = Math.Min(maxRow, startRow + cellCountInOneBatch - 1);
+            int endRow = Math.Min(maxRow, startRow + rowCountInOneBatch - 1);
 
             int startColumn = minColumn;
             int endColumn = maxColumn;
@@ -106,7 +106,7 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
                     startRow = maxRow;
                 }
 
-                endRow = startRow + cellCountInOneBatch - 1;
+                endRow = startRow + rowCountInOneBatch - 1;
                 if (endRow > maxRow)
                 {
                     endRow = maxRow;
