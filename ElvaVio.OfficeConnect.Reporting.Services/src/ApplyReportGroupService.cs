@@ -252,10 +252,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             foreach (var businessRule in RetrieveAllRules(document, sheet, locations, input, groupApplyType, DataToApply))
             {
-                var validate = businessRule.IsValid();
-                if (!validate.IsValid)
+                var ruleResult = businessRule.IsValid();
+                if (!ruleResult.IsValid)
                 {
-                    userClient.ShowMessage(validate.ErrorMessage);
+                    userClient.ShowMessage(ruleResult.ErrorMessage);
                     result = false;
                     break;
                 }
