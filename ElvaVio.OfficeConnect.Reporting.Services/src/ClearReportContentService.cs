@@ -78,16 +78,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 // that sheet.
                 var sheet = document.GetSheet(locations.First().GetSheetInfo().SheetKey);
 
-                var isSheetReport = sheet?.GetDefinition<ReportSheetDefinition>();
+                var sheetDefinition = sheet?.GetDefinition<ReportSheetDefinition>();
                 // A sheet that is not found or holds no report has no report content to clear.
-                if (isSheetReport == null)
+                if (sheetDefinition == null)
                 {
                     return;
                 }
 
                 var reportHierarchyService = new ReportHierarchyService(documentManager, workbookClient.LocationManager);
 
-                var isHierarchyReport = reportHierarchyService.ContainsHierarchy(isSheetReport, selectedLocations);
+                var isHierarchyReport = reportHierarchyService.ContainsHierarchy(sheetDefinition, selectedLocations);
 
                 var isGroupReport = reportGroupInfos.Any();
                 // If the user cancels the prompt nothing is changed, not even the non-group parts.
