@@ -40,11 +40,11 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 
                 // Count changes only on a transition between null and non-null. Replacing one
                 // value with another leaves it unchanged.
-                bool originalValue = cellValues[rowIndex][columnIndex] != null;
+                bool hadOriginalValue = cellValues[rowIndex][columnIndex] != null;
                 cellValues[rowIndex][columnIndex] = value;
 
                 //If the original value was null then we are adding one, otherwise we are removing one
-                if (originalValue)
+                if (hadOriginalValue)
                 {
                     //If the property value is null then we are removing one from count because we are setting the value to null
                     if (value == null)
