@@ -12,8 +12,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
     /// <summary>
     /// Label suppression of one workbook: the suppression locations of the report part at the
     /// selected location, edited through a <see cref="LabelSuppressionViewModel"/> that follows the
-    /// sheet selection until the client is disposed. The first commit holds no window for this
-    /// view model.
+    /// sheet selection until the client is disposed. No window shows this view model: Show only
+    /// creates it.
     /// </summary>
     internal sealed class SuppressionLocationsClient : ISuppressionLocationsClient, IDisposable
     {
