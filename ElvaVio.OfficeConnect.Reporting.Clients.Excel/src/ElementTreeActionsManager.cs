@@ -32,7 +32,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         /// Find is offered only when a workbook is open and that workbook is a reporting workbook.
         /// </summary>
         public bool CanFind => this.applicationClient.HasActiveWorkbook &&
-                               ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).IsReportingWorkbook;
+                               this.applicationClient.GetActiveWorkbookClient().IsReportingWorkbook;
 
         public ElementTreeActionsManager(
             ApplicationSession applicationSession,
@@ -55,7 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             // The data session is tied to the identity of the active workbook, so a result
             // provider built here reads that workbook's data.
-            var dataSession = this.applicationSession.GetDataSession(((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).Identity);
+            var dataSession = this.applicationSession.GetDataSession(this.applicationClient.GetActiveWorkbookClient().Identity);
             var applyService = new ApplyReportCriteriaService(
                      this.applicationClient,
                      this.documentManager,
@@ -75,7 +75,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // ToList freezes the selection at drag start, so later selection changes during the
             // drag do not alter the stored sources.
             this.sourceLocations = this.locationProvider.GetSelectedLocations().ToList();
-            this.sourceWorkbook = ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).FullName;
+            this.sourceWorkbook = this.applicationClient.GetActiveWorkbookClient().FullName;
             // The selection is stored here so it can be restored once the drop has been applied.
             this.selectionManager.StoreLocationSelection();
             this.applicationClient.StartDragDrop();
@@ -84,7 +84,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         public void OnDragDrop()
         {
             this.applicationClient.StopDragDrop();
-            string destWorkbook = ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).FullName;
+            string destWorkbook = this.applicationClient.GetActiveWorkbookClient().FullName;
             // The stored sources are replaced by the drop target, so after this line they hold
             // either the single drop cell or the original sources.
             this.sourceLocations = this.GetDropTarget();
@@ -93,7 +93,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // name, and a drag was started to set the identities.
             if (this.sourceLocations != null && this.sourceIdentities != null && destWorkbook == this.sourceWorkbook)
             {
-                var dataSession = this.applicationSession.GetDataSession(((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).Identity);
+                var dataSession = this.applicationSession.GetDataSession(this.applicationClient.GetActiveWorkbookClient().Identity);
                 var applyService = new ApplyReportCriteriaService(
                     this.applicationClient,
                     this.documentManager,
@@ -144,7 +144,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
                 var groupItems = this.GetEntitiesToApply(items);
 
-                var dataSession = this.applicationSession.GetDataSession(((IDocumentContainerClient)workbookClient).Identity);
+                var dataSession = this.applicationSession.GetDataSession(workbookClient.Identity);
                 if (dataSession is null)
                 {
                     return false;
@@ -178,7 +178,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
 
             this.findReplaceClient.ShowDialog(
-                ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).Identity,
+                this.applicationClient.GetActiveWorkbookClient().Identity,
                 FindReplaceViewMode.Identity,
                 itemsToFind.Cast<EntityIdentityTreeItem>().Select(
                     i => i.Value as ReportElementIdentity));

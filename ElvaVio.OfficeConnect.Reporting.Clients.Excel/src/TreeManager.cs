@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Windows;
 using ElvaVio.Reporting.DataAdapter;
@@ -37,12 +36,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
         public ICollection<T> GetTree(ElementTreeBuildInfo treeBuildInfo, ElementTreeOptions<T> treeCreationOptions)
         {
-            if((object)treeBuildInfo == null)
+            if(treeBuildInfo == null)
             {
                 throw new ArgumentNullException(nameof(treeBuildInfo));
             }
 
-            if((object)treeCreationOptions == null)
+            if(treeCreationOptions == null)
             {
                 throw new ArgumentNullException(nameof(treeCreationOptions));
             }
@@ -73,9 +72,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             ReportElementIdentity identity = this.GetElementIdentity(treeItem);
 
-            // The casts make the null check use Identity's operator rather than any overload on
-            // the derived type; an item without an identity is ignored and returns false.
-            if((Identity)identity != (Identity)null)
+            // An item without an identity is ignored and returns false.
+            if(identity != null)
             {
                 // Re-adding an item that was removed cancels the removal, so toggling back to the
                 // original state leaves no recorded change.
@@ -106,7 +104,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 
             ReportElementIdentity identity = this.GetElementIdentity(treeItem);
 
-            if((Identity)identity != (Identity)null)
+            if(identity != null)
             {
                 // Mirrors AddSelectedItem: unselecting an item added since the original drops it
                 // from the added set instead of recording a removal.
