@@ -55,8 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             var viewModel = new DocumentPropertiesViewModel(generalViewModel, filtersViewModel, formatsViewModel, new DocumentPropertiesExploreViewModel(reportDefinition, this.adHocAnalysisEnabled));
             var window = new DocumentPropertiesWindow { DataContext = viewModel };
             // A null dialog result counts as cancelled, so only an explicit true returns true.
-            bool success = window.ShowDialog(this.parentWindowInfoProvider.WindowHandle).GetValueOrDefault() == true;
-            return success;
+            return window.ShowDialog(this.parentWindowInfoProvider.WindowHandle).GetValueOrDefault() == true;
         }
     }
 }
