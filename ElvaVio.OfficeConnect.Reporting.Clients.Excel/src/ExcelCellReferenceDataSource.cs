@@ -787,7 +787,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             // The combined address list is kept under 255 characters. When it would reach that,
             // the pending blocks are deleted first, and the new block is moved up by the number of
             // rows that were removed.
-            if (deleteAddressBuilder.Length + rangeAddress.Length >= 255)
+            if (deleteAddressBuilder.Length + rangeAddress.Length >= RangeHelper.MaximumCellAddressLength)
             {
                 //Excel has a character max for ranges so we need to break it down.
                 deleted = Math.Min(this.DeleteFromHiddenSheet(bookName, deleteAddressBuilder.ToString(), category), deleteCount - 1);

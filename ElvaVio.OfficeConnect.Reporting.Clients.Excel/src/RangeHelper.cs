@@ -25,7 +25,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
 		/// Longest address string passed to a single Range lookup; longer address lists are split
 		/// into several ranges.
 		/// </summary>
-		private const int MaximumCellAddressLength = 255;
+		internal const int MaximumCellAddressLength = 255;
 		private readonly Excel.Worksheet sheet;
 		private readonly Lazy<string> excelListSeperator;
 
