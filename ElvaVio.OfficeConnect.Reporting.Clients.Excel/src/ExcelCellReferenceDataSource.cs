@@ -917,7 +917,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
 
             var column = GetColumnNumber(match.Groups[CellColumnRegexGroup].Value);
-            return (int.TryParse(match.Groups[CellRowRegexGroup].Value, out var rowy) ? new CellAddress(rowy, column) : CellAddress.Empty, linkedSheet);
+            return (int.TryParse(match.Groups[CellRowRegexGroup].Value, out var cellRow) ? new CellAddress(cellRow, column) : CellAddress.Empty, linkedSheet);
         }
 
         /// <summary>
