@@ -30,8 +30,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         private WpfOverrideCursor GetCursor(System.Windows.Input.Cursor cursor)
         {
-            var newCursor = new WpfOverrideCursor(this.dispatcher, cursor);
-            return newCursor;
+            return new WpfOverrideCursor(this.dispatcher, cursor);
         }
     }
 }

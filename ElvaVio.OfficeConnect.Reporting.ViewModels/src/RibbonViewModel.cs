@@ -718,9 +718,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             var sheetClient = workbookClient?.GetActiveWorksheetClient();
 
             var suppressionLocationClient = this.applicationViewModel.ApplicationClient.GetSuppressionLocationClient(workbookClient.Identity);
-            var canShow = suppressionLocationClient.CanShow(workbookClient, sheetClient, this.applicationViewModel.ApplicationSession.DocumentManager);
-
-            return canShow;
+            return suppressionLocationClient.CanShow(workbookClient, sheetClient, this.applicationViewModel.ApplicationSession.DocumentManager);
         }
 
         /// <summary>
