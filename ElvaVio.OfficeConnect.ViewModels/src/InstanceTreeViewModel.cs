@@ -12,7 +12,7 @@ namespace ElvaVio.OfficeConnect.ViewModels
     {
         private readonly Dictionary<Identity, TreeItem> itemsLookup = new Dictionary<Identity, TreeItem>();
 
-        private TreeItem selectedInstance;
+        private TreeItem selectedItem;
 
         private bool isEnabled = true;
 
@@ -24,13 +24,13 @@ namespace ElvaVio.OfficeConnect.ViewModels
 
         public TreeItem SelectedItem
         {
-            get => selectedInstance;
+            get => selectedItem;
             set
             {
-                if (selectedInstance != value)
+                if (selectedItem != value)
                 {
                     var oldInstance = SelectedInstance;
-                    selectedInstance = value;
+                    selectedItem = value;
                     OnPropertyChanged();
                     OnPropertyChanged(nameof(SelectedInstance));
                     OnInstanceChanged(oldInstance, SelectedInstance);
@@ -41,7 +41,7 @@ namespace ElvaVio.OfficeConnect.ViewModels
         /// <summary>
         /// The instance held by the selected tree item, or null when nothing is selected.
         /// </summary>
-        public T SelectedInstance => selectedInstance?.Value as T;
+        public T SelectedInstance => selectedItem?.Value as T;
 
         public bool IsEnabled
         {
