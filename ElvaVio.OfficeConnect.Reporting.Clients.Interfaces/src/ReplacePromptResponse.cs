@@ -4,9 +4,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
     /// Unknown is the default value, used when no answer was given.
     /// </summary>
     /// <remarks>
-    /// Holds the members of ReplacePromptResponse.NoneAppendReplaceCancel.cs too (that file stays
-    /// out of the build): the prompts answer with Yes/No, the actions read Replace*/Append*, so
-    /// each name of one answer shares its value.
+    /// An answer can go by several names: the prompts answer with Yes/No, the actions read
+    /// Replace*/Append*, so each name of one answer shares its value.
     /// </remarks>
     public enum ReplacePromptResponse
     {
