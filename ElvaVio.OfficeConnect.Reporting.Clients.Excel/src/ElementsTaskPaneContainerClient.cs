@@ -106,13 +106,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             Identity workbookIdentity = workbookClient.Identity;
             var actionsManager = new ElementTreeActionsManager(applicationSession, ApplicationClient, applicationSession.DocumentManager,
                 ApplicationClient.LocationProvider, findReplaceClient);
-            var applicationTreeMenuManager = new ElementsTreeManager();
+            var elementsTreeManager = new ElementsTreeManager();
 
             var sheetCriteriaService = new SheetCriteriaService(dataSession, applicationSession.DocumentManager, workbookClient);
             var locationDefinitionFacade = new LocationDefinitionFacade(ApplicationClient, workbookClient, dataSession, applicationSession.DocumentManager,
                 ApplicationClient.LocationProvider, findReplaceClient, reportContentHelper);
 
-            return new TaskPaneViewModel(dataSession, workbookIdentity, actionsManager, applicationTreeMenuManager,
+            return new TaskPaneViewModel(dataSession, workbookIdentity, actionsManager, elementsTreeManager,
                 sheetCriteriaService, locationDefinitionFacade,
                 updateElementsServiceManager, new ElementSelectionClient(dataSession, Strings.WorksheetFilters, new WorkbookClientWindowInfoProvider(workbookClient)),
                 applicationViewModel?.SupportedFeatures ?? ProductFeatures.All);
