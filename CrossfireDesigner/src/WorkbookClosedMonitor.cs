@@ -59,10 +59,10 @@ namespace CrossfireDesigner
         {
             if (!Cancel)
             {
-                var WorkbookClient = new WorkbookClient(Wb);
+                var workbookClient = new WorkbookClient(Wb);
                 // Records the workbook count before closing, for comparison in
                 // Application_WorkbookActivate.
-                this.pendingCloseRequest = new CloseRequest(new WorkbookAfterCloseEventArgs(WorkbookClient.Identity, WorkbookClient.GetDocumentId()), this.application.Workbooks.Count);
+                this.pendingCloseRequest = new CloseRequest(new WorkbookAfterCloseEventArgs(workbookClient.Identity, workbookClient.GetDocumentId()), this.application.Workbooks.Count);
             }
         }
 
@@ -75,15 +75,15 @@ namespace CrossfireDesigner
         {
             if (this.pendingCloseRequest != null)
             {
-                var WorkbookClient = new WorkbookClient(workbook);
-                Guid documentId = WorkbookClient.GetDocumentId();
+                var workbookClient = new WorkbookClient(workbook);
+                Guid documentId = workbookClient.GetDocumentId();
                 // NOTE: The document id is more reliable than the workbook identity in this context,
                 //       because we can easily get the full name (from the window title), but not the
                 //       path or sheet name of the workbook early during closing.
                 if (this.pendingCloseRequest.WorkbookAfterCloseEventArgs?.DocumentId != documentId
                     || this.pendingCloseRequest.WorkbooksCount < workbooksCount)
                 {
-                    this.pendingCloseRequest = new CloseRequest(new WorkbookAfterCloseEventArgs(WorkbookClient.Identity, documentId), workbooksCount);
+                    this.pendingCloseRequest = new CloseRequest(new WorkbookAfterCloseEventArgs(workbookClient.Identity, documentId), workbooksCount);
                 }
             }
         }
