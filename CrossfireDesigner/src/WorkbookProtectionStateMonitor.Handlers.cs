@@ -11,7 +11,7 @@ namespace CrossfireDesigner
             if (this.eventSubscriptionCount++ == 0)
             {
                 this.application.WorkbookOpen += this.Application_WorkbookOpen;
-                this.application.NewWorkbook += this.WorkbookProtectionStateMonitor_NewWorkbook;
+                this.application.NewWorkbook += this.Application_NewWorkbook;
                 this.application.WorkbookBeforeSave += this.Application_WorkbookBeforeSave;
                 this.workbookClosedMonitor.WorkbookAfterClose += this.WorkbookClosedMonitor_WorkbookAfterClose;
             }
@@ -22,7 +22,7 @@ namespace CrossfireDesigner
             if (this.eventSubscriptionCount > 0 && --this.eventSubscriptionCount == 0)
             {
                 this.application.WorkbookOpen -= this.Application_WorkbookOpen;
-                this.application.NewWorkbook -= this.WorkbookProtectionStateMonitor_NewWorkbook;
+                this.application.NewWorkbook -= this.Application_NewWorkbook;
                 this.application.WorkbookBeforeSave -= this.Application_WorkbookBeforeSave;
                 this.workbookClosedMonitor.WorkbookAfterClose -= this.WorkbookClosedMonitor_WorkbookAfterClose;
                 this.workbookProtectionStates.Clear();

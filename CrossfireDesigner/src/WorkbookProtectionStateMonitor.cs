@@ -115,7 +115,7 @@ namespace CrossfireDesigner
             this.AddWorkbookState(Wb);
         }
 
-        private void WorkbookProtectionStateMonitor_NewWorkbook(Excel.Workbook Wb)
+        private void Application_NewWorkbook(Excel.Workbook Wb)
         {
             this.AddWorkbookState(Wb);
         }
