@@ -541,7 +541,7 @@ namespace CrossfireDesigner.Ribbon
             // The split button's IsEnabled test is repeated on each of its children and on
             // Collapse, Keep Only and Remove Only below. It requires an editable workbook
             // structure in a reporting workbook. When the condition changes, update every copy.
-            var expandLevelControlGroup = new SplitButton(ExpandSplitButtonId, LargeSizeValue)
+            var expandSplitButton = new SplitButton(ExpandSplitButtonId, LargeSizeValue)
             {
                 IsEnabled = () => (ribbonViewModel.RibbonState?.CanEditWorkbookStructure ?? false) && (ribbonViewModel.RibbonState?.IsReportingWorkbook ?? false),
                 Children = new GeneratedOfficeControl[]
@@ -574,7 +574,7 @@ namespace CrossfireDesigner.Ribbon
                     }
                 }
             };
-            var collapseControlGroup = new Button(
+            var collapseButton = new Button(
                     CollapseButtonId,
                     Resources.CollapseButtonLabel,
                     Resources.CollapseButtonScreenTip,
@@ -587,7 +587,7 @@ namespace CrossfireDesigner.Ribbon
                 KeyTip = "YC",
                 Size = LargeSizeValue
             };
-            var keeponlyControlGroup = new Button(
+            var keepOnlyButton = new Button(
                     KeepOnlyButtonId,
                     Resources.KeepOnlyButtonLabel,
                     Resources.KeepOnlyButtonScreenTip,
@@ -600,7 +600,7 @@ namespace CrossfireDesigner.Ribbon
                 Size = LargeSizeValue,
                 KeyTip = "YY",
             };
-            var removeonlyControlGroup = new Button(
+            var removeOnlyButton = new Button(
                     RemoveOnlyButtonId,
                     Resources.RemoveOnlyButtonLabel,
                     Resources.RemoveOnlyButtonScreenTip,
@@ -615,7 +615,7 @@ namespace CrossfireDesigner.Ribbon
             };
             // Explore Cell is shown only where the view model reports cell-explorer support. It is
             // the one control this group keeps when the expand/collapse feature flag is off.
-            var exploreControlGroup = new Button(ExploreCellButtonId,
+            var exploreCellButton = new Button(ExploreCellButtonId,
                     Resources.ExploreCellButtonLabel,
                     Resources.ExploreCellButtonScreenTip,
                     Resources.ExploreCellButtonSuperTip,
@@ -636,14 +636,14 @@ namespace CrossfireDesigner.Ribbon
                 Children = FeatureFlags.Instance.IsAdHocAnalysisExpandCollapseEnabled
                            ? new GeneratedOfficeControl[]
                            {
-                               expandLevelControlGroup,
-                               collapseControlGroup,
-                               keeponlyControlGroup,
-                               removeonlyControlGroup,
-                               exploreControlGroup
+                               expandSplitButton,
+                               collapseButton,
+                               keepOnlyButton,
+                               removeOnlyButton,
+                               exploreCellButton
                            }
                            :
-                           new GeneratedOfficeControl[] { exploreControlGroup }
+                           new GeneratedOfficeControl[] { exploreCellButton }
             };
 
             return groupControl;
