@@ -246,7 +246,7 @@ namespace CrossfireDesigner.Ribbon
         {
             get
             {
-                var connectionControlGroup = new Group(ConnectionControlGroupId, Resources.ConnectionRibbonGroupLabel, Resources.Folder_32)
+                return new Group(ConnectionControlGroupId, Resources.ConnectionRibbonGroupLabel, Resources.Folder_32)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -349,8 +349,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return connectionControlGroup;
             }
         }
 
@@ -358,7 +356,7 @@ namespace CrossfireDesigner.Ribbon
         {
             get
             {
-                var bookControlGroup = new Group(WorkbookControlGroupId, Resources.BookRibbonGroupLabel, Resources.Folder_32)
+                return new Group(WorkbookControlGroupId, Resources.BookRibbonGroupLabel, Resources.Folder_32)
                 {
                     Children = new[]
                     {
@@ -386,8 +384,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return bookControlGroup;
             }
         }
 
@@ -395,7 +391,7 @@ namespace CrossfireDesigner.Ribbon
         {
             get
             {
-                var designControlGroup = new Group(DesignControlGroupId, Resources.DesignRibbonGroupLabel, "CreateQueryInDesignView")
+                return new Group(DesignControlGroupId, Resources.DesignRibbonGroupLabel, "CreateQueryInDesignView")
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -449,8 +445,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return designControlGroup;
             }
         }
 
@@ -464,7 +458,7 @@ namespace CrossfireDesigner.Ribbon
                 // editable reporting worksheet. InvalidateAdaptiveCellsButton must therefore run
                 // when the active sheet changes for the toggle to follow it. Hide Zeros and Blanks
                 // needs an editable reporting workbook.
-                var showControlGroup = new Group(ShowControlGroupId, Resources.ShowRibbonGroupLabel, WatchWindowImageMso)
+                return new Group(ShowControlGroupId, Resources.ShowRibbonGroupLabel, WatchWindowImageMso)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -531,8 +525,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return showControlGroup;
             }
         }
 
@@ -631,7 +623,7 @@ namespace CrossfireDesigner.Ribbon
             // fixed array. Changing the flag later has no effect until a new RibbonView is built.
             // With the flag off, only the Explore Cell button is shown. The expand, collapse,
             // keep-only and remove-only controls built above are then discarded unused.
-            var groupControl = new Group(ExploreControlGroupId, Resources.ExploreRibbonGroupLabel, WatchWindowImageMso)
+            return new Group(ExploreControlGroupId, Resources.ExploreRibbonGroupLabel, WatchWindowImageMso)
             {
                 Children = FeatureFlags.Instance.IsAdHocAnalysisExpandCollapseEnabled
                            ? new GeneratedOfficeControl[]
@@ -645,15 +637,13 @@ namespace CrossfireDesigner.Ribbon
                            :
                            new GeneratedOfficeControl[] { exploreCellButton }
             };
-
-            return groupControl;
         }
 
         private Group FiltersControlGroup
         {
             get
             {
-                var filtertControlGroup = new Group(FiltersControlGroupId, Resources.FiltersRibbonGroupLabel, WatchWindowImageMso)
+                return new Group(FiltersControlGroupId, Resources.FiltersRibbonGroupLabel, WatchWindowImageMso)
                 {
                     Children = new[]
                     {
@@ -682,8 +672,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return filtertControlGroup;
             }
         }
 
@@ -694,7 +682,7 @@ namespace CrossfireDesigner.Ribbon
                 // The whole group is hidden when report groups are not supported. Inside it,
                 // Create and Update also require the static AreReportGroupsEnabled, while Manage
                 // is always visible. With support on but groups not enabled, only Manage shows.
-                var reportGroups = new Group(ReportGroupsControlGroupId, Resources.ReportGroupsRibbonGroupLabel, Resources.Apply)
+                return new Group(ReportGroupsControlGroupId, Resources.ReportGroupsRibbonGroupLabel, Resources.Apply)
                 {
                     IsVisible = () => ribbonViewModel.AreReportGroupsSupported(),
                     Children = new[]
@@ -740,8 +728,6 @@ namespace CrossfireDesigner.Ribbon
                         }
                     }
                 };
-
-                return reportGroups;
             }
         }
 
@@ -749,7 +735,7 @@ namespace CrossfireDesigner.Ribbon
         {
             get
             {
-                var elementsControlGroup = new Group(ElementsControlGroupId, Resources.ElementsRibbonGroupLabel, Resources.Apply)
+                return new Group(ElementsControlGroupId, Resources.ElementsRibbonGroupLabel, Resources.Apply)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -935,8 +921,6 @@ namespace CrossfireDesigner.Ribbon
                         },
                     }
                 };
-
-                return elementsControlGroup;
             }
         }
 
@@ -945,7 +929,7 @@ namespace CrossfireDesigner.Ribbon
             get
             {
                 // Group created without a label; it holds only the help menu.
-                var helpControlGroup = new Group(HelpControlGroupId)
+                return new Group(HelpControlGroupId)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -980,8 +964,6 @@ namespace CrossfireDesigner.Ribbon
 
                     }
                 };
-
-                return helpControlGroup;
             }
         }
 
@@ -1102,7 +1084,7 @@ namespace CrossfireDesigner.Ribbon
                         IsVisible = ribbonViewModel.AreReportGroupsSupported,
                         IsEnabled = () => ribbonViewModel.RibbonState?.CanEditWorkbookStructure ?? false
                     };
-            var rowContextMenu = new ContextMenu(RowContextMenuId)
+            return new ContextMenu(RowContextMenuId)
             {
                 Children = new GeneratedOfficeControl[]
                 {
@@ -1153,8 +1135,6 @@ namespace CrossfireDesigner.Ribbon
                     new MenuSeparator("OfficeConnectRowMenuSeparator", CutElementName)
                 }
             };
-
-            return rowContextMenu;
         }
 
         private ContextMenu ReportingColumnContextMenu()
@@ -1256,7 +1236,7 @@ namespace CrossfireDesigner.Ribbon
                         IsVisible = ribbonViewModel.AreReportGroupsSupported,
                         IsEnabled = () => ribbonViewModel.RibbonState?.CanEditWorkbookStructure ?? false
                     };
-            var columnContextMenu = new ContextMenu(ColumnContextMenuId)
+            return new ContextMenu(ColumnContextMenuId)
             {
                 Children = new GeneratedOfficeControl[]
                 {
@@ -1303,15 +1283,13 @@ namespace CrossfireDesigner.Ribbon
                     new MenuSeparator("OfficeConnectColumnMenuSeparator", CutElementName)
                 }
             };
-
-            return columnContextMenu;
         }
 
         private ContextMenu ReportingCellContextMenu
         {
             get
             {
-                var cellContextMenu = new ContextMenu(CellContextMenuId)
+                return new ContextMenu(CellContextMenuId)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -1386,8 +1364,6 @@ namespace CrossfireDesigner.Ribbon
                         new MenuSeparator("OfficeConnectCellMenuSeparator", CutElementName)
                     }
                 };
-
-                return cellContextMenu;
             }
         }
 
@@ -1398,7 +1374,7 @@ namespace CrossfireDesigner.Ribbon
                 // The (Bitmap)null cast selects the Button constructor overload whose image
                 // parameter is a Bitmap. The command and its separator both pass
                 // SheetInsertPageId, so keep them matching if the position changes.
-                var reportSheetContextMenu = new ContextMenu(WorkbookContextMenuId)
+                return new ContextMenu(WorkbookContextMenuId)
                 {
                     Children = new GeneratedOfficeControl[]
                     {
@@ -1419,8 +1395,6 @@ namespace CrossfireDesigner.Ribbon
                         new MenuSeparator(CopyReportSepratorId, SheetInsertPageId)                        
                     }
                 };
-
-                return reportSheetContextMenu;
             }
         }
         #endregion
