@@ -233,7 +233,7 @@ namespace ElvaVio.OfficeConnect.Windows.ProductUpdate
             if (this.QuietMode)
             {
                 // A null value produces the bare switch "/SILENT".
-                parameters.Add(CreateParameter("SILENT", null));
+                parameters.Add(CreateParameter(ParameterConstants.Silent, null));
             }
 
             return parameters.ToArray();
