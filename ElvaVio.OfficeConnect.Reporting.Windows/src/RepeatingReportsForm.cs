@@ -57,14 +57,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows
 
         private void InitializeElementsTree()
         {
-            var host = elementsTreeElementHost.Child as MultipleSelectionSearchTree;
-            host.ShowCheckBoxes = true;
+            var tree = elementsTreeElementHost.Child as MultipleSelectionSearchTree;
+            tree.ShowCheckBoxes = true;
 
-            host.SetBinding(MultipleSelectionSearchTree.TreeItemsProperty, "ElementsTree");
+            tree.SetBinding(MultipleSelectionSearchTree.TreeItemsProperty, "ElementsTree");
 
-            host.AllowSelectAndClearAll = true;
+            tree.AllowSelectAndClearAll = true;
 
-            host.DataContext = viewModel;
+            tree.DataContext = viewModel;
         }
 
         private void TreeViewOnBeforeSelect(object sender, TreeViewCancelEventArgs e)
