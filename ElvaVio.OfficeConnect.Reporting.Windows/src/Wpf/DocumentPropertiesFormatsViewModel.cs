@@ -101,7 +101,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         {
             get
             {
-                return Math.Truncate(this.GetFormattedRoundedNumber()).ToString("n0", CultureInfo.CurrentCulture);
+                return Math.Truncate(this.GetSampleRoundedNumber()).ToString("n0", CultureInfo.CurrentCulture);
             }
         }
 
@@ -111,7 +111,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
             {
                 // Subtracting the truncated part leaves only the fraction, which ".##" prints
                 // without a leading zero and with at most two places.
-                return (this.GetFormattedRoundedNumber() - Math.Truncate(this.GetFormattedRoundedNumber())).ToString(".##", CultureInfo.CurrentCulture);
+                return (this.GetSampleRoundedNumber() - Math.Truncate(this.GetSampleRoundedNumber())).ToString(".##", CultureInfo.CurrentCulture);
             }
         }
 
@@ -127,7 +127,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        private double GetFormattedRoundedNumber()
+        private double GetSampleRoundedNumber()
         {
             var rounding = this.SelectedRoundToValue.Key;
             var sampleRoundedNumber = InitialSampleRawNumber;
