@@ -233,10 +233,10 @@ namespace ElvaVio.OfficeConnect.Windows
 		{
 			Action asyncAction = () =>
 			{
-				var focusedItem = this.Text;
+				var text = this.Text;
 				// Closing the native list can change the text, so the text is saved and restored.
 				this.DroppedDown = false;
-				this.Text = focusedItem;
+				this.Text = text;
 			};
 			///Using BeginInvoke instead of Invoke, copies the texts selection and has the
 			///caret appear at the begining.

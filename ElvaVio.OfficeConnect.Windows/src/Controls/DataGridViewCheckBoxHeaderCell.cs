@@ -212,9 +212,9 @@ namespace ElvaVio.OfficeConnect.Windows.Controls
         private Padding GetAdjustedPadding(Padding cellPadding, Graphics graphics)
         {
             int left = 0, right = 0, bottom = 0;
-            var checkBox = GetCheckBoxGlyphSize(graphics);
-            var glyphWidth = checkBox.Width + PaddingOffset;
-            var glyphHeight = checkBox.Height + PaddingOffset;
+            var checkBoxGlyphSize = GetCheckBoxGlyphSize(graphics);
+            var glyphWidth = checkBoxGlyphSize.Width + PaddingOffset;
+            var glyphHeight = checkBoxGlyphSize.Height + PaddingOffset;
 
             switch (this.CheckBoxAlignment)
             {
