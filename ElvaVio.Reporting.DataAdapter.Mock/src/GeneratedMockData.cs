@@ -294,7 +294,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 				if (lastMonth > standardYearPeriodCount)
 					lastMonth -= standardYearPeriodCount;
 				// A quarter that crosses December ends in the year after the one it starts in.
-				var startQYear = lastMonth < firstMonth ? year + 1 : year;
+				var quarterEndYear = lastMonth < firstMonth ? year + 1 : year;
 				// The quarter id is the start year's digits followed by the quarter number, so
 				// year 2020, quarter 3 gives 20203.
 				var qId = Convert.ToInt32(year.ToString(CultureInfo.InvariantCulture) + quarter.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
@@ -302,7 +302,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 					"Q" + quarter.ToString(CultureInfo.InvariantCulture) + " " + endYear.ToString(CultureInfo.InvariantCulture),
 					string.Empty,
 					new DateTime(year, firstMonth, 1),
-					new DateTime(startQYear, lastMonth, DateTime.DaysInMonth(startQYear, lastMonth)),
+					new DateTime(quarterEndYear, lastMonth, DateTime.DaysInMonth(quarterEndYear, lastMonth)),
 					CalendarDurationType.Quarter);
 				var qNode = node.AppendChild(qCalEle);
 				AddMonths(qNode, firstMonth, lastMonth, year);
@@ -427,17 +427,17 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			// Dimension type ids start at 100000 and go up by one per dimension. The root element
 			// of each dimension reuses that number as its element id, while members are numbered
 			// from 0.
-			var accountTypeId = 100000;
+			var dimensionTypeId = 100000;
 			var data = settings.DataGenerator;
 			var id = 0;
 			for (var i = 0; i < settings.DimensionCount; i++)
 			{
 				var elementType =
 					new GeneratedMockReportElementType(
-						new MockReportElementTypeIdentity(EntityType.Dimension, accountTypeId),
-						"Dimension" + accountTypeId.ToString(CultureInfo.InvariantCulture));
-				var rootEle = new Dimension(new MockReportElementIdentity(accountTypeId, elementType),
-					"Dimension" + accountTypeId.ToString(CultureInfo.InvariantCulture));
+						new MockReportElementTypeIdentity(EntityType.Dimension, dimensionTypeId),
+						"Dimension" + dimensionTypeId.ToString(CultureInfo.InvariantCulture));
+				var rootEle = new Dimension(new MockReportElementIdentity(dimensionTypeId, elementType),
+					"Dimension" + dimensionTypeId.ToString(CultureInfo.InvariantCulture));
 				var treeNode = rootNode.AppendChild(rootEle);
 				for (var j = 0; j < settings.DimensionMemberCount; j++)
 				{
@@ -446,7 +446,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 					var dimNode = treeNode.AppendChild(dim);
 					AddChildren(dimNode, settings, 0, elementType, ref id);
 				}
-				accountTypeId++;
+				dimensionTypeId++;
 			}
 			return rootNode;
 		}
@@ -560,7 +560,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
 			// The result is the sum of stored amounts over every account, leaf period and scenario
 			// combination. Entries with no amount add nothing.
-			decimal value1 = 0;
+			decimal total = 0;
 			foreach (var c in criteriaList)
 			{
 				GeneratedValue v = null;
@@ -569,10 +569,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 				if (!data.TryGetValue(new ReportElementCriteria(c), out v))
 					throw new InvalidOperationException("Unable to find value for a set of criteria.");
 				if (v.HasValue)
-					value1 += v.Value;
+					total += v.Value;
 			}
 
-			return new GeneratedValue(value1);
+			return new GeneratedValue(total);
 		}
 
 		/// <summary>

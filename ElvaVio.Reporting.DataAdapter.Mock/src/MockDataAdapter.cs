@@ -203,13 +203,13 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             // Built fresh on each call so providers see the current credential and order flag; the
             // providers cache nothing.
             var reportElementAggregator = new MockReportElementAggregator(Credential, ConnectionInfo, this.useElementsAlternateOrder);
-            var resultEvent = reportElementAggregator.GetElements(dataInstance);
-            resultEvent.HierarchyResult = CreateHierarchyResult(resultEvent);
+            var elementResult = reportElementAggregator.GetElements(dataInstance);
+            elementResult.HierarchyResult = CreateHierarchyResult(elementResult);
             // Always reported with forceRefresh false and loadedFromServer true, whatever the
             // caller asked for.
-            OnReportElementResultCompleted(dataInstance, dataInstance.Id, false, true, resultEvent, true, null);
+            OnReportElementResultCompleted(dataInstance, dataInstance.Id, false, true, elementResult, true, null);
 
-            return resultEvent;
+            return elementResult;
         }
 
         /// <summary>
