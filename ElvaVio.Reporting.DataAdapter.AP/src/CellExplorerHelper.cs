@@ -259,11 +259,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 bool isCubeAndDimension = pElement is DimensionElement && isCubeAccount;
 
                 // Only dimension elements can have children; attributes always pass false.
-                bool result = (pElement as DimensionElement)?.HasChildren ?? false;
+                bool dimensionHasChildren = (pElement as DimensionElement)?.HasChildren ?? false;
 
                 string valueStr = GetStringToRepresentAttributeOrDimension(attId, planningIndentity.Id,
                                                                            pElement.PlanningElementIdentity.IsUncategorized,
-                                                                           isCubeAndDimension, result);
+                                                                           isCubeAndDimension, dimensionHasChildren);
 
                 if (string.IsNullOrEmpty(valueStr))
                 {

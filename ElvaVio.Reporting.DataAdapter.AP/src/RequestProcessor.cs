@@ -298,12 +298,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
 			// Gather information about axes
 			for(int axisIdx = 0, axesLength = axes.Length; axisIdx < axesLength; axisIdx++) {
-				int accountCoordinatesCount = 0;
+				int coordinatesCount = 0;
 				int accountAttributeCoordinatesCount = 0;
 
 				foreach (ReportCoordinate coordinate in axes[axisIdx].Coordinates) {
 					// Counts every coordinate of the axis, not only those with an account.
-					accountCoordinatesCount++;
+					coordinatesCount++;
 
 					// These flags make a coordinate count once even if it has several account or
 					// attribute types.
@@ -334,13 +334,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 				}
 
 				// accountCountForTimeAxis keeps adding up across axes, while
-				// accountCoordinatesCount counts every coordinate of this axis only. If every
+				// coordinatesCount counts every coordinate of this axis only. If every
 				// coordinate here carries an account, timeAxisOverridden is set and later axes
 				// cannot move the account axis to an attribute axis.
-				if(accountAxis == axes[axisIdx] && accountCountForTimeAxis == accountCoordinatesCount) {
+				if(accountAxis == axes[axisIdx] && accountCountForTimeAxis == coordinatesCount) {
 					timeAxisOverridden = true;
 				}
-				else if(!timeAxisOverridden && accountAttributeCoordinatesCount == accountCoordinatesCount && accountAttributeAxis != null) {
+				else if(!timeAxisOverridden && accountAttributeCoordinatesCount == coordinatesCount && accountAttributeAxis != null) {
 					accountAxis = accountAttributeAxis;
 				}
 			}
