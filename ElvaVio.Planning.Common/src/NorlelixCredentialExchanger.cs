@@ -36,11 +36,11 @@ namespace ElvaVio.Planning.Common
                 throw new ArgumentNullException(nameof(apiUrl));
             }
 
-            // Every exchange reuses this one signed request object built for the token API.
+            // Every exchange reuses this one request object built for the token API.
             this.request = new NorlelixWebRequest<NorlelixTokenApiData>(
                 apiUrl,
                 NorlelixCredentialExchanger.TokenExchangeApiName,
-                sign: true,
+                isPlanningApi: true,
                 new NorlelixWebApiDataProvider<NorlelixTokenApiData>());
         }
 

@@ -41,14 +41,14 @@ namespace ElvaVio.Planning.Common
         /// </summary>
         /// <param name="baseApiUrl">Base api url</param>
         /// <param name="apiName">The name of the API</param>
-        /// <param name="sign">Whether the call is a Planning token API call (see IsPlanningApi)</param>
+        /// <param name="isPlanningApi">Whether the call is a Planning token API call (see IsPlanningApi)</param>
         /// <param name="provider">The provider that makes the call</param>
-        public NorlelixWebRequest(Uri baseApiUrl, string apiName, bool sign, INorlelixApiDataProvider<TResponse> provider)
+        public NorlelixWebRequest(Uri baseApiUrl, string apiName, bool isPlanningApi, INorlelixApiDataProvider<TResponse> provider)
             : this(baseApiUrl, provider)
         {
             if (string.IsNullOrEmpty(apiName)) { throw new ArgumentException("Value can't be null or empty.", nameof(apiName)); }
             ApiName = apiName;
-            IsPlanningApi = sign;
+            IsPlanningApi = isPlanningApi;
         }
 
         /// <summary>
