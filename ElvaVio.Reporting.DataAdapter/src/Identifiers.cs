@@ -255,13 +255,13 @@ namespace ElvaVio.Reporting.DataAdapter
         /// Gets the identity of the calendar to which this calendar element belongs.
         /// </summary>
         /// <seealso cref="ReportElement.Id"/>
-        public CalendarIdentity CalendarId { get { return ((CalendarElementIdentity)(object)Id).CalendarId; } }
+        public CalendarIdentity CalendarId { get { return ((CalendarElementIdentity)Id).CalendarId; } }
 
         /// <summary>
         /// Gets the calendar element identity of this calendar element.
         /// </summary>
         /// <seealso cref="ReportElement.Id"/>
-        public CalendarElementIdentity CalendarElementId { get { return (object)Id as CalendarElementIdentity; } }
+        public CalendarElementIdentity CalendarElementId { get { return Id as CalendarElementIdentity; } }
 
         /// <summary>
         /// Gets the duration type of the calendar in which the element is contained.
