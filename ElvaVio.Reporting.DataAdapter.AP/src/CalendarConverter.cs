@@ -130,10 +130,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                                                       select ce.ContentKey);
 
             calendarElementMapping.TryGetValue(key, out HashSet<ReportElementCriteria> set);
-            IEnumerable<ReportElementCriteria> collection = set;
 
             // An unknown key returns an empty sequence, never null.
-            return collection ?? Enumerable.Empty<ReportElementCriteria>();
+            return set ?? Enumerable.Empty<ReportElementCriteria>();
         }
 
         #endregion

@@ -146,7 +146,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             var xml = new XElement(
                 XmlElementName,
                 new XAttribute(IdAttributeName, this.Id),
-                ((Identity)this.ElementType.Id).ToXml());
+                this.ElementType.Id.ToXml());
 
             // The attribute is written only when true; FromXml reads a missing attribute as false,
             // so the round trip keeps the value.
