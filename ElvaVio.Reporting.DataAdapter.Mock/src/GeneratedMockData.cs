@@ -214,7 +214,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			// for each group.
 			var calendarGroups = new CalendarProvider(Credential, ConnectionInfo).GetElementTree(instance)
 				.Select(n => n.Value).OfType<ReportCalendarElement>()
-				.GroupBy(e => (((ReportElement)e).Id as CalendarElementIdentity).CalendarId);
+				.GroupBy(e => (e.Id as CalendarElementIdentity).CalendarId);
 			var calendars = new List<SourceCalendar>();
 			foreach (var calendarGroup in calendarGroups)
 				calendars.Add(new SourceCalendar(calendarGroup.Key, null, null, calendarGroup));
@@ -551,11 +551,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
 			if (!criteriaList.Any())
 			{
-				var value = new GeneratedValue(null)
+				return new GeneratedValue(null)
 				{
 					IsInvalid = true
 				};
-				return value;
 			}
 
 			// The result is the sum of stored amounts over every account, leaf period and scenario
