@@ -58,7 +58,7 @@ namespace ElvaVio.Planning.DataAccess
                             // DefaultStratumId, 3 IsCustomCalendar, 4 LastUpdated), so SELECT *
                             // depends on the table's column order. DefaultStratumId and
                             // LastUpdated may be NULL and become null here.
-                            var result = new InstanceProperty
+                            return new InstanceProperty
                             {
                                 Id = reader[0].ToString(),
                                 DefaultVersionId = reader[1].ToString(),
@@ -66,8 +66,6 @@ namespace ElvaVio.Planning.DataAccess
                                 IsCustomCalendar = Convert.ToBoolean(reader[3], CultureInfo.InvariantCulture),
                                 LastUpdated = !reader[4].Equals(DBNull.Value) ? Convert.ToDateTime(reader[4], CultureInfo.InvariantCulture) : new DateTime?(),
                             };
-
-                            return result;
                         }
                     }
                     catch (System.Data.Common.DbException ex)
@@ -508,8 +506,7 @@ namespace ElvaVio.Planning.DataAccess
                 // clearing every instance's default stratum and then removing all strata.
                 command.CommandText = @"UPDATE [InstanceProperties] SET [DefaultStratumId] = NULL;
                                      DELETE FROM [Stratum];";
-                int result = await command.ExecuteNonQueryAsync().ConfigureAwait(false);
-                return result;
+                return await command.ExecuteNonQueryAsync().ConfigureAwait(false);
             }
         }
         #endregion

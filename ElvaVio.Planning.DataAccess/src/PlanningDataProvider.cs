@@ -66,9 +66,7 @@ namespace ElvaVio.Planning.DataAccess
         /// <exception cref="ArgumentNullException"><paramref name="request"/> is <see langword="null"/>.</exception>
         public async Task<TResponse> SubmitAsync<TResponse>(Request<TResponse> request, CancellationToken cancellationToken) where TResponse : Response
         {
-            var response = await SubmitAsync(request, cancellationToken, cacheResponse: false).ConfigureAwait(false);
-
-            return response;
+            return await SubmitAsync(request, cancellationToken, cacheResponse: false).ConfigureAwait(false);
         }
 
         /// <summary>
