@@ -140,16 +140,16 @@ namespace ElvaVio.Planning.DataAccess
         /// provider. Both the check and the insert run under generalLock because Dictionary is not
         /// thread-safe.
         /// </summary>
-        private SemaphoreSlim ObtainRequestLock(string request)
+        private SemaphoreSlim ObtainRequestLock(string methodName)
         {
             SemaphoreSlim semaphore;
             lock (this.generalLock)
             {
-                if (this.requestLocks.TryGetValue(request, out semaphore))
+                if (this.requestLocks.TryGetValue(methodName, out semaphore))
                     return semaphore;
 
                 semaphore = new SemaphoreSlim(1, 1);
-                this.requestLocks.Add(request, semaphore);
+                this.requestLocks.Add(methodName, semaphore);
 
                 return semaphore;
             }
