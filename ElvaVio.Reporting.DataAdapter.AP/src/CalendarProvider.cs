@@ -176,8 +176,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // the first 365- or 366-day period records its stratum. A second such period of the
             // same stratum marks it as the year.
             PlanningCalendarDurationType yearDuration = null;
-            PlanningCalendarDurationType quarterDuration = null;
-            int quarterDurationCount = 0;
+            PlanningCalendarDurationType candidateYearDuration = null;
+            int candidateYearDurationCount = 0;
 
             foreach (var element in periods)
             {
@@ -192,23 +192,23 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                     }
                     else if (calendarElementDays == 365 || calendarElementDays == 366)
                     {
-                        if (quarterDuration == null)
+                        if (candidateYearDuration == null)
                         {
-                            quarterDuration = durationLookup[element.StratumId.ParseAsInt()];
-                            quarterDurationCount++;
+                            candidateYearDuration = durationLookup[element.StratumId.ParseAsInt()];
+                            candidateYearDurationCount++;
                         }
-                        else if (quarterDuration == durationLookup[element.StratumId.ParseAsInt()])
+                        else if (candidateYearDuration == durationLookup[element.StratumId.ParseAsInt()])
                         {
-                            yearDuration = quarterDuration;
+                            yearDuration = candidateYearDuration;
                             yearDuration.SetIsYear();
                         }
                     }
                 }
                 // A StratumId missing from durationLookup throws KeyNotFoundException.
-                var yearNode = AppendChild(node, CreateCalendarElement(element, durationLookup[element.StratumId.ParseAsInt()]));
+                var periodNode = AppendChild(node, CreateCalendarElement(element, durationLookup[element.StratumId.ParseAsInt()]));
                 // Children keep searching only if no year-length candidate has been seen yet on
                 // this level.
-                AppendElements(yearNode, element.Periods, durationLookup, searchForYear && quarterDuration == null);
+                AppendElements(periodNode, element.Periods, durationLookup, searchForYear && candidateYearDuration == null);
             }
         }
 

@@ -79,11 +79,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 											.Where(a => a.c != null)
 											.Select(a => new { Criteria = a.a.r.Coordinates.Concat(a.a.col.Coordinates).Concat(defaults), a.c }))
 			{
-				foreach (ReportElementCriteria each2 in this.CreateCriteria(each.Criteria))
+				foreach (ReportElementCriteria criteria in this.CreateCriteria(each.Criteria))
 				{
 					// Assigning through the indexer lets a later cell with the same criteria
 					// replace the earlier one instead of throwing.
-					lookup[each2] = each.c;
+					lookup[criteria] = each.c;
 				}
 			}
 
