@@ -146,9 +146,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
             // Dimension groups go under the root sorted by display name, after the account and
             // level groups.
-            foreach (var dimension in dimensionGroups.Values.OrderBy(g => g.Value.Name))
+            foreach (var dimensionGroup in dimensionGroups.Values.OrderBy(g => g.Value.Name))
             {
-                this.AppendChild(rootNode, dimension);
+                this.AppendChild(rootNode, dimensionGroup);
             }
 
             return rootNode;
@@ -176,7 +176,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // Attributes are not requested for dimensions, since only the id and name are used.
             var request = new DimensionRequest { Uncategorized = true, IncludeAttributes = false };
 
-            async Task<Dictionary<int, Dimension>> lambda()
+            async Task<Dictionary<int, Dimension>> LoadDimensions()
             {
                 var response = await PlanningDataProvider.SubmitAsync(request, cancellationToken, true).ConfigureAwait(false);
 
@@ -190,7 +190,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 return new Dictionary<int, Dimension>();
             }
 
-            return new Lazy<Task<Dictionary<int, Dimension>>>(lambda);
+            return new Lazy<Task<Dictionary<int, Dimension>>>(LoadDimensions);
         }
 
         [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "The nodes are not disposed on purpose. They must stay alive while the report is rendering.")]
