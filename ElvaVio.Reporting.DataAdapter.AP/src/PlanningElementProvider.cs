@@ -112,8 +112,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             var response = this.PlanningDataProvider.Submit(request, cacheResponse: true);
             // A null response yields an empty sequence. A response whose Output is null throws
             // NullReferenceException.
-            var dimensions = response?.Output.SecuredDimensions;
-            return dimensions ?? Enumerable.Empty<SecuredDimension>();
+            return response?.Output.SecuredDimensions ?? Enumerable.Empty<SecuredDimension>();
         }
 
         /// <summary>
