@@ -112,15 +112,15 @@ namespace ElvaVio.Planning.Client.CustomReportValues
         {
             // Tiers are keyed by type plus entity ID. Two Dimension tiers with different entity
             // IDs are therefore allowed.
-            var elements = new Dictionary<string, Tier>();
+            var tiersByKey = new Dictionary<string, Tier>();
             foreach (var t in Tiers)
             {
                 var key = GetKeyFor(t);
-                if (elements.ContainsKey(key))
+                if (tiersByKey.ContainsKey(key))
                 {
                     throw new ValidationException("A segment should not have two tiers of the same type.");
                 }
-                elements.Add(key, t);
+                tiersByKey.Add(key, t);
             }
         }
 
