@@ -161,10 +161,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			{
 				// The day is appended without padding, so March 1 and March 10 of 2014 give
 				// 2014031 and 20140310.
-				int identity = Convert.ToInt32(GetMonthId(year, month).ToString(CultureInfo.InvariantCulture) + day.ToString(CultureInfo.InvariantCulture), 
+				int id = Convert.ToInt32(GetMonthId(year, month).ToString(CultureInfo.InvariantCulture) + day.ToString(CultureInfo.InvariantCulture), 
 					CultureInfo.InvariantCulture);
 				var date = (new DateTime(year, month, day));
-				monthNode.AppendChild(new MockCalendarElement(new MockCalendarElementIdentity(CalendarType, identity), date.ToShortDateString(),
+				monthNode.AppendChild(new MockCalendarElement(new MockCalendarElementIdentity(CalendarType, id), date.ToShortDateString(),
 				                              null, date, date, CalendarDurationType.Day));
 			}
 		}

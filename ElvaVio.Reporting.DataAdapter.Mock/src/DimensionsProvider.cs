@@ -58,20 +58,20 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
 		private void AddDimensionNode(XElement dimensionsXml, ReportElementNode reportElementTree)
 		{
-			foreach (var dimensionNode in dimensionsXml.Elements(DimensionXmlElement))
+			foreach (var dimensionXml in dimensionsXml.Elements(DimensionXmlElement))
 			{
-				int id = int.Parse(dimensionNode.Attribute("id").Value, CultureInfo.InvariantCulture);
-				var name = dimensionNode.Attribute("name").Value;
+				int id = int.Parse(dimensionXml.Attribute("id").Value, CultureInfo.InvariantCulture);
+				var name = dimensionXml.Attribute("name").Value;
 				// isRestricted defaults to false when the attribute is absent, and the same flag
 				// is passed on as the default marker for top-level values.
-				var isRestricted = dimensionNode.GetAttributeValue("isRestricted", false);
+				var isRestricted = dimensionXml.GetAttributeValue("isRestricted", false);
 
 				var reportElementType = new MockReportElementType(new MockReportElementTypeIdentity(EntityType.Dimension, id), name, isRestricted);
 
 				// Create and add dimension node
 				var reportElement = new Dimension(new MockReportElementIdentity(DimensionTypeId, reportElementType), name);
 				var currentNode = reportElementTree.AppendChild(reportElement);
-				AddDimensionValueNode(dimensionNode, currentNode, reportElementType, isRestricted);
+				AddDimensionValueNode(dimensionXml, currentNode, reportElementType, isRestricted);
 			}
 		}
 
