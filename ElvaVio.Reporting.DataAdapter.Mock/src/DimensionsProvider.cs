@@ -99,12 +99,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 			int id = int.Parse(dimensionValueXml.Attribute("id").Value, CultureInfo.InvariantCulture);
 			var name = dimensionValueXml.Attribute("code").Value;
 
-			var dimensionValue = new DimensionValue(new MockReportElementIdentity(id, elementType), name)
+			return new DimensionValue(new MockReportElementIdentity(id, elementType), name)
 			{
 				IsDefault = isDefault
 			};
-
-			return dimensionValue;
 		}
 	}
 }
