@@ -26,7 +26,7 @@ namespace Jalvono.MAX.Common.Data
         /// Deep-copies the NuggetData. A null NuggetData in the source stays null in the copy.
         /// </summary>
         private CategoryNuggetContainer(CategoryNuggetContainer src)
-            : this(src.NuggetData == null ? null : (src.NuggetData as NuggetData).Clone() as NuggetData)
+            : this(src.NuggetData == null ? null : src.NuggetData.Clone() as NuggetData)
         {
         }
 

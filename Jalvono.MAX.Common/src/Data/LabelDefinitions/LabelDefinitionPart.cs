@@ -181,7 +181,7 @@ namespace Jalvono.MAX.Common.Data.LabelDefinitions
                             // A fresh instance is created before reading, so a repeated element
                             // replaces the earlier value.
                             LabelDefinition = new ReportElementLabelDefinition();
-                            ((ElvaVio.Reporting.Common.LabelDefinition)LabelDefinition).ReadXml(reader);
+                            LabelDefinition.ReadXml(reader);
                             break;
                         case DisplayTypeCodeElementName:
                             MyDisplayTypeCode = reader.GetElementValue<DisplayTypeCode>();
