@@ -143,7 +143,7 @@ namespace Jalvono.MAX.Crossfire.Managers
             {
                 var crossFireDocument = WordDocumentData.Create();
                 InitializeNonExcelDocument(crossFireDocument);
-                return (DocumentData)crossFireDocument;
+                return crossFireDocument;
             }
 
             return ExcelDocumentData.Create();
@@ -178,7 +178,7 @@ namespace Jalvono.MAX.Crossfire.Managers
             WordDocumentData wordDoc;
             if (!this.documents.TryGetValue(documentContainerId, out DocumentData l_Doc))
             {
-                wordDoc = (WordDocumentData) WordDocumentData.Create();
+                wordDoc = WordDocumentData.Create();
                 InitializeNonExcelDocument(wordDoc);
                 this.documents[documentContainerId] = wordDoc;
             }
@@ -346,7 +346,7 @@ namespace Jalvono.MAX.Crossfire.Managers
         {
             if (this.documents.TryGetValue(documentContainerId, out DocumentData document))
             {
-                return document.GetActiveDesignSheetInfo() as ClientDesignSheetInfo;
+                return document.GetActiveDesignSheetInfo();
             }
 
             return null;
@@ -453,7 +453,7 @@ namespace Jalvono.MAX.Crossfire.Managers
         public void TryBuildDocument(DocumentContainerIdentity id, NuggetFolio folio)
         {
             var doc = ExcelDocumentData.BuildDocumentData(folio);
-            documents[id] = (DocumentData)doc;
+            documents[id] = doc;
             SetContentDocument(id, doc);
         }
 
