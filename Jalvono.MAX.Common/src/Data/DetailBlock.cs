@@ -40,8 +40,7 @@ namespace Jalvono.MAX.Common.Data
 
         protected void ClearMyNuggetFolioCache()
         {
-            var tmpGuid = myNuggetFolioCache.Id;
-            myNuggetFolioCache = new DocumentNuggetFolioCache { Id = tmpGuid };
+            myNuggetFolioCache = new DocumentNuggetFolioCache { Id = myNuggetFolioCache.Id };
         }
 
         /// <summary>

@@ -166,8 +166,7 @@ namespace Jalvono.MAX.Common.Data
         /// <returns>string</returns>
         public override string ToString()
         {
-            string str = string.Format("{0}:{1}:{2}:{3}", noteblockId, detailBlockId, detailCellAddress.ToString(), SectionId);
-            return str;
+            return string.Format("{0}:{1}:{2}:{3}", noteblockId, detailBlockId, detailCellAddress.ToString(), SectionId);
         }
 
         #region IComparable<DetailBlockKey> Members

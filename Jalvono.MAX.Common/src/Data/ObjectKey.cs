@@ -100,8 +100,7 @@ namespace Jalvono.MAX.Common.Data
             {
                 return false;
             }
-            bool ret = ok.MyKey.Equals(MyKey) && ok.MyObjectType.Equals(MyObjectType);
-            return ret;
+            return ok.MyKey.Equals(MyKey) && ok.MyObjectType.Equals(MyObjectType);
         }
     }
 }

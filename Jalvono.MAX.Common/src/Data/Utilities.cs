@@ -210,8 +210,7 @@ namespace Jalvono.MAX.Common.Data
             }
 
             // Compress bytes
-            var result = Encoding.UTF8.GetBytes(strValue);
-            return GZipCompressBytes(result);
+            return GZipCompressBytes(Encoding.UTF8.GetBytes(strValue));
         }
 
         /// <summary>

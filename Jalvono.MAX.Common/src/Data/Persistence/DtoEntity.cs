@@ -45,8 +45,7 @@ namespace Jalvono.MAX.Common.Data.Persistence
         {
             // Includes the runtime type, but Equals does not, so entities of different types with
             // the same RecId are equal yet hash differently.
-            int hash = 29 * GetType().GetHashCode() + RecId.GetHashCode();
-            return hash;
+            return 29 * GetType().GetHashCode() + RecId.GetHashCode();
         }
 
         /// <summary>
