@@ -13,8 +13,7 @@ namespace Jalvono.MAX.Crossfire.Data
         /// </summary>
         public static ContentSection GetSectionById(this IEnumerable<ContentSection> sections, Guid sectionId)
         {
-            var found = sections.Where(y => y.RecId == sectionId).FirstOrDefault();
-            return found;
+            return sections.Where(y => y.RecId == sectionId).FirstOrDefault();
         }
     }
 }
