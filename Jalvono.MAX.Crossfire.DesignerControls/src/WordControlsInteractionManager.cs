@@ -768,8 +768,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             {
                 // Empty section name and id mean no content-section filter is added, so the filter
                 // covers the whole document.
-                var package = CreatePredefinedFilterPackage(filterType, string.Empty, string.Empty);
-                return package;
+                return CreatePredefinedFilterPackage(filterType, string.Empty, string.Empty);
             }
         }
 
