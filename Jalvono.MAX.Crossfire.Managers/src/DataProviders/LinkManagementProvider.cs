@@ -491,8 +491,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                                                     }
                                                     else if (sourceDetail.IsTableLink)  // UpdateLinkTable
                                                     {
-                                                        bool useDestinationFormating = (destDetail.UseDestinationFormating);
-                                                        if (useDestinationFormating)
+                                                        if (destDetail.UseDestinationFormating)
                                                         {
                                                             string message2 = null;
                                                             if (UpdateLinkTable_DestinationFormatting(lui, sourceDetail, destDetail, wordExporter, out message2))
