@@ -493,37 +493,37 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                                                     {
                                                         if (destDetail.UseDestinationFormating)
                                                         {
-                                                            string message2 = null;
-                                                            if (UpdateLinkTable_DestinationFormatting(lui, sourceDetail, destDetail, wordExporter, out message2))
+                                                            string tableUpdateMessage = null;
+                                                            if (UpdateLinkTable_DestinationFormatting(lui, sourceDetail, destDetail, wordExporter, out tableUpdateMessage))
                                                             {
                                                                 statusDetail.MyStatus = LinkUpdateInfo.Status.WordUpdatedSuccessfully;
                                                                 statusDetail.DateLastUpdated = DateTime.UtcNow;
-                                                                if (!string.IsNullOrEmpty(message2))
+                                                                if (!string.IsNullOrEmpty(tableUpdateMessage))
                                                                 {
-                                                                    statusDetail.Message = message2;
+                                                                    statusDetail.Message = tableUpdateMessage;
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 statusDetail.MyStatus = LinkUpdateInfo.Status.ExcelDocumentDataUpdateFailed;
-                                                                statusDetail.Message = message2;
+                                                                statusDetail.Message = tableUpdateMessage;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            string message2 = null;
-                                                            if (UpdateLinkTable(lui, sourceDetail, destDetail, wordExporter, ref message2))
+                                                            string tableUpdateMessage = null;
+                                                            if (UpdateLinkTable(lui, sourceDetail, destDetail, wordExporter, ref tableUpdateMessage))
                                                             {
                                                                 statusDetail.MyStatus = LinkUpdateInfo.Status.WordUpdatedSuccessfully;
                                                                 statusDetail.DateLastUpdated = DateTime.UtcNow;
-                                                                if (!string.IsNullOrEmpty(message2))
+                                                                if (!string.IsNullOrEmpty(tableUpdateMessage))
                                                                 {
-                                                                    statusDetail.Message = message2;
+                                                                    statusDetail.Message = tableUpdateMessage;
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                statusDetail.Message = message2;
+                                                                statusDetail.Message = tableUpdateMessage;
                                                                 statusDetail.MyStatus = LinkUpdateInfo.Status.ExcelDocumentDataUpdateFailed;
                                                             }
                                                         }
@@ -687,18 +687,18 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
             // Row keys in nfcRowIds start at 2 and column keys start at 1, so table row 1 is never
             // given an id. Visible sheet rows 10, 12 and 13 with row 11 hidden become {2:"0",
             // 3:"2", 4:"3"}.
-            int counter2 = 2;
+            int tableRowIndex = 2;
             foreach (int rowId in rowIds)
             {
-                nfcRowIds[counter2++] = rowRowIds[rowId];
+                nfcRowIds[tableRowIndex++] = rowRowIds[rowId];
             }
 
             List<int> colIds = new List<int>(colRowIds.Keys);
             colIds.Sort();
-            int counter3 = 1;
+            int tableColumnIndex = 1;
             foreach (int colId in colIds)
             {
-                nfcColIds[counter3++] = colRowIds[colId];
+                nfcColIds[tableColumnIndex++] = colRowIds[colId];
             }
         }
 
