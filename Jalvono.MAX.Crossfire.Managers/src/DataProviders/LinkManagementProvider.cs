@@ -855,15 +855,14 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                 Aspose.Words.DocumentBuilder builder = new Aspose.Words.DocumentBuilder(document);
 
                 //get the part of the Excel workbook specified by NamedRange
-                IExcelLinkingWordConversion wd2 = wordExporter;
                 
                 // Initialize the spacesToDecrement dictionary to be used for Excel formatting
-                if (wd2.SpacesToDecrement == null || wd2.SpacesToDecrement.Count > 0)
+                if (wordExporter.SpacesToDecrement == null || wordExporter.SpacesToDecrement.Count > 0)
                 {
-                    wd2.SpacesToDecrement = new Dictionary<double, double>();
+                    wordExporter.SpacesToDecrement = new Dictionary<double, double>();
                 }
 
-                Table docPart = wd2.GetDocumentPart(range.Worksheet, range, document, builder);
+                Table docPart = wordExporter.GetDocumentPart(range.Worksheet, range, document, builder);
 
                 builder.CurrentSection.Body.AppendChild(docPart); //add table to the end of table
 
