@@ -289,7 +289,7 @@ namespace Jalvono.MAX.Common.Data
             var memoryStream = new MemoryStream(buffer);
             var gzipStream = new GZipStream(memoryStream, CompressionMode.Decompress);
             var dataWindow = new List<byte>();
-            var dataWindow2 = new List<Array>();            var byteBuffer = new byte[100];
+            var readChunks = new List<Array>();            var byteBuffer = new byte[100];
 
             var total = 0;
             while (true)
@@ -307,18 +307,18 @@ namespace Jalvono.MAX.Common.Data
                     {
                         newBytes.Add(byteBuffer[i]);
                     }
-                    dataWindow2.Add(newBytes.ToArray());
+                    readChunks.Add(newBytes.ToArray());
                 }
                 else
                 {
-                    dataWindow2.Add(byteBuffer);
+                    readChunks.Add(byteBuffer);
                 }
                 total += read;
                 byteBuffer = new byte[100];
             }
             gzipStream.Close();
-            dataWindow = new List<byte>(dataWindow2.Count * 100);
-            foreach (var bytes in dataWindow2)
+            dataWindow = new List<byte>(readChunks.Count * 100);
+            foreach (var bytes in readChunks)
             {
                 dataWindow.AddRange((byte[])bytes);
             }
