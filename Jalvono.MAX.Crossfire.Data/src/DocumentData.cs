@@ -120,7 +120,7 @@ namespace Jalvono.MAX.Crossfire.Data
             var samRows = new HashSet<CellAddress>();
             foreach (SpreadsheetCellData cellData in sheet.GetSpreadsheetCells(rows, cols))
             {
-                CellAddress cell2 = cellData.Location.GetCellAddress();
+                CellAddress cellAddress = cellData.Location.GetCellAddress();
                 // Without deleteCellsForRowCol, the cells are only marked design-dirty and
                 // recorded so that the region pass below skips them. With it, they join the
                 // deletion list.
@@ -129,12 +129,12 @@ namespace Jalvono.MAX.Crossfire.Data
                     //      DesignMode will look at the design bool to determine what values should be shown.
                     //      This set us to use the sam model.
                     cellData.MyNuggetFolioCache.IsDesignDirty = true;
-                    samRows.Add(cell2);
+                    samRows.Add(cellAddress);
                 }
                 else
                 {
                     locationsToDelete.Add(cellData.Location);
-                    touchedRegions.Add(cell2);
+                    touchedRegions.Add(cellAddress);
                 }
 
             }
