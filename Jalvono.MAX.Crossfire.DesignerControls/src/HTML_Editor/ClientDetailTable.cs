@@ -198,9 +198,9 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.HTML_Editor
                             //Check if a potential data value is in the same column, if it is, than its probably a markup label
                             for (var j = i + 1; j < numRows; ++j)
                             {
-                                var cellCoord2 = new CellAddress(j, colIdx);
+                                var belowCoord = new CellAddress(j, colIdx);
                                 decimal valueAddress;
-                                if (CellValues.ContainsKey(new CellAddress(j, colIdx)) && !string.IsNullOrEmpty(CellValues[cellCoord2].Value) && !string.IsNullOrEmpty(CellValues[cellCoord2].Value.Trim()) && decimal.TryParse(CellValues[cellCoord2].Value, out valueAddress))
+                                if (CellValues.ContainsKey(new CellAddress(j, colIdx)) && !string.IsNullOrEmpty(CellValues[belowCoord].Value) && !string.IsNullOrEmpty(CellValues[belowCoord].Value.Trim()) && decimal.TryParse(CellValues[belowCoord].Value, out valueAddress))
                                 {
                                     isActual = true;
                                 }
