@@ -1782,7 +1782,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
         {
             // The password comes only from the existing link info and is empty when none is given.
             string password = (lfi == null) ? string.Empty : lfi.MyPassword;
-            DetailBlockKey gnk = new DetailBlockKey
+            DetailBlockKey blockKey = new DetailBlockKey
             {
                 NoteblockId = "DocumentNoteBlock",
                 DetailBlockId = nfcId
@@ -1796,19 +1796,19 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                 destination = lfi.DestinationLinks.Where(a => a.Found(nfcId)).FirstOrDefault() as DestinationWordLinkDetail;
             }
 
-            RegionKey rfc = new RegionKey(gnk, "Document");
-            rfc.MyBlockKey.SectionId = DesignTemplate.GetParentSectionId(new DetailBlockKey(rfc.MyBlockKey));
-            FolioLinks fp = new FolioLinks();
+            RegionKey regionKey = new RegionKey(blockKey, "Document");
+            regionKey.MyBlockKey.SectionId = DesignTemplate.GetParentSectionId(new DetailBlockKey(regionKey.MyBlockKey));
+            FolioLinks folioLinks = new FolioLinks();
             if (destination != null)
             {
                 destination.MySourceLinkId = source.MyId;
-                fp.AddLink(header, source, destination, password);
+                folioLinks.AddLink(header, source, destination, password);
             }
             else
             {
-                fp.AddLink(header, source, nfcId, password);
+                folioLinks.AddLink(header, source, nfcId, password);
             }
-            if (fp.MyLinks.Count == 0)
+            if (folioLinks.MyLinks.Count == 0)
             {
                 return;
             }
