@@ -1403,13 +1403,13 @@ namespace Jalvono.MAX.Crossfire.Managers
                 // The first group starts the result, and each later group is unioned or
                 // intersected by its operator, in order. For example, groups A, B(Or), C(And) give
                 // (A ∪ B) ∩ C.
-                bool intersectFlag = true;
+                bool isFirstGroup = true;
                 foreach(var eg in groupedExplorerItems)
                 {
-                    if(intersectFlag == true)
+                    if(isFirstGroup == true)
                     {
                         scopedTags = eg.ExplorerItems;
-                        intersectFlag = false;
+                        isFirstGroup = false;
 
                         continue;
                     }
