@@ -1626,7 +1626,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
 
         private void RemoveInvalidLinks()
         {
-            List<LinkUpdateInfo> tmp = new List<LinkUpdateInfo>();
+            List<LinkUpdateInfo> validLinkUpdateInfos = new List<LinkUpdateInfo>();
             foreach (LinkUpdateInfo lui in LinkUpdateInfos)
             {
                 List<SourceLinkDetailBase> validSources = new List<SourceLinkDetailBase>();
@@ -1658,10 +1658,10 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                 // list altogether.
                 if (lui.MySourceLinkInfo.SourceLinks.Count > 0)
                 {
-                    tmp.Add(lui);
+                    validLinkUpdateInfos.Add(lui);
                 }
             }
-            LinkUpdateInfos = tmp;
+            LinkUpdateInfos = validLinkUpdateInfos;
         }
 
         private void SetSectionInformation(string blockId, List<OrphanedItem> orphanedItems)
