@@ -103,9 +103,9 @@ namespace Jalvono.MAX.Crossfire.Data
         {
             myStack.Clear();
 
-            int c = flushStack.Count;
+            int fileCount = flushStack.Count;
 
-            for (int i = 0; i < c; i++)
+            for (int i = 0; i < fileCount; i++)
             {
                 IsolatedStorageWrapper.DeleteFile(flushStack.Pop() as string);
             }
@@ -121,10 +121,10 @@ namespace Jalvono.MAX.Crossfire.Data
                 popingList.Add(myStack[0]);
                 myStack.RemoveAt(0);
             }
-            string guid = System.Guid.NewGuid().ToString() + ".rur";
-            flushStack.Push(guid);
+            string fileName = System.Guid.NewGuid().ToString() + ".rur";
+            flushStack.Push(fileName);
 
-            IsolatedStorageWrapper.WriteBinaryData(guid, popingList);
+            IsolatedStorageWrapper.WriteBinaryData(fileName, popingList);
         }
 
         bool ReadFromDisc()
