@@ -1638,9 +1638,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
                     {
                         if (destDetail.MySourceLinkId.Equals(sourceDetail.MyId))
                         {
-                            bool ok = false;
-                            ok = DocumentData.MyDesignTemplate.IsValidWordLocation(new Guid(destDetail.MyBlockId));
-                            if (ok)
+                            if (DocumentData.MyDesignTemplate.IsValidWordLocation(new Guid(destDetail.MyBlockId)))
                             {
                                 found = true;
                                 validDestinations.Add(destDetail);
