@@ -1737,7 +1737,7 @@ namespace Briterel.Crossfire.VSTOCommon
             {
                 if (this.isCutOperation)
                 {
-                    return PerformPastdAfterCut();
+                    return PerformPasteAfterCut();
                 }
                 else
                 {
@@ -1761,7 +1761,7 @@ namespace Briterel.Crossfire.VSTOCommon
         /// Performs Paste operation after cut in the designated table or inpage selection.
         /// </summary>
         /// <returns>A value indicating if the paste was successful.</returns>
-        private bool PerformPastdAfterCut()
+        private bool PerformPasteAfterCut()
         {
             List<ContentSection> updatedContentSections;
             List<OrphanedItem> orphanedItems;
@@ -1776,8 +1776,8 @@ namespace Briterel.Crossfire.VSTOCommon
                 }
 
                 // One header list is shared by all the ContentData objects sent below.
-                List<ActivityHeader> ah = new List<ActivityHeader>();
-                ah.Add(new ActivityHeader(OperationType.Paste, "Paste"));
+                List<ActivityHeader> activityHeaders = new List<ActivityHeader>();
+                activityHeaders.Add(new ActivityHeader(OperationType.Paste, "Paste"));
 
                 foreach (var section in updatedContentSections)
                 {
@@ -1792,7 +1792,7 @@ namespace Briterel.Crossfire.VSTOCommon
                         State = ActivityState.None,
                         OperationType = OperationType.Paste,
                         Status = section.CurrentActivityInfo.ProgressionStatus,
-                        ActivityHeaders = ah
+                        ActivityHeaders = activityHeaders
                     };
 
                     folioProvider.UpdateContentSection(containerIdentity, contentData);
@@ -2066,12 +2066,12 @@ namespace Briterel.Crossfire.VSTOCommon
                         // selection holds at least one region.
                         var noteBlockId = region.MyRegions[0].BlockKey.NoteblockId;
                         var user = SessionMgr.TheMgr.CurrentUser.UserName;
-                        var csl = DocumentDataManager.TheMgr.GetContentSections(this.designApplication.GetDocumentContainerIdentity());
+                        var contentSections = DocumentDataManager.TheMgr.GetContentSections(this.designApplication.GetDocumentContainerIdentity());
 
                         var iDesignTemplate = this.designApplication.GetActiveDesignDocument();
-                        var currentSelectedRangeSectionName = iDesignTemplate.GetCurrentSelectionSectionName(csl);
+                        var currentSelectedRangeSectionName = iDesignTemplate.GetCurrentSelectionSectionName(contentSections);
                         var currentSelectedRangeStartPosition = iDesignTemplate.GetCurrentSelectionRangeStartPosition();
-                        var currentSelectedRangeSectionId = iDesignTemplate.GetCurrentSelectionSectionId(csl);
+                        var currentSelectedRangeSectionId = iDesignTemplate.GetCurrentSelectionSectionId(contentSections);
 
                         List<OrphanedItem> unIdentifiableItems;
 

@@ -114,10 +114,10 @@ public interface IDesignApplication
     IDesignDocument GetDesignDocument(DocumentContainerIdentity containerIdentity);
 
     /// <summary>
-    /// keyCode and lastPeyPressed are passed through as given; the response tells the caller
+    /// keyCode and lastKeyPressed are passed through as given; the response tells the caller
     /// whether to go ahead with the delete.
     /// </summary>
-    ConfirmDeleteContentResponse ConfirmDeleteSelectedContent(ShiftTableType shiftTableType, int keyCode, int lastPeyPressed);
+    ConfirmDeleteContentResponse ConfirmDeleteSelectedContent(ShiftTableType shiftTableType, int keyCode, int lastKeyPressed);
 
     /// <summary>
     /// Returns whether the edit may proceed; orphanedItems lists items the edit would leave without
