@@ -418,10 +418,10 @@ namespace Briterel.Crossfire.WordDesigner
                     selectedRangeInfo = rangeInfoList[0];
                 }
 
-                ParagraphNumberItemBase paaragraph = GetMappedParagraphNumberItem(CurrentRow);
-                if (paaragraph != null)
+                ParagraphNumberItemBase paragraph = GetMappedParagraphNumberItem(CurrentRow);
+                if (paragraph != null)
                 {
-                    paaragraph.SelectValue();
+                    paragraph.SelectValue();
                 }
             }
         }

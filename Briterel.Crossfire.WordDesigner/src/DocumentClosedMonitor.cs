@@ -106,7 +106,7 @@ namespace Briterel.Crossfire.WordDesigner
                 // The identity is taken now, while the document is still open, and reused when
                 // Shutdown fires.
                 this.documentBeingClosed = new DocumentInfo(document.GetVstoObject(Globals.Factory), document.GetDocumentContainerIdentity());
-                StartMointoringDocument();
+                StartMonitoringDocument();
             }
         }
 
@@ -123,7 +123,7 @@ namespace Briterel.Crossfire.WordDesigner
             StopMonitoringDocument();
         }
 
-        private void StartMointoringDocument()
+        private void StartMonitoringDocument()
         {
             this.documentBeingClosed.Document.Shutdown += DocumentShutdown;
         }

@@ -320,13 +320,13 @@ namespace Briterel.Crossfire.WordDesigner
                     // so the flat OPC text includes the inserted row.
                     myDoc.MainDocumentPart.Document.Save();
                     myDoc.Save();
-                    XDocument Xsfd = OpenXmlDocumentHelper.OpcToFlatOpc(myDoc);
+                    XDocument flatOpc = OpenXmlDocumentHelper.OpcToFlatOpc(myDoc);
                     Word.Range tmpRange = table.Range.Duplicate;
                     // The old table is deleted before the rebuilt one is inserted at the same
                     // range, so afterwards the ref parameter must point at the new table and the
                     // old Word.Table object is no longer valid.
                     tmpRange.Tables[1].Delete();
-                    tmpRange.InsertXML(Xsfd.ToString());
+                    tmpRange.InsertXML(flatOpc.ToString());
                     // Callers get the replacement table back through the ref parameter; any
                     // Word.Table reference they captured before this call still points to the
                     // deleted table.

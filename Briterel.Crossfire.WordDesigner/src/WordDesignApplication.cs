@@ -487,8 +487,8 @@ namespace Briterel.Crossfire.WordDesigner
             // The counters are reset when the user has left the allowed range or pressed a
             // different key than last time. A fresh count then starts at -1, so the first
             // decrement goes to -2 and forces a new lookup.
-            bool keyPresedReaptedOrTooFrequently = wordDesignDocument.IsUserWithinRange(out selectionRange, keyCode, lastKeyPressed == keyCode);
-            if (!keyPresedReaptedOrTooFrequently || lastKeyPressed != keyCode)
+            bool userWithinRange = wordDesignDocument.IsUserWithinRange(out selectionRange, keyCode, lastKeyPressed == keyCode);
+            if (!userWithinRange || lastKeyPressed != keyCode)
                 ResetCounter();
             bool ignoreProtectionError = false;
             switch (keyCode)
@@ -1734,9 +1734,9 @@ namespace Briterel.Crossfire.WordDesigner
                 return null;
             }
 
-            Word.Document docustr = theApp.ActiveDocument;
+            Word.Document activeDocument = theApp.ActiveDocument;
 
-            return docustr?.GetDocumentContainerIdentity();
+            return activeDocument?.GetDocumentContainerIdentity();
         }
 
         public virtual void Dispose()

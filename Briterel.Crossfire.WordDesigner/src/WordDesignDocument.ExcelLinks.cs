@@ -62,7 +62,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         private struct MSG
         {
-            public int hwmd;
+            public int hwnd;
             public int message;
             public int wParam;
             public int lParam;

@@ -1040,9 +1040,9 @@ namespace Briterel.Crossfire.WordDesigner
                 // No markup was found. In this case a hidden top row is added to the table.
                 if (tableRange.Tables != null && tableRange.Tables.Count == 1)
                 {
-                    WordClientTable helperObj = new WordClientTable(null, theDocument.Application, this);
+                    WordClientTable clientTable = new WordClientTable(null, theDocument.Application, this);
                     Microsoft.Office.Interop.Word.Table t = tableRange.Tables[1] as Microsoft.Office.Interop.Word.Table;
-                    helperObj.AddHiddenTopRow(ref t);
+                    clientTable.AddHiddenTopRow(ref t);
                 }
 
                 DetailBlockKey createdBlockKey = CreateMarkupLink(tableRange, false /*false is do not show dialog*/);

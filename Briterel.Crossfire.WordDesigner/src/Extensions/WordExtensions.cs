@@ -715,8 +715,8 @@ namespace Briterel.Crossfire.WordDesigner.Extensions
             else
             {
                 // Fallback is a plain ordinal substring search; match case is ignored here.
-                var string_FindValue = range.Text?.Replace("\r\x0007", " ") ?? string.Empty;
-                position = string_FindValue.IndexOf(value);
+                var rangeText = range.Text?.Replace("\r\x0007", " ") ?? string.Empty;
+                position = rangeText.IndexOf(value);
                 Word.WdRevisionsView view = range.Application.ActiveDocument.ActiveWindow.View.RevisionsView;
                 if (position > -1)
                 {
