@@ -1041,7 +1041,7 @@ namespace Briterel.Crossfire.WordDesigner
                 if (tableRange.Tables != null && tableRange.Tables.Count == 1)
                 {
                     WordClientTable clientTable = new WordClientTable(null, theDocument.Application, this);
-                    Microsoft.Office.Interop.Word.Table t = tableRange.Tables[1] as Microsoft.Office.Interop.Word.Table;
+                    Microsoft.Office.Interop.Word.Table t = tableRange.Tables[1];
                     clientTable.AddHiddenTopRow(ref t);
                 }
 
