@@ -390,17 +390,15 @@ namespace Briterel.Crossfire.WordDesigner
 			{
 				switch (currentKey)
 				{
-					// Virtual key 8 is Backspace, and a held key stops within two characters of
-					// the window start.
-					case 8:
+					// A held Backspace stops within two characters of the window start.
+					case (int)Win32.VirtualKey.VK_BACK:
 						if (current.Start - currentRangeStart < 2)
 						{
 							return false;
 						}
 						break;
-					// Virtual key 46 is Delete, and a held key stops once the cursor reaches the
-					// window end.
-					case 46:
+					// A held Delete stops once the cursor reaches the window end.
+					case (int)Win32.VirtualKey.VK_DELETE:
 						if (currentRangeEnd - current.End < 1)
 						{
 							return false;
