@@ -153,9 +153,7 @@ namespace Briterel.Crossfire.WordDesigner
 						// text; it must equal valuePosition, or the search found an earlier copy
 						// of the same value.
 						check_split1Value.End = workingRange.End;
-						var check_workingRange = workingRange.Text;
-						var check_check_split1Value = check_split1Value.Text;
-						var startOffset = check_workingRange.Length - check_check_split1Value.Length;
+						var startOffset = workingRange.Text.Length - check_split1Value.Text.Length;
 						if (split1Value.Length < match.Length)
 						{
 							valuePosition = valuePosition + match.Value.IndexOf(split1Value.Value);
