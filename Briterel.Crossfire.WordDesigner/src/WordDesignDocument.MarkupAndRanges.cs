@@ -337,7 +337,6 @@ namespace Briterel.Crossfire.WordDesigner
                 string dataId = ConvertContentControlIdToGuid(markupId).ToString();
                 if (MyNoteblockInfo.DetailLevelBlocks.ContainsKey(dataId))
                 {
-                    // AB#8192
                     List<OrphanedItem> removedItems = new List<OrphanedItem>();
                     OrphanedItem orphanedItem = new OrphanedItem();
                     orphanedItem.SectionName = contentName;
@@ -348,7 +347,6 @@ namespace Briterel.Crossfire.WordDesigner
                     orphanedItem.OriginalRegion = new RegionKey() { SheetName = "Document", MyBlockKey = key };
                     orphanedItem.MyNuggetFolioCache = MyNoteblockInfo.DetailLevelBlocks[key.DetailBlockId].MyNuggetFolioCache;
                     removedItems.Add(orphanedItem);
-                    // end AB#8192
                 }
 
 

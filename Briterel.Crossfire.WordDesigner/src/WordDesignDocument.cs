@@ -35,7 +35,7 @@ namespace Briterel.Crossfire.WordDesigner
     /// There exists derived classes for Print Preview and these do not apply to those subclasses.
     /// </summary>
     [System.Reflection.Obfuscation(Exclude = true)]
-    // SR# 12084 - need to exclude from post Dot Net framework obfuscation.
+    // Kept out of the obfuscation run on the built assembly.
     public partial class WordDesignDocument : IDesignDocument, Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces.INoteTagger
     {
         /// <summary>
@@ -51,7 +51,6 @@ namespace Briterel.Crossfire.WordDesigner
         // if passing the GUID to another DLL which does not know about this prefix.
         private const string CONTENT_SECTION_PREFIX = "_contentSection";
 
-        //SR# 127173
         private const int BUFFER_LENGTH = 300; // number of characters to track on either side of the current position (the first and last word jump have incorrect movement if buffer length is 100)
         /// <summary>
         /// Start and end of the tracked range are remembered separately, with BUFFER_LENGTH
@@ -283,7 +282,7 @@ namespace Briterel.Crossfire.WordDesigner
         /// </summary>
         public bool IsFolioInMultiUserMode { get; set; }
 
-        //SR# 81508 - These wrappers are set to the document Application so that if there are multiple documents open at once, 
+        //These wrappers are set to the document Application so that if there are multiple documents open at once, 
         //  the correct settings are applied.  If anything is adjusted, make sure that the Action List Commands are updated 
         // correctly to match the values previously set by those commands.
         private WdRevisionsView DocumentRevisionsView
@@ -305,7 +304,7 @@ namespace Briterel.Crossfire.WordDesigner
             }
             set
             {
-                // SR #127646. Applying these changes to the document requires the document to be unprotected.
+                // Applying these changes to the document requires the document to be unprotected.
                 if (theDocument.Application.Documents.Count > 0)
                 {
                     bool documentWasProtected = IsProtected();
@@ -320,7 +319,7 @@ namespace Briterel.Crossfire.WordDesigner
                     }
                     finally
                     {
-                        // SR #127646. Reprotect after applying revision changes.
+                        // Reprotect after applying revision changes.
                         if (documentWasProtected)
                         {
                             Protect();
@@ -334,7 +333,7 @@ namespace Briterel.Crossfire.WordDesigner
         {
             get
             {
-                if (theDocument.Application.Documents.Count > 0) //SR# 95603 - if theDoc.Application.Documents.Count==0, then a "<p>Document not found </p>" error is thrown
+                if (theDocument.Application.Documents.Count > 0) //if theDoc.Application.Documents.Count==0, then a "<p>Document not found </p>" error is thrown
                 {
                     // Need to set to be same as initial set
                     // Use wdInLineRevisions by default if there is not an active document
@@ -350,8 +349,8 @@ namespace Briterel.Crossfire.WordDesigner
             }
             set
             {
-                // SR #127646. Applying these changes to the document requires the document to be unprotected.
-                if (theDocument.Application.Documents.Count > 0) //SR# 95603 - if theDoc.Application.Documents.Count==0, then a "<p>Document not found </p>" error is thrown
+                // Applying these changes to the document requires the document to be unprotected.
+                if (theDocument.Application.Documents.Count > 0) //if theDoc.Application.Documents.Count==0, then a "<p>Document not found </p>" error is thrown
                 {
                     bool documentWasProtected = IsProtected();
                     try
@@ -365,7 +364,7 @@ namespace Briterel.Crossfire.WordDesigner
                     }
                     finally
                     {
-                        // SR #127646. Reprotect after applying revision changes.
+                        // Reprotect after applying revision changes.
                         if (documentWasProtected)
                         {
                             Protect();
@@ -502,7 +501,6 @@ namespace Briterel.Crossfire.WordDesigner
         }
         #endregion
 
-        //SR #126209
         private readonly IDictionary<string, bool> controlLockStatuses = new Dictionary<string, bool>();
         private List<string> _unLockedControls;
         private bool _origDocumentLocked;
@@ -829,7 +827,7 @@ namespace Briterel.Crossfire.WordDesigner
 
                 if (GetCurrentDialogsClient().IsShowingTaggingParagraph)
                 {
-                    // SR# 87629 - If the Detail Paragraph TGF window is open, use the locked detail
+                    // If the Detail Paragraph TGF window is open, use the locked detail
                     // area when Word loses focus instead of the selected text. This area will match the 
                     // detail area of the focused paragraph.
                     ret = activeDetailRegion;
@@ -912,7 +910,7 @@ namespace Briterel.Crossfire.WordDesigner
                             // Here is a case of a selection spanning a whole content control
                             else if (IsRangeSpanningEntireContentControl(clickedRange))
                             {
-                                // SR# 87629 - Apply if the content control is the same OR
+                                // Apply if the content control is the same OR
                                 // if the parent markup spans a content control of the same section.
                                 if (parentMarkupLink.IsContentControlLink && parentMarkupLink.MarkupId == selInfo.BlockKey.SectionId ||
                                     IsRangeSpanningEntireContentControl(parentMarkupLink.Range) && GetParentSectionId(parentMarkupLink.Range) == selInfo.BlockKey.SectionId)
@@ -1141,7 +1139,7 @@ namespace Briterel.Crossfire.WordDesigner
         {
             if (theDocument != null && theDocument.ProtectionType != WdProtectionType.wdNoProtection)
             {
-                //SR# 95604 Toggling the Save State has to be done within 'this function' to maintain proper state
+                //Toggling the Save State has to be done within 'this function' to maintain proper state
 
                 bool oldTracking = theDocument.TrackRevisions;
                 WdRevisionsView oldView = this.DocumentRevisionsView;
@@ -1166,13 +1164,13 @@ namespace Briterel.Crossfire.WordDesigner
                         // restored in finally so the caller sees no side effects beyond protection
                         // being removed.
                         theDocument.Unprotect();
-                        theDocument.ActiveWindow.View.ShadeEditableRanges = 0; // get rid of square brackets around each editable range (SR# 103584)
-                        theDocument.UndoClear(); // SR# 106963 - prevent crash on un-protect because of too many undo actions.
+                        theDocument.ActiveWindow.View.ShadeEditableRanges = 0; // get rid of square brackets around each editable range
+                        theDocument.UndoClear(); // prevent crash on un-protect because of too many undo actions.
                     }
                 }
                 finally
                 {
-                    // Always put the revision state back to the orignial state.  SR # 81508
+                    // Always put the revision state back to the orignial state.
                     if (oldTracking != theDocument.TrackRevisions)
                     {
                         theDocument.TrackRevisions = oldTracking;
@@ -1221,12 +1219,12 @@ namespace Briterel.Crossfire.WordDesigner
         {
             ExecuteAction(() =>
             {
-                // Added IgnoreEvents test to fix SR #'s 127856 and 125301
+                // Nothing is done while events are ignored.
                 if (GetIgnoreEvents() == false &&
                     NewContentControl.Range.StoryType ==
                         WdStoryType.wdMainTextStory)
                 {
-                    // Don't let them type inside of the content controls (SR# 101996)
+                    // Don't let them type inside of the content controls
                     NewContentControl.Delete(true);
                     // And the new content control triggered a new line.
                     theDocument.Application.Selection.Delete();
@@ -1452,7 +1450,7 @@ namespace Briterel.Crossfire.WordDesigner
             }
             finally
             {
-                // SR# 107924 - was causing a crash on next document operation after and error
+                // Clearing the undo list keeps an error from crashing the next document operation.
                 theDocument.UndoClear();
             }
 
