@@ -243,8 +243,7 @@ namespace Briterel.Crossfire.WordDesigner.Extensions
         {
             // Row 1 is mapped to 0, while every other row keeps its one-based index, so row 2
             // stays 2.
-            var rowIndex = cell.RowIndex == 1 ? 0 : cell.RowIndex;
-            return rowIndex;
+            return cell.RowIndex == 1 ? 0 : cell.RowIndex;
         }
 
         /// <summary>
@@ -254,8 +253,7 @@ namespace Briterel.Crossfire.WordDesigner.Extensions
         /// <returns>If the row's index is '1', return '0'.</returns>
         public static int TaggingIndex(this Word.Row row) 
         {
-            var rowIndex = row.Index == 1 ? 0 : row.Index;
-            return rowIndex;
+            return row.Index == 1 ? 0 : row.Index;
         }
 
         /// <summary>
