@@ -729,8 +729,7 @@ namespace Briterel.Crossfire.WordDesigner.Extensions
                         {
                             rgnew = range.Duplicate;
                         }
-                        Word.Revisions temp = rgnew.Revisions;
-                        foreach (Word.Revision rev in temp)
+                        foreach (Word.Revision rev in rgnew.Revisions)
                         {
                             if (
                                 (view != Word.WdRevisionsView.wdRevisionsViewOriginal &&
