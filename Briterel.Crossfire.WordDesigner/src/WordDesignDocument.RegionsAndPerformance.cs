@@ -170,8 +170,8 @@ namespace Briterel.Crossfire.WordDesigner
                 if (pub != null)
                 {
                     Microsoft.Office.Interop.Word.Selection wds = theDocument.Application.Selection;
-                    object temp = System.Type.Missing;
-                    wds.Collapse(ref temp);
+                    object missing = System.Type.Missing;
+                    wds.Collapse(ref missing);
                 }
                 //to remove errors when converting
                 theDocument.UndoClear();
