@@ -694,26 +694,26 @@ namespace Briterel.Crossfire.WordDesigner
                         }
                         else
                         {
-                            bool flag = false;
-                            bool app_flag = false;
+                            bool origIgnoreEvents = false;
+                            bool origScreenUpdating = false;
                             // Events and screen updates are suspended around the programmatic
                             // write. This stops the selection handler reacting to intermediate
                             // states.
-                            SetIgnoreEvents(true, out flag);
+                            SetIgnoreEvents(true, out origIgnoreEvents);
                             // Screen updating is turned off, and later restored, only if it was
                             // on. This leaves an outer caller's frozen screen untouched.
-                            var screen_ok = theApp.ScreenUpdating;
-                            if (screen_ok)
-                                SetScreenUpdating(false, out app_flag);
+                            var wasScreenUpdating = theApp.ScreenUpdating;
+                            if (wasScreenUpdating)
+                                SetScreenUpdating(false, out origScreenUpdating);
                             try
                             {
                                 wordDesignDocument.SetSelectionValue(c.ToString(), true);
                             }
                             finally
                             {
-                                SetIgnoreEvents(flag, out flag);
-                                if (screen_ok)
-                                    SetScreenUpdating(app_flag, out app_flag);
+                                SetIgnoreEvents(origIgnoreEvents, out origIgnoreEvents);
+                                if (wasScreenUpdating)
+                                    SetScreenUpdating(origScreenUpdating, out origScreenUpdating);
                             }
                         }
                     }
@@ -766,15 +766,15 @@ namespace Briterel.Crossfire.WordDesigner
 				return HighlightStage.NoHighlightingNeeded;
 			}
 
-			bool flag;
-            bool app_flag = false;
+			bool origIgnoreEvents;
+            bool origScreenUpdating = false;
 
-			SetIgnoreEvents(true, out flag);
-		    var screen_ok = theApp.ScreenUpdating;
+			SetIgnoreEvents(true, out origIgnoreEvents);
+		    var wasScreenUpdating = theApp.ScreenUpdating;
             var result = HighlightStage.HighlightStageCompleted;
 
-            if (screen_ok)
-		        SetScreenUpdating(false, out app_flag);
+            if (wasScreenUpdating)
+		        SetScreenUpdating(false, out origScreenUpdating);
 
             try
             {
@@ -782,9 +782,9 @@ namespace Briterel.Crossfire.WordDesigner
             }
             finally
             {
-                SetIgnoreEvents(flag, out flag);
-                if (screen_ok)
-                    SetScreenUpdating(app_flag, out app_flag);
+                SetIgnoreEvents(origIgnoreEvents, out origIgnoreEvents);
+                if (wasScreenUpdating)
+                    SetScreenUpdating(origScreenUpdating, out origScreenUpdating);
             }
 
             return result;
@@ -793,11 +793,11 @@ namespace Briterel.Crossfire.WordDesigner
 
 		public void HideReviewHighlighting()
 		{
-			bool flag;
-            bool app_flag;
+			bool origIgnoreEvents;
+            bool origScreenUpdating;
 
-			SetIgnoreEvents(true, out flag);
-			SetScreenUpdating(false, out app_flag);
+			SetIgnoreEvents(true, out origIgnoreEvents);
+			SetScreenUpdating(false, out origScreenUpdating);
 
 			try
 			{
@@ -805,18 +805,18 @@ namespace Briterel.Crossfire.WordDesigner
 			}
 			finally
 			{
-				SetIgnoreEvents(flag, out flag);
-				SetScreenUpdating(app_flag, out app_flag);
+				SetIgnoreEvents(origIgnoreEvents, out origIgnoreEvents);
+				SetScreenUpdating(origScreenUpdating, out origScreenUpdating);
 			}
 		}
 
 		public void RestoreReviewHighlighting()
 		{
-			bool flag;
-            bool app_flag;
+			bool origIgnoreEvents;
+            bool origScreenUpdating;
 
-			SetIgnoreEvents(true, out flag);
-			SetScreenUpdating(false, out app_flag);
+			SetIgnoreEvents(true, out origIgnoreEvents);
+			SetScreenUpdating(false, out origScreenUpdating);
 
 			try
 			{
@@ -824,8 +824,8 @@ namespace Briterel.Crossfire.WordDesigner
 			}
 			finally
 			{
-				SetIgnoreEvents(flag, out flag);
-				SetScreenUpdating(app_flag, out app_flag);
+				SetIgnoreEvents(origIgnoreEvents, out origIgnoreEvents);
+				SetScreenUpdating(origScreenUpdating, out origScreenUpdating);
 			}
 		}
 

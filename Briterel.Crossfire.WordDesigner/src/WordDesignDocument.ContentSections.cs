@@ -194,7 +194,7 @@ namespace Briterel.Crossfire.WordDesigner
             // We are going to start this process out by making sure we are not in screen updating mode
             //  we have to do this to prevent the screen to flicker while we are changing the idle time
             //  setting.
-            var currentSu = ScreenUpdating;
+            var origScreenUpdating = ScreenUpdating;
             // Holds the ignore-events state from before this call so the finally block can put it
             // back as it was.
             bool fromInside = false;
@@ -258,7 +258,7 @@ namespace Briterel.Crossfire.WordDesigner
             }
             finally
             {
-                ScreenUpdating = currentSu;
+                ScreenUpdating = origScreenUpdating;
                 this.SetIgnoreEvents(fromInside, out fromInside);
                 // Clears the undo list so the protection changes made here cannot be undone by the
                 // user.
