@@ -501,8 +501,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         public DetailTable GetDetailTableFromSelection()
         {
-            var temp = GetDetailTableFromSelection(false);
-            return temp.DetailTable;
+            return GetDetailTableFromSelection(false).DetailTable;
         }
 
         public void NavigateToSection(ContentSection section)
