@@ -63,7 +63,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 
         /// <summary>
         /// Creates an empty report part with suppression.
-        /// OCXL-3701: Suppression only does not inherently rely on the existence of a criteria.
+        /// Suppression only does not inherently rely on the existence of a criteria.
         /// </summary>
         /// <param name="location"></param>
         public ReportPart(Locations.Location location) : base(location) { }
@@ -231,7 +231,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
     #region Supporting Classes
 
     /// <summary>
-    /// This class simply returns a new object containing ReplaceResult and Location separately. Done to resolve Exception OCXL-1736
+    /// This class simply returns a new object containing ReplaceResult and Location separately.
     /// </summary>
     public class ReportPartReplaceResult
     {
