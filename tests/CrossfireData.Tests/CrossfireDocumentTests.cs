@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using ElvaVio.OfficeConnect.Common;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.Data.DocumentContent;
@@ -125,6 +127,40 @@ namespace CrossfireData.Tests
                 Assert.Equal(i, undo.Pop());
             }
             Assert.Null(undo.Pop());
+        }
+
+        [Serializable]
+        private sealed class NoteCmd : BriterelCmd
+        {
+            protected override bool ExecuteStep() => true;
+            public override bool Undo() => true;
+            public override bool Redo() => true;
+        }
+
+        [Fact]
+        public void UndoItemsFile_ReadsBackValuesAndCommands_AndRefusesOtherTypes()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                using (var file = new FileStream(path, FileMode.Create))
+                    Utilities.BinarySerializeObjectToFile(file, new ArrayList { 1, "two", Guid.Empty, new NoteCmd { Description = "note" } });
+                using (var file = new FileStream(path, FileMode.Open))
+                {
+                    var items = (ArrayList)Utilities.BinaryDeserializeObjectFromFile(file);
+                    Assert.Equal(new object[] { 1, "two", Guid.Empty }, items.GetRange(0, 3).ToArray());
+                    Assert.Equal("note", Assert.IsType<NoteCmd>(items[3]).Description);
+                }
+
+                using (var file = new FileStream(path, FileMode.Create))
+                    Utilities.BinarySerializeObjectToFile(file, new Hashtable());
+                using (var file = new FileStream(path, FileMode.Open))
+                    Assert.Throws<SerializationException>(() => Utilities.BinaryDeserializeObjectFromFile(file));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Xml;
@@ -377,13 +378,48 @@ namespace Jalvono.MAX.Common.Data
         }
 
         /// <summary>
-        /// Deserialize an object from a file stream
+        /// Deserialize an object from a file stream. Only the types that the undo stack's files hold
+        /// are bound; any other type makes the read throw.
         /// </summary>
         public static object BinaryDeserializeObjectFromFile(FileStream fsRead)
         {
             var binaryFormatter = new BinaryFormatter();
             binaryFormatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+            binaryFormatter.Binder = new UndoItemsBinder();
             return binaryFormatter.Deserialize(fsRead);
+        }
+
+        /// <summary>
+        /// Binds the list of undo items, simple values and undo commands (types derived from
+        /// BriterelCmd); throws for any other type.
+        /// </summary>
+        private sealed class UndoItemsBinder : SerializationBinder
+        {
+            private static readonly Type[] valueTypes = { typeof(ArrayList), typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(Guid) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                if (type != null && (type.IsPrimitive || valueTypes.Contains(type) || IsUndoCommand(type)))
+                {
+                    return type;
+                }
+
+                throw new SerializationException("Unexpected type in the binary file: " + typeName);
+            }
+
+            private static bool IsUndoCommand(Type type)
+            {
+                for (var baseType = type.BaseType; baseType != null; baseType = baseType.BaseType)
+                {
+                    if (baseType.FullName == "Jalvono.MAX.Crossfire.Data.BriterelCmd")
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
         }
 
         #endregion Binary
