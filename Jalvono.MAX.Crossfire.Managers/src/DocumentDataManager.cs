@@ -1282,11 +1282,11 @@ namespace Jalvono.MAX.Crossfire.Managers
                                                   ei.RegionKey.SheetName == sg.Label);
             if (comparer != null)
             {
-                items = items.OrderBy(ei => ei, new ExplorerComparer());
+                items = items.OrderBy(ei => ei, comparer);
             }
             if (noteblockComparer != null)
             {
-                items = items.OrderBy(ei => ei, comparer);
+                items = items.OrderBy(ei => ei, noteblockComparer);
             }
             // All leaves of one sheet share a single new parent key per call.
             if (items.Count() > 0)

@@ -138,5 +138,32 @@ namespace CrossfireData.Tests
             Assert.All(items, i => Assert.Equal(ExplorerType.Noteblock, i.ExplorerType));
             Assert.All(items, i => Assert.Equal("Document", i.RegionKey.SheetName));
         }
+
+        private sealed class ReverseComparer : IComparer<IExplorerItem>
+        {
+            public int Compare(IExplorerItem x, IExplorerItem y) => new ExplorerComparer().Compare(y, x);
+        }
+
+        [Fact]
+        public void ReviewFilter_OrdersTheNoteBlocksWithTheNoteBlockComparerSupplied()
+        {
+            var word = manager.GetOrCreateWordDocumentData(id);
+            var blocks = Enumerable.Range(0, 3).Select(i => new DetailParagraph()).ToList();
+            blocks.ForEach(b => word.GetDocumentNoteblockInfo().DetailLevelBlocks.Add(b.BlockId, b));
+            var header = new LibraryObjectHeader { ObjectName = "Book.xlsx", ObjectRelativeLocation = "/tmp/Book.xlsx" };
+            blocks.ForEach(b => word.MyFolioProperties.MyLinks.AddLink(header, new SourceExcelLinkDetail { MyRangeName = "Total", MyTopLeftAddress = new CellAddress(4, 2), MyBottomRightAddress = new CellAddress(4, 2) }, b.BlockId, string.Empty));
+
+            var documentOrder = blocks.Select(b => b.BlockId).ToList();
+            var tagger = new Mock<INoteTagger>();
+            tagger.Setup(t => t.GetOrderedMarkupIds()).Returns(documentOrder);
+            var taggerObject = tagger.Object;
+            template.Setup(t => t.TryGetNoteblock("Document", "DocumentNoteBlock", out taggerObject)).Returns(true);
+            template.Setup(t => t.GetSheetNames()).Returns(new[] { "Document" });
+
+            var package = new FilterParameterPackage { PredefinedFilterType = PredefinedFilterType.LinkedAll };
+            var items = manager.GetExplorerItems(id, package, new ExplorerComparer(), new ReverseComparer());
+
+            Assert.Equal(Enumerable.Reverse(documentOrder), items.Select(i => i.RegionKey.MyBlockKey.DetailBlockId));
+        }
     }
 }
