@@ -866,10 +866,6 @@ namespace Jalvono.MAX.Crossfire.Managers
             designSheet.DesignModeResults = newDesignModeResults;
             designSheet.DesignModeOrigFormats = newDesignModeFormats;
 
-            // Any pass that gets this far turns query marks on for the sheet, even if only tagging
-            // mode was on.
-            designSheet.AnalyticsCrossTracksOn = true;
-
             return true;
         }
 

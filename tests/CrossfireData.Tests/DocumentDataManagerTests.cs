@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
 using Jalvono.MAX.Client.DocumentInterface.Data;
@@ -137,6 +138,31 @@ namespace CrossfireData.Tests
             Assert.Equal(expectedIds, items.Select(i => i.RegionKey.MyBlockKey.DetailBlockId));
             Assert.All(items, i => Assert.Equal(ExplorerType.Noteblock, i.ExplorerType));
             Assert.All(items, i => Assert.Equal("Document", i.RegionKey.SheetName));
+        }
+
+        [Fact]
+        public void DesignModeIndicators_InTaggingModeOnly_LeaveQueryModeOff()
+        {
+            var locations = LocationManager.Instance;
+            LocationManager.Instance = new Mock<ILocationManager> { DefaultValue = DefaultValue.Mock }.Object;
+            var defaultId = new DocumentContainerIdentity(0);
+            try
+            {
+                var sheet = new WorksheetInfo("Sheet1") { TaggingCrossTracksOn = true };
+                var excel = ExcelDocumentData.Create();
+                excel.SetDesignSheets(new List<WorksheetInfo> { sheet });
+                excel.ActiveDesignTemplateSheetName = sheet.Name;
+                manager.SetCrossfirePersistentData(defaultId, excel);
+
+                Assert.True(manager.TryDisplayDesignModeIndicators());
+                Assert.False(manager.MyQueryDesignModeOn);
+                Assert.True(manager.MyTaggingDesignModeOn);
+            }
+            finally
+            {
+                manager.ClearDocument(defaultId);
+                LocationManager.Instance = locations;
+            }
         }
 
         private sealed class ReverseComparer : IComparer<IExplorerItem>
