@@ -88,8 +88,7 @@ namespace ElvaVio.Connection
         {
             get
             {
-                // The DataSourceUri property must be present. GetProperty returns null for a
-                // missing key, so IsDefault cannot be read without it.
+                // Without a DataSourceUri property the value is not the default.
                 return this.IsPropertyDefault(nameof(this.DataSourceUri));
             }
         }
@@ -561,7 +560,7 @@ namespace ElvaVio.Connection
         /// <returns><c>true</c> if the property holds its default value, <c>false</c> otherwise.</returns>
         protected bool IsPropertyDefault(string propertyKey)
         {
-            return this.properties.GetProperty(propertyKey).IsDefault;
+            return this.properties.GetProperty(propertyKey)?.IsDefault == true;
         }
 
         private void AssignProperties(ConnectionPropertyCollection properties)

@@ -71,6 +71,13 @@ namespace ElvaVio.Connection.Tests
         }
 
         [Fact]
+        public void ConnectionWithoutADataSourceUriPropertyHasNoDefaultDataSourceUri()
+        {
+            Assert.False(new ConnectionInfo().IsDefaultDataSourceUri);
+            Assert.False(new ConnectionInfo("Seeded", new ConnectionPropertyCollection()).IsDefaultDataSourceUri);
+        }
+
+        [Fact]
         public void AddingAConnectionWithAKnownNameReplacesItAndKeepsItsId()
         {
             var connections = new ConnectionInfoCollection();
