@@ -17,9 +17,10 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 
         public override Location DeepClone()
         {
-            // The clone keeps only the column and the sheet information. It is built from the
-            // current column and SheetInfo values rather than sharing the original location info.
-            return new ColumnLocation(new ColumnLocationInfo(CellAddress.Column, SheetLocation.SheetInfo));
+            // The clone keeps the column, the sheet information, the book name and the category. It is built
+            // from the current values rather than sharing the original location info.
+            var info = LocationInfo as CellLocationInfo;
+            return new ColumnLocation(new ColumnLocationInfo(CellAddress.Column, SheetLocation.SheetInfo, info?.BookLocationInfo?.BookName, info?.Category ?? Spreadsheet.LocationInfo.DefaultLocationCategory));
         }
     }
 }

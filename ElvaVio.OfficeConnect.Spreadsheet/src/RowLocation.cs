@@ -29,8 +29,8 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 		/// <returns>A deeply cloned copy of <see cref="RowLocationInfo"/> from this instance</returns>
 		public override Location DeepClone()
 		{
-			// The clone does not copy the book name or the category.
-			return new RowLocation(new RowLocationInfo(CellAddress.Row, SheetLocation.SheetInfo));
+			var info = LocationInfo as CellLocationInfo;
+			return new RowLocation(new RowLocationInfo(CellAddress.Row, SheetLocation.SheetInfo, info?.BookLocationInfo?.BookName, info?.Category ?? Spreadsheet.LocationInfo.DefaultLocationCategory));
 		}
 	}
 }
