@@ -297,7 +297,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             switch (serviceResult)
             {
                 case CanSwitchTimeElementRelativityResult.NotFound:
-                    switchTimeElements = true;
+                    switchTimeElements = false;
                     break;
                 case CanSwitchTimeElementRelativityResult.CannotReplaceGroupPrimaryMember:
                     // Time elements that are the primary element of a group are never switched.
