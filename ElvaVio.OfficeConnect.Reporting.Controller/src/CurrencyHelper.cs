@@ -83,9 +83,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 return;
             }
 
-            // SingleOrDefault throws if the set already holds two elements of the currency type,
-            // counting injected ones.
-            ReportElementIdentity currentCurrency = set.ElementIdentities(ReportElementFilterOptions.AllEnabled).SingleOrDefault(i => i.ElementType
+            // Only an injected currency counts as current, so a currency the user chose stays;
+            // SingleOrDefault throws if the set already holds two injected currency elements.
+            ReportElementIdentity currentCurrency = set.ElementIdentities(ReportElementFilterOptions.EnabledInjected).SingleOrDefault(i => i.ElementType
                         .Equals(this.hierarchyResult.DefaultCurrency?.Id.ElementType));
 
             // A currency computed in GetOperationInfo takes precedence; the set is only
