@@ -51,6 +51,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         public ObservableCollection<TreeItem> ElementTree { get; } = new ObservableCollection<TreeItem>();
 
+        /// <summary>
+        /// The lock held while <see cref="ElementTree"/> is changed, for the view to synchronise on.
+        /// </summary>
+        public object ElementTreeLock => this.treeLock;
+
         public ICollection<TreeItem> SelectedItems
         {
             get => this.selectedItems;

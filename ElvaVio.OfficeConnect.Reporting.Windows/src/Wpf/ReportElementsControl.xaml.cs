@@ -39,9 +39,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
 			this.FindMenuItem.CommandParameter = this.ElementsTree.SelectedItems;
 
 			// Lets the element tree collection be changed off the UI thread while bound; the lock
-			// object is private to this call.
+			// object is the one the view model holds while it changes the tree.
 			BindingOperations.EnableCollectionSynchronization(
-				reportElementsViewModel.ElementTree, new object());
+				reportElementsViewModel.ElementTree, reportElementsViewModel.ElementTreeLock);
 
 			// When group application is not offered, both group items are hidden and disabled, so
 			// no command runs from them.
