@@ -72,7 +72,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             {
                 new KeyValuePair<Sheet, IEnumerable<KeyValuePair<Locations.Location, ReportPart>>>(
                     sheet,
-                    reportParts.Select(rp => new KeyValuePair<Locations.Location, ReportPart>(LocationHelper.GetLocation(workbookName, sheet.Id, rp.Location.LocationInfo), rp)))
+                    reportParts.Where(rp => rp != null).Select(rp => new KeyValuePair<Locations.Location, ReportPart>(LocationHelper.GetLocation(workbookName, sheet.Id, rp.Location.LocationInfo), rp)))
             };
         }
 

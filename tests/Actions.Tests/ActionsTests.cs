@@ -180,6 +180,17 @@ namespace Actions.Tests
         }
 
         [Fact]
+        public void ReplacingElementsSkipsNullPartsInTheList()
+        {
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, accounts[0]);
+            var document = documentManager.GetDocument(workbook.GetDocumentId());
+            var replace = new ReplaceReportElementsAction(Book, documentManager, document, Sheet, new[] { null, Definition.GetPart(At(2, 0)) }, instance, new[] { accounts[0] }, new[] { accounts[1] });
+
+            Assert.Equal(ActionResult.Success, replace.Execute());
+            Assert.Equal(new[] { accounts[1] }, ElementsAt(2, 0));
+        }
+
+        [Fact]
         public void AGroupIsAppliedToOnlyWhenTheUserKeepsItAndBreakingItKeepsTheParts()
         {
             Apply(ReplacePromptResponse.None, new[] { (2, 0), (3, 0) }, accounts[0], accounts[1]);
