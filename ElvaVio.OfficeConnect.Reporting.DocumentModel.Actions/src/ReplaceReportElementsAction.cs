@@ -104,14 +104,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
 
             TimingEventSource.Log.EventStarted(EventType.ReplaceReportElementsAction, string.Empty);
-                // This list and reportPartReplaced are not reset per sheet, so a later sheet's
-                // notification also carries earlier sheets' locations and fires once any sheet has
-                // succeeded.
-                var locationsToReport = new List<Locations.Location>();
-
-            bool reportPartReplaced = false;
             foreach (var sheetParts in reportPartsBySheet)
             {
+                // Both are kept per sheet, so a sheet's notification carries only its own
+                // locations and fires only when one of its parts was replaced.
+                var locationsToReport = new List<Locations.Location>();
+                bool reportPartReplaced = false;
                 Sheet sheet = sheetParts.Key;
                 ReportSheetDefinition definition = sheet.GetDefinition<ReportSheetDefinition>();
 

@@ -26,7 +26,7 @@ namespace Actions.Tests
         private readonly ReportElementIdentity[] accounts;
         private readonly ReportElementIdentity year;
         private readonly ReportElementNode parent;
-        private readonly MemoryWorkbookClient workbook = new MemoryWorkbookClient(Book, "Sheet1");
+        private readonly MemoryWorkbookClient workbook = new MemoryWorkbookClient(Book, "Sheet1", "Sheet2");
         private readonly DocumentManager documentManager = new DocumentManager();
 
         public ActionsTests()
@@ -188,6 +188,23 @@ namespace Actions.Tests
 
             Assert.Equal(ActionResult.Success, replace.Execute());
             Assert.Equal(new[] { accounts[1] }, ElementsAt(2, 0));
+        }
+
+        [Fact]
+        public void ReplacingElementsOnTwoSheetsNotifiesOnlyTheSheetWhereTheyWereReplaced()
+        {
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, accounts[0]);
+            var first = At(2, 0);
+            workbook.Sheets.Reverse(); // Sheet2 becomes the active sheet.
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, year);
+            var document = documentManager.GetDocument(workbook.GetDocumentId());
+            var changes = new List<SheetChangedEventArgs>();
+            documentManager.SheetChanged += (s, e) => changes.Add(e);
+
+            var replace = new ReplaceReportElementsAction(documentManager, document, new[] { first, At(2, 0) }, instance, new[] { accounts[0] }, new[] { accounts[1] });
+
+            Assert.Equal(ActionResult.Success, replace.Execute());
+            Assert.Equal(new[] { first }, ((ReportDefinitionChangedEventArgs)Assert.Single(changes)).Locations);
         }
 
         [Fact]
