@@ -272,16 +272,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             var newLocations = this.AddParts(groupInfo, locationsInfosForLocationManager);
 
-            // This is read after the new parts are added, so it may already be one of the inserted
-            // locations. The cell parts found there are the formatting source copied to every new
-            // location.
-            var lastLocationInGroup = this.GetLastLocation(groupInfo, worksheetClientInfo.SheetInfo);
-
+            // The cell parts at the last location as it was given, before the insert, are the
+            // source copied to every new location: the parts keep their addresses until their
+            // locations are updated, so a location read after the insert finds another row's.
             this.CopyCellPartsHelper.CopyCellParts(
                 groupInfo.Sheet.Id,
                 groupInfo.SheetDefinition,
                 newLocations,
-                groupInfo.SheetDefinition.GetCellParts(lastLocationInGroup));
+                groupInfo.SheetDefinition.GetCellParts(lastLocation));
 
             // Capture the added parts so that we can later validate that they were
             // properly added.

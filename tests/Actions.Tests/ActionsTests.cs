@@ -23,6 +23,7 @@ namespace Actions.Tests
         private static readonly DateTime ReportDate = new DateTime(2014, 6, 15);
 
         private readonly DataInstance instance;
+        private readonly DataSession session;
         private readonly ReportElementIdentity[] accounts;
         private readonly ReportElementIdentity year;
         private readonly ReportElementNode parent;
@@ -33,7 +34,8 @@ namespace Actions.Tests
         {
             var logOn = new MockLogOn(MockLogOn.MockAdapterId, MockLogOn.ValidUser);
             instance = logOn.Service.GetInstances().Single();
-            var elements = new DataSession(instance, logOn.Service).GetElements(GetElementsOption.MostCurrent);
+            session = new DataSession(instance, logOn.Service);
+            var elements = session.GetElements(GetElementsOption.MostCurrent);
             parent = elements.ElementTrees.First().Descendants.First(n => n.Value is ReportElement && n.Children.Count(c => c.Value is ReportElement) >= 3);
             accounts = parent.Children.Where(c => c.Value is ReportElement).Take(3).Select(c => (ReportElementIdentity)c.Value.Id).ToArray();
             year = (ReportElementIdentity)elements.ElementTrees.Single(t => t.Value.Name == "Time").Descendants.First(n => n.Value is ReportCalendarElement).Value.Id;
@@ -229,6 +231,26 @@ namespace Actions.Tests
             Assert.Equal(ActionResult.Success, new RemoveReportGroupsAction(documentManager, document, new[] { groupInfo }).Execute());
             Assert.Empty(Definition.Groups);
             Assert.Equal(new[] { accounts[1] }, ElementsAt(3, 0));
+        }
+
+        [Fact]
+        public void APartAddedToAGroupGetsTheCellPartsOfTheGroupsLastRow()
+        {
+            Apply(ReplacePromptResponse.None, new[] { (2, 0), (3, 0) }, accounts[0], accounts[1]);
+            Apply(ReplacePromptResponse.None, new[] { (3, 2) }, year);
+            Apply(ReplacePromptResponse.None, new[] { (4, 2) }, accounts[0]);
+            var document = documentManager.GetDocument(workbook.GetDocumentId());
+            var group = Definition.AddGroup(document.GetDefinition<ReportDocumentDefinition>(), Sheet, instance, (EntityIdentity)parent.Value.Id, accounts.Take(2), new[] { accounts[2] });
+            group.AddPart(new PrimaryElementSet(new[] { accounts[0] }), Definition.GetPart(At(2, 0)));
+            group.AddPart(new PrimaryElementSet(new[] { accounts[1] }), Definition.GetPart(At(3, 0)));
+
+            // Enabling the third element inserts its row at the group's last row, which moves down.
+            var edit = new EditReportGroupElementsAction(document, (ISpreadsheetApplicationClient)new NullApplicationClient().GetTransparentProxy(), workbook, instance,
+                new ReportElementResultProvider(session), ReportGroupInfo.GetReportGroupInfo(document, At(3, 0)), accounts, Enumerable.Empty<ReportElementIdentity>());
+
+            Assert.Equal(ActionResult.Success, edit.Execute());
+            Assert.Equal(new[] { accounts[2] }, ElementsAt(3, 0));
+            Assert.Equal(new[] { year }, ElementsAt(3, 2));
         }
     }
 }

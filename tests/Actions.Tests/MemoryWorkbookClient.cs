@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
@@ -130,6 +132,15 @@ namespace Actions.Tests
 
         public void InsertRows(int baseRow, int count) => workbook.References.InsertRows(workbook.FullName, sheetId, baseRow + 1, count);
 
+        /// <summary>Inserts rows at the location's row, moving it and the rows below down.</summary>
+        public bool InsertRowsOrColumns(ILocationInfo location, int count, bool fillFormulas)
+        {
+            InsertRows(LocationHelper.GetCellAddress(location).Row - 1, count);
+            return true;
+        }
+
+        public bool IsProtected => false;
+
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged { add { } remove { } }
         public int Index => throw new NotSupportedException();
         public int MaximumNumberOfRows => throw new NotSupportedException();
@@ -148,10 +159,8 @@ namespace Actions.Tests
         public void InsertColumns(int baseColumn, int count) => throw new NotSupportedException();
         public void Delete(IEnumerable<ILocationInfo> locations) => throw new NotSupportedException();
         public bool InsertRowsOrColumnsAfter(ILocationInfo location, int count, bool fillFormulas) => throw new NotSupportedException();
-        public bool InsertRowsOrColumns(ILocationInfo location, int count, bool fillFormulas) => throw new NotSupportedException();
         public bool InsertRowsOrColumnsAfter(ILocationInfo location, int count) => throw new NotSupportedException();
         public void SetVisibility(IEnumerable<CellAddress> address, bool visible) => throw new NotSupportedException();
-        public bool IsProtected => throw new NotSupportedException();
         public SheetType SheetType => throw new NotSupportedException();
         public IEnumerable<CellAddress> GetFormulaCells(IEnumerable<CellAddress> cellAddresses) => throw new NotSupportedException();
         public IEnumerable<CellAddress> GetFormulaCells(IEnumerable<CellAddress> cellAddresses, CancellationTokenSource cancellationTokenSource) => throw new NotSupportedException();
@@ -159,5 +168,19 @@ namespace Actions.Tests
         public RowColumnRangeCollection<T> Sort<T>(RowColumnRangeCollection<T> ranges) where T : IEquatable<T> => throw new NotSupportedException();
         public int GetIndentLevel(CellAddress address) => throw new NotSupportedException();
         public void SetIndentLevel(IEnumerable<CellAddress> addresses, int indentLevel) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// Test application client: every call returns null, so an action asking it for a worksheet
+    /// client falls back to the workbook's.
+    /// </summary>
+    internal sealed class NullApplicationClient : RealProxy
+    {
+        public NullApplicationClient() : base(typeof(ISpreadsheetApplicationClient))
+        {
+        }
+
+        public override IMessage Invoke(IMessage msg) =>
+            new ReturnMessage(null, null, 0, ((IMethodCallMessage)msg).LogicalCallContext, (IMethodCallMessage)msg);
     }
 }
