@@ -57,14 +57,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         /// <inheritdoc />
         protected override ActionResult RevertInternal()
         {
-            // Revert runs in the same order as execute, not reversed, and skips actions that did
-            // not execute successfully.
-            foreach (var action in this.actions)
+            // Revert runs in the reverse order of execute, so each action is undone on the state it
+            // left, and skips actions that did not execute successfully.
+            foreach (var action in this.actions.Reverse())
             {
                 if (action.Status == ReversibleActionStatus.Executed)
                 {
                     var result = action.Revert();
-                    // A failed revert stops here and leaves later reverted actions untouched.
+                    // A failed revert stops here and leaves the earlier executed actions untouched.
                     if (result.EndState != ActionEndState.Success)
                     {
                         return result;

@@ -210,6 +210,25 @@ namespace Actions.Tests
         }
 
         [Fact]
+        public void RevertingACompositeUndoesItsActionsLastFirst()
+        {
+            Apply(ReplacePromptResponse.None, new[] { (2, 0) }, accounts[0]);
+            var inserts = accounts.Skip(1).Select(account =>
+            {
+                var criteria = new ReportCriteria();
+                criteria.AddElementSet(instance).AddElementIdentity(account);
+                return (ReversibleAction)new InsertElementsAction(criteria, Sheet, At(2, 0));
+            }).ToList();
+            var composite = new CompositeAction(inserts);
+
+            Assert.Equal(ActionResult.Success, composite.Execute());
+            Assert.Equal(3, ElementsAt(2, 0).Count());
+
+            Assert.Equal(ActionResult.Success, composite.Revert());
+            Assert.Equal(new[] { accounts[0] }, ElementsAt(2, 0));
+        }
+
+        [Fact]
         public void AGroupIsAppliedToOnlyWhenTheUserKeepsItAndBreakingItKeepsTheParts()
         {
             Apply(ReplacePromptResponse.None, new[] { (2, 0), (3, 0) }, accounts[0], accounts[1]);
