@@ -137,5 +137,24 @@ namespace ElvaVio.Planning.Tests
                 Assert.Equal(RollupMode.Independent, row.Coordinates.Single().CoordinateElements.Single().RollupMode);
             }
         }
+
+        [Fact]
+        public void ElementsFilledAfterTheyAreAddedStayInTheTierOnceEach()
+        {
+            var time = new Tier(ElementType.Time);
+            var first = time.AddTimespanElement();
+            var second = time.AddTimespanElement();
+            (first.Start, first.End, second.Start, second.End) = ("202601", "202603", "202604", "202606");
+            var rows = new CustomReportValuesRequest().Report.AddYAxis();
+            foreach (var ids in new[] { new[] { "100", "110" }, new[] { "200", "210" }, new[] { "100", "110" } })
+            {
+                rows.AddSegment().AddTier(ElementType.Account).AddRollup(ids);
+            }
+
+            rows.ConsolidateSegments();
+
+            Assert.Equal(new[] { "202601", "202604" }, time.Elements.Cast<TimeElement>().Select(e => e.Start).OrderBy(s => s));
+            Assert.Equal(2, rows.Segments.Single().Tiers.Single().Elements.Count);
+        }
     }
 }

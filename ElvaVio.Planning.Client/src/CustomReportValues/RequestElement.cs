@@ -12,8 +12,8 @@ namespace ElvaVio.Planning.Client.CustomReportValues
     public abstract class RequestElement : IXmlSerializable
     {
         /// <summary>
-        /// Gets a key for the current content: equal content gives an equal key, so a tier keeps
-        /// one of two equal members.
+        /// Gets a key for the current content: equal content gives an equal key, so a tier that
+        /// combines another keeps one of two equal members.
         /// </summary>
         public abstract int ContentKey { get; }
 

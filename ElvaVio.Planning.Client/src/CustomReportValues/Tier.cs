@@ -44,12 +44,11 @@ namespace ElvaVio.Planning.Client.CustomReportValues
         public ElementType ElementType { get; set; }
 
         /// <summary>
-        /// The set compares elements by ContentKey. Adding an element whose content matches one
-        /// already present leaves the set unchanged.
+        /// The set holds each element by reference, as callers fill rollups and empty timespans
+        /// after they are added. Combine drops elements whose content matches one already present.
         /// </summary>
         public ICollection<RequestElement> Elements { get; } =
-            new HashSet<RequestElement>(new GenericEqualityComparer<RequestElement>(
-                e => e.ContentKey));
+            new HashSet<RequestElement>();
 
         public string EntityId { get; set; } = Constants.InvalidId;
 
@@ -248,10 +247,13 @@ namespace ElvaVio.Planning.Client.CustomReportValues
             {
                 throw new ArgumentNullException(nameof(tier));
             }
-            // Elements whose content key matches one already in this tier are dropped by the set.
+            // Elements whose content key matches one already in this tier are dropped.
             foreach (var el in tier.Elements)
             {
-                Elements.Add(el);
+                if (Elements.All(e => e.ContentKey != el.ContentKey))
+                {
+                    Elements.Add(el);
+                }
             }
             contentKey = null;
         }
