@@ -31,7 +31,7 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 
 		public CellLocation() : this(new CellLocationInfo(CellAddress.Empty)) {}
 
-		private CellLocationInfo CellLocationInfo => LocationInfo as CellLocationInfo;
+		protected CellLocationInfo CellLocationInfo => LocationInfo as CellLocationInfo;
 
 		/// <summary>
 		/// Gets the address; <see cref="CellAddress.Empty"/> when the location info is not a cell location info.

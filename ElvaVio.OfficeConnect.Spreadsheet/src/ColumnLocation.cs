@@ -19,7 +19,7 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
         {
             // The clone keeps the column, the sheet information, the book name and the category. It is built
             // from the current values rather than sharing the original location info.
-            var info = LocationInfo as CellLocationInfo;
+            var info = CellLocationInfo;
             return new ColumnLocation(new ColumnLocationInfo(CellAddress.Column, SheetLocation.SheetInfo, info?.BookLocationInfo?.BookName, info?.Category ?? Spreadsheet.LocationInfo.DefaultLocationCategory));
         }
     }

@@ -29,7 +29,7 @@ namespace ElvaVio.OfficeConnect.Spreadsheet
 		/// <returns>A deeply cloned copy of <see cref="RowLocationInfo"/> from this instance</returns>
 		public override Location DeepClone()
 		{
-			var info = LocationInfo as CellLocationInfo;
+			var info = CellLocationInfo;
 			return new RowLocation(new RowLocationInfo(CellAddress.Row, SheetLocation.SheetInfo, info?.BookLocationInfo?.BookName, info?.Category ?? Spreadsheet.LocationInfo.DefaultLocationCategory));
 		}
 	}
