@@ -191,7 +191,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
             }
 
             DurationTypeId = durationTypeId;
-            ParentDurationTypeId = parentDurationTypeId;
+            // No parent is kept as "0", the value FromXml reads where ToXml leaves the attribute out.
+            ParentDurationTypeId = string.IsNullOrEmpty(parentDurationTypeId) ? "0" : parentDurationTypeId;
             TypeIdentity = elementTypeId;
         }
 

@@ -38,5 +38,15 @@ namespace Reporting.Tests
             Assert.Empty(unresolved.FilteredIdentities);
             Assert.Equal(new[] { farFuture }, unresolved.UnknownRelativeCalendarIdentities);
         }
+
+        [Fact]
+        public void DatePartWithoutParentDurationReadsBackEqualFromXml()
+        {
+            var logOn = new MockLogOn(MockLogOn.MockAdapterId, MockLogOn.ValidUser);
+            var calendars = logOn.Service.GetCalendarManager(logOn.Service.GetInstances().Single());
+            var year = calendars.GetElement(calendars.Calendars.Single().Id, CalendarDurationType.Year, new DateTime(2014, 3, 15));
+            var identity = new DatePartCalendarElementIdentity(-1, true, year.Id.ElementType, year.CalendarId, CalendarDurationType.Year.Id, null);
+            Assert.Equal(identity, DatePartCalendarElementIdentity.FromXml(identity.ToXml(), new ElementDeserializationContext(MockLogOn.MockAdapterId)));
+        }
     }
 }
