@@ -155,7 +155,7 @@ namespace ElvaVio.Common
         /// <summary>
         /// Runs one underlying task for a key and gives each caller a separate
         /// TaskCompletionSource, so callers can cancel alone; the shared task is cancelled only
-        /// when every caller that gave a token has cancelled.
+        /// when every caller has cancelled, so a caller without a token keeps it running.
         /// </summary>
         private class TaskRunner : IDisposable
         {
@@ -163,8 +163,8 @@ namespace ElvaVio.Common
             private readonly SemaphoreSlim taskSemaphore = new SemaphoreSlim(1, 1);
             private readonly CancellationTokenSource cancellationTokenSource;
             /// <summary>
-            /// Counts only callers who passed a real token; callers without one never count toward
-            /// cancelling the shared task.
+            /// Counts every waiting caller, including those without a token, who can never cancel
+            /// and so keep the shared task running.
             /// </summary>
             private int cancellationTokenCount;
             private int canceledTokens;
@@ -215,10 +215,7 @@ namespace ElvaVio.Common
                         {
                             taskCompletetionSource = new TaskCompletionSource<TValue>();
                             this.subTasks.Add(taskCompletetionSource);
-                            if (hasToken)
-                            {
-                                this.cancellationTokenCount++;
-                            }
+                            this.cancellationTokenCount++;
                         }
                     }
                     finally
@@ -287,8 +284,8 @@ namespace ElvaVio.Common
                             this.canceledTokens++;
                         }
 
-                        // Reached only when every caller that gave a token has cancelled, so no
-                        // caller still waits on the shared task and it can be stopped.
+                        // Reached only when every caller has cancelled, so no caller still waits
+                        // on the shared task and it can be stopped.
                         if (this.cancellationTokenCount == this.canceledTokens)
                         {
                             this.cancellationTokenSource.Cancel();

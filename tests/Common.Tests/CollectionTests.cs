@@ -65,6 +65,24 @@ namespace Common.Tests
         }
 
         [Fact]
+        public async Task KeyedTaskCache_ATokenHolderCancellingLeavesATokenlessWaiterWaiting()
+        {
+            using (var cache = new KeyedTaskCache<int, string>())
+            using (var cts = new CancellationTokenSource())
+            {
+                var source = new TaskCompletionSource<string>();
+                Func<CancellationToken, Task<string>> create = token => { token.Register(() => source.TrySetCanceled()); return source.Task; };
+                var first = cache.GetOrAdd(1, CancellationToken.None, create);
+                var second = cache.GetOrAdd(1, cts.Token, create);
+
+                cts.Cancel();
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => second);
+                source.TrySetResult("value");
+                Assert.Equal("value", await first);
+            }
+        }
+
+        [Fact]
         public async Task KeyedTaskCache_AValueTypeResultIsAwaitedWhileTheTaskRuns()
         {
             using (var cache = new KeyedTaskCache<string, int>())
