@@ -520,7 +520,8 @@ namespace Briterel.Crossfire.WordDesigner
             return allToOrphan;
         }
         /// <summary>
-        /// Get the range of the content control holding the given content section.
+        /// Get the range of the content control holding the given content section, or of its
+        /// bookmark when the section is kept as one; null when neither is found.
         /// </summary>
         /// <param name="myContentSection"></param>
         public Microsoft.Office.Interop.Word.Range GetRangeOfContentSection(ContentSection myContentSection)
@@ -529,10 +530,14 @@ namespace Briterel.Crossfire.WordDesigner
             {
                 return null;
             }
-            // There is no null check on the control, so Range throws when no content control
-            // matches the section.
             Microsoft.Office.Interop.Word.ContentControl contentControl =
                 GetContentSectionControl(ConvertGuidToContentControlId(myContentSection.RecId));
+            if (contentControl == null)
+            {
+                // Sections in older documents are kept as bookmarks and not as content controls.
+                Microsoft.Office.Interop.Word.Bookmark bookmark = GetBookmark(ConvertGuidToBookmarkId(myContentSection.RecId));
+                return bookmark == null ? null : bookmark.Range;
+            }
             return contentControl.Range;
 
         }

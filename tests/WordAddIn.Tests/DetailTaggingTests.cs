@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using Briterel.Crossfire.VSTOCommon;
 using Briterel.Crossfire.WordDesigner;
+using Jalvono.MAX.Common.Data.DocumentContent;
 using Xunit;
 using W = Microsoft.Office.Interop.Word;
 
@@ -53,6 +55,18 @@ namespace WordAddIn.Tests
             var numbers = ParseNewDocument("See notes 1,2,3,4,5,6,7,8,9,10,11,12 for the 300 units.", out W._Document document, out _);
 
             Assert.Contains("300", numbers.ListNumericItems.Select(i => i.Value));
+            document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
+        }
+
+        /// <summary>A content section kept as a bookmark, with no content control, gives the bookmark's range.</summary>
+        [Fact]
+        public void AContentSectionKeptAsABookmarkGivesTheBookmarksRange()
+        {
+            ParseNewDocument("Cover page text.", out W._Document document, out WordDesignDocument designDocument);
+            var section = new ContentSection(Guid.NewGuid());
+            document.Bookmarks.Add(WordDesignDocument.ConvertGuidToBookmarkId(section.RecId), document.Range(0, 5));
+
+            Assert.Equal("Cover", designDocument.GetRangeOfContentSection(section).Text);
             document.Close(W.WdSaveOptions.wdDoNotSaveChanges);
         }
 
